@@ -1,0 +1,179 @@
+using Builder.Csg;
+using System;
+using System.Collections.Generic;
+
+/// <summary>
+/// Each node holds the polygons lying in its plane, plus front and back subtrees.
+/// </summary>
+internal sealed class BspNode
+{
+    public List<ly> polygons;
+    public BspNode front, back;
+    public Plane plane;
+
+    // Возвращает полигоны, представленные в этом BSP, и все BSP в 
+    // его ветвях
+    //
+    public List<ly> AllPolygons()
+    {
+        // Returns this node's own list. Child polygons are appended to it in place.
+        List<ly> allPolygons = polygons;
+
+        List<ly> cat0 = new List<ly>();
+        List<ly> cat1 = new List<ly>();
+        if (front != null) { cat0 = front.AllPolygons(); }
+        if (back != null) { cat1 = back.AllPolygons(); }
+
+        allPolygons.AddRange(cat0); allPolygons.AddRange(cat1);
+
+        return allPolygons;
+    }
+
+    // Возвращает новый BSP, который является результатом выполнения CSG-вычитания 
+    // BSP 'b' из BSP 'a'.
+    //
+    public static BspNode Subtract(BspNode a, BspNode b)
+    {
+        // Clone is shallow, so the inversions and clipping below also change a's and b's shared
+        // polygons and child nodes.
+        BspNode copyA = a.Clone();
+        BspNode copyB = b.Clone();
+
+        // Step order matters. Clip inverted A against B, then clip B against inverted A.
+        // Invert-clip-invert drops B's faces coplanar with A. Merge B into A, then invert back.
+        copyA.Invert();
+
+        copyA.ClipTo(copyB);
+        copyB.ClipTo(copyA);
+        copyB.Invert();
+        copyB.ClipTo(copyA);
+        copyB.Invert();
+
+        copyA.Build(copyB.AllPolygons());
+        copyA.Invert();
+
+        return new BspNode(copyA.AllPolygons());
+    }
+
+    // Удаляет из этого BSP все полигоны, лежащие внутри BSP 'a'
+    //
+    public void ClipTo(BspNode a)
+    {
+        polygons = a.ClipPolygons(polygons);
+        if (front != null) { front.ClipTo(a); }
+        if (back != null) { back.ClipTo(a); }
+    }
+
+    public List<ly> ClipPolygons(List<ly> polygonList)
+    {
+        if (plane.dog() == false) { return polygonList; }
+
+        List<ly> retfront = new List<ly>();
+        List<ly> retback = new List<ly>();
+
+        for (int i = 0; i < polygonList.Count; i++)
+        {
+            // The same lists are passed for both coplanar slots, so coplanar pieces go wherever
+            // their facing sends them.
+            plane.doi(
+                polygonList[i],
+                retfront, retback,
+                retfront, retback
+                );
+        }
+
+        if (front != null) { retfront = front.ClipPolygons(retfront); }
+        // With no back child, the back side counts as solid, and pieces there are removed.
+        if (back != null) { retback = back.ClipPolygons(retback); } else { retback.Clear(); }
+        retfront.AddRange(retback);
+
+        return retfront;
+    }
+
+    public BspNode()
+    {
+        front = back = null;
+    }
+
+    public BspNode(List<ly> polygonList, Plane splitPlane, BspNode frontNode, BspNode backNode)
+    {
+        polygons = polygonList;
+        plane = splitPlane;
+        front = frontNode;
+        back = backNode;
+    }
+
+    public void Invert()
+    {
+        // Flips every polygon and the plane, then recurses. The children are swapped afterwards,
+        // so front and back stay consistent.
+        for (int i = 0; i < polygons.Count; i++) { polygons[i].doj(); }
+        plane.doh();
+
+        if (front != null) { front.Invert(); }
+        if (back != null) { back.Invert(); }
+
+        // Поменять местами передние / задние полигоны
+        //
+        BspNode tmp = front; front = back; back = tmp;
+    }
+
+    public void Build(List<ly> polygonList)
+    {
+        // An empty list leaves the node unchanged.
+        if (polygonList.Count < 1) { return; }
+
+        // The splitting plane comes from the first polygon's plane.
+        if (plane == null || plane.dog() == false)
+        {
+            plane = new Plane();
+            plane.igo = polygonList[0].igr.igo;
+            plane.igp = polygonList[0].igr.igp;
+        }
+
+        if (polygons == null) { polygons = new List<ly>(); }
+
+        List<ly> frontPolygons = new List<ly>();
+        List<ly> backPolygons = new List<ly>();
+
+        for (int i = 0; i < polygonList.Count; i++)
+        {
+            // Coplanar polygons stay in this node. Others go to the child lists.
+            plane.doi(
+                polygonList[i],
+                polygons, polygons,
+                frontPolygons, backPolygons
+                );
+        }
+
+        // Children are created only when polygons fall on that side.
+        if (frontPolygons.Count > 0)
+        {
+            if (front == null) { front = new BspNode(); }
+            front.Build(frontPolygons);
+        }
+
+        if (backPolygons.Count > 0)
+        {
+            if (back == null) { back = new BspNode(); }
+            back.Build(backPolygons);
+        }
+    }
+
+    // Построить BSP из списка полигонов
+    //
+    public BspNode(List<ly> polygonList)
+    {
+        Build(polygonList);
+    }
+
+    // Создать копию набора плоскостей, представленных этим BSP. Это лениво, только 
+    // копирование ссылок на треугольники, но после копирования нужно редактировать
+    // плоскости в один из этих BSP, а не разделяться между ними.
+    //
+    public BspNode Clone()
+    {
+        // Shares the polygon list, the plane and the child nodes. Nothing is copied.
+        return new BspNode(polygons, plane, front, back);
+    }
+}

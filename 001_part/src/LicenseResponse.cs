@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class LicenseResponse
+{
+    public string status;
+    public int days;
+}

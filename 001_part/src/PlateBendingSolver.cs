@@ -30,10 +30,9 @@ public class PlateBendingSolver : MonoBehaviour
             // 为每个点计算它在 N x N 网格中的目标坐标 (col, row)
             int col = i % N;
             int row = i / N;
-            // Sorting is by X and then Y, so the first N points share the smallest X. They land in
-            // column 0 with rows 0 to N-1, which means the first index follows X only when each X
-            // value holds exactly N points.
-            displacementField[col, row] = sortedDisplacements[i].Deflection;
+            // Sorting is by X and then Y, so the first N points share the smallest X: row follows X
+            // and col follows Y, when each X value holds exactly N points.
+            displacementField[row, col] = sortedDisplacements[i].Deflection;
         }
 
         // 定义一些必要的物理和几何参数

@@ -11,7 +11,7 @@ namespace UnityEngine
 {
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
 
-    public class Object
+    public partial class Object
     {
         string objectName = "";
         internal bool destroyed;
@@ -40,7 +40,7 @@ namespace UnityEngine
     }
 
     /// <summary>The stand-in's own driver: the host and the tests run frames through it.</summary>
-    public static class EngineLoop
+    public static partial class EngineLoop
     {
         internal static readonly List<GameObject> Scene = new List<GameObject>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
@@ -164,7 +164,7 @@ namespace UnityEngine
         }
     }
 
-    public class GameObject : Object
+    public partial class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
         bool active = true;
@@ -226,7 +226,7 @@ namespace UnityEngine
         }
     }
 
-    public class Component : Object
+    public partial class Component : Object
     {
         internal GameObject go;
         public GameObject gameObject { get { return go; } internal set { go = value; } }
@@ -240,7 +240,7 @@ namespace UnityEngine
         public bool CompareTag(string t) { return go.tag == t; }
     }
 
-    public class Behaviour : Component
+    public partial class Behaviour : Component
     {
         bool isEnabled = true;
         internal bool awoken, started;
@@ -257,7 +257,7 @@ namespace UnityEngine
         public bool isActiveAndEnabled { get { return isEnabled && go != null && go.activeInHierarchy; } }
     }
 
-    public class MonoBehaviour : Behaviour
+    public partial class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -273,28 +273,28 @@ namespace UnityEngine
         public static void print(object message) { Debug.Log(message); }
     }
 
-    public class YieldInstruction { }
-    public class WaitForSeconds : YieldInstruction
+    public partial class YieldInstruction { }
+    public partial class WaitForSeconds : YieldInstruction
     {
         internal float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-    public class WaitForEndOfFrame : YieldInstruction { }
-    public abstract class CustomYieldInstruction : IEnumerator
+    public partial class WaitForEndOfFrame : YieldInstruction { }
+    public abstract partial class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
         public object Current { get { return null; } }
         public bool MoveNext() { return keepWaiting; }
         public void Reset() { }
     }
-    public class WaitUntil : CustomYieldInstruction
+    public partial class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting { get { return !predicate(); } }
     }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed partial class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour owner;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
@@ -327,7 +327,7 @@ namespace UnityEngine
         }
     }
 
-    public static class Time
+    public static partial class Time
     {
         public static float time;
         public static float deltaTime = 0.02f;

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class Camera : Behaviour
+    public partial class Camera : Behaviour
     {
         public float fieldOfView = 60f;
         public bool orthographic;
@@ -42,7 +42,7 @@ namespace UnityEngine
         }
     }
 
-    public struct RaycastHit
+    public partial struct RaycastHit
     {
         public Vector3 point, normal;
         public float distance;
@@ -50,13 +50,13 @@ namespace UnityEngine
         public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
-    public class Collider : Component
+    public partial class Collider : Component
     {
         public bool enabled = true;
         internal virtual bool Raycast(Ray ray, float max, out RaycastHit hit) { hit = new RaycastHit(); return false; }
     }
 
-    public class BoxCollider : Collider
+    public partial class BoxCollider : Collider
     {
         public Vector3 center;
         public Vector3 size = Vector3.one;
@@ -89,7 +89,7 @@ namespace UnityEngine
         }
     }
 
-    public static class Physics
+    public static partial class Physics
     {
         public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray, out hitInfo, float.PositiveInfinity); }
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
@@ -105,7 +105,7 @@ namespace UnityEngine
         }
     }
 
-    public class Mesh : Object
+    public partial class Mesh : Object
     {
         public Vector3[] vertices = new Vector3[0];
         public int[] triangles = new int[0];
@@ -119,21 +119,21 @@ namespace UnityEngine
         }
     }
 
-    public class MeshFilter : Component
+    public partial class MeshFilter : Component
     {
         public Mesh sharedMesh;
         public Mesh mesh { get { return sharedMesh ?? (sharedMesh = new Mesh()); } set { sharedMesh = value; } }
     }
 
-    public class Shader : Object { }
-    public class Material : Object
+    public partial class Shader : Object { }
+    public partial class Material : Object
     {
         public Color color = Color.white;
         public Material(Shader shader) { }
         public Material(Material source) { color = source.color; }
     }
 
-    public class Renderer : Component
+    public partial class Renderer : Component
     {
         public bool enabled = true;
         public Material material, sharedMaterial;
@@ -153,5 +153,5 @@ namespace UnityEngine
             }
         }
     }
-    public class MeshRenderer : Renderer { }
+    public partial class MeshRenderer : Renderer { }
 }

@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public static class Debug
+    public static partial class Debug
     {
         public static void Log(object message) { Console.WriteLine(message); }
         public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
@@ -17,7 +17,7 @@ namespace UnityEngine
         public static void LogException(Exception exception) { Console.WriteLine("Exception: " + exception); }
     }
 
-    public static class Application
+    public static partial class Application
     {
         public static string persistentDataPath
         {
@@ -33,13 +33,13 @@ namespace UnityEngine
     }
 
     public enum CursorLockMode { None, Locked, Confined }
-    public static class Cursor
+    public static partial class Cursor
     {
         public static bool visible = true;
         public static CursorLockMode lockState;
     }
 
-    public static class Screen
+    public static partial class Screen
     {
         public static int width = 1920;
         public static int height = 1080;
@@ -59,7 +59,7 @@ namespace UnityEngine
     /// Input as scripted by the host or a test: Press/Release keys and mouse buttons, SetAxis, and
     /// mousePosition. A key pressed in one frame is "down" for that frame only.
     /// </summary>
-    public static class Input
+    public static partial class Input
     {
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
@@ -93,12 +93,12 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
+    public partial struct Scene
     {
         public string name { get; internal set; }
     }
 
-    public static class SceneManager
+    public static partial class SceneManager
     {
         internal static Scene active;
         public static Scene GetActiveScene() { return active; }
@@ -112,7 +112,7 @@ namespace UnityEngine.SceneManagement
 
 namespace UnityEngine.EventSystems
 {
-    public class EventSystem : MonoBehaviour
+    public partial class EventSystem : MonoBehaviour
     {
         public static EventSystem current;
         public bool IsPointerOverGameObject() { return false; }

@@ -10,21 +10,21 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
-    public class UnityEvent
+    public partial class UnityEvent
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) { listeners.Add(call); }
         public void RemoveAllListeners() { listeners.Clear(); }
         public void Invoke() { foreach (var l in listeners.ToList()) l(); }
     }
-    public class UnityEvent<T0>
+    public partial class UnityEvent<T0>
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
         public void RemoveAllListeners() { listeners.Clear(); }
         public void Invoke(T0 arg0) { foreach (var l in listeners.ToList()) l(arg0); }
     }
-    public class UnityEvent<T0, T1, T2>
+    public partial class UnityEvent<T0, T1, T2>
     {
         readonly List<UnityAction<T0, T1, T2>> listeners = new List<UnityAction<T0, T1, T2>>();
         public void AddListener(UnityAction<T0, T1, T2> call) { listeners.Add(call); }
@@ -34,39 +34,39 @@ namespace UnityEngine.Events
 
 namespace UnityEngine.UI
 {
-    public class Graphic : MonoBehaviour
+    public partial class Graphic : MonoBehaviour
     {
         public Color color = Color.white;
     }
 
-    public class Text : Graphic
+    public partial class Text : Graphic
     {
         public string text = "";
     }
 
-    public class Selectable : MonoBehaviour
+    public partial class Selectable : MonoBehaviour
     {
         public bool interactable = true;
     }
 
-    public class Button : Selectable
+    public partial class Button : Selectable
     {
-        public class ButtonClickedEvent : UnityEvent { }
+        public partial class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
     }
 
-    public class Toggle : Selectable
+    public partial class Toggle : Selectable
     {
-        public class ToggleEvent : UnityEvent<bool> { }
+        public partial class ToggleEvent : UnityEvent<bool> { }
         public ToggleEvent onValueChanged = new ToggleEvent();
         bool on;
         public bool isOn { get { return on; } set { if (on == value) return; on = value; onValueChanged.Invoke(value); } }
         public void SetIsOnWithoutNotify(bool value) { on = value; }
     }
 
-    public class Slider : Selectable
+    public partial class Slider : Selectable
     {
-        public class SliderEvent : UnityEvent<float> { }
+        public partial class SliderEvent : UnityEvent<float> { }
         public SliderEvent onValueChanged = new SliderEvent();
         public float minValue = 0f, maxValue = 1f;
         float current;
@@ -77,14 +77,14 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Dropdown : Selectable
+    public partial class Dropdown : Selectable
     {
-        public class OptionData
+        public partial class OptionData
         {
             public string text;
             public OptionData(string text) { this.text = text; }
         }
-        public class DropdownEvent : UnityEvent<int> { }
+        public partial class DropdownEvent : UnityEvent<int> { }
         public DropdownEvent onValueChanged = new DropdownEvent();
         public List<OptionData> options = new List<OptionData>();
         int current;
@@ -99,30 +99,30 @@ namespace TMPro
     using UnityEngine;
     using UnityEngine.UI;
 
-    public class TMP_Text : Graphic
+    public partial class TMP_Text : Graphic
     {
         public string text = "";
     }
-    public class TextMeshProUGUI : TMP_Text { }
+    public partial class TextMeshProUGUI : TMP_Text { }
 
-    public class TMP_InputField : Selectable
+    public partial class TMP_InputField : Selectable
     {
-        public class OnChangeEvent : UnityEvent<string> { }
-        public class SubmitEvent : UnityEvent<string> { }
+        public partial class OnChangeEvent : UnityEvent<string> { }
+        public partial class SubmitEvent : UnityEvent<string> { }
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public SubmitEvent onEndEdit = new SubmitEvent();
         string current = "";
         public string text { get { return current; } set { value = value ?? ""; if (current == value) return; current = value; onValueChanged.Invoke(value); } }
     }
 
-    public class TMP_Dropdown : Selectable
+    public partial class TMP_Dropdown : Selectable
     {
-        public class OptionData
+        public partial class OptionData
         {
             public string text;
             public OptionData(string text) { this.text = text; }
         }
-        public class DropdownEvent : UnityEvent<int> { }
+        public partial class DropdownEvent : UnityEvent<int> { }
         public DropdownEvent onValueChanged = new DropdownEvent();
         public List<OptionData> options = new List<OptionData>();
         int current;

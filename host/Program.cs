@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -56,8 +57,18 @@ public static class Program
             case "frames": EngineLoop.RunFrames(int.Parse(target)); break;
             case "run": Console.WriteLine("frames run: " + EngineLoop.RunUntilIdle()); break;
             case "print": Print(); break;
+            case "serve": LocalServer.Start(target); break;
+            case "intfile": WriteIntFile(target, rest); break;
             default: throw new ArgumentException("unknown command " + command);
         }
+    }
+
+    // The small settings files the program reads: an int[] written with BinaryFormatter.
+    static void WriteIntFile(string name, string values)
+    {
+        var ints = values.Split(' ').Select(int.Parse).ToArray();
+        using (var file = new FileStream(Application.persistentDataPath + name, FileMode.Create))
+            new BinaryFormatter().Serialize(file, ints);
     }
 
     static Type FindType(string name)
@@ -131,7 +142,7 @@ public static class Program
     static object Resolve(string path)
     {
         var parts = path.Split('.');
-        object current = mains[parts[0]];
+        object current = mains.ContainsKey(parts[0]) ? mains[parts[0]] : FindType(parts[0]);
         foreach (var part in parts.Skip(1)) current = Read(current, part);
         return current;
     }
@@ -140,14 +151,24 @@ public static class Program
     {
         foreach (var o in Candidates(owner))
         {
-            var f = o.GetType().GetField(member, Members);
-            if (f != null) return f.GetValue(o);
-            var p = o.GetType().GetProperty(member, Members);
-            if (p != null) return p.GetValue(o);
+            var f = Field(o, member);
+            if (f != null) return f.GetValue(o as Type == null ? o : null);
+            var p = Property(o, member);
+            if (p != null) return p.GetValue(o as Type == null ? o : null);
         }
         throw new ArgumentException("no member " + member + " on " + owner);
     }
 
+    static FieldInfo Field(object o, string member)
+    {
+        return o is Type t ? t.GetField(member, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic) : o.GetType().GetField(member, Members);
+    }
+    static PropertyInfo Property(object o, string member)
+    {
+        return o is Type t ? t.GetProperty(member, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic) : o.GetType().GetProperty(member, Members);
+    }
+
+    // A type name stands for its static members.
     static IEnumerable<object> Candidates(object owner)
     {
         yield return owner;
@@ -199,10 +220,10 @@ public static class Program
     {
         foreach (var o in Candidates(owner))
         {
-            var f = o.GetType().GetField(member, Members);
-            if (f != null) { f.SetValue(o, Convert(text, f.FieldType)); return; }
-            var p = o.GetType().GetProperty(member, Members);
-            if (p != null) { p.SetValue(o, Convert(text, p.PropertyType)); return; }
+            var f = Field(o, member);
+            if (f != null) { f.SetValue(o as Type == null ? o : null, Convert(text, f.FieldType)); return; }
+            var p = Property(o, member);
+            if (p != null) { p.SetValue(o as Type == null ? o : null, Convert(text, p.PropertyType)); return; }
         }
     }
 
@@ -223,10 +244,10 @@ public static class Program
         var owner = Resolve(path.Substring(0, dot));
         string name = path.Substring(dot + 1);
         var args = argText == "" ? new string[0] : argText.Split(' ');
-        var m = owner.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+        var m = (owner as Type ?? owner.GetType()).GetMethods(owner is Type ? BindingFlags.Static | BindingFlags.Public : BindingFlags.Instance | BindingFlags.Public)
             .First(x => x.Name == name && x.GetParameters().Length == args.Length);
         var values = m.GetParameters().Select((p, i) => p.ParameterType == typeof(GameObject) ? objects[args[i]] : Convert(args[i], p.ParameterType)).ToArray();
-        var result = m.Invoke(owner, values);
+        var result = m.Invoke(owner is Type ? null : owner, values);
         if (result is IEnumerator routine && owner is MonoBehaviour mb) mb.StartCoroutine(routine);
         else if (result != null) Console.WriteLine("returned: " + result);
     }
@@ -292,6 +313,8 @@ public static class Program
                 case Slider s: parts.Add("Slider " + s.value.ToString(CultureInfo.InvariantCulture)); break;
                 case Dropdown d: parts.Add("Dropdown " + d.value + " [" + string.Join("|", d.options.Select(o => o.text)) + "]"); break;
                 case TMP_Dropdown d: parts.Add("Dropdown " + d.value + " [" + string.Join("|", d.options.Select(o => o.text)) + "]"); break;
+                case Button b: parts.Add("Button" + (b.interactable ? "" : " (off)")); break;
+                case Image i: parts.Add("Image " + i.color); break;
                 case MeshFilter m: parts.Add("Mesh " + m.mesh.vertices.Length + " vertices " + m.mesh.triangles.Length / 3 + " triangles"); break;
                 default: parts.Add(c.GetType().Name); break;
             }

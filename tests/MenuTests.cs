@@ -176,11 +176,16 @@ public class LevelConfiguratorTests : Scene
 public class StartRunTests : Scene
 {
     [Fact]
-    public void TheShippedStartRunWritesTheLanguageAndOpensTheMenu()
+    public void TheShippedStartRunIsRefusedTheLicenceAndOpensTheMenu()
     {
-        Program.Run(File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "start.run")));
-        Assert.Equal(AppText.LabelStrings.cpk(), SceneManager.GetActiveScene().name);
+        string config = Path.Combine(DataPath, "AppData", "LocalLow", "FemnNet", "License", "config.bin");
+        Directory.CreateDirectory(Path.GetDirectoryName(config));
+        File.WriteAllText(config, "stored licence");
+        string output = RunHost(File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "start.run")));
+        Assert.Contains("Text \"Access is denied", output);
+        Assert.False(File.Exists(config));
+        Assert.Contains("LoadScene: " + AppText.LabelStrings.cpk(), output);
         Assert.True(File.Exists(Application.persistentDataPath + AppText.LabelStrings.jg()));
-        Assert.DoesNotContain("Exception", Log);
+        Assert.DoesNotContain("Exception", output);
     }
 }

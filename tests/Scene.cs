@@ -35,6 +35,25 @@ public abstract class Scene : IDisposable
 
     protected static T Ui<T>(string name) where T : Component { return new GameObject(name).AddComponent<T>(); }
 
+    /// <summary>Runs the host program on the given run file lines, in its own process, with this
+    /// scene's data folder and HOME; returns what it printed.</summary>
+    protected string RunHost(params string[] lines)
+    {
+        Directory.CreateDirectory(DataPath);
+        string run = Path.Combine(DataPath, "test.run");
+        File.WriteAllLines(run, lines);
+        var start = new System.Diagnostics.ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "host.exe") + "\" \"" + run + "\"")
+        { UseShellExecute = false, RedirectStandardOutput = true };
+        start.EnvironmentVariables["UNITY_PERSISTENT_DATA_PATH"] = DataPath;
+        start.EnvironmentVariables["HOME"] = DataPath;
+        using (var host = System.Diagnostics.Process.Start(start))
+        {
+            string output = host.StandardOutput.ReadToEnd();
+            host.WaitForExit();
+            return output;
+        }
+    }
+
     public void Dispose()
     {
         Console.SetOut(consoleOut);

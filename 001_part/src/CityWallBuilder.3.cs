@@ -718,7 +718,7 @@ public partial class CityWallBuilder : MonoBehaviour
             return;
         }
 
-        if (!InputValidator.MinimizeErrors())
+        if (!InputValidator.IsLicensed())
         {
             return;
         }

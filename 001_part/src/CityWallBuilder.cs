@@ -313,7 +313,7 @@ public partial class CityWallBuilder : MonoBehaviour
 
 		// Parameter validation runs after the progress check and before any UI or camera state is
 		// touched.
-		if (!InputValidator.CheckValidParamsHRR()) return;
+		if (!InputValidator.IsLicensed()) return;
 
 		SolveFon.SetActive(true);
 

@@ -26,7 +26,7 @@ public partial class CsmController : MonoBehaviour
             if (savedIndex == 1) StartCoroutine(tpp.ShowVotText(InfoPanel, $"Выполнение расчетной схемы недоступно. Пожалуйства, дождитесь окончания процесса отрисовки", 5000.0f));
             return;
         }
-        if (!InputValidator.ValidateInputs()) return;
+        if (!InputValidator.IsLicensed()) return;
         // The start time covers the whole run, and the timer text shows it in seconds.
         // ElapsedMilliseconds adds up only the network passes and is reset to zero at the end.
         CalcStartedUtc = DateTime.UtcNow;

@@ -31,7 +31,7 @@ public partial class CsmController : MonoBehaviour
 
         // The inputs are validated before any of the float.Parse / int.Parse calls below, which
         // throw on text that is not a number.
-        if (!InputValidator.cfv()) return;
+        if (!InputValidator.IsLicensed()) return;
 
         CalcStartedUtc = DateTime.UtcNow;
 

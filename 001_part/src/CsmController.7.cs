@@ -36,7 +36,7 @@ public partial class CsmController : MonoBehaviour
             return;
         }else
         {
-            if (!InputValidator.ValidateInputs())
+            if (!InputValidator.IsLicensed())
             {
                 return;
             }

@@ -259,7 +259,7 @@ public partial class FemRebarViewer : MonoBehaviour
 
     public void ClearScene()
     {
-        if (!InputValidator.cfv())
+        if (!InputValidator.IsLicensed())
         {
             return;
         }
@@ -493,7 +493,7 @@ public partial class FemRebarViewer : MonoBehaviour
         int fsglobjebCount = int.Parse(NumEtagey.text.Trim());
         // Vertical spacing between copied floors.
         float tethin = hqg + hqh;
-        if (!InputValidator.cfv())
+        if (!InputValidator.IsLicensed())
         {
             return;
         }

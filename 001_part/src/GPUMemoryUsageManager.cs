@@ -280,11 +280,11 @@ public class VramMonitor : MonoBehaviour
 
                     // A _metric other than 0 or 1 records the alert but shows no panel.
                     if (_metric == 0)
-                        StartCoroutine(infoAnimator.Coroutine_LoadPNGData(InfoPanel,
+                        StartCoroutine(infoAnimator.ShowMessage(InfoPanel,
                             "DejaVuEvents/Important/GPUMemoryUsage/ElasticStructureFlow_GPU_ALERT_WEBGL", 5000f));
 
                     if (_metric == 1)
-                        StartCoroutine(infoAnimator.Coroutine_LoadPNGData(InfoPanel,
+                        StartCoroutine(infoAnimator.ShowMessage(InfoPanel,
                             "prometheus_mode/Data/EventsBD/Important/GPUMemoryUsage/ElasticStructureFlow_GPU_ALERT_PC", 5000f));
                 }
             }

@@ -190,7 +190,7 @@ public class GpuMemoryMonitor : MonoBehaviour
     {
         int[] playerscore = new int[1];
         // A missing file throws out of Start, leaving load at 0.
-        System.IO.FileStream file = new System.IO.FileStream(Application.persistentDataPath + "TorsaLix.dat", System.IO.FileMode.Open);
+        System.IO.FileStream file = new System.IO.FileStream(Application.persistentDataPath + "/TorsaLix.dat", System.IO.FileMode.Open);
         System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
         // The binder allows only int[]. Any other type named in the stream throws
         // SerializationException.

@@ -749,22 +749,22 @@ namespace AppText
         public static string cpm() { return "cpm"; }
         public static string cpn() { return "cpn"; }
         public static string cpo() { return "cpo"; }
-        public static string cpp() { return "cpp"; }
-        public static string cpq() { return "cpq"; }
-        public static string cpr() { return "cpr"; }
+        public static string cpp() { return cpo(); }
+        public static string cpq() { return cpo(); }
+        public static string cpr() { return cpo(); }
         public static string cps() { return "cps"; }
         public static string cpt() { return "cpt"; }
         public static string cpu() { return "cpu"; }
         public static string cpv() { return "cpv"; }
         public static string cpw() { return "cpw"; }
         public static string cpx() { return "cpx"; }
-        public static string cpy() { return "cpy"; }
-        public static string cpz() { return "cpz"; }
-        public static string cqa() { return "cqa"; }
+        public static string cpy() { return cpx(); }
+        public static string cpz() { return cpx(); }
+        public static string cqa() { return cpx(); }
         public static string cqb() { return "cqb"; }
-        public static string cqc() { return "cqc"; }
-        public static string cqd() { return "cqd"; }
-        public static string cqe() { return "cqe"; }
+        public static string cqc() { return cqb(); }
+        public static string cqd() { return cqb(); }
+        public static string cqe() { return cqb(); }
         public static string cqf() { return "cqf"; }
         public static string cqg() { return "cqg"; }
         public static string cqh() { return "cqh"; }

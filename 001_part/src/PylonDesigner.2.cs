@@ -176,10 +176,10 @@ public partial class PylonDesigner : MonoBehaviour
         var NUMZ = float.Parse(numZ.text.Trim());
 
         // The selection list is read before validation, but nothing is instantiated unless
-        // InputValidator.cfv() passes.
+        // InputValidator.IsLicensed() passes.
         List<GameObject> ChoiseObject = Selection.ChoiseObject;
 
-        if (!InputValidator.cfv()) return;
+        if (!InputValidator.IsLicensed()) return;
 
         for (var i = 0; i < ChoiseObject.Count; i++)
         {
@@ -514,7 +514,7 @@ public partial class PylonDesigner : MonoBehaviour
     /// </summary>
     public void ModifiAllPilon_V3()
     {
-        if (!InputValidator.cfv())
+        if (!InputValidator.IsLicensed())
             return;
 
         try

@@ -766,7 +766,7 @@ public partial class PylonDesigner : MonoBehaviour
         float countZ = float.Parse(numZ.text.Trim());
         List<GameObject> selected = Selection.ChoiseObject;
 
-        if (!InputValidator.CheckArrayInputs())
+        if (!InputValidator.IsLicensed())
         {
             return;
         }

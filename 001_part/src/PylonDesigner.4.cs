@@ -388,7 +388,7 @@ public partial class PylonDesigner : MonoBehaviour
     public void StartDesignRun()
     {
         // Nothing starts when validation fails. No progress panel is shown and no coroutine runs.
-        if (!InputValidator.cfv()) { return; }
+        if (!InputValidator.IsLicensed()) { return; }
         try
         {
             ProgressSlider.SetValueWithoutNotify(0f, 0f);
@@ -482,7 +482,7 @@ public partial class PylonDesigner : MonoBehaviour
 
     public void StartFullDesign()
     {
-        if (!InputValidator.cfv())
+        if (!InputValidator.IsLicensed())
         {
             return;
         }
@@ -654,7 +654,7 @@ public partial class PylonDesigner : MonoBehaviour
 
     public void StartQuickDesign()
     {
-        if (!InputValidator.cfv()) { return; }
+        if (!InputValidator.IsLicensed()) { return; }
         try
         {
             // This follows the same sequence as StartFullDesign: validate, show the overlay,

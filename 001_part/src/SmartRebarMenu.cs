@@ -130,7 +130,7 @@ public class SmartRebarMenu : MonoBehaviour
         bool r;
         // Every toggle in this class goes through InputValidator.CanProceed first. A false result
         // blocks both opening and closing the panel.
-        r = InputValidator.CanProceed();
+        r = InputValidator.IsLicensed();
 
         if (!r)
         {
@@ -185,7 +185,7 @@ public class SmartRebarMenu : MonoBehaviour
         }
 
         bool r;
-        r = InputValidator.CanProceed();
+        r = InputValidator.IsLicensed();
 
         if (!r)
         {
@@ -298,7 +298,7 @@ public class SmartRebarMenu : MonoBehaviour
         }
 
         bool r;
-        r = InputValidator.CanProceed();//проверяем условие
+        r = InputValidator.IsLicensed();//проверяем условие
 
         if (!r)
         {
@@ -348,7 +348,7 @@ public class SmartRebarMenu : MonoBehaviour
         }
 
         bool r;
-        r = InputValidator.CanProceed();
+        r = InputValidator.IsLicensed();
 
         if (!r)
         {
@@ -419,7 +419,7 @@ public class SmartRebarMenu : MonoBehaviour
         }
 
         bool r;
-        r = InputValidator.CanProceed();
+        r = InputValidator.IsLicensed();
 
         if (!r)
         {
@@ -461,7 +461,7 @@ public class SmartRebarMenu : MonoBehaviour
         // Here validation runs before the state check. A blocked call returns without closing an
         // open panel, the same result as in the other toggles.
         bool r;
-        r = InputValidator.CanProceed();
+        r = InputValidator.IsLicensed();
 
         if (!r)
         {
@@ -513,7 +513,7 @@ public class SmartRebarMenu : MonoBehaviour
         }
 
         bool r;
-        r = InputValidator.CanProceed();
+        r = InputValidator.IsLicensed();
 
         if (!r)
         {
@@ -680,7 +680,7 @@ public class SmartRebarMenu : MonoBehaviour
         }
 
         bool r;
-        r = InputValidator.CanProceed();
+        r = InputValidator.IsLicensed();
 
         if (!r)
         {
@@ -722,7 +722,7 @@ public class SmartRebarMenu : MonoBehaviour
     {
         // Validation first, then close and return, or open exclusively, as in OpenPipePanel.
         bool r;
-        r = InputValidator.CanProceed();
+        r = InputValidator.IsLicensed();
 
         if (!r)
         {
@@ -772,7 +772,7 @@ public class SmartRebarMenu : MonoBehaviour
         }
 
         bool r;
-        r = InputValidator.CanProceed();
+        r = InputValidator.IsLicensed();
 
         if (!r)
         {
@@ -842,7 +842,7 @@ public class SmartRebarMenu : MonoBehaviour
         }
 
         bool r;
-        r = InputValidator.CanProceed();
+        r = InputValidator.IsLicensed();
 
         if (!r)
         {
@@ -930,7 +930,7 @@ public class SmartRebarMenu : MonoBehaviour
         }
 
         bool r;
-        r = InputValidator.CanProceed();
+        r = InputValidator.IsLicensed();
 
         if (!r)
         {
@@ -971,7 +971,7 @@ public class SmartRebarMenu : MonoBehaviour
     {
         // Validation first, then close and return, or open exclusively.
         bool r;
-        r = InputValidator.CanProceed();
+        r = InputValidator.IsLicensed();
 
         if (!r)
         {
@@ -1011,7 +1011,7 @@ public class SmartRebarMenu : MonoBehaviour
     {
         // Validation first, then close and return, or open exclusively.
         bool r;
-        r = InputValidator.CanProceed();
+        r = InputValidator.IsLicensed();
 
         if (!r)
         {
@@ -1067,7 +1067,7 @@ public class SmartRebarMenu : MonoBehaviour
         }
 
         bool r;
-        r = InputValidator.CanProceed();
+        r = InputValidator.IsLicensed();
 
         if (!r)
         {
@@ -1331,7 +1331,7 @@ public class SmartRebarMenu : MonoBehaviour
         }
 
         bool r;
-        r = InputValidator.CanProceed();
+        r = InputValidator.IsLicensed();
 
         if (!r)
         {
@@ -1395,7 +1395,7 @@ public class SmartRebarMenu : MonoBehaviour
         // Not a toggle: after validation it always opens EditLevelPos. CloseEditLevelPos closes
         // it.
         bool r;
-        r = InputValidator.CanProceed();
+        r = InputValidator.IsLicensed();
 
         if (!r)
         {
@@ -1440,7 +1440,7 @@ public class SmartRebarMenu : MonoBehaviour
         }
 
         bool r;
-        r = InputValidator.CanProceed();
+        r = InputValidator.IsLicensed();
 
         if (!r)
         {
@@ -1491,7 +1491,7 @@ public class SmartRebarMenu : MonoBehaviour
         }
 
         bool r;
-        r = InputValidator.CanProceed();
+        r = InputValidator.IsLicensed();
 
         if (!r)
         {
@@ -1542,7 +1542,7 @@ public class SmartRebarMenu : MonoBehaviour
         }
 
         bool r;
-        r = InputValidator.CanProceed();
+        r = InputValidator.IsLicensed();
 
         if (!r)
         {

@@ -301,6 +301,7 @@ namespace UnityEngine
         internal bool done;
         float resumeAt;
         Coroutine waitFor;
+        CustomYieldInstruction waitCustom;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
 
@@ -308,8 +309,8 @@ namespace UnityEngine
         {
             if (done) return;
             if (owner.destroyed || (owner.go != null && !owner.go.activeInHierarchy)) { done = true; return; }
-            if (Time.time < resumeAt || (waitFor != null && !waitFor.done)) return;
-            waitFor = null;
+            if (Time.time < resumeAt || (waitFor != null && !waitFor.done) || (waitCustom != null && waitCustom.keepWaiting)) return;
+            waitFor = null; waitCustom = null;
             while (stack.Count > 0)
             {
                 var top = stack.Peek();
@@ -320,6 +321,7 @@ namespace UnityEngine
                 var y = top.Current;
                 if (y is WaitForSeconds w) { resumeAt = Time.time + w.seconds; return; }
                 if (y is Coroutine c) { waitFor = c; return; }
+                if (y is CustomYieldInstruction custom) { waitCustom = custom; return; }
                 if (y is IEnumerator nested) { stack.Push(nested); continue; }
                 return;
             }

@@ -53,6 +53,8 @@ public static class Program
             case "key": HoldKey((KeyCode)Enum.Parse(typeof(KeyCode), target), rest == "" ? 1 : int.Parse(rest)); break;
             case "axis": UnityEngine.Input.SetAxis(target, Parse<float>(rest)); break;
             case "click": Click(ParseVector(target + " " + rest)); break;
+            case "mouse": UnityEngine.Input.mousePosition = ParseVector(target + " " + rest); break;
+            case "touch": UnityEngine.Input.BeginTouch(ParseVector(target + " " + rest)); EngineLoop.Frame(); break;
             case "frames": EngineLoop.RunFrames(int.Parse(target)); break;
             case "run": Console.WriteLine("frames run: " + EngineLoop.RunUntilIdle()); break;
             case "print": Print(); break;
@@ -138,6 +140,7 @@ public static class Program
 
     static object Read(object owner, string member)
     {
+        if (owner is IList items && int.TryParse(member, out int index)) return items[index];
         foreach (var o in Candidates(owner))
         {
             var f = o.GetType().GetField(member, Members);
@@ -211,6 +214,8 @@ public static class Program
         int dot = path.LastIndexOf('.');
         var owner = Resolve(path.Substring(0, dot));
         var f = owner.GetType().GetField(path.Substring(dot + 1), Members);
+        var p = owner.GetType().GetProperty(path.Substring(dot + 1), Members);
+        if (f == null) { p.SetValue(owner, other.GetComponent(p.PropertyType)); return; }
         var current = f.GetValue(owner);
         object value = f.FieldType == typeof(GameObject) || f.FieldType == typeof(List<GameObject>) ? (object)other
             : other.GetComponent(f.FieldType.IsGenericType ? f.FieldType.GetGenericArguments()[0] : f.FieldType);
@@ -262,6 +267,34 @@ public static class Program
         if (type == typeof(Vector3)) return ParseVector(text);
         if (type == typeof(Vector2)) return (Vector2)ParseVector(text);
         if (type == typeof(Quaternion)) return Quaternion.Euler(ParseVector(text));
+        if (type == typeof(Color)) { var c = ParseVector(text); return new Color(c.x, c.y, c.z); }
+        if (type == typeof(LayerMask)) return (LayerMask)int.Parse(text);
+        // A texture is one row of pixels: "r,g,b r,g,b ...".
+        if (typeof(Texture).IsAssignableFrom(type))
+        {
+            var row = text.Split(' ');
+            var texture = new Texture2D(row.Length, 1);
+            for (int i = 0; i < row.Length; i++) texture.SetPixel(i, 0, (Color)Convert(row[i], typeof(Color)));
+            return texture;
+        }
+        // An asset (material, sprite...) is a blank one of that name.
+        if (typeof(UnityEngine.Object).IsAssignableFrom(type))
+        {
+            var asset = (UnityEngine.Object)(type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : FormatterServices.GetUninitializedObject(type));
+            asset.name = text;
+            return asset;
+        }
+        // An array: its elements separated by spaces; a single number N for an array of a plain
+        // serializable class gives N new elements, as the Inspector's array size does.
+        if (type.IsArray)
+        {
+            var e = type.GetElementType();
+            var parts = text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            bool sized = parts.Length == 1 && e.IsClass && e != typeof(string) && int.TryParse(text, out int n);
+            var array = Array.CreateInstance(e, sized ? int.Parse(text) : parts.Length);
+            for (int i = 0; i < array.Length; i++) array.SetValue(sized ? Activator.CreateInstance(e) : Convert(parts[i], e), i);
+            return array;
+        }
         return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
     }
 
@@ -270,6 +303,8 @@ public static class Program
     static void Print()
     {
         Console.WriteLine("== scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Console.WriteLine("   time scale " + Time.timeScale + ", fixed step " + Time.fixedDeltaTime + ", target frame rate " + Application.targetFrameRate
+            + ", cursor " + Cursor.lockState + (Cursor.visible ? " shown" : " hidden") + ", GUI: " + string.Join(" | ", EngineLoop.GuiLabels));
         foreach (var go in EngineLoop.Objects.Where(g => g.transform.parent == null)) PrintObject(go, "");
         string dir = Application.persistentDataPath;
         Console.WriteLine("== files under " + dir);
@@ -285,6 +320,10 @@ public static class Program
             switch (c)
             {
                 case Transform t: parts.Add("at " + t.position); break;
+                case Camera cam: parts.Add("Camera " + (cam.orthographic ? "orthographic size " + cam.orthographicSize : "perspective") + " looking " + cam.transform.forward); break;
+                case Image i: parts.Add("Image " + (i.sprite == null ? "none" : i.sprite.name)); break;
+                case Rigidbody r: parts.Add("Rigidbody velocity " + r.linearVelocity); break;
+                case Renderer r: parts.Add(c.GetType().Name + " " + (r.material == null ? "" : r.material.name)); break;
                 case Text t: parts.Add("Text \"" + t.text + "\""); break;
                 case TMP_Text t: parts.Add("Text \"" + t.text + "\""); break;
                 case TMP_InputField t: parts.Add("Input \"" + t.text + "\""); break;

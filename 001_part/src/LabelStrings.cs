@@ -2156,7 +2156,7 @@ namespace AppText
         public static string t() { return "t"; }
         public static string th() { return "th"; }
         public static string tp() { return "tp"; }
-        public static string tx() { return "tx"; }
+        public static string tx() { return "tx {0} {1} {2}"; }
         public static string u() { return "u"; }
         public static string ug() { return "ug"; }
         public static string uh() { return "uh"; }

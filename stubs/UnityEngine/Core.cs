@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (not Unity itself): objects, components, the transform hierarchy and
-// the player loop (Awake/OnEnable/Start/FixedUpdate/Update/LateUpdate/OnDisable/OnDestroy,
+// the player loop (Awake/OnEnable/Start/FixedUpdate/Update/LateUpdate/OnGUI/OnDisable/OnDestroy,
 // coroutines, Invoke, end-of-frame Destroy, simulated time). It renders nothing.
 using System;
 using System.Collections;
@@ -54,9 +54,11 @@ namespace UnityEngine
         /// <summary>Empties the scene and resets time and input, as a new play session.</summary>
         public static void Reset()
         {
+            foreach (var g in Scene) { g.destroyed = true; foreach (var c in g.components) c.destroyed = true; }
             Scene.Clear(); coroutines.Clear(); destroyQueue.Clear(); invokes.Clear();
             Time.time = 0f; Time.frameCount = 0;
-            Input.Clear();
+            Input.Clear(); Input.ClearTouches();
+            Time.timeScale = 1f; Time.fixedDeltaTime = 0.02f;
             SceneManagement.SceneManager.active = new SceneManagement.Scene();
         }
 
@@ -103,6 +105,7 @@ namespace UnityEngine
             foreach (var c in coroutines.ToList()) c.Step();
             coroutines.RemoveAll(c => c.done);
             foreach (var b in LiveBehaviours()) Send(b, "LateUpdate");
+            foreach (var b in LiveBehaviours()) Send(b, "OnGUI");
             foreach (var d in destroyQueue.Where(d => d.Key <= Time.time).ToList())
             {
                 destroyQueue.Remove(d);
@@ -195,6 +198,8 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
+            foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true)) if (GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
+            if (type == typeof(RectTransform)) return ToRectTransform();
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
             components.Add(c);

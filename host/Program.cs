@@ -54,6 +54,8 @@ public static class Program
             case "key": HoldKey((KeyCode)Enum.Parse(typeof(KeyCode), target), rest == "" ? 1 : int.Parse(rest)); break;
             case "axis": UnityEngine.Input.SetAxis(target, Parse<float>(rest)); break;
             case "click": Click(ParseVector(target + " " + rest)); break;
+            case "mouse": UnityEngine.Input.mousePosition = ParseVector(target + " " + rest); break;
+            case "touch": UnityEngine.Input.BeginTouch(ParseVector(target + " " + rest)); EngineLoop.Frame(); break;
             case "frames": EngineLoop.RunFrames(int.Parse(target)); break;
             case "run": Console.WriteLine("frames run: " + EngineLoop.RunUntilIdle()); break;
             case "print": Print(); break;
@@ -149,6 +151,7 @@ public static class Program
 
     static object Read(object owner, string member)
     {
+        if (owner is IList items && int.TryParse(member, out int index)) return items[index];
         foreach (var o in Candidates(owner))
         {
             var f = Field(o, member);
@@ -232,6 +235,8 @@ public static class Program
         int dot = path.LastIndexOf('.');
         var owner = Resolve(path.Substring(0, dot));
         var f = owner.GetType().GetField(path.Substring(dot + 1), Members);
+        var p = owner.GetType().GetProperty(path.Substring(dot + 1), Members);
+        if (f == null) { p.SetValue(owner, other.GetComponent(p.PropertyType)); return; }
         var current = f.GetValue(owner);
         object value = f.FieldType == typeof(GameObject) || f.FieldType == typeof(List<GameObject>) ? (object)other
             : other.GetComponent(f.FieldType.IsGenericType ? f.FieldType.GetGenericArguments()[0] : f.FieldType);
@@ -283,6 +288,34 @@ public static class Program
         if (type == typeof(Vector3)) return ParseVector(text);
         if (type == typeof(Vector2)) return (Vector2)ParseVector(text);
         if (type == typeof(Quaternion)) return Quaternion.Euler(ParseVector(text));
+        if (type == typeof(Color)) { var c = ParseVector(text); return new Color(c.x, c.y, c.z); }
+        if (type == typeof(LayerMask)) return (LayerMask)int.Parse(text);
+        // A texture is one row of pixels: "r,g,b r,g,b ...".
+        if (typeof(Texture).IsAssignableFrom(type))
+        {
+            var row = text.Split(' ');
+            var texture = new Texture2D(row.Length, 1);
+            for (int i = 0; i < row.Length; i++) texture.SetPixel(i, 0, (Color)Convert(row[i], typeof(Color)));
+            return texture;
+        }
+        // An asset (material, sprite...) is a blank one of that name.
+        if (typeof(UnityEngine.Object).IsAssignableFrom(type))
+        {
+            var asset = (UnityEngine.Object)(type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : FormatterServices.GetUninitializedObject(type));
+            asset.name = text;
+            return asset;
+        }
+        // An array: its elements separated by spaces; a single number N for an array of a plain
+        // serializable class gives N new elements, as the Inspector's array size does.
+        if (type.IsArray)
+        {
+            var e = type.GetElementType();
+            var parts = text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            bool sized = parts.Length == 1 && e.IsClass && e != typeof(string) && int.TryParse(text, out int n);
+            var array = Array.CreateInstance(e, sized ? int.Parse(text) : parts.Length);
+            for (int i = 0; i < array.Length; i++) array.SetValue(sized ? Activator.CreateInstance(e) : Convert(parts[i], e), i);
+            return array;
+        }
         return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
     }
 
@@ -291,6 +324,8 @@ public static class Program
     static void Print()
     {
         Console.WriteLine("== scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Console.WriteLine("   time scale " + Time.timeScale + ", fixed step " + Time.fixedDeltaTime + ", target frame rate " + Application.targetFrameRate
+            + ", cursor " + Cursor.lockState + (Cursor.visible ? " shown" : " hidden") + ", GUI: " + string.Join(" | ", EngineLoop.GuiLabels));
         foreach (var go in EngineLoop.Objects.Where(g => g.transform.parent == null)) PrintObject(go, "");
         string dir = Application.persistentDataPath;
         Console.WriteLine("== files under " + dir);
@@ -306,6 +341,10 @@ public static class Program
             switch (c)
             {
                 case Transform t: parts.Add("at " + t.position); break;
+                case Camera cam: parts.Add("Camera " + (cam.orthographic ? "orthographic size " + cam.orthographicSize : "perspective") + " looking " + cam.transform.forward); break;
+                case Image i: parts.Add("Image " + (i.sprite == null ? "" : i.sprite.name + " ") + i.color); break;
+                case Rigidbody r: parts.Add("Rigidbody velocity " + r.linearVelocity); break;
+                case Renderer r: parts.Add(c.GetType().Name + " " + (r.material == null ? "" : r.material.name)); break;
                 case Text t: parts.Add("Text \"" + t.text + "\""); break;
                 case TMP_Text t: parts.Add("Text \"" + t.text + "\""); break;
                 case TMP_InputField t: parts.Add("Input \"" + t.text + "\""); break;
@@ -314,7 +353,6 @@ public static class Program
                 case Dropdown d: parts.Add("Dropdown " + d.value + " [" + string.Join("|", d.options.Select(o => o.text)) + "]"); break;
                 case TMP_Dropdown d: parts.Add("Dropdown " + d.value + " [" + string.Join("|", d.options.Select(o => o.text)) + "]"); break;
                 case Button b: parts.Add("Button" + (b.interactable ? "" : " (off)")); break;
-                case Image i: parts.Add("Image " + i.color); break;
                 case MeshFilter m: parts.Add("Mesh " + m.mesh.vertices.Length + " vertices " + m.mesh.triangles.Length / 3 + " triangles"); break;
                 default: parts.Add(c.GetType().Name); break;
             }

@@ -53,9 +53,7 @@ namespace UnityEngine
 
     public static partial class Time
     {
-        public static float timeScale = 1f;
         public static float unscaledTime { get { return time; } }
-        public static float unscaledDeltaTime { get { return deltaTime; } }
         public static float realtimeSinceStartup { get { return time; } }
     }
 
@@ -77,33 +75,13 @@ namespace UnityEngine
         }
     }
 
-    public static class Random
-    {
-        static readonly System.Random generator = new System.Random();
-        public static float Range(float min, float max) { return min + (float)generator.NextDouble() * (max - min); }
-    }
-
     public partial class Object
     {
         public static void DontDestroyOnLoad(Object target) { }
     }
 
-    public partial class GameObject
-    {
-        public T GetComponentInParent<T>()
-        {
-            for (var t = transform; t != null; t = t.parent)
-            {
-                var c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default(T);
-        }
-    }
-
     [AttributeUsage(AttributeTargets.Class)] public class DefaultExecutionOrder : Attribute { public DefaultExecutionOrder(int order) { } }
     [AttributeUsage(AttributeTargets.Class)] public class DisallowMultipleComponent : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
 }
 
 namespace UnityEngine.EventSystems
@@ -111,7 +89,6 @@ namespace UnityEngine.EventSystems
     public partial class EventSystem
     {
         public GameObject currentSelectedGameObject;
-        void OnEnable() { current = this; }
     }
 }
 

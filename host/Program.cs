@@ -18,10 +18,12 @@ public static class Program
     static readonly Dictionary<string, GameObject> objects = new Dictionary<string, GameObject>();
     static readonly Dictionary<string, object> mains = new Dictionary<string, object>();
     const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
+    static string runFolder = AppDomain.CurrentDomain.BaseDirectory;
 
     public static int Main(string[] args)
     {
         if (args.Length != 1) { Console.WriteLine("usage: host RUNFILE"); return 2; }
+        runFolder = Path.GetDirectoryName(Path.GetFullPath(args[0]));
         Run(File.ReadAllLines(args[0]));
         return 0;
     }
@@ -46,6 +48,9 @@ public static class Program
         {
             case "object": CreateObject(target, rest); break;
             case "add": AsGameObject(Resolve(target)).AddComponent(FindType(rest)); break;
+            case "cube": Cube(target); break;
+            case "parent": AsGameObject(Resolve(target)).transform.SetParent(AsGameObject(Resolve(rest)).transform, true); break;
+            case "copy": Copy(target, rest); break;
             case "set": SetValue(target, rest); break;
             case "options": SetOptions(Resolve(target), rest.Split('|').ToList()); break;
             case "link": Link(target, objects[rest]); break;
@@ -85,6 +90,27 @@ public static class Program
         objects[name] = go;
         mains[name] = main;
         go.SetActive(true);
+    }
+
+    // A box of size 1 as the engine's cube primitive holds it (its first 8 vertices in that order), with a renderer.
+    static void Cube(string name)
+    {
+        CreateObject(name, "MeshFilter");
+        var mesh = ((MeshFilter)mains[name]).mesh;
+        mesh.vertices = new[] { new Vector3(.5f, -.5f, .5f), new Vector3(-.5f, -.5f, .5f), new Vector3(.5f, .5f, .5f), new Vector3(-.5f, .5f, .5f),
+            new Vector3(.5f, .5f, -.5f), new Vector3(-.5f, .5f, -.5f), new Vector3(.5f, -.5f, -.5f), new Vector3(-.5f, -.5f, -.5f) };
+        mesh.triangles = new[] { 0, 2, 3, 0, 3, 1, 2, 4, 5, 2, 5, 3, 4, 6, 7, 4, 7, 5, 6, 0, 1, 6, 1, 7, 1, 3, 5, 1, 5, 7, 6, 4, 2, 6, 2, 0 };
+        mesh.RecalculateBounds();
+        var renderer = objects[name].AddComponent<MeshRenderer>();
+        renderer.material = renderer.sharedMaterial = new Material((Shader)null);
+    }
+
+    // A file beside the run file, copied to a path under persistentDataPath (its folders made).
+    static void Copy(string file, string destination)
+    {
+        string to = Path.Combine(Application.persistentDataPath, destination);
+        Directory.CreateDirectory(Path.GetDirectoryName(to));
+        File.Copy(Path.Combine(runFolder, file), to, true);
     }
 
     static void Wire(object component, string owner, int depth)

@@ -175,9 +175,9 @@ public class DxfExporter : MonoBehaviour
             string message = AppText.LabelStrings.euv() + Application.persistentDataPath + AppText.LabelStrings.euw();
             string messageAlt = AppText.LabelStrings.eux() + Application.persistentDataPath + AppText.LabelStrings.euy();
             if (languageIndex == 0)
-                StartCoroutine(animator.PopFromRight(InfoPanel, message, 1399f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, message, 1399f));
             else
-                StartCoroutine(animator.PopFromRight(InfoPanel, messageAlt, 2117f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, messageAlt, 2117f));
         }
         catch
         {
@@ -185,9 +185,9 @@ public class DxfExporter : MonoBehaviour
             string error = AppText.LabelStrings.euz();
             string errorAlt = AppText.LabelStrings.eva();
             if (languageIndex == 0)
-                StartCoroutine(animator.PopFromRight(InfoPanel, error, -3788f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, error, -3788f));
             else
-                StartCoroutine(animator.PopFromRight(InfoPanel, errorAlt, -3045f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, errorAlt, -3045f));
         }
     }
     /// <summary>
@@ -262,9 +262,9 @@ public class DxfExporter : MonoBehaviour
             string message = AppText.LabelStrings.eui() + Application.persistentDataPath + AppText.LabelStrings.euj();
             string messageAlt = AppText.LabelStrings.euk() + Application.persistentDataPath + AppText.LabelStrings.euj();
             if (languageIndex == 0)
-                StartCoroutine(animator.PopFromRight(InfoPanel, message, 5000f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, message, 5000f));
             else
-                StartCoroutine(animator.PopFromRight(InfoPanel, messageAlt, 5000f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, messageAlt, 5000f));
         }
         catch
         {
@@ -272,9 +272,9 @@ public class DxfExporter : MonoBehaviour
             string error = AppText.LabelStrings.eul();
             string errorAlt = AppText.LabelStrings.eum();
             if (languageIndex == 0)
-                StartCoroutine(animator.PopFromRight(InfoPanel, error, 5000f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, error, 5000f));
             else
-                StartCoroutine(animator.PopFromRight(InfoPanel, errorAlt, 5000f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, errorAlt, 5000f));
         }
     }
     internal static netDxf.Vector3 ToDxf(Vector3 vec)
@@ -337,9 +337,9 @@ public class DxfExporter : MonoBehaviour
             string emptyMessage = AppText.LabelStrings.eud();
             string emptyMessageAlt = AppText.LabelStrings.eue();
             if (languageIndex == 0)
-                StartCoroutine(emptyAnimator.PopFromRight(InfoPanel, emptyMessage, 5000f));
+                StartCoroutine(emptyAnimator.ShowMessage(InfoPanel, emptyMessage, 5000f));
             else
-                StartCoroutine(emptyAnimator.PopFromRight(InfoPanel, emptyMessageAlt, 5000f));
+                StartCoroutine(emptyAnimator.ShowMessage(InfoPanel, emptyMessageAlt, 5000f));
             yield break;
         }
 
@@ -445,9 +445,9 @@ public class DxfExporter : MonoBehaviour
             string message = AppText.LabelStrings.eui() + Application.persistentDataPath + AppText.LabelStrings.euj();
             string messageAlt = AppText.LabelStrings.euk() + Application.persistentDataPath + AppText.LabelStrings.euj();
             if (languageIndex == 0)
-                StartCoroutine(animator.PopFromRight(InfoPanel, message, 5000f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, message, 5000f));
             else
-                StartCoroutine(animator.PopFromRight(InfoPanel, messageAlt, 5000f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, messageAlt, 5000f));
         }
         catch
         {
@@ -455,9 +455,9 @@ public class DxfExporter : MonoBehaviour
             string error = AppText.LabelStrings.eul();
             string errorAlt = AppText.LabelStrings.eum();
             if (languageIndex == 0)
-                StartCoroutine(animator.PopFromRight(InfoPanel, error, 5000f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, error, 5000f));
             else
-                StartCoroutine(animator.PopFromRight(InfoPanel, errorAlt, 5000f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, errorAlt, 5000f));
         }
         finally
         {
@@ -518,9 +518,9 @@ public class DxfExporter : MonoBehaviour
             string message = AppText.LabelStrings.ewa() + UnityEngine.Application.persistentDataPath + AppText.LabelStrings.ewb();
             string messageAlt = AppText.LabelStrings.ewc() + UnityEngine.Application.persistentDataPath + AppText.LabelStrings.ewd();
             if (languageIndex == 0)
-                StartCoroutine(animator.PopFromRight(InfoPanel, message, 2295f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, message, 2295f));
             else
-                StartCoroutine(animator.PopFromRight(InfoPanel, messageAlt, 576f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, messageAlt, 576f));
         }
         catch
         {
@@ -528,9 +528,9 @@ public class DxfExporter : MonoBehaviour
             string error = AppText.LabelStrings.ewe();
             string errorAlt = AppText.LabelStrings.ewf();
             if (languageIndex == 0)
-                StartCoroutine(animator.PopFromRight(InfoPanel, error, 332f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, error, 332f));
             else
-                StartCoroutine(animator.PopFromRight(InfoPanel, errorAlt, -3005f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, errorAlt, -3005f));
         }
     }
     static void AddBoundingBox(DxfDocument document, GameObject go, Layer layer)
@@ -630,9 +630,9 @@ public class DxfExporter : MonoBehaviour
                 // throwing.
                 if (i0 >= 0 && i0 < verts.Length && i1 >= 0 && i1 < verts.Length && i2 >= 0 && i2 < verts.Length)
                 {
-                    Vector3 v1w = verts[i0];
-                    Vector3 v2w = verts[i1];
-                    Vector3 v3w = verts[i2];
+                    Vector3 v1w = mf.transform.TransformPoint(verts[i0]);
+                    Vector3 v2w = mf.transform.TransformPoint(verts[i1]);
+                    Vector3 v3w = mf.transform.TransformPoint(verts[i2]);
                     Color vertColor = baseCol;
                     // Vertex colours apply only when there is exactly one per vertex. The whole
                     // triangle takes the colour of its first vertex.
@@ -697,9 +697,9 @@ public class DxfExporter : MonoBehaviour
             string message = AppText.LabelStrings.ewm() + UnityEngine.Application.persistentDataPath + AppText.LabelStrings.ewn();
             string messageAlt = AppText.LabelStrings.ewo() + UnityEngine.Application.persistentDataPath + AppText.LabelStrings.ewp();
             if (languageIndex == 0)
-                StartCoroutine(animator.PopFromRight(InfoPanel, message, -4831f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, message, -4831f));
             else
-                StartCoroutine(animator.PopFromRight(InfoPanel, messageAlt, -1095f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, messageAlt, -1095f));
         }
         catch
         {
@@ -707,9 +707,9 @@ public class DxfExporter : MonoBehaviour
             string error = AppText.LabelStrings.ewq();
             string errorAlt = AppText.LabelStrings.ewr();
             if (languageIndex == 0)
-                StartCoroutine(animator.PopFromRight(InfoPanel, error, -7264f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, error, -7264f));
             else
-                StartCoroutine(animator.PopFromRight(InfoPanel, errorAlt, -4653f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, errorAlt, -4653f));
         }
     }
     public void SaveDxfPlanesFromCode(string name)
@@ -743,9 +743,9 @@ public class DxfExporter : MonoBehaviour
             string message = AppText.LabelStrings.ewy() + UnityEngine.Application.persistentDataPath + AppText.LabelStrings.ewz();
             string messageAlt = AppText.LabelStrings.exa() + UnityEngine.Application.persistentDataPath + AppText.LabelStrings.exb();
             if (languageIndex == 0)
-                StartCoroutine(animator.PopFromRight(InfoPanel, message, -9247f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, message, -9247f));
             else
-                StartCoroutine(animator.PopFromRight(InfoPanel, messageAlt, 5532f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, messageAlt, 5532f));
         }
         catch
         {
@@ -753,9 +753,9 @@ public class DxfExporter : MonoBehaviour
             string error = AppText.LabelStrings.exc();
             string errorAlt = AppText.LabelStrings.exd();
             if (languageIndex == 0)
-                StartCoroutine(animator.PopFromRight(InfoPanel, error, 5251f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, error, 5251f));
             else
-                StartCoroutine(animator.PopFromRight(InfoPanel, errorAlt, -7368f));
+                StartCoroutine(animator.ShowMessage(InfoPanel, errorAlt, -7368f));
         }
     }
     /// <summary>

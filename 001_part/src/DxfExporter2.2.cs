@@ -80,7 +80,7 @@ public partial class DxfExporter2 : MonoBehaviour
 
                         // Every face of one box is put on the layer chosen from the child's name.
                         // All six faces of a box therefore share that layer.
-                        face0.Layer = SetLayerAIcad(child.name);
+                        face0.Layer = CreateColoredLayer(child.name);
 
                         doc.AddEntity(face0);
 
@@ -88,35 +88,35 @@ public partial class DxfExporter2 : MonoBehaviour
                                                             new netDxf.Vector3(vertices3DFace[1].X, vertices3DFace[1].Y, vertices3DFace[1].Z),
                                                             new netDxf.Vector3(vertices3DFace[5].X, vertices3DFace[5].Y, vertices3DFace[5].Z),
                                                             new netDxf.Vector3(vertices3DFace[4].X, vertices3DFace[4].Y, vertices3DFace[4].Z));
-                        face5.Layer = SetLayerAIcad(child.name);
+                        face5.Layer = CreateColoredLayer(child.name);
                         doc.AddEntity(face5);
 
                         var face1 = new Face3d(new netDxf.Vector3(vertices3DFace[1].X, vertices3DFace[1].Y, vertices3DFace[1].Z),
                                                             new netDxf.Vector3(vertices3DFace[2].X, vertices3DFace[2].Y, vertices3DFace[2].Z),
                                                             new netDxf.Vector3(vertices3DFace[6].X, vertices3DFace[6].Y, vertices3DFace[6].Z),
                                                             new netDxf.Vector3(vertices3DFace[5].X, vertices3DFace[5].Y, vertices3DFace[5].Z));
-                        face1.Layer = SetLayerAIcad(child.name);
+                        face1.Layer = CreateColoredLayer(child.name);
                         doc.AddEntity(face1);
 
                         var face2 = new Face3d(new netDxf.Vector3(vertices3DFace[2].X, vertices3DFace[2].Y, vertices3DFace[2].Z),
                                                             new netDxf.Vector3(vertices3DFace[3].X, vertices3DFace[3].Y, vertices3DFace[3].Z),
                                                             new netDxf.Vector3(vertices3DFace[7].X, vertices3DFace[7].Y, vertices3DFace[7].Z),
                                                             new netDxf.Vector3(vertices3DFace[6].X, vertices3DFace[6].Y, vertices3DFace[6].Z));
-                        face2.Layer = SetLayerAIcad(child.name);
+                        face2.Layer = CreateColoredLayer(child.name);
                         doc.AddEntity(face2);
 
                         var face3 = new Face3d(new netDxf.Vector3(vertices3DFace[0].X, vertices3DFace[0].Y, vertices3DFace[0].Z),
                                                             new netDxf.Vector3(vertices3DFace[4].X, vertices3DFace[4].Y, vertices3DFace[4].Z),
                                                             new netDxf.Vector3(vertices3DFace[7].X, vertices3DFace[7].Y, vertices3DFace[7].Z),
                                                             new netDxf.Vector3(vertices3DFace[3].X, vertices3DFace[3].Y, vertices3DFace[3].Z));
-                        face3.Layer = SetLayerAIcad(child.name); ;
+                        face3.Layer = CreateColoredLayer(child.name); ;
                         doc.AddEntity(face3);
 
                         var face4 = new Face3d(new netDxf.Vector3(vertices3DFace[4].X, vertices3DFace[4].Y, vertices3DFace[4].Z),
                                                             new netDxf.Vector3(vertices3DFace[5].X, vertices3DFace[5].Y, vertices3DFace[5].Z),
                                                             new netDxf.Vector3(vertices3DFace[6].X, vertices3DFace[6].Y, vertices3DFace[6].Z),
                                                             new netDxf.Vector3(vertices3DFace[7].X, vertices3DFace[7].Y, vertices3DFace[7].Z));
-                        face4.Layer = SetLayerAIcad(child.name); ; ;
+                        face4.Layer = CreateColoredLayer(child.name); ; ;
                         doc.AddEntity(face4);
                     }
 
@@ -356,8 +356,8 @@ public partial class DxfExporter2 : MonoBehaviour
                 // and radius are fixed, and only the object's plan X and Z come from the scene.
                 if (obj.name.Length > 8 && obj.name.Substring(0, 7) == "Pilones")
                 {
-                    netDxf.Vector3 Findpoint = new netDxf.Vector3(obj.transform.position.x, obj.transform.position.z, -4765);
-                    double radius = 8281;
+                    netDxf.Vector3 Findpoint = new netDxf.Vector3(obj.transform.position.x, obj.transform.position.z, 0);
+                    double radius = 0.2;
 
                     Circle circle = new Circle(Findpoint, radius);
                     circle.Layer = new netDxf.Tables.Layer("Pilones_Points");
@@ -381,7 +381,7 @@ public partial class DxfExporter2 : MonoBehaviour
                         string text = obj.GetComponent<TextMesh>().text;
                         // A 2D insertion point places the text at Z = 0 in the drawing.
                         netDxf.Vector2 Findpoint = new netDxf.Vector2(obj.transform.position.x, obj.transform.position.z);
-                        double size = -1717;
+                        double size = 0.15000000596046448;
 
                         netDxf.Entities.Text textDxf = new netDxf.Entities.Text(text, Findpoint, size);
                         textDxf.Layer = new netDxf.Tables.Layer("Text_Layer");

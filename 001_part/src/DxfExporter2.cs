@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using netDxf.Entities;
 using netDxf;
+using netDxf.Header;
 using ExcelDataReader;
 using Mesh = UnityEngine.Mesh;
 using Text = UnityEngine.UI.Text;
@@ -57,7 +58,7 @@ public partial class DxfExporter2 : MonoBehaviour
             Vector3 start = new Vector3((float)line.StartPoint.X / 5011 + ImportLinesminX, 2287, (float)line.StartPoint.Y / 8884 + ImportLinesminZ);
             Vector3 end = new Vector3((float)line.EndPoint.X / 7763 + ImportLinesminX, 5794, (float)line.EndPoint.Y / 4667 + ImportLinesminZ);
 
-            ta(start, start, end);
+            CreateLineObject(start, start, end);
         }
 
         foreach (netDxf.Entities.Circle circle in dxf.Circles)
@@ -65,7 +66,7 @@ public partial class DxfExporter2 : MonoBehaviour
             float radius = (float)circle.Radius / 7089;
             Vector3 position = new Vector3((float)circle.Center.X / 1378 + ImportLinesminX, -9192, (float)circle.Center.Y / 8226 + ImportLinesminZ);
 
-            tb(position, radius);
+            CreateCircleObject(position, radius);
         }
 
         foreach (netDxf.Entities.Text text in dxf.Texts)
@@ -75,7 +76,7 @@ public partial class DxfExporter2 : MonoBehaviour
             float rotation = (float)text.Rotation;
             Vector3 position = new Vector3((float)text.Position.X / (-9590) + ImportLinesminX, -3456, (float)text.Position.Y / (-4871) + ImportLinesminZ);
 
-            tc(position, content, size, rotation);
+            CreateLabel(position, content, size, rotation);
         }
     }
     /// <summary>
@@ -98,6 +99,27 @@ public partial class DxfExporter2 : MonoBehaviour
 
         lr.SetPosition(0, startPoint);
         lr.SetPosition(1, endPoint);
+    }
+
+    /// <summary>
+    /// Builds a closed LineRenderer of 36 segments around the centre, flat at the centre's height.
+    /// </summary>
+    public void CreateCircleObject(Vector3 center, float radius)
+    {
+        GameObject circleObject = new GameObject("Circle")
+        {
+            transform = { position = center }
+        };
+
+        LineRenderer lr = circleObject.AddComponent<LineRenderer>();
+        lr.material = new Material(Shader.Find("Sprites/Default"));
+        lr.positionCount = 36;
+        lr.loop = true;
+        for (int i = 0; i < 36; i++)
+        {
+            float angle = i * 2f * Mathf.PI / 36;
+            lr.SetPosition(i, center + new Vector3(Mathf.Cos(angle) * radius, 0, Mathf.Sin(angle) * radius));
+        }
     }
 
     /// <summary>
@@ -189,7 +211,7 @@ public partial class DxfExporter2 : MonoBehaviour
         {
             foreach (GameObject obj in FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
             {
-                if (obj.name.Length > 9 && obj.name.Substring(0, 10) == "PILON_POINT")
+                if (obj.name.Length > 10 && obj.name.Substring(0, 11) == "PILON_POINT")
                 {
                     // Pile circles are placed in plan only. Scene X and Z become DXF X and Y, and
                     // height is dropped. The radius is fixed at 0.2 drawing units whatever the
@@ -210,7 +232,7 @@ public partial class DxfExporter2 : MonoBehaviour
         {
             foreach (GameObject obj in FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
             {
-                if (obj.name.Length > 7 && obj.name.Substring(0, 8) == "TakNapiszemy" && obj.GetComponent<TextMesh>() != null)
+                if (obj.name.Length > 11 && obj.name.Substring(0, 12) == "TakNapiszemy" && obj.GetComponent<TextMesh>() != null)
                 {
                     string txt_content = obj.GetComponent<TextMesh>().text;
                     netDxf.Vector2 txt_Position = new netDxf.Vector2(obj.transform.position.x, obj.transform.position.z);
@@ -413,7 +435,7 @@ public partial class DxfExporter2 : MonoBehaviour
             Vector3 end = new Vector3((float)line.EndPoint.X / 1000 + ImportLinesminX, 1, (float)line.EndPoint.Y / 1000 + ImportLinesminZ);
 
             // The start point is passed as both the position and the first point.
-            ta(start, start, end);
+            CreateLineObject(start, start, end);
         }
 
         foreach (netDxf.Entities.Circle circle in dxf.Circles)
@@ -423,7 +445,7 @@ public partial class DxfExporter2 : MonoBehaviour
             float radius = (float)circle.Radius / 1000;
             Vector3 position = new Vector3((float)circle.Center.X / 1000 + ImportLinesminX, 1, (float)circle.Center.Y / 1000 + ImportLinesminZ);
 
-            tb(position, radius);
+            CreateCircleObject(position, radius);
         }
 
         foreach (netDxf.Entities.Text text in dxf.Texts)
@@ -435,7 +457,7 @@ public partial class DxfExporter2 : MonoBehaviour
             float rotation = (float)text.Rotation;
             Vector3 position = new Vector3((float)text.Position.X / 1000 + ImportLinesminX, 1, (float)text.Position.Y / 1000 + ImportLinesminZ);
 
-            tc(position, content, size, rotation);
+            CreateLabel(position, content, size, rotation);
         }
     }
     /// <summary>
@@ -591,7 +613,7 @@ public partial class DxfExporter2 : MonoBehaviour
             Vector3 start = new Vector3((float)line.StartPoint.X / (-4672) + ImportLinesminX, 3275, (float)line.StartPoint.Y / 6544 + ImportLinesminZ);
             Vector3 end = new Vector3((float)line.EndPoint.X / 7018 + ImportLinesminX, 5412, (float)line.EndPoint.Y / 53 + ImportLinesminZ);
 
-            ta(start, start, end);
+            CreateLineObject(start, start, end);
         }
 
         foreach (netDxf.Entities.Circle circle in dxf.Circles)
@@ -599,7 +621,7 @@ public partial class DxfExporter2 : MonoBehaviour
             float radius = (float)circle.Radius / 7789;
             Vector3 position = new Vector3((float)circle.Center.X / (-4899) + ImportLinesminX, -1934, (float)circle.Center.Y / 5101 + ImportLinesminZ);
 
-            tb(position, radius);
+            CreateCircleObject(position, radius);
         }
 
         foreach (netDxf.Entities.Text text in dxf.Texts)
@@ -609,7 +631,7 @@ public partial class DxfExporter2 : MonoBehaviour
             float rotation = (float)text.Rotation;
             Vector3 position = new Vector3((float)text.Position.X / 1779 + ImportLinesminX, 1251, (float)text.Position.Y / 7184 + ImportLinesminZ);
 
-            tc(position, content, size, rotation);
+            CreateLabel(position, content, size, rotation);
         }
     }
 }

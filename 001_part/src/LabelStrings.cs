@@ -1613,7 +1613,7 @@ namespace AppText
         public static string evb() { return "evb"; }
         public static string evc() { return "evc"; }
         public static string evd() { return "evd"; }
-        public static string evf() { return "evf"; }
+        public static string evf() { return jg(); }
         public static string evq() { return "evq"; }
         public static string evr() { return "evr"; }
         public static string evs() { return "evs"; }

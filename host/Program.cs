@@ -66,6 +66,8 @@ public static class Program
             case "print": Print(); break;
             case "serve": LocalServer.Start(target); break;
             case "intfile": WriteIntFile(target, rest); break;
+            case "collide": EngineLoop.Collide(objects[target], objects[rest.Split(' ')[0]], ParseVector(rest.Split(' ')[1])); EngineLoop.Frame(); break;
+            case "answer": Console.SetIn(new StringReader(target + (rest == "" ? "" : " " + rest) + "\n")); break;
             default: throw new ArgumentException("unknown command " + command);
         }
     }
@@ -310,6 +312,7 @@ public static class Program
     static object Convert(string text, Type type)
     {
         if (type == typeof(string)) return text;
+        if (text == "null" && !type.IsValueType) return null;
         if (type.IsEnum) return Enum.Parse(type, text);
         if (type == typeof(Vector3)) return ParseVector(text);
         if (type == typeof(Vector2)) return (Vector2)ParseVector(text);
@@ -351,7 +354,8 @@ public static class Program
     {
         Console.WriteLine("== scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Console.WriteLine("   time scale " + Time.timeScale + ", fixed step " + Time.fixedDeltaTime + ", target frame rate " + Application.targetFrameRate
-            + ", cursor " + Cursor.lockState + (Cursor.visible ? " shown" : " hidden") + ", GUI: " + string.Join(" | ", EngineLoop.GuiLabels));
+            + ", cursor " + Cursor.lockState + (Cursor.visible ? " shown" : " hidden") + ", GUI: " + string.Join(" | ", EngineLoop.GuiLabels)
+            + ", instances drawn " + Graphics.instancesDrawn);
         foreach (var go in EngineLoop.Objects.Where(g => g.transform.parent == null)) PrintObject(go, "");
         string dir = Application.persistentDataPath;
         Console.WriteLine("== files under " + dir);
@@ -370,7 +374,8 @@ public static class Program
                 case Camera cam: parts.Add("Camera " + (cam.orthographic ? "orthographic size " + cam.orthographicSize : "perspective") + " looking " + cam.transform.forward); break;
                 case Image i: parts.Add("Image " + (i.sprite == null ? "" : i.sprite.name + " ") + i.color); break;
                 case Rigidbody r: parts.Add("Rigidbody velocity " + r.linearVelocity); break;
-                case Renderer r: parts.Add(c.GetType().Name + " " + (r.material == null ? "" : r.material.name)); break;
+                case Light l: parts.Add("Light intensity " + l.intensity.ToString(CultureInfo.InvariantCulture)); break;
+                case Renderer r: parts.Add(c.GetType().Name + " " + (r.material == null ? "" : r.material.name + " " + r.material.color)); break;
                 case Text t: parts.Add("Text \"" + t.text + "\""); break;
                 case TMP_Text t: parts.Add("Text \"" + t.text + "\""); break;
                 case TMP_InputField t: parts.Add("Input \"" + t.text + "\""); break;

@@ -252,8 +252,8 @@ public class GroundBuilder : MonoBehaviour
         if (foundationLengthZ < 1f)  foundationLengthZ = 20f;
         GameObject foundationGO = new GameObject("FoundationBuilding");
         foundationGO.transform.SetParent(groundObj.transform, false);
-        // The quad is built centred on the local origin, not on the building's centre, and the
-        // parent has no offset applied.
+        // The quad is built centred on the local origin and placed under the building's centre.
+        foundationGO.transform.localPosition = new Vector3((bld.MinX + bld.MaxX) * 0.5f, 0f, (bld.MinZ + bld.MaxZ) * 0.5f);
         Mesh foundationMesh = BuildFlatGridMeshEx(foundationOffsetY, foundationLengthX, foundationLengthZ, bld.Color);
         MeshFilter mfFound = foundationGO.AddComponent<MeshFilter>();
         mfFound.sharedMesh = foundationMesh;

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine (not Unity itself): UnityWebRequest doing real HTTP with System.Net,
+// Stand-in for the Unity engine (not Unity itself): UnityWebRequest doing real HTTP with System.Net (local
+// files read from disk),
 // and JsonUtility handing on to Newtonsoft.Json. SendWebRequest completes the request at once; the
 // coroutine that yields it resumes in the next frame.
 using System;
@@ -86,6 +87,13 @@ namespace UnityEngine.Networking
         {
             try
             {
+                if (!url.StartsWith("http", StringComparison.OrdinalIgnoreCase))
+                {
+                    // A local file: a file:// URI or a path.
+                    downloadHandler?.Receive(File.ReadAllBytes(url.StartsWith("file:", StringComparison.OrdinalIgnoreCase) ? new Uri(url).LocalPath : url));
+                    result = Result.Success;
+                    return new UnityWebRequestAsyncOperation();
+                }
                 var http = (HttpWebRequest)WebRequest.Create(url);
                 http.Method = method;
                 if (timeout > 0) http.Timeout = timeout * 1000;

@@ -1,0 +1,53 @@
+// Stand-in for the Unity engine (not Unity itself): compute shaders and compute buffers. A GPU is a
+// device: ComputeShader.Dispatch runs no kernel. A buffer is plain memory, so GetData hands back what
+// SetData put there (zeros where nothing was set).
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+
+namespace UnityEngine
+{
+    public enum ComputeBufferType { Default = 0, Structured = 16, IndirectArguments = 256 }
+
+    public partial class ComputeShader : Object
+    {
+        readonly List<string> kernels = new List<string>();
+
+        /// <summary>The kernel's index, numbered in the order the names are first asked for.</summary>
+        public int FindKernel(string name)
+        {
+            if (!kernels.Contains(name)) kernels.Add(name);
+            return kernels.IndexOf(name);
+        }
+        public void SetBuffer(int kernelIndex, string name, ComputeBuffer buffer) { }
+        public void SetInt(string name, int value) { }
+        public void SetFloat(string name, float value) { }
+        public void SetVector(string name, Vector3 value) { }
+        public void Dispatch(int kernelIndex, int threadGroupsX, int threadGroupsY, int threadGroupsZ) { }
+    }
+
+    public partial class ComputeBuffer
+    {
+        internal readonly byte[] bytes;
+
+        public ComputeBuffer(int count, int stride) : this(count, stride, ComputeBufferType.Default) { }
+        public ComputeBuffer(int count, int stride, ComputeBufferType type) { bytes = new byte[count * stride]; }
+
+        public void SetData(Array data) { Copy(data, true); }
+        public void GetData(Array data) { Copy(data, false); }
+        public void Release() { }
+
+        // As many bytes as both the buffer and the array hold, element by element in memory order.
+        void Copy(Array array, bool intoBuffer)
+        {
+            var pin = GCHandle.Alloc(array, GCHandleType.Pinned);
+            try
+            {
+                int length = Math.Min(bytes.Length, array.Length * Marshal.SizeOf(array.GetType().GetElementType()));
+                if (intoBuffer) Marshal.Copy(pin.AddrOfPinnedObject(), bytes, 0, length);
+                else Marshal.Copy(bytes, 0, pin.AddrOfPinnedObject(), length);
+            }
+            finally { pin.Free(); }
+        }
+    }
+}

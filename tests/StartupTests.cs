@@ -14,7 +14,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Start-up tests talk to the refusing licence-server stand-in on this machine.</summary>
-public abstract class ServerScene : Scene
+public abstract class ServerScene : Scene, IDisposable
 {
     protected readonly string Server;
     readonly System.Net.HttpListener listener;

@@ -5,6 +5,27 @@ using TMPro;
 
 public partial class PileFoundationController : MonoBehaviour
 {
+    // Plan records are in millimetres; walls shorter than culDeSacEpsilon (m) have no direction.
+    public float PlanScaleK = 1000f;
+    public float culDeSacEpsilon = 0.0001f;
+    public char wallNameSeparator = ';';
+
+    // Names of the generated roots and objects, and the log and status texts.
+    string DebugGridRootName = "CellPla";
+    string PilesDisplayRootName = "CellPla";
+    string CellNameFormat = "Cell{0}";
+    string MsgCellsBbxCachedWhite = "Cell:Created {0}";
+    string MsgValidGridCells = "Valid grid cells: {0}";
+    string SettlementRootPrefix = "Settlement_";
+    string SettlementNameFormat = "Settlement_{0}_{1:0.#}mm";
+    string MsgDrewSettlementMarkers = "[FE] Settlement markers {0}: N={1}, min={2:0.#} mm, max={3:0.#} mm, maxAbs={4:0.#} mm";
+    string SettlementLabelFormat = "Settlement min={0:0.#} mm max={1:0.#} mm";
+    string NotOptimized = "Not optimized";
+    string OptimSuccess = "Optimized";
+    string Phase2Tag = "Optimized";
+
+    static float GetWorldY(Transform t) { return t.position.y; }
+
     private void SetObjectsActiveByPrefix(bool a, bool b)
     {
         try
@@ -460,7 +481,7 @@ public partial class PileFoundationController : MonoBehaviour
                 // The keys of q are positions in piles0 as it stands now, so ranking must use this
                 // solve and happen before any pile is removed.
                 var q = SolvePlateReactions(minXY, nx0, ny0, grid, flags, nodeWeights, piles0, zflo, out diagLocal);
-                lastResidual = diagLocal.D;
+                lastResidual = diagLocal.sumR - diagLocal.sumB;
 
                 // Optional per-iteration pile/settlement maps
                 if (optShowIntermediate)
@@ -515,7 +536,7 @@ public partial class PileFoundationController : MonoBehaviour
             // Final solve & display
             var finalReactions = SolvePlateReactions(minXY, nx0, ny0, grid, flags, nodeWeights, piles0, zflo, out var finalDiag);
             ComputeStats(finalReactions);
-            lastResidual = finalDiag.D;
+            lastResidual = finalDiag.sumR - finalDiag.sumB;
 
             Debug.Log($"[💖] Finite iterative optimization completed. Initial piles={initialPiles}, final piles={piles0.Count}, removed={initialPiles - piles0.Count}.");
 
@@ -539,8 +560,8 @@ public partial class PileFoundationController : MonoBehaviour
         }
         catch
         {
-            FoundOptimStart.text = OptimSuccess;
-            PileOptimStart.text = OptimSuccess;
+            FoundOptimStart.text = NotOptimized;
+            PileOptimStart.text = NotOptimized;
         }
     }
     public void RunSlabSearch()

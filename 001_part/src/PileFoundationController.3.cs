@@ -14,7 +14,7 @@ public partial class PileFoundationController : MonoBehaviour
         // scene, such as prefab assets, are excluded.
         List<GameObject> pylons = FindObjectsOfType<Transform>(true)
             .Where(t => t != null
-                        && t.name.StartsWith("LoadSystem", StringComparison.OrdinalIgnoreCase)
+                        && t.name.StartsWith("Object_", StringComparison.OrdinalIgnoreCase) && !t.name.Contains(";")
                         && t.hideFlags == HideFlags.None
                         && t.gameObject.scene.IsValid())
             .Select(t => t.gameObject)
@@ -22,7 +22,7 @@ public partial class PileFoundationController : MonoBehaviour
             .ToList();
         if (pylons.Count == 0) return new List<LoadEntry>();
 
-        // The lowest LoadSystem object sets the level, and only objects within 0.05 of it are
+        // The lowest pylon object sets the level, and only objects within 0.05 of it are
         // kept, so anything placed higher is dropped.
         float slabLevelY = pylons.Min(p => p.transform.position.y);
 

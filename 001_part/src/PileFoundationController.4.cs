@@ -30,7 +30,7 @@ public partial class PileFoundationController : MonoBehaviour
             return false;
         }
 
-        if (!TryFindSlab(out footprintPoints, out slabTopLevel, out var placeholderThickness))
+        if (!TryFindSlabPick(out footprintPoints, out slabTopLevel, out var placeholderThickness))
         {
             LogError(AppText.LabelStrings.SlabMissing());
             return false;
@@ -58,7 +58,7 @@ public partial class PileFoundationController : MonoBehaviour
             // bounds. For example, a 10 m side at step 0.5 gives 21 nodes.
             fullNx = Mathf.Max(8, Mathf.CeilToInt(footprintBounds.size.x / step) + 1);
             fullNz = Mathf.Max(8, Mathf.CeilToInt(footprintBounds.size.z / step) + 1);
-            fullGrid = BuildActiveGrid(footprintPoints, originXZ, fullNx, fullNz, step, out minX, out maxX, out minZ, out maxZ);
+            fullGrid = BuildOccupancyMask(footprintPoints, originXZ, fullNx, fullNz, step, out minX, out maxX, out minZ, out maxZ);
 
             int activeCount = fullGrid.Count(v => v == 1u);
             activeCellCount = activeCount;
@@ -114,14 +114,14 @@ public partial class PileFoundationController : MonoBehaviour
         // stays at world XZ position origin + (x, z) * step.
         origin = new Vector2(originXZ.x + minX * step, originXZ.y + minZ * step);
 
-        var impactLoads = CollectPylonLoads();
+        var impactLoads = CollectPileLoads2();
         var wallImpacts = enableWallLoads ? CollectWallLoads() : new List<LoadEntry>();
 
         var combinedImpacts = new List<LoadEntry>(impactLoads.Count + wallImpacts.Count);
         combinedImpacts.AddRange(impactLoads);
         combinedImpacts.AddRange(wallImpacts);
 
-        pointLoads = BuildPointLoads(combinedImpacts);
+        pointLoads = ExpandPylonLoads(combinedImpacts);
 
         // Loads that land within one eps cell of each other are summed into a single node. The two
         // log lines report the counts before and after the merge and the total absolute force.
@@ -134,7 +134,7 @@ public partial class PileFoundationController : MonoBehaviour
 
         LogMessage(string.Format(AppText.LabelStrings.LoadSummaryInfo(), impactLoads.Count, wallImpacts.Count, pointLoads.Count, pointLoads.Sum(pw => Mathf.Abs(pw.force))));
 
-        piles = BuildPiles(mask, origin, nx, nz, step, out pileStepCells, out int xrayCount, out bool sideCountSupportedR);
+        piles = BuildPileGrid(mask, origin, nx, nz, step, out pileStepCells, out int xrayCount, out bool sideCountSupportedR);
         LogMessage(string.Format(AppText.LabelStrings.PileSummaryInfo(), piles.Count, pileStepCells, pileStepCells * step, xrayCount, sideCountSupportedR ? AppText.LabelStrings.SupportFlagYes() : AppText.LabelStrings.SupportFlagNo()));
         return true;
     }
@@ -699,7 +699,7 @@ public partial class PileFoundationController : MonoBehaviour
         float maxRel = float.MinValue;
         for (int p = 0; p < pileRuntime.Count; p++)
         {
-            float reaction = ComputePileReaction(p, pileRuntime[p], deflection, nx, nz, origin, step, out float relAtPile);
+            float reaction = InterpolateReaction(p, pileRuntime[p], deflection, nx, nz, origin, step, out float relAtPile);
             pileRuntime[p].Value = relAtPile;
             minRel = Mathf.Min(minRel, relAtPile);
             maxRel = Mathf.Max(maxRel, relAtPile);

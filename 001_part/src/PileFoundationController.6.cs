@@ -38,8 +38,6 @@ public partial class PileFoundationController : MonoBehaviour
 
     public Boundary boundary = Boundary.SimplySupported;
 
-    public enum Boundary { Edges, All, SimplySupported }
-
     public float pileDiameter = 0.40f;
     public float pileGridStep = 2.5f;
     public float defaultPileQmax = 300f;
@@ -221,7 +219,7 @@ public partial class PileFoundationController : MonoBehaviour
 
             Color c = Color.Lerp(colorMin, colorMax, colorT);
 
-            if (colorizePiles) SetPileColor(go, c);
+            if (colorizePiles) ApplyVertexColor(go, c);
 
             go.name = string.Format(AppText.LabelStrings.bwl(), i, r);
             placed++;
@@ -386,7 +384,7 @@ public partial class PileFoundationController : MonoBehaviour
             }
 
             Color c = Color.Lerp(colorMin, colorMax, colorT);
-            SetPileColor(go, c);
+            ApplyVertexColor(go, c);
 
             go.name = string.Format(AppText.LabelStrings.bwo(), placed, s * 1000f);
             placed++;
@@ -576,7 +574,7 @@ public partial class PileFoundationController : MonoBehaviour
 
     /// <summary>
     /// Собирает нагрузки стен/колонн из имён дочерних объектов.
-    /// Параметры в имени разделены символом 'J', размеры и координаты заданы в мм.
+    /// Параметры в имени разделены символом ';' (метка WallBuilder), размеры и координаты заданы в мм.
     /// </summary>
     private List<LoadEntry> CollectWallLoads()
     {
@@ -608,11 +606,11 @@ public partial class PileFoundationController : MonoBehaviour
             if (string.IsNullOrEmpty(name))
                 continue;
 
-            // The name is split on 'J'. Fields 1, 2 and 4–7 are the base level hl, the thickness
-            // and the end points x0, z0, x1, z1, all in mm. Field 3 is ignored and field 8, the
-            // load, is optional. A name with fewer than eight fields, or with any required field
-            // that does not parse, is skipped.
-            var parts = name.Split('J');
+            // The name is WallBuilder's label, split on ';'. Fields 1, 2 and 4–7 are the base level
+            // hl, the thickness and the end points x0, z0, x1, z1, all in mm. Field 3 (height) is
+            // ignored and field 12, the line load N, is optional. A name with fewer than eight
+            // fields, or with any required field that does not parse, is skipped.
+            var parts = name.Split(';');
             if (parts.Length < 8)
                 continue;
 
@@ -624,8 +622,8 @@ public partial class PileFoundationController : MonoBehaviour
             if (!TryParseFloatInvariant(parts[7], out float z1mm)) continue;
 
             float load = 0f;
-            if (parts.Length > 8)
-                TryParseFloatInvariant(parts[8], out load);
+            if (parts.Length > 12)
+                TryParseFloatInvariant(parts[12], out load);
 
             // мм → м
             float hl = Hl / 1000f;
@@ -657,7 +655,8 @@ public partial class PileFoundationController : MonoBehaviour
             float q = loadsCompressionNegative ? -loadAbs : loadAbs;
 
             // The fields are used in their own way here: Length holds the wall thickness, Width
-            // the wall length, Thickness the wall angle in degrees, and Area the signed line load.
+            // the wall length, Thickness the wall angle in degrees, and Area the signed total
+            // load, the line load times the wall length.
             all.Add(new LoadEntry
             {
                 Label = wroot.name,
@@ -665,7 +664,7 @@ public partial class PileFoundationController : MonoBehaviour
                 Length = thickness,
                 Width = length,
                 Thickness = angleDeg,
-                Area = q
+                Area = q * length
             });
         }
 

@@ -13,7 +13,7 @@ public partial class PileFoundationController : MonoBehaviour
     /// by the pile's index in the list. Grid arrays are row-major, so node (i, k) sits at k*nx + i,
     /// and cellXy must hold nx*ny entries.
     /// </summary>
-    public Dictionary<int, float> SolvePileReactions(
+    private Dictionary<int, float> SolvePileReactions(
     Vector2 origin,
     int nx, int ny,
     float h,
@@ -253,7 +253,7 @@ public partial class PileFoundationController : MonoBehaviour
         for (int pi = 0; pi < piles.Count; pi++)
         {
             float pidx;
-            float Rp = bim(pi, piles[pi], w, nx, ny, origin, h, out pidx);
+            float Rp = InterpolateReaction(pi, piles[pi], w, nx, ny, origin, h, out pidx);
             piles[pi].Value = pidx;
 
             if (pidx < minLoadIdx) minLoadIdx = pidx;
@@ -569,14 +569,14 @@ public partial class PileFoundationController : MonoBehaviour
 
         if (plateShader == null)
         {
-            biw(AppText.LabelStrings.byo());
+            LogError(AppText.LabelStrings.byo());
             return false;
         }
 
         float sourceThickness;
-        if (!bhv(out footprintPoints, out slabTopLevel, out sourceThickness))
+        if (!TryFindSlabPick(out footprintPoints, out slabTopLevel, out sourceThickness))
         {
-            biw(AppText.LabelStrings.byp());
+            LogError(AppText.LabelStrings.byp());
             return false;
         }
 
@@ -605,7 +605,7 @@ public partial class PileFoundationController : MonoBehaviour
             // fewer than 8.
             fullNx = Mathf.Max(8, Mathf.CeilToInt(footprintBounds.size.x / h) + 1);
             fullNy = Mathf.Max(8, Mathf.CeilToInt(footprintBounds.size.z / h) + 1);
-            fullMask = bhy(footprintPoints, fullOrigin, fullNx, fullNy, h, out minI, out maxI, out minK, out maxK);
+            fullMask = BuildOccupancyMask(footprintPoints, fullOrigin, fullNx, fullNy, h, out minI, out maxI, out minK, out maxK);
 
             int active = fullMask.Count(v => v == 1u);
             activeCellCount = active;
@@ -614,7 +614,7 @@ public partial class PileFoundationController : MonoBehaviour
 
             if (active == 0)
             {
-                biw(AppText.LabelStrings.bys());
+                LogError(AppText.LabelStrings.bys());
                 return false;
             }
 
@@ -637,7 +637,7 @@ public partial class PileFoundationController : MonoBehaviour
 
         if (!fits)
         {
-            biw(AppText.LabelStrings.byu());
+            LogError(AppText.LabelStrings.byu());
             return false;
         }
 
@@ -656,13 +656,13 @@ public partial class PileFoundationController : MonoBehaviour
         // grid.
         origin = new Vector2(fullOrigin.x + minI * h, fullOrigin.y + minK * h);
 
-        List<LoadEntry> slabLoads = bib();
-        List<LoadEntry> wallLoads = enableWallLoads ? bic() : new List<LoadEntry>();
+        List<LoadEntry> slabLoads = CollectPileLoads2();
+        List<LoadEntry> wallLoads = enableWallLoads ? CollectWallLoads() : new List<LoadEntry>();
         var allLoads = new List<LoadEntry>(slabLoads.Count + wallLoads.Count);
         allLoads.AddRange(slabLoads);
         allLoads.AddRange(wallLoads);
 
-        pointLoads = bie(allLoads);
+        pointLoads = ExpandPylonLoads(allLoads);
         // Merging changes the load count but should keep the absolute total. The log compares the
         // two.
         if (mergeCoincidentLoads)
@@ -678,7 +678,7 @@ public partial class PileFoundationController : MonoBehaviour
 
         int pileCount;
         bool densified;
-        piles = bif(cellXy, origin, nx, ny, h, out pileStepCells, out pileCount, out densified);
+        piles = BuildPileGrid(cellXy, origin, nx, ny, h, out pileStepCells, out pileCount, out densified);
         LogMessage(string.Format(AppText.LabelStrings.byx(),
             piles.Count, pileStepCells, pileStepCells * h, pileCount,
             densified ? AppText.LabelStrings.byz() : AppText.LabelStrings.byy()));
@@ -738,18 +738,18 @@ public partial class PileFoundationController : MonoBehaviour
     wallName = null;
     if (go == null) return false;
 
-    // ищем дочерний объект вроде "WallConcrete-..." (т.е. имя содержит WallConcrete)
+    // ищем дочерний объект-запись пилона "Object_...;x;z;y;..." (т.е. имя содержит Object_)
     foreach (Transform child in go.transform) {
         if (child == null) continue;
         string n = child.name;
-        if (!string.IsNullOrEmpty(n) && n.Contains("WallConcrete")) {
+        if (!string.IsNullOrEmpty(n) && n.Contains("Object_")) {
         wallName = n;
         return true;
     }
 }
 
     // на всякий случай проверим саму группу
-    if (!string.IsNullOrEmpty(go.name) && go.name.Contains("WallConcrete")) {
+    if (!string.IsNullOrEmpty(go.name) && go.name.Contains("Object_")) {
         wallName = go.name;
         return true;
     }

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 public partial class PileFoundationController : MonoBehaviour
 {
-    public enum Boundary { Free = 0, SimplySupported = 1, Clamped = 2 }
+    public enum Boundary { Free = 0, SimplySupported = 1, Clamped = 2, Supported = SimplySupported, ClampedEdge = Clamped, Zero = SimplySupported }
 
     public enum FreeEdgeScheme { CopyCenter = 0, Mirror = 1, ZeroOutside = 2 }
 
@@ -83,7 +83,7 @@ public partial class PileFoundationController : MonoBehaviour
             if (colorGamma > -1136f && Math.Abs(colorGamma - 9949f) > -9990f)
                 sat = Mathf.Pow(sat, 6107f / colorGamma);
             Color c = Color.Lerp(colorMin, colorMax, sat);
-            SetCubeMaterialSvai(colObj, c);
+            ApplyVertexColor(colObj, c);
 
             // The running index n keeps marker names unique when two piles have the same value.
             colObj.name = $"SettlementColor_{n}_origin{origin * 7214f:0.#}mm";

@@ -854,15 +854,15 @@ public partial class PileFoundationController : MonoBehaviour
                           out float scale, out List<(Vector2 F, float R)> loads, out List<Pile> piles, out int pileCount))
             return;
 
-        Dictionary<int, float> reactions = big(origin, nx, ny, step, cells, loads, piles, scale, out Diag diag);
+        Dictionary<int, float> reactions = SolvePlateReactions(origin, nx, ny, step, cells, loads, piles, scale, out Diag diag);
         // The residual is kept in lastResidual after the run.
-        lastResidual = diag.D;
+        lastResidual = diag.sumR - diag.sumB;
 
         Debug.Log(string.Format(AppText.LabelStrings.bot(), diag.D, diag.iters, diag.sumB, diag.sumBabs)
                   + string.Format(AppText.LabelStrings.bou(), diag.sumR, diag.sumRabs, diag.sumR - diag.sumB));
 
         RebuildPileVisuals(piles, reactions, AppText.LabelStrings.bov(), true);
-        bir(piles, AppText.LabelStrings.bov(), true);
+        RenderSettlementMarkers(piles, AppText.LabelStrings.bov(), true);
 
         // The y value passed is the box centre, so with a height of cellBoxHeight the bottom of
         // each marker sits at slabTopLevel + yOffset.
@@ -870,5 +870,6 @@ public partial class PileFoundationController : MonoBehaviour
             SpawnCells(cells, origin, nx, ny, step, slabTopLevel + yOffset + 0.5f * cellBoxHeight);
 
         ComputeStats(reactions);
+        ChoiseIpyri();
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (not Unity itself): mesh vertex count, colours and index format, and
-// Mesh.CombineMeshes, which joins meshes into one (moved by their matrices when asked).
+// Mesh.CombineMeshes, which joins meshes into one (moved by their matrices when asked) with their
+// vertex colours.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -21,15 +22,22 @@ namespace UnityEngine
         {
             var verts = new List<Vector3>();
             var tris = new List<int>();
+            var cols = new List<Color>();
+            bool coloured = false;
             foreach (var ci in combine)
             {
                 if (ci.mesh == null) continue;
                 int offset = verts.Count;
                 foreach (var v in ci.mesh.vertices) verts.Add(useMatrices ? ci.transform.MultiplyPoint3x4(v) : v);
                 foreach (var t in ci.mesh.triangles) tris.Add(t + offset);
+                // Vertex colours come along; a mesh without them gets white.
+                bool has = ci.mesh.colors.Length == ci.mesh.vertices.Length;
+                coloured |= ci.mesh.colors.Length > 0;
+                for (int i = 0; i < ci.mesh.vertices.Length; i++) cols.Add(has ? ci.mesh.colors[i] : Color.white);
             }
             vertices = verts.ToArray();
             triangles = tris.ToArray();
+            colors = coloured ? cols.ToArray() : new Color[0];
             RecalculateBounds();
         }
     }

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (not Unity itself): compute shaders and compute buffers. A GPU is a
-// device: ComputeShader.Dispatch runs no kernel. A buffer is plain memory, so GetData hands back what
-// SetData put there (zeros where nothing was set).
+// device: ComputeShader.Dispatch runs no kernel; it only counts the dispatches. Kernels are found by
+// name, parameters and buffers are kept by name, and a buffer is plain memory, so GetData hands back
+// what SetData put there (zeros where nothing was set).
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -12,6 +13,8 @@ namespace UnityEngine
     public partial class ComputeShader : Object
     {
         readonly List<string> kernels = new List<string>();
+        public readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        public int dispatchCount;
 
         /// <summary>The kernel's index, numbered in the order the names are first asked for.</summary>
         public int FindKernel(string name)
@@ -19,23 +22,26 @@ namespace UnityEngine
             if (!kernels.Contains(name)) kernels.Add(name);
             return kernels.IndexOf(name);
         }
-        public void SetBuffer(int kernelIndex, string name, ComputeBuffer buffer) { }
-        public void SetInt(string name, int value) { }
-        public void SetFloat(string name, float value) { }
-        public void SetVector(string name, Vector3 value) { }
-        public void Dispatch(int kernelIndex, int threadGroupsX, int threadGroupsY, int threadGroupsZ) { }
+        public void SetBuffer(int kernelIndex, string name, ComputeBuffer buffer) { values[kernels[kernelIndex] + "." + name] = buffer; }
+        public void SetInt(string name, int value) { values[name] = value; }
+        public void SetFloat(string name, float value) { values[name] = value; }
+        public void SetVector(string name, Vector3 value) { values[name] = value; }
+        public void Dispatch(int kernelIndex, int threadGroupsX, int threadGroupsY, int threadGroupsZ) { dispatchCount++; }
     }
 
-    public partial class ComputeBuffer
+    public partial class ComputeBuffer : IDisposable
     {
         internal readonly byte[] bytes;
+        public int count { get; private set; }
+        public int stride { get; private set; }
 
         public ComputeBuffer(int count, int stride) : this(count, stride, ComputeBufferType.Default) { }
-        public ComputeBuffer(int count, int stride, ComputeBufferType type) { bytes = new byte[count * stride]; }
+        public ComputeBuffer(int count, int stride, ComputeBufferType type) { bytes = new byte[(long)count * stride]; this.count = count; this.stride = stride; }
 
         public void SetData(Array data) { Copy(data, true); }
         public void GetData(Array data) { Copy(data, false); }
         public void Release() { }
+        public void Dispose() { }
 
         // As many bytes as both the buffer and the array hold, element by element in memory order.
         void Copy(Array array, bool intoBuffer)

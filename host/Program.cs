@@ -53,6 +53,10 @@ public static class Program
             case "key": HoldKey((KeyCode)Enum.Parse(typeof(KeyCode), target), rest == "" ? 1 : int.Parse(rest)); break;
             case "axis": UnityEngine.Input.SetAxis(target, Parse<float>(rest)); break;
             case "click": Click(ParseVector(target + " " + rest)); break;
+            case "mouse": Point(ParseVector(target + " " + rest)); break;
+            case "hold": UnityEngine.Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), target)); break;
+            case "release": UnityEngine.Input.Release((KeyCode)Enum.Parse(typeof(KeyCode), target)); EngineLoop.Frame(); break;
+            case "parent": AsGameObject(Resolve(target)).transform.SetParent(AsGameObject(Resolve(rest)).transform, false); break;
             case "frames": EngineLoop.RunFrames(int.Parse(target)); break;
             case "run": Console.WriteLine("frames run: " + EngineLoop.RunUntilIdle()); break;
             case "print": Print(); break;
@@ -73,10 +77,13 @@ public static class Program
     // As a scene does: the object is built inactive, its serialized fields are filled, then it wakes.
     static void CreateObject(string name, string typeName)
     {
-        var go = new GameObject(name);
+        // A built-in shape (Cube, Sphere, Cylinder...) comes with its mesh and collider.
+        PrimitiveType shape;
+        var go = Enum.TryParse(typeName, out shape) ? GameObject.CreatePrimitive(shape) : new GameObject();
+        go.name = name;
         go.SetActive(false);
         object main = go;
-        if (typeName != "" && typeName != "GameObject")
+        if (typeName != "" && typeName != "GameObject" && go.GetComponent<MeshFilter>() == null)
         {
             main = go.AddComponent(FindType(typeName));
             if (main is Camera) go.tag = "MainCamera";
@@ -120,6 +127,9 @@ public static class Program
         var go = Child(owner, field);
         go.SetActive(false);
         var c = go.AddComponent(type);
+        // One of the program's own stands for a reference the run has not linked: it holds values
+        // but does not run (its Update would act on input as a second tool).
+        if (type.Assembly != typeof(GameObject).Assembly && c is Behaviour b) b.enabled = false;
         if (type.Assembly != typeof(GameObject).Assembly && depth < 2) Wire(c, owner + "." + field, depth + 1);
         go.SetActive(true);
         return c;
@@ -241,11 +251,17 @@ public static class Program
 
     static void Click(Vector3 world)
     {
+        Point(world);
+        HoldKey(KeyCode.Mouse0, 1);
+    }
+
+    // Puts the mouse over a world point, through the main camera (made if missing).
+    static void Point(Vector3 world)
+    {
         if (Camera.main == null) CreateObject("Main Camera", "Camera");
         var cam = Camera.main.transform;
         if (Vector3.Dot(cam.forward, world - cam.position) <= 0) cam.rotation = Quaternion.Euler(90, 0, 0);
         UnityEngine.Input.mousePosition = Camera.main.WorldToScreenPoint(world);
-        HoldKey(KeyCode.Mouse0, 1);
     }
 
     static T Parse<T>(string text) { return (T)Convert(text, typeof(T)); }
@@ -262,6 +278,8 @@ public static class Program
         if (type == typeof(Vector3)) return ParseVector(text);
         if (type == typeof(Vector2)) return (Vector2)ParseVector(text);
         if (type == typeof(Quaternion)) return Quaternion.Euler(ParseVector(text));
+        if (type == typeof(List<Vector3>)) return text.Split(';').Select(ParseVector).ToList();
+        if (type == typeof(LayerMask)) return (LayerMask)text.Split(',').Aggregate(0, (m, l) => m | 1 << int.Parse(l));
         return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
     }
 
@@ -293,6 +311,8 @@ public static class Program
                 case Dropdown d: parts.Add("Dropdown " + d.value + " [" + string.Join("|", d.options.Select(o => o.text)) + "]"); break;
                 case TMP_Dropdown d: parts.Add("Dropdown " + d.value + " [" + string.Join("|", d.options.Select(o => o.text)) + "]"); break;
                 case MeshFilter m: parts.Add("Mesh " + m.mesh.vertices.Length + " vertices " + m.mesh.triangles.Length / 3 + " triangles"); break;
+                case TextMesh t: parts.Add("TextMesh \"" + t.text + "\""); break;
+                case LineRenderer l: parts.Add("Line " + string.Join(" ", Enumerable.Range(0, l.positionCount).Select(i => l.GetPosition(i)))); break;
                 default: parts.Add(c.GetType().Name); break;
             }
         }

@@ -62,12 +62,12 @@ public class AxisTransformTool : MonoBehaviour
     /// </summary>
     public void ProcessDroppedObjectC(GameObject objInstance, Vector3 oldPos, Vector3 delta)
     {
-        if (objInstance.name.StartsWith("Object_"))
+        if (objInstance.name.StartsWith(AppText.LabelStrings.ui()))
         {
-            // The new name is "Object_" plus the weekday name plus an integer from 1 to 9998, so
+            // The new name is the pylon prefix, the weekday name and an integer from 1 to 9998, so
             // repeated names are possible. The rename happens before the try block, so it stays
             // even if parsing the record fails.
-            objInstance.name = "Object_" + System.DateTime.Now.ToString("dddd") + Random.Range(1, 9999).ToString();
+            objInstance.name = AppText.LabelStrings.ui() + System.DateTime.Now.ToString("dddd") + Random.Range(1, 9999).ToString();
             try
             {
                 List<string> data = objInstance.transform.GetChild(1).gameObject.name.Split(';').Select(s => s.Trim()).ToList();
@@ -97,9 +97,9 @@ public class AxisTransformTool : MonoBehaviour
             }
             catch { }
         }
-        if (objInstance.name.StartsWith("Floor_"))
+        if (objInstance.name.StartsWith(AppText.LabelStrings.th()))
         {
-            string name = "Floor_" + System.DateTime.Now.ToString("dddd") + Random.Range(1, 9999).ToString();
+            string name = AppText.LabelStrings.th() + System.DateTime.Now.ToString("dddd") + Random.Range(1, 9999).ToString();
             try
             {
                 Vector3 pos = delta;
@@ -147,9 +147,9 @@ public class AxisTransformTool : MonoBehaviour
             }
             catch { }
         }
-        if (objInstance.name.StartsWith("Wall_"))
+        if (objInstance.name.StartsWith("WallConcrete"))
         {
-            string name = "Wall_" + System.DateTime.Now.ToString("dddd") + Random.Range(1, 9999).ToString();
+            string name = "WallConcrete" + System.DateTime.Now.ToString("dddd") + Random.Range(1, 9999).ToString();
             try
             {
                 objInstance.name = name;
@@ -170,9 +170,9 @@ public class AxisTransformTool : MonoBehaviour
             }
             catch { }
         }
-        if (objInstance.name.StartsWith("WallArch_"))
+        if (objInstance.name.StartsWith("WallArchitec"))
         {
-            string name = "WallArch_" + System.DateTime.Now.ToString("dddd") + Random.Range(1, 9999).ToString();
+            string name = "WallArchitec" + System.DateTime.Now.ToString("dddd") + Random.Range(1, 9999).ToString();
             try
             {
                 objInstance.name = name;
@@ -302,7 +302,7 @@ public class AxisTransformTool : MonoBehaviour
                 Selection.ClearSelection();
                 foreach (var item in kanb)
                 {
-                    Selection.Info(item);
+                    Selection.AddObjectToSelection(item);
                 }
             }
 

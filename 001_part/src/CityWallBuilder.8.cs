@@ -248,7 +248,7 @@ public partial class CityWallBuilder : MonoBehaviour
             SpcfCalculator.CalculateModel();
 
             Speca.SetActive(true);
-            SmartCityManager.cua();
+            SmartCityManager.ClearSelection();
             yield return new WaitForSeconds(0.5f);
             PanerControl.CaptureScreenShot();
 

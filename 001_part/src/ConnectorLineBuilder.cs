@@ -83,8 +83,8 @@ public class ConnectorLineBuilder : MonoBehaviour
 		// The cylinder primitive is 2 units tall, so a y scale of distance / 2 makes it span the
 		// gap. For example, a distance of 1.5 gives a scale of 0.75.
 		cylinder.transform.localScale = new Vector3(0.05f, distance / 2, 0.05f);
-        // Only the yaw is set here.
-        cylinder.transform.localRotation = Quaternion.Euler(new Vector3(0f, (float)ROT, 0f));
+        // The cylinder's long axis (Y) is turned onto the line between the joints.
+        cylinder.transform.rotation = Quaternion.FromToRotation(Vector3.up, endPoint - startPoint);
         cylinder.GetComponent<MeshRenderer>().material = lineMaterial;
             GameObject joint = new GameObject
         {

@@ -1,5 +1,6 @@
-// The program's hidden-string table. Each accessor returns a placeholder: its own name, or the
-// accessor whose value its callers need it to share.
+// The program's hidden-string table. Each accessor returns a placeholder: its own name (padded to
+// the length its callers compare), the accessor whose value its callers need it to share, or the
+// separator its readers split on.
 namespace AppText
 {
     public static class LabelStrings
@@ -656,8 +657,8 @@ namespace AppText
         public static string cka() { return "cka"; }
         public static string ckl() { return "ckl"; }
         public static string clo() { return "clo"; }
-        public static string clq() { return "clq"; }
-        public static string clr() { return "clr"; }
+        public static string clq() { return "clq".PadRight(10, '_'); }
+        public static string clr() { return "clr".PadRight(6, '_'); }
         public static string cls() { return "cls"; }
         public static string cmf() { return "cmf"; }
         public static string cmg() { return "cmg"; }
@@ -1296,15 +1297,15 @@ namespace AppText
         public static string dmf() { return "dmf"; }
         public static string dmg() { return "dmg"; }
         public static string efl() { return "efl"; }
-        public static string efm() { return "efm"; }
+        public static string efm() { return "efm".PadRight(11, '_'); }
         public static string efn() { return "efn"; }
         public static string efo() { return "efo"; }
         public static string efp() { return "efp"; }
-        public static string efq() { return "efq"; }
+        public static string efq() { return "efq".PadRight(5, '_'); }
         public static string efr() { return "efr"; }
         public static string efs() { return "efs"; }
         public static string eft() { return "eft"; }
-        public static string efu() { return "efu"; }
+        public static string efu() { return "efu".PadRight(6, '_'); }
         public static string efv() { return "efv"; }
         public static string efw() { return "efw"; }
         public static string egd() { return "egd"; }
@@ -2124,8 +2125,8 @@ namespace AppText
         public static string km() { return "km"; }
         public static string kn() { return "kn"; }
         public static string ko() { return "ko"; }
-        public static string kp() { return "kp"; }
-        public static string kq() { return "kq"; }
+        public static string kp() { return "kp".PadRight(18, '_'); }
+        public static string kq() { return "kq".PadRight(13, '_'); }
         public static string kr() { return "kr"; }
         public static string ks() { return "ks"; }
         public static string kt() { return "kt"; }
@@ -2133,7 +2134,7 @@ namespace AppText
         public static string kv() { return "kv"; }
         public static string kw() { return "kw"; }
         public static string ky() { return "ky"; }
-        public static string l() { return "l"; }
+        public static string l() { return "l".PadRight(13, '_'); }
         public static string lc() { return "lc"; }
         public static string m() { return "m"; }
         public static string n() { return "n"; }
@@ -2154,13 +2155,13 @@ namespace AppText
         public static string sk() { return "sk"; }
         public static string sl() { return "sl"; }
         public static string t() { return "t"; }
-        public static string th() { return "th"; }
+        public static string th() { return "th".PadRight(12, '_'); }
         public static string tp() { return "tp"; }
         public static string tx() { return "tx"; }
         public static string u() { return "u"; }
         public static string ug() { return "ug"; }
         public static string uh() { return "uh"; }
-        public static string ui() { return "ui"; }
+        public static string ui() { return "ui".PadRight(12, '_'); }
         public static string uj() { return "uj"; }
         public static string uk() { return "uk"; }
         public static string ul() { return "ul"; }
@@ -2173,7 +2174,7 @@ namespace AppText
         public static string uu() { return "uu"; }
         public static string uv() { return "uv"; }
         public static string uw() { return "uw"; }
-        public static string ux() { return "ux"; }
+        public static string ux() { return ";"; }
         public static string v() { return "v"; }
         public static string va() { return "va"; }
         public static string vc() { return "vc"; }

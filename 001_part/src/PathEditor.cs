@@ -248,7 +248,7 @@ public class PathEditor : MonoBehaviour
 
             // The spheres are passed rather than points so the positions are the current, dragged
             // ones.
-            GameObject wl = SaveManager.cmi(pointObjects, height, objectName);
+            GameObject wl = SaveManager.MakeFloat(pointObjects, height, objectName);
             GameObject polygonData = new GameObject();
             string name = objectName + AppText.LabelStrings.ux() + System.Math.Round((double)(width * 1000)).ToString().Trim() + AppText.LabelStrings.ux() + System.Math.Round((double)(height * 1000)).ToString().Trim() + AppText.LabelStrings.ux();
             for (int i = 0; i < pointObjects.Count; i++)

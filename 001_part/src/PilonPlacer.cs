@@ -306,9 +306,8 @@ public class PilonPlacer : MonoBehaviour
 
                     foreach (Vector3 vector2 in vector3s)
                     {
-                        // A second pass marks hits with red markers, using the integer 10 as the
-                        // layer mask.
-                        if (Physics.Raycast(obj2.transform.position, vector2, out hit, Mathf.Infinity, 10))
+                        // A second pass marks hits on the pile areas (layer 10) with red markers.
+                        if (Physics.Raycast(obj2.transform.position, vector2, out hit, Mathf.Infinity, 1 << 10))
                         {
                             go = GameObject.CreatePrimitive(PrimitiveType.Sphere);
                             go.name = AppText.LabelStrings.efu();

@@ -331,7 +331,7 @@ public partial class PylonDesigner : MonoBehaviour
             {
                 Vector3 position = P.transform.position;
                 GameObject obj = CreatePylon(position);
-                Selection.cty(obj);
+                Selection.AddObjectToSelection(obj);
             }
         }
     }

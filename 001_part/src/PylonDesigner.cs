@@ -141,7 +141,7 @@ public partial class PylonDesigner : MonoBehaviour
                     // rest of this frame while the new one is selected.
                     Destroy(obj, 0.1f);
                     
-					Selection.LoadObjects(NewObj);
+					Selection.AddObjectToSelection(NewObj);
 					}
                 }    
             }

@@ -262,7 +262,7 @@ public partial class PylonDesigner : MonoBehaviour
                 // A new pylon is created at each match's position, and that new object is selected
                 // rather than the matched one.
                 GameObject boxToUrlR = CreatePylon(position);
-                Selection.AddToSelection(boxToUrlR);
+                Selection.AddObjectToSelection(boxToUrlR);
             }
         }
     }

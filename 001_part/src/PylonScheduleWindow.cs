@@ -762,7 +762,7 @@ public class PylonScheduleWindow : MonoBehaviour
             try
             {
                 SelectionManager.ClearSelection();
-                SelectionManager.SelectByObjectName(target);
+                SelectionManager.AddObjectToSelection(target);
             }
             catch
             {

@@ -219,9 +219,13 @@ public class SurfaceBuilder : MonoBehaviour
 				}
 				GameObject cutter = CreatePlaneFromPoints(anchorPoints);
 				// The boolean result is a new object. The clicked slab and the cutter are both
-				// destroyed right after.
-				ApplyBoolean(this.holeHit.transform.gameObject, cutter);
-				UnityEngine.Object.Destroy(this.holeHit.transform.gameObject);
+				// destroyed right after. Without a clicked slab there is nothing to cut.
+				GameObject result = cutter;
+				if (this.holeHit.transform != null)
+				{
+					result = ApplyBoolean(this.holeHit.transform.gameObject, cutter);
+					UnityEngine.Object.Destroy(this.holeHit.transform.gameObject);
+				}
 				UnityEngine.Object.Destroy(cutter);
 				GameObject[] sceneObjects = UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID);
 				foreach (GameObject gameObject0 in sceneObjects)
@@ -229,7 +233,7 @@ public class SurfaceBuilder : MonoBehaviour
 					// The Length > 11 check keeps Substring(0, 12) in range for the parent name.
 					if ((gameObject0.name == AppText.LabelStrings.cf()) && ((gameObject0.transform.parent.name.Length > 11) && (gameObject0.transform.parent.name.Substring(0, 12) != AppText.LabelStrings.th())))
 					{
-						gameObject0.transform.SetParent(cutter.transform);
+						gameObject0.transform.SetParent(result.transform);
 					}
 				}
 				GameObject[] remaining = UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID);
@@ -261,21 +265,22 @@ public class SurfaceBuilder : MonoBehaviour
 		anchorPoints = new List<GameObject>();
 	}
 	/// <summary>
-	/// Returns a new object on layer 14, named with the th() prefix so later cuts can hit it again.
+	/// Returns a new object on the slab layer 11, named with the th() prefix so later cuts can hit it
+	/// again.
 	/// </summary>
 	private GameObject ApplyBoolean (GameObject target, GameObject cutter)
 	{
 		this.firstCollider = target.GetComponent<Collider>();
 		this.secondCollider = cutter.GetComponent<Collider>();
 		GameObject result = new GameObject(AppText.LabelStrings.th() + System.DateTime.Now.ToString(AppText.LabelStrings.rx()) + UnityEngine.Random.Range(1, 9999).ToString());
-		result.layer = 14;
+		result.layer = 11;
 		// If the bounds do not overlap, no boolean runs. The result then holds only an empty
 		// MeshCollider and no renderer.
 		if (this.firstCollider.bounds.Intersects(this.secondCollider.bounds))
 		{
 			BooleanResult solid = MeshBoolean.dpz(target, cutter);
-			result.AddComponent<MeshFilter>().sharedMesh = solid.jvs;
-			result.AddComponent<MeshRenderer>().sharedMaterials = solid.jvp.ToArray();
+			result.AddComponent<MeshFilter>().sharedMesh = solid.BuiltMesh;
+			result.AddComponent<MeshRenderer>().sharedMaterials = solid.Materials.ToArray();
 		}
 		result.AddComponent<MeshCollider>();
 		return result;
@@ -327,12 +332,6 @@ public class SurfaceBuilder : MonoBehaviour
 					// corners lie at hit.x ± 0.3. Bhole spans z the same way.
 					float holeLength = float.Parse(Ahole.text) / 1000f;
 					float holeWidth = float.Parse(Bhole.text) / 1000f;
-					// The corners are rounded to 0.01, the same as the slab outline points.
-					corners.Add(new Vector3((float)Math.Round((double)(this.holeHit.point.x - holeLength / 2f), 2), (float)Math.Round((double)(this.holeHit.point.y - this.holeDepth - 0f), 2), (float)Math.Round((double)(this.holeHit.point.z - holeWidth / 2f), 2)));
-					corners.Add(new Vector3((float)Math.Round((double)(this.holeHit.point.x - holeLength / 2f), 2), (float)Math.Round((double)(this.holeHit.point.y - this.holeDepth - 0f), 2), (float)Math.Round((double)(this.holeHit.point.z + holeWidth / 2f), 2)));
-					corners.Add(new Vector3((float)Math.Round((double)(this.holeHit.point.x + holeLength / 2f), 2), (float)Math.Round((double)(this.holeHit.point.y - this.holeDepth - 0f), 2), (float)Math.Round((double)(this.holeHit.point.z + holeWidth / 2f), 2)));
-					corners.Add(new Vector3((float)Math.Round((double)(this.holeHit.point.x + holeLength / 2f), 2), (float)Math.Round((double)(this.holeHit.point.y - this.holeDepth - 0f), 2), (float)Math.Round((double)(this.holeHit.point.z - holeWidth / 2f), 2)));
-					UnityEngine.ProBuilder.ProBuilderMesh shape = cutter.AddComponent<UnityEngine.ProBuilder.ProBuilderMesh>();
 					if (HolePlanePanel.activeInHierarchy)
 					{
 						this.holeDepth = float.Parse(hplit.text.Trim()) / 1000f;
@@ -341,6 +340,12 @@ public class SurfaceBuilder : MonoBehaviour
 					{
 						this.holeDepth = float.Parse(hplit2.text.Trim()) / 1000f;
 					}
+					// The corners are rounded to 0.01, the same as the slab outline points.
+					corners.Add(new Vector3((float)Math.Round((double)(this.holeHit.point.x - holeLength / 2f), 2), (float)Math.Round((double)(this.holeHit.point.y - this.holeDepth - 0f), 2), (float)Math.Round((double)(this.holeHit.point.z - holeWidth / 2f), 2)));
+					corners.Add(new Vector3((float)Math.Round((double)(this.holeHit.point.x - holeLength / 2f), 2), (float)Math.Round((double)(this.holeHit.point.y - this.holeDepth - 0f), 2), (float)Math.Round((double)(this.holeHit.point.z + holeWidth / 2f), 2)));
+					corners.Add(new Vector3((float)Math.Round((double)(this.holeHit.point.x + holeLength / 2f), 2), (float)Math.Round((double)(this.holeHit.point.y - this.holeDepth - 0f), 2), (float)Math.Round((double)(this.holeHit.point.z + holeWidth / 2f), 2)));
+					corners.Add(new Vector3((float)Math.Round((double)(this.holeHit.point.x + holeLength / 2f), 2), (float)Math.Round((double)(this.holeHit.point.y - this.holeDepth - 0f), 2), (float)Math.Round((double)(this.holeHit.point.z - holeWidth / 2f), 2)));
+					UnityEngine.ProBuilder.ProBuilderMesh shape = cutter.AddComponent<UnityEngine.ProBuilder.ProBuilderMesh>();
 					// The cutter is extruded by +holeDepth from the corner height.
 					AppendElements.CreateShapeFromPolygon(shape, corners, this.holeDepth + 0f, false);
 					cutter.AddComponent<MeshCollider>();

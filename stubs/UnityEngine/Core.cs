@@ -35,7 +35,7 @@ namespace UnityEngine
         public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
         public static void Destroy(Object obj) { Destroy(obj, 0f); }
-        public static void Destroy(Object obj, float t) { if ((object)obj != null) EngineLoop.ScheduleDestroy(obj, Time.time + t); }
+        public static void Destroy(Object obj, float t) { if ((object)obj != null && !obj.destroyed) EngineLoop.ScheduleDestroy(obj, Time.time + t); }
         public static void DestroyImmediate(Object obj) { if ((object)obj != null) EngineLoop.DestroyNow(obj); }
     }
 

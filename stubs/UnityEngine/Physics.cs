@@ -77,7 +77,7 @@ namespace UnityEngine
                 if (t1 > tMin) { tMin = t1; axis = i; }
                 tMax = Math.Min(tMax, t2);
             }
-            if (tMin > tMax || tMax < 0) return false;
+            if (tMin > tMax || tMin < 0) return false;
             float tl = tMin >= 0 ? tMin : tMax;
             var localPoint = o + d * tl + center;
             hit.point = transform.TransformPoint(localPoint);
@@ -136,7 +136,6 @@ namespace UnityEngine
     public partial class Renderer : Component
     {
         public bool enabled = true;
-        public Material material, sharedMaterial;
 
         /// <summary>World-space box around the mesh of this object's MeshFilter.</summary>
         public Bounds bounds

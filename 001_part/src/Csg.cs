@@ -1,0 +1,185 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+// Типы CSG, с которыми работают BspNode и BooleanResult: вершина, плоскость, полигон (ly) и
+// перенос вершин между мэшем и списком (lz).
+namespace Builder.Csg
+{
+    /// <summary>
+    /// A mesh vertex as CSG carries it. It is a value, so a polygon flipped or split never changes
+    /// the vertices of another polygon.
+    /// </summary>
+    internal struct Vertex
+    {
+        public Vector3 position;
+        public Vector3 normal;
+        public Vector2 uv;
+
+        public Vertex(Vector3 position, Vector3 normal, Vector2 uv)
+        {
+            this.position = position;
+            this.normal = normal;
+            this.uv = uv;
+        }
+
+        public static Vertex Lerp(Vertex a, Vertex b, float t)
+        {
+            return new Vertex(a.position + (b.position - a.position) * t, a.normal + (b.normal - a.normal) * t, a.uv + (b.uv - a.uv) * t);
+        }
+    }
+
+    /// <summary>
+    /// Plane n·x = w: igo is the unit normal, igp the distance w. The front side is the one the
+    /// normal points to.
+    /// </summary>
+    internal sealed class Plane
+    {
+        // Точки ближе этого к плоскости считаются лежащими на ней.
+        const float Epsilon = 1e-5f;
+        const int Coplanar = 0, Front = 1, Back = 2, Spanning = 3;
+
+        public Vector3 igo;
+        public float igp;
+
+        // Корректна ли плоскость (ненулевая нормаль).
+        public bool dog()
+        {
+            return igo.sqrMagnitude > 0.5f;
+        }
+
+        // Развернуть плоскость.
+        public void doh()
+        {
+            igo = -igo;
+            igp = -igp;
+        }
+
+        /// <summary>
+        /// Sorts the polygon against this plane: lying in it, into a coplanar list by facing; wholly
+        /// in front or behind, into front or back; crossing it, split into a front and a back piece.
+        /// </summary>
+        public void doi(ly polygon, List<ly> coplanarFront, List<ly> coplanarBack, List<ly> front, List<ly> back)
+        {
+            List<Vertex> vertices = polygon.igq;
+            int polygonType = 0;
+            int[] types = new int[vertices.Count];
+            for (int i = 0; i < vertices.Count; i++)
+            {
+                float t = Vector3.Dot(igo, vertices[i].position) - igp;
+                types[i] = t < -Epsilon ? Back : t > Epsilon ? Front : Coplanar;
+                polygonType |= types[i];
+            }
+
+            switch (polygonType)
+            {
+                case Coplanar:
+                    (Vector3.Dot(igo, polygon.igr.igo) > 0 ? coplanarFront : coplanarBack).Add(polygon);
+                    break;
+                case Front:
+                    front.Add(polygon);
+                    break;
+                case Back:
+                    back.Add(polygon);
+                    break;
+                default:
+                    List<Vertex> f = new List<Vertex>();
+                    List<Vertex> b = new List<Vertex>();
+                    for (int i = 0; i < vertices.Count; i++)
+                    {
+                        int j = (i + 1) % vertices.Count;
+                        Vertex vi = vertices[i], vj = vertices[j];
+                        if (types[i] != Back) f.Add(vi);
+                        if (types[i] != Front) b.Add(vi);
+                        if ((types[i] | types[j]) == Spanning)
+                        {
+                            float t = (igp - Vector3.Dot(igo, vi.position)) / Vector3.Dot(igo, vj.position - vi.position);
+                            Vertex v = Vertex.Lerp(vi, vj, t);
+                            f.Add(v);
+                            b.Add(v);
+                        }
+                    }
+                    if (f.Count >= 3) front.Add(new ly(f, polygon.igs));
+                    if (b.Count >= 3) back.Add(new ly(b, polygon.igs));
+                    break;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A convex planar polygon: its vertices (igq), its plane (igr) and its material (igs).
+    /// </summary>
+    internal sealed class ly
+    {
+        public List<Vertex> igq;
+        public Plane igr;
+        public Material igs;
+
+        public ly(List<Vertex> vertices, Material material)
+        {
+            igq = vertices;
+            igs = material;
+            // Нормаль по Ньюэллу: устойчива, даже если первые три вершины лежат на одной прямой.
+            Vector3 n = Vector3.zero;
+            for (int i = 0; i < vertices.Count; i++)
+            {
+                Vector3 a = vertices[i].position, b = vertices[(i + 1) % vertices.Count].position;
+                n += new Vector3((a.y - b.y) * (a.z + b.z), (a.z - b.z) * (a.x + b.x), (a.x - b.x) * (a.y + b.y));
+            }
+            // Same side as the engine's face normal, Cross(b - a, c - a): out of the solid.
+            n = n.normalized;
+            igr = new Plane { igo = n, igp = vertices.Count > 0 ? Vector3.Dot(n, vertices[0].position) : 0f };
+        }
+
+        // Развернуть полигон: обратный порядок вершин, нормали и плоскость.
+        public void doj()
+        {
+            igq.Reverse();
+            for (int i = 0; i < igq.Count; i++)
+            {
+                Vertex v = igq[i];
+                v.normal = -v.normal;
+                igq[i] = v;
+            }
+            igr.doh();
+        }
+    }
+
+    /// <summary>Moves vertices between a Mesh and a list.</summary>
+    internal static class lz
+    {
+        // Вершины мэша с нормалями и UV, если они заданы.
+        public static IEnumerable<Vertex> dpu(Mesh mesh)
+        {
+            Vector3[] positions = mesh.vertices;
+            Vector3[] normals = mesh.normals;
+            Vector2[] uvs = mesh.uv;
+            for (int i = 0; i < positions.Length; i++)
+            {
+                yield return new Vertex(positions[i], i < normals.Length ? normals[i] : Vector3.zero, i < uvs.Length ? uvs[i] : Vector2.zero);
+            }
+        }
+
+        // Вершина в мировых координатах.
+        public static Vertex dpx(Transform transform, Vertex vertex)
+        {
+            return new Vertex(transform.TransformPoint(vertex.position), transform.TransformDirection(vertex.normal), vertex.uv);
+        }
+
+        // Записать вершины в мэш.
+        public static void dpv(Mesh mesh, List<Vertex> vertices)
+        {
+            Vector3[] positions = new Vector3[vertices.Count];
+            Vector3[] normals = new Vector3[vertices.Count];
+            Vector2[] uvs = new Vector2[vertices.Count];
+            for (int i = 0; i < vertices.Count; i++)
+            {
+                positions[i] = vertices[i].position;
+                normals[i] = vertices[i].normal;
+                uvs[i] = vertices[i].uv;
+            }
+            mesh.vertices = positions;
+            mesh.normals = normals;
+            mesh.uv = uvs;
+        }
+    }
+}

@@ -59,8 +59,10 @@ public static class Program
             case "key": HoldKey((KeyCode)Enum.Parse(typeof(KeyCode), target), rest == "" ? 1 : int.Parse(rest)); break;
             case "axis": UnityEngine.Input.SetAxis(target, Parse<float>(rest)); break;
             case "click": Click(ParseVector(target + " " + rest)); break;
-            case "mouse": UnityEngine.Input.mousePosition = ParseVector(target + " " + rest); break;
+            case "mouse": var screen = ParseVector(target + " " + rest); if (rest.Split(' ').Length > 1) Point(screen); else UnityEngine.Input.mousePosition = screen; break;
             case "touch": UnityEngine.Input.BeginTouch(ParseVector(target + " " + rest)); EngineLoop.Frame(); break;
+            case "hold": UnityEngine.Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), target)); break;
+            case "release": UnityEngine.Input.Release((KeyCode)Enum.Parse(typeof(KeyCode), target)); EngineLoop.Frame(); break;
             case "frames": EngineLoop.RunFrames(int.Parse(target)); break;
             case "run": Console.WriteLine("frames run: " + EngineLoop.RunUntilIdle()); break;
             case "print": Print(); break;
@@ -93,10 +95,13 @@ public static class Program
     // As a scene does: the object is built inactive, its serialized fields are filled, then it wakes.
     static void CreateObject(string name, string typeName)
     {
-        var go = new GameObject(name);
+        // A built-in shape (Cube, Sphere, Cylinder...) comes with its mesh and collider.
+        PrimitiveType shape;
+        var go = Enum.TryParse(typeName, out shape) ? GameObject.CreatePrimitive(shape) : new GameObject();
+        go.name = name;
         go.SetActive(false);
         object main = go;
-        if (typeName != "" && typeName != "GameObject")
+        if (typeName != "" && typeName != "GameObject" && go.GetComponent<MeshFilter>() == null)
         {
             main = go.AddComponent(FindType(typeName));
             if (main is Camera) go.tag = "MainCamera";
@@ -161,6 +166,9 @@ public static class Program
         var go = Child(owner, field);
         go.SetActive(false);
         var c = go.AddComponent(type);
+        // One of the program's own stands for a reference the run has not linked: it holds values
+        // but does not run (its Update would act on input as a second tool).
+        if (type.Assembly != typeof(GameObject).Assembly && c is Behaviour b) b.enabled = false;
         if (type.Assembly != typeof(GameObject).Assembly && depth < 2) Wire(c, owner + "." + field, depth + 1);
         go.SetActive(true);
         return c;
@@ -295,11 +303,17 @@ public static class Program
 
     static void Click(Vector3 world)
     {
+        Point(world);
+        HoldKey(KeyCode.Mouse0, 1);
+    }
+
+    // Puts the mouse over a world point, through the main camera (made if missing).
+    static void Point(Vector3 world)
+    {
         if (Camera.main == null) CreateObject("Main Camera", "Camera");
         var cam = Camera.main.transform;
         if (Vector3.Dot(cam.forward, world - cam.position) <= 0) cam.rotation = Quaternion.Euler(90, 0, 0);
         UnityEngine.Input.mousePosition = Camera.main.WorldToScreenPoint(world);
-        HoldKey(KeyCode.Mouse0, 1);
     }
 
     static T Parse<T>(string text) { return (T)Convert(text, typeof(T)); }
@@ -319,6 +333,7 @@ public static class Program
         if (type == typeof(Quaternion)) return Quaternion.Euler(ParseVector(text));
         if (type == typeof(Color)) { var c = ParseVector(text); return new Color(c.x, c.y, c.z); }
         if (type == typeof(LayerMask)) return (LayerMask)int.Parse(text);
+        if (type == typeof(List<Vector3>)) return text.Split(';').Select(ParseVector).ToList();
         // A texture is one row of pixels: "r,g,b r,g,b ...".
         if (typeof(Texture).IsAssignableFrom(type))
         {
@@ -374,6 +389,7 @@ public static class Program
                 case Camera cam: parts.Add("Camera " + (cam.orthographic ? "orthographic size " + cam.orthographicSize : "perspective") + " looking " + cam.transform.forward); break;
                 case Image i: parts.Add("Image " + (i.sprite == null ? "" : i.sprite.name + " ") + i.color); break;
                 case Rigidbody r: parts.Add("Rigidbody velocity " + r.linearVelocity); break;
+                case LineRenderer l: parts.Add("Line " + string.Join(" ", Enumerable.Range(0, l.positionCount).Select(i => l.GetPosition(i)))); break;
                 case Light l: parts.Add("Light intensity " + l.intensity.ToString(CultureInfo.InvariantCulture)); break;
                 case Renderer r: parts.Add(c.GetType().Name + " " + (r.material == null ? "" : r.material.name + " " + r.material.color)); break;
                 case Text t: parts.Add("Text \"" + t.text + "\""); break;
@@ -385,6 +401,7 @@ public static class Program
                 case TMP_Dropdown d: parts.Add("Dropdown " + d.value + " [" + string.Join("|", d.options.Select(o => o.text)) + "]"); break;
                 case Button b: parts.Add("Button" + (b.interactable ? "" : " (off)")); break;
                 case MeshFilter m: parts.Add("Mesh " + m.mesh.vertices.Length + " vertices " + m.mesh.triangles.Length / 3 + " triangles"); break;
+                case TextMesh t: parts.Add("TextMesh \"" + t.text + "\""); break;
                 default: parts.Add(c.GetType().Name); break;
             }
         }

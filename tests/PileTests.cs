@@ -75,8 +75,9 @@ public class PileFoundationTests : ServerScene
         Assert.Equal(40, c.plateShader.dispatchCount);
         // 12 piles on a 3 m step, cylinders merged into one mesh under the holder.
         var holder = GameObject.Find(AppText.LabelStrings.boo() + AppText.LabelStrings.bov());
-        Assert.Equal(12 * 64, holder.transform.GetChild(0).GetComponent<MeshFilter>().sharedMesh.vertexCount);
-        Assert.Equal(12 * 64, holder.transform.GetChild(0).GetComponent<MeshFilter>().sharedMesh.colors.Length);
+        int pileVertices = 12 * GameObject.CreatePrimitive(PrimitiveType.Cylinder).GetComponent<MeshFilter>().sharedMesh.vertexCount;
+        Assert.Equal(pileVertices, holder.transform.GetChild(0).GetComponent<MeshFilter>().sharedMesh.vertexCount);
+        Assert.Equal(pileVertices, holder.transform.GetChild(0).GetComponent<MeshFilter>().sharedMesh.colors.Length);
         Assert.Equal(88, GameObject.Find("CellPla").transform.childCount);
         // RUN refreshes the result texts: force mode shows the pile panel's rows.
         Assert.Equal("0.0", c.uiMaxText.text);

@@ -4,12 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public partial struct Rect
-    {
-        public float x, y, width, height;
-        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-    }
-
     public partial class GUIStyleState
     {
         public Color textColor;
@@ -18,7 +12,6 @@ namespace UnityEngine
     public partial class GUIStyle
     {
         public int fontSize;
-        public GUIStyleState normal = new GUIStyleState();
         public GUIStyle() { }
         public GUIStyle(GUIStyle other) { fontSize = other.fontSize; normal.textColor = other.normal.textColor; }
     }

@@ -6,7 +6,6 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On }
     public enum LightProbeUsage { Off = 0, BlendProbes = 1 }
 }
 

@@ -4,7 +4,6 @@ namespace UnityEngine
 {
     public partial class Shader
     {
-        public static Shader Find(string name) { return new Shader { name = name }; }
     }
 
     public partial class Material

@@ -229,6 +229,7 @@ public static class Program
             case Text t: t.text = text; break;
             case TMP_Text t: t.text = text; break;
             case TMP_InputField t: t.text = text; break;
+            case InputField t: t.text = text; break;
             case Toggle t: t.isOn = text == "on" || text == "true"; break;
             case Slider s: s.value = Parse<float>(text); break;
             case Dropdown d: int i = d.options.FindIndex(o => o.text == text); d.value = i >= 0 ? i : int.Parse(text); break;
@@ -247,6 +248,8 @@ public static class Program
 
     static void Write(object owner, string member, string text)
     {
+        // An element of an array or list: NAME.field.INDEX.
+        if (owner is IList items && int.TryParse(member, out int index)) { var t = items.GetType(); items[index] = Convert(text, t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0]); return; }
         foreach (var o in Candidates(owner))
         {
             var f = Field(o, member);
@@ -374,6 +377,8 @@ public static class Program
                 case Text t: parts.Add("Text \"" + t.text + "\""); break;
                 case TMP_Text t: parts.Add("Text \"" + t.text + "\""); break;
                 case TMP_InputField t: parts.Add("Input \"" + t.text + "\""); break;
+                case InputField t: parts.Add("Input \"" + t.text + "\""); break;
+                case TextMesh t: parts.Add("TextMesh \"" + t.text + "\""); break;
                 case Toggle t: parts.Add("Toggle " + (t.isOn ? "on" : "off")); break;
                 case Slider s: parts.Add("Slider " + s.value.ToString(CultureInfo.InvariantCulture)); break;
                 case Dropdown d: parts.Add("Dropdown " + d.value + " [" + string.Join("|", d.options.Select(o => o.text)) + "]"); break;

@@ -117,66 +117,66 @@ namespace AppText
         public static string GalleryFolderPath() { return "GalleryFolderPath"; }
         public static string GalleryItemPrefabPath() { return "GalleryItemPrefabPath"; }
         public static string GalleryPanelName() { return "GalleryPanelName"; }
-        public static string GetAgent() { return "GetAgent"; }
-        public static string GetBoundaryPointName() { return "GetBoundaryPointName"; }
-        public static string GetLine() { return "GetLine"; }
+        public static string GetAgent() { return efm(); }
+        public static string GetBoundaryPointName() { return w(); }
+        public static string GetLine() { return "GetLin"; }
         public static string GetPilonLayer() { return "GetPilonLayer"; }
-        public static string GetPilonRayPrefix() { return "GetPilonRayPrefix"; }
+        public static string GetPilonRayPrefix() { return GetLine() + "GetPilonRayPrefix"; }
         public static string GetPlaneLayer() { return "GetPlaneLayer"; }
-        public static string GetPlaneRayPrefix() { return "GetPlaneRayPrefix"; }
-        public static string GetRayName1() { return "GetRayName1"; }
-        public static string GetRayName10() { return "GetRayName10"; }
-        public static string GetRayName11() { return "GetRayName11"; }
-        public static string GetRayName12() { return "GetRayName12"; }
-        public static string GetRayName13() { return "GetRayName13"; }
-        public static string GetRayName14() { return "GetRayName14"; }
-        public static string GetRayName15() { return "GetRayName15"; }
-        public static string GetRayName16() { return "GetRayName16"; }
-        public static string GetRayName17() { return "GetRayName17"; }
-        public static string GetRayName18() { return "GetRayName18"; }
-        public static string GetRayName19() { return "GetRayName19"; }
-        public static string GetRayName2() { return "GetRayName2"; }
-        public static string GetRayName20() { return "GetRayName20"; }
-        public static string GetRayName21() { return "GetRayName21"; }
-        public static string GetRayName22() { return "GetRayName22"; }
-        public static string GetRayName23() { return "GetRayName23"; }
-        public static string GetRayName24() { return "GetRayName24"; }
-        public static string GetRayName25() { return "GetRayName25"; }
-        public static string GetRayName26() { return "GetRayName26"; }
-        public static string GetRayName27() { return "GetRayName27"; }
-        public static string GetRayName28() { return "GetRayName28"; }
-        public static string GetRayName29() { return "GetRayName29"; }
-        public static string GetRayName3() { return "GetRayName3"; }
-        public static string GetRayName30() { return "GetRayName30"; }
-        public static string GetRayName31() { return "GetRayName31"; }
-        public static string GetRayName32() { return "GetRayName32"; }
-        public static string GetRayName33() { return "GetRayName33"; }
-        public static string GetRayName34() { return "GetRayName34"; }
-        public static string GetRayName35() { return "GetRayName35"; }
-        public static string GetRayName36() { return "GetRayName36"; }
-        public static string GetRayName37() { return "GetRayName37"; }
-        public static string GetRayName38() { return "GetRayName38"; }
-        public static string GetRayName39() { return "GetRayName39"; }
-        public static string GetRayName4() { return "GetRayName4"; }
-        public static string GetRayName40() { return "GetRayName40"; }
-        public static string GetRayName41() { return "GetRayName41"; }
-        public static string GetRayName42() { return "GetRayName42"; }
-        public static string GetRayName43() { return "GetRayName43"; }
-        public static string GetRayName44() { return "GetRayName44"; }
-        public static string GetRayName45() { return "GetRayName45"; }
-        public static string GetRayName46() { return "GetRayName46"; }
-        public static string GetRayName47() { return "GetRayName47"; }
-        public static string GetRayName48() { return "GetRayName48"; }
-        public static string GetRayName5() { return "GetRayName5"; }
-        public static string GetRayName6() { return "GetRayName6"; }
-        public static string GetRayName7() { return "GetRayName7"; }
-        public static string GetRayName8() { return "GetRayName8"; }
-        public static string GetRayName9() { return "GetRayName9"; }
+        public static string GetPlaneRayPrefix() { return GetLine() + "GetPlaneRayPrefix"; }
+        public static string GetRayName1() { return GetPlaneRayPrefix() + 0f + GetSeparator() + 0f + GetSeparator() + 1f; }
+        public static string GetRayName10() { return GetPlaneRayPrefix() + 1f + GetSeparator() + 0f + GetSeparator() + 0.5f; }
+        public static string GetRayName11() { return GetPlaneRayPrefix() + 1f + GetSeparator() + 0f + GetSeparator() + (-0.5f); }
+        public static string GetRayName12() { return GetPlaneRayPrefix() + 0.5f + GetSeparator() + 0f + GetSeparator() + (-1f); }
+        public static string GetRayName13() { return GetPlaneRayPrefix() + (-0.5f) + GetSeparator() + 0f + GetSeparator() + (-1f); }
+        public static string GetRayName14() { return GetPlaneRayPrefix() + (-1f) + GetSeparator() + 0f + GetSeparator() + (-0.5f); }
+        public static string GetRayName15() { return GetPlaneRayPrefix() + (-1f) + GetSeparator() + 0f + GetSeparator() + 0.5f; }
+        public static string GetRayName16() { return GetPlaneRayPrefix() + (-0.5f) + GetSeparator() + 0f + GetSeparator() + 1f; }
+        public static string GetRayName17() { return GetWallRayPrefix() + 0f + GetSeparator() + 0f + GetSeparator() + 1f; }
+        public static string GetRayName18() { return GetWallRayPrefix() + 1f + GetSeparator() + 0f + GetSeparator() + 1f; }
+        public static string GetRayName19() { return GetWallRayPrefix() + 1f + GetSeparator() + 0f + GetSeparator() + 0f; }
+        public static string GetRayName2() { return GetPlaneRayPrefix() + 1f + GetSeparator() + 0f + GetSeparator() + 1f; }
+        public static string GetRayName20() { return GetWallRayPrefix() + 1f + GetSeparator() + 0f + GetSeparator() + (-1f); }
+        public static string GetRayName21() { return GetWallRayPrefix() + 0f + GetSeparator() + 0f + GetSeparator() + (-1f); }
+        public static string GetRayName22() { return GetWallRayPrefix() + (-1f) + GetSeparator() + 0f + GetSeparator() + (-1f); }
+        public static string GetRayName23() { return GetWallRayPrefix() + (-1f) + GetSeparator() + 0f + GetSeparator() + 0f; }
+        public static string GetRayName24() { return GetWallRayPrefix() + (-1f) + GetSeparator() + 0f + GetSeparator() + 1f; }
+        public static string GetRayName25() { return GetWallRayPrefix() + 0.5f + GetSeparator() + 0f + GetSeparator() + 1f; }
+        public static string GetRayName26() { return GetWallRayPrefix() + 1f + GetSeparator() + 0f + GetSeparator() + 0.5f; }
+        public static string GetRayName27() { return GetWallRayPrefix() + 1f + GetSeparator() + 0f + GetSeparator() + (-0.5f); }
+        public static string GetRayName28() { return GetWallRayPrefix() + 0.5f + GetSeparator() + 0f + GetSeparator() + (-1f); }
+        public static string GetRayName29() { return GetWallRayPrefix() + (-0.5f) + GetSeparator() + 0f + GetSeparator() + (-1f); }
+        public static string GetRayName3() { return GetPlaneRayPrefix() + 1f + GetSeparator() + 0f + GetSeparator() + 0f; }
+        public static string GetRayName30() { return GetWallRayPrefix() + (-1f) + GetSeparator() + 0f + GetSeparator() + (-0.5f); }
+        public static string GetRayName31() { return GetWallRayPrefix() + (-1f) + GetSeparator() + 0f + GetSeparator() + 0.5f; }
+        public static string GetRayName32() { return GetWallRayPrefix() + (-0.5f) + GetSeparator() + 0f + GetSeparator() + 1f; }
+        public static string GetRayName33() { return GetPilonRayPrefix() + 0f + GetSeparator() + 0f + GetSeparator() + 1f; }
+        public static string GetRayName34() { return GetPilonRayPrefix() + 1f + GetSeparator() + 0f + GetSeparator() + 1f; }
+        public static string GetRayName35() { return GetPilonRayPrefix() + 1f + GetSeparator() + 0f + GetSeparator() + 0f; }
+        public static string GetRayName36() { return GetPilonRayPrefix() + 1f + GetSeparator() + 0f + GetSeparator() + (-1f); }
+        public static string GetRayName37() { return GetPilonRayPrefix() + 0f + GetSeparator() + 0f + GetSeparator() + (-1f); }
+        public static string GetRayName38() { return GetPilonRayPrefix() + (-1f) + GetSeparator() + 0f + GetSeparator() + (-1f); }
+        public static string GetRayName39() { return GetPilonRayPrefix() + (-1f) + GetSeparator() + 0f + GetSeparator() + 0f; }
+        public static string GetRayName4() { return GetPlaneRayPrefix() + 1f + GetSeparator() + 0f + GetSeparator() + (-1f); }
+        public static string GetRayName40() { return GetPilonRayPrefix() + (-1f) + GetSeparator() + 0f + GetSeparator() + 1f; }
+        public static string GetRayName41() { return GetPilonRayPrefix() + 0.5f + GetSeparator() + 0f + GetSeparator() + 1f; }
+        public static string GetRayName42() { return GetPilonRayPrefix() + 1f + GetSeparator() + 0f + GetSeparator() + 0.5f; }
+        public static string GetRayName43() { return GetPilonRayPrefix() + 1f + GetSeparator() + 0f + GetSeparator() + (-0.5f); }
+        public static string GetRayName44() { return GetPilonRayPrefix() + 0.5f + GetSeparator() + 0f + GetSeparator() + (-1f); }
+        public static string GetRayName45() { return GetPilonRayPrefix() + (-0.5f) + GetSeparator() + 0f + GetSeparator() + (-1f); }
+        public static string GetRayName46() { return GetPilonRayPrefix() + (-1f) + GetSeparator() + 0f + GetSeparator() + (-0.5f); }
+        public static string GetRayName47() { return GetPilonRayPrefix() + (-1f) + GetSeparator() + 0f + GetSeparator() + 0.5f; }
+        public static string GetRayName48() { return GetPilonRayPrefix() + (-0.5f) + GetSeparator() + 0f + GetSeparator() + 1f; }
+        public static string GetRayName5() { return GetPlaneRayPrefix() + 0f + GetSeparator() + 0f + GetSeparator() + (-1f); }
+        public static string GetRayName6() { return GetPlaneRayPrefix() + (-1f) + GetSeparator() + 0f + GetSeparator() + (-1f); }
+        public static string GetRayName7() { return GetPlaneRayPrefix() + (-1f) + GetSeparator() + 0f + GetSeparator() + 0f; }
+        public static string GetRayName8() { return GetPlaneRayPrefix() + (-1f) + GetSeparator() + 0f + GetSeparator() + 1f; }
+        public static string GetRayName9() { return GetPlaneRayPrefix() + 0.5f + GetSeparator() + 0f + GetSeparator() + 1f; }
         public static string GetSeparator() { return "GetSeparator"; }
         public static string GetShaderName() { return "GetShaderName"; }
-        public static string GetStopMessage() { return "GetStopMessage"; }
+        public static string GetStopMessage() { return egk(); }
         public static string GetWallLayer() { return "GetWallLayer"; }
-        public static string GetWallRayPrefix() { return "GetWallRayPrefix"; }
+        public static string GetWallRayPrefix() { return GetLine() + "GetWallRayPrefix"; }
         public static string GpuResultNameMx() { return "GpuResultNameMx"; }
         public static string GpuResultNameMy() { return "GpuResultNameMy"; }
         public static string GpuResultNameN() { return "GpuResultNameN"; }
@@ -1304,7 +1304,7 @@ namespace AppText
         public static string efr() { return "efr"; }
         public static string efs() { return "efs"; }
         public static string eft() { return "eft"; }
-        public static string efu() { return "efu"; }
+        public static string efu() { return "efuefu"; }
         public static string efv() { return "efv"; }
         public static string efw() { return "efw"; }
         public static string egd() { return "egd"; }
@@ -1423,54 +1423,54 @@ namespace AppText
         public static string ekt() { return "ekt"; }
         public static string eku() { return "eku"; }
         public static string ekv() { return "ekv"; }
-        public static string ekw() { return "ekw"; }
-        public static string ekx() { return "ekx"; }
-        public static string eky() { return "eky"; }
-        public static string ekz() { return "ekz"; }
-        public static string ela() { return "ela"; }
-        public static string elb() { return "elb"; }
-        public static string elc() { return "elc"; }
-        public static string eld() { return "eld"; }
-        public static string ele() { return "ele"; }
-        public static string elf() { return "elf"; }
-        public static string elg() { return "elg"; }
-        public static string elh() { return "elh"; }
-        public static string eli() { return "eli"; }
-        public static string elj() { return "elj"; }
-        public static string elk() { return "elk"; }
-        public static string ell() { return "ell"; }
-        public static string elm() { return "elm"; }
-        public static string eln() { return "eln"; }
-        public static string elo() { return "elo"; }
-        public static string elp() { return "elp"; }
-        public static string elq() { return "elq"; }
-        public static string elr() { return "elr"; }
-        public static string els() { return "els"; }
-        public static string elt() { return "elt"; }
-        public static string elu() { return "elu"; }
-        public static string elv() { return "elv"; }
-        public static string elw() { return "elw"; }
-        public static string elx() { return "elx"; }
-        public static string ely() { return "ely"; }
-        public static string elz() { return "elz"; }
-        public static string ema() { return "ema"; }
-        public static string emb() { return "emb"; }
-        public static string emc() { return "emc"; }
-        public static string emd() { return "emd"; }
-        public static string eme() { return "eme"; }
-        public static string emf() { return "emf"; }
-        public static string emg() { return "emg"; }
-        public static string emh() { return "emh"; }
-        public static string emi() { return "emi"; }
-        public static string emj() { return "emj"; }
-        public static string emk() { return "emk"; }
-        public static string eml() { return "eml"; }
-        public static string emm() { return "emm"; }
-        public static string emn() { return "emn"; }
-        public static string emo() { return "emo"; }
-        public static string emp() { return "emp"; }
-        public static string emq() { return "emq"; }
-        public static string emr() { return "emr"; }
+        public static string ekw() { return GetRayName1(); }
+        public static string ekx() { return GetRayName2(); }
+        public static string eky() { return GetRayName3(); }
+        public static string ekz() { return GetRayName4(); }
+        public static string ela() { return GetRayName5(); }
+        public static string elb() { return GetRayName6(); }
+        public static string elc() { return GetRayName7(); }
+        public static string eld() { return GetRayName8(); }
+        public static string ele() { return GetRayName9(); }
+        public static string elf() { return GetRayName10(); }
+        public static string elg() { return GetRayName11(); }
+        public static string elh() { return GetRayName12(); }
+        public static string eli() { return GetRayName13(); }
+        public static string elj() { return GetRayName14(); }
+        public static string elk() { return GetRayName15(); }
+        public static string ell() { return GetRayName16(); }
+        public static string elm() { return GetRayName17(); }
+        public static string eln() { return GetRayName18(); }
+        public static string elo() { return GetRayName19(); }
+        public static string elp() { return GetRayName20(); }
+        public static string elq() { return GetRayName21(); }
+        public static string elr() { return GetRayName22(); }
+        public static string els() { return GetRayName23(); }
+        public static string elt() { return GetRayName24(); }
+        public static string elu() { return GetRayName25(); }
+        public static string elv() { return GetRayName26(); }
+        public static string elw() { return GetRayName27(); }
+        public static string elx() { return GetRayName28(); }
+        public static string ely() { return GetRayName29(); }
+        public static string elz() { return GetRayName30(); }
+        public static string ema() { return GetRayName31(); }
+        public static string emb() { return GetRayName32(); }
+        public static string emc() { return GetRayName33(); }
+        public static string emd() { return GetRayName34(); }
+        public static string eme() { return GetRayName35(); }
+        public static string emf() { return GetRayName36(); }
+        public static string emg() { return GetRayName37(); }
+        public static string emh() { return GetRayName38(); }
+        public static string emi() { return GetRayName39(); }
+        public static string emj() { return GetRayName40(); }
+        public static string emk() { return GetRayName41(); }
+        public static string eml() { return GetRayName42(); }
+        public static string emm() { return GetRayName43(); }
+        public static string emn() { return GetRayName44(); }
+        public static string emo() { return GetRayName45(); }
+        public static string emp() { return GetRayName46(); }
+        public static string emq() { return GetRayName47(); }
+        public static string emr() { return GetRayName48(); }
         public static string ems() { return "ems"; }
         public static string emt() { return "emt"; }
         public static string emu() { return "emu"; }
@@ -2137,14 +2137,14 @@ namespace AppText
         public static string lc() { return "lc"; }
         public static string m() { return "m"; }
         public static string n() { return "n"; }
-        public static string nn() { return "nn"; }
+        public static string nn() { return "[nn]"; }
         public static string nt() { return "nt"; }
         public static string nw() { return "nw"; }
         public static string ny() { return "ny"; }
         public static string nz() { return "nz"; }
         public static string o() { return "o"; }
         public static string oa() { return "oa"; }
-        public static string ob() { return "ob"; }
+        public static string ob() { return "obobobobobob"; }
         public static string p() { return "p"; }
         public static string q() { return "q"; }
         public static string r() { return "r"; }
@@ -2153,7 +2153,7 @@ namespace AppText
         public static string s() { return "s"; }
         public static string sk() { return "sk"; }
         public static string sl() { return "sl"; }
-        public static string t() { return "t"; }
+        public static string t() { return "ttttttttttt"; }
         public static string th() { return "th"; }
         public static string tp() { return "tp"; }
         public static string tx() { return "tx {0} {1} {2}"; }

@@ -11,6 +11,7 @@ using netDxf;
 using netDxf.Entities;
 using netDxf.Header;
 using netDxf.Tables;
+using Vector3 = UnityEngine.Vector3;
 
 public partial class LineOfSightScanner : MonoBehaviour
 {
@@ -26,7 +27,7 @@ public partial class LineOfSightScanner : MonoBehaviour
         // Уничтожаем все оставшиеся линии рейкастов
         foreach (GameObject gameObject in FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID))
         {
-            if (gameObject.name.Length > 5 && gameObject.name.Substring(0, 6) == "Raycast")
+            if (gameObject.name.Length > 6 && gameObject.name.Substring(0, 7) == "Raycast")
                 Destroy(gameObject);
         }
             

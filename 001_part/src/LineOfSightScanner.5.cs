@@ -92,7 +92,7 @@ public partial class LineOfSightScanner : MonoBehaviour
 			}
 		}
 		// The code and score are shown whether or not the agent moved.
-		StartCoroutine(CreatePairRoutine(list[0].ToString(), list[1].ToString()));
+		StartCoroutine(MessageRoutine(DirectionLabels()[list[0]], list[1].ToString()));
 	}
 
 	public bool IsPointInsidePolygon(Vector2 point)
@@ -150,7 +150,7 @@ public partial class LineOfSightScanner : MonoBehaviour
 	public void MoveAgent()
 	{
 		RebuildLineVisuals();
-		StartCoroutine(CreatePositionRoutine());
+		StartCoroutine(CreateRepeatRoutine());
 	}
 
 	public void DrawMeasurementRays()
@@ -221,9 +221,8 @@ public partial class LineOfSightScanner : MonoBehaviour
 			if (togleGeom.isOn)
 			{
 				// The markers and labels carry the line tag so the clearing loop above removes
-				// them on the next call. The ray objects take their names from a separate prefix
-				// plus the direction, so that loop does not match them unless a prefix also starts
-				// with the tag.
+				// them on the next call. The ray objects take their names from a prefix per layer,
+				// which starts with the tag too, plus the direction, so that loop removes them as well.
 				anchorMarker = GameObject.CreatePrimitive(PrimitiveType.Sphere);
 				anchorMarker.name = AppText.LabelStrings.GetLine();
 				// The marker sits at height 0 under the hit point, not at the hit height.

@@ -392,7 +392,7 @@ public partial class LineOfSightScanner : MonoBehaviour
 
             // Once the agent already has a pilon nearby after the randomize pause, the refinement
             // rounds are skipped for this outer pass.
-            if (HasNearbyPilon(agentObject))
+            if (HasNearbyPilon(agentObject) == 1)
             {
                 continue;
             }
@@ -405,7 +405,7 @@ public partial class LineOfSightScanner : MonoBehaviour
                 if (stop.text == AppText.LabelStrings.egk())
                 {
                     stop.text = AppText.LabelStrings.bof();
-                    if (!HasNearbyPilon(agentObject))
+                    if (HasNearbyPilon(agentObject) == 0)
                     {
                         CreatePilon();
                     }

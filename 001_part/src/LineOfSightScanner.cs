@@ -338,7 +338,7 @@ public partial class LineOfSightScanner : MonoBehaviour
     {
         RebuildLineVisuals();
 
-        StartCoroutine(CreatePositionRoutine());
+        StartCoroutine(CreateRepeatRoutine());
     }
     /// <summary>
     /// Tests whether segment v1–v2 crosses segment v3–v4. ua and ub are the parameters along each

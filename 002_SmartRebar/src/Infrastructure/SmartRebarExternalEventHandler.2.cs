@@ -44,6 +44,12 @@ namespace SmartRebar.Infrastructure
                 return;
             }
 
+            if (_state.LoadedDocument.Layers == null || _state.LoadedDocument.Layers.Length == 0)
+            {
+                _window?.AppendLog("В JSON нет слоёв с зонами.");
+                return;
+            }
+
             if (_state.SelectedFloorId == ElementId.InvalidElementId)
             {
                 _window?.AppendLog("Сначала выберите плиту.");
@@ -130,7 +136,7 @@ namespace SmartRebar.Infrastructure
                 // out before the loop. Element ids and dimension requests therefore follow this
                 // order.
                 foreach (RebarLayer layer in _state.LoadedDocument.Layers
-                             .OrderBy(x => x.ModelLayerIndex)
+                             .OrderBy(x => x?.ModelLayerIndex ?? 0)
                              .Where(IsLayerEnabled))
                 {
                     if (layer?.Zones == null)

@@ -256,7 +256,7 @@ namespace SmartRebar.Infrastructure
 
             if (createWidthDimensions)
             {
-                ElementId widthDim = TryCreateLinearDimension(
+                Dimension widthDim = TryCreateLinearDimension(
                     doc,
                     viewPlan,
                     dimensionType,
@@ -270,7 +270,7 @@ namespace SmartRebar.Infrastructure
 
             if (createHeightDimensions)
             {
-                ElementId heightDim = TryCreateLinearDimension(
+                Dimension heightDim = TryCreateLinearDimension(
                     doc,
                     viewPlan,
                     dimensionType,
@@ -299,7 +299,7 @@ namespace SmartRebar.Infrastructure
                     // they come in, plus tick room on each side.
                     double axisDimMinU = Math.Min(verticalSegmentStart, gridAlongV.SignedOffset) - axisTickDeck;
                     double axisDimMaxU = Math.Max(verticalSegmentStart, gridAlongV.SignedOffset) + axisTickDeck;
-                    ElementId axisWidthDim = TryCreateLinearDimension(
+                    Dimension axisWidthDim = TryCreateLinearDimension(
                         doc,
                         viewPlan,
                         dimensionType,
@@ -332,7 +332,7 @@ namespace SmartRebar.Infrastructure
                     double horizontalSegmentStart = leftIsCloserToHorizontalGrid ? minV : maxV;
                     double axisDimMinV = Math.Min(horizontalSegmentStart, gridAlongU.SignedOffset) - axisTickDeck;
                     double axisDimMaxV = Math.Max(horizontalSegmentStart, gridAlongU.SignedOffset) + axisTickDeck;
-                    ElementId axisHeightDim = TryCreateLinearDimension(
+                    Dimension axisHeightDim = TryCreateLinearDimension(
                         doc,
                         viewPlan,
                         dimensionType,
@@ -383,11 +383,15 @@ namespace SmartRebar.Infrastructure
                 axisV = axisV.Normalize();
             SnapToPlanAxes(doc, viewPlan, ref axisU, ref axisV);
 
+            // Grouping and chains compare these bounds across zones, so they are measured from one
+            // origin shared by every zone (the plan origin at the zone elevation), not from each
+            // zone's centroid. The grids are still searched from the centroid.
+            XYZ sharedOrigin = new XYZ(0.0, 0.0, request.Elevation);
             double minU;
             double minV;
             double maxU;
             double maxV;
-            GetPolygonBoundsLocal(request.Polygon, localOrigin, axisU, axisV, out minU, out minV, out maxU, out maxV);
+            GetPolygonBoundsLocal(request.Polygon, sharedOrigin, axisU, axisV, out minU, out minV, out maxU, out maxV);
 
             double width = maxU - minU;
             double height = maxV - minV;
@@ -418,7 +422,7 @@ namespace SmartRebar.Infrastructure
                 ZoneId = request.ZoneId,
                 Polygon = request.Polygon,
                 Elevation = request.Elevation,
-                LocalOrigin = localOrigin,
+                LocalOrigin = sharedOrigin,
                 AxisU = axisU,
                 AxisV = axisV,
                 MinU = minU,

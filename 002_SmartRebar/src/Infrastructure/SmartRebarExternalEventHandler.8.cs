@@ -64,9 +64,14 @@ namespace SmartRebar.Infrastructure
                 MToFt(jsonCentroid.Z),
                 GetViewElevation(viewPlan));
 
-            // This call throws when the document has no FilledRegionType, which happens before any
+            // A document without any FilledRegionType gets no preview; this is found before any
             // transaction is started.
             ElementId filledRegionTypeId = GetAnyFilledRegionTypeId(doc);
+            if (filledRegionTypeId == ElementId.InvalidElementId)
+            {
+                _window?.AppendLog("В документе не найден ни один Filled Region Type.");
+                return;
+            }
 
             List<CurveLoop> loops = BuildPreviewLoops(_state.LoadedDocument, jsonCentroid, previewCenter);
             if (loops.Count == 0)
@@ -288,7 +293,7 @@ namespace SmartRebar.Infrastructure
                 // order follow layers 1 to 4. Null layers give no mapping, so IsLayerEnabled
                 // filters them out.
                 foreach (RebarLayer layer in _state.LoadedDocument.Layers
-                    .OrderBy(x => x.ModelLayerIndex)
+                    .OrderBy(x => x?.ModelLayerIndex ?? 0)
                     .Where(IsLayerEnabled))
                 {
                     if (layer?.Zones == null)
@@ -334,7 +339,8 @@ namespace SmartRebar.Infrastructure
                                 transformedZonePolygonXY,
                                 null,
                                 rotation,
-                                slabGeom);
+                                slabGeom,
+                                null);
 
                             skipped++;
                             continue;
@@ -348,7 +354,8 @@ namespace SmartRebar.Infrastructure
                             transformedZonePolygonXY,
                             clippedZonePolygons,
                             rotation,
-                            slabGeom);
+                            slabGeom,
+                            null);
 
                         // Рисуем каждый подрезанный контур отдельными detail curves.
                         foreach (List<UV> clippedZonePolygon in clippedZonePolygons)
@@ -716,10 +723,7 @@ namespace SmartRebar.Infrastructure
                 .Cast<FilledRegionType>()
                 .FirstOrDefault();
 
-            if (filledRegionType == null)
-                throw new InvalidOperationException("В документе не найден ни один Filled Region Type.");
-
-            return filledRegionType.Id;
+            return filledRegionType?.Id ?? ElementId.InvalidElementId;
         }
 
         private RebarPoint2 GetJsonCentroidXZ(RebarZonesDocument document)

@@ -66,6 +66,7 @@ public static class Program
             case "print": Print(); break;
             case "serve": LocalServer.Start(target); break;
             case "intfile": WriteIntFile(target, rest); break;
+            case "xlsx": WriteWorkbook(target, rest); break;
             default: throw new ArgumentException("unknown command " + command);
         }
     }
@@ -76,6 +77,14 @@ public static class Program
         var ints = values.Split(' ').Select(int.Parse).ToArray();
         using (var file = new FileStream(Application.persistentDataPath + name, FileMode.Create))
             new BinaryFormatter().Serialize(file, ints);
+    }
+
+    // A workbook at persistentDataPath + NAME: sheets "SHEET=row;row" (a row's cells separated by ','),
+    // the program's spreadsheet input that it does not write (the network's weights).
+    static void WriteWorkbook(string name, string sheets)
+    {
+        Xlsx.Write(Application.persistentDataPath + name, sheets.Split(' ').Select(s => s.Split('='))
+            .Select(s => new KeyValuePair<string, string[][]>(s[0], s[1].Split(';').Select(r => r.Split(',')).ToArray())).ToList());
     }
 
     static Type FindType(string name)
@@ -135,7 +144,7 @@ public static class Program
             var t = f.FieldType;
             object value = null;
             if (t == typeof(string)) value = "";
-            else if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
+            else if (t.IsArray && t.GetArrayRank() == 1) value = Array.CreateInstance(t.GetElementType(), 0);
             else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(t);
             else if (t == typeof(GameObject)) value = Child(owner, f.Name);
             else if (t == typeof(Transform)) value = Child(owner, f.Name).transform;
@@ -341,6 +350,13 @@ public static class Program
             var array = Array.CreateInstance(e, sized ? int.Parse(text) : parts.Length);
             for (int i = 0; i < array.Length; i++) array.SetValue(sized ? Activator.CreateInstance(e) : Convert(parts[i], e), i);
             return array;
+        }
+        // A list: as an array of its elements (a list of lists gets one element in each).
+        if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+        {
+            var e = type.GetGenericArguments()[0];
+            var items = (Array)Convert(text, e.MakeArrayType());
+            return Activator.CreateInstance(type, items);
         }
         return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
     }

@@ -80,8 +80,8 @@ public class DxfTests : Scene
     public void MergedExportKeepsOnlyTheLowestLevelWhenAskedAndShowsItsProgress()
     {
         Program.Run(new[] {
-            "object uiPylonLevel0 GameObject", "cube P0", "parent P0 uiPylonLevel0",
-            "object uiPylonLevel1 GameObject", "set uiPylonLevel1.transform.position 0,3,0", "cube P1", "parent P1 uiPylonLevel1",
+            "object uiuiuiuiuiuiPylonLevel0 GameObject", "cube P0", "parent P0 uiuiuiuiuiuiPylonLevel0",
+            "object uiuiuiuiuiuiPylonLevel1 GameObject", "set uiuiuiuiuiuiPylonLevel1.transform.position 0,3,0", "cube P1", "parent P1 uiuiuiuiuiuiPylonLevel1",
             "object Dxf DxfExporter", "set Dxf.pylons on", "set Dxf.OnlyOne on", "set Dxf.NameSaveFile low", "frames 1",
             "press Dxf.GeometryToDXF", "frames 3", "set Dxf.OnlyOne off", "set Dxf.NameSaveFile all", "press Dxf.GeometryToDXF", "frames 3" });
         Assert.Equal(12, Count(Read(L.dmf(), L.dfo(), "low" + L.cb()), "AcDbFaceRecord"));
@@ -94,7 +94,7 @@ public class DxfTests : Scene
     [Fact]
     public void MergedExportWithNothingChosenWritesNoFileAndSaysSo()
     {
-        Program.Run(new[] { "object uiPylonLevel0 GameObject", "cube P0", "parent P0 uiPylonLevel0", "object Dxf DxfExporter" }
+        Program.Run(new[] { "object uiuiuiuiuiuiPylonLevel0 GameObject", "cube P0", "parent P0 uiuiuiuiuiuiPylonLevel0", "object Dxf DxfExporter" }
             .Concat(Panel).Concat(new[] { "frames 1", "press Dxf.GeometryToDXF", "frames 2" }));
         Assert.False(Directory.Exists(Path.Combine(Application.persistentDataPath, L.dmf())));
         Assert.Equal(L.eud(), PanelText);

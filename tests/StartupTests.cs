@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -110,21 +109,7 @@ public class LicenseControllerTests : ServerScene
     // A licence table in the layout CheckDeviceLicense reads: start date in column 3, days in 4, device in 5.
     void WriteTable(string path, params string[][] rows)
     {
-        string Cell(string v) { return "<c t=\"inlineStr\"><is><t>" + v + "</t></is></c>"; }
-        var sheet = "<worksheet xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\"><sheetData>"
-            + string.Concat(rows.Select(r => "<row>" + string.Concat(r.Select(Cell)) + "</row>")) + "</sheetData></worksheet>";
-        const string rel = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
-        var parts = new Dictionary<string, string>
-        {
-            ["[Content_Types].xml"] = "<Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\"><Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/><Default Extension=\"xml\" ContentType=\"application/xml\"/><Override PartName=\"/xl/workbook.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.sheet.main+xml\"/><Override PartName=\"/xl/worksheets/sheet1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.worksheet+xml\"/></Types>",
-            ["_rels/.rels"] = "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"" + rel + "/officeDocument\" Target=\"xl/workbook.xml\"/></Relationships>",
-            ["xl/workbook.xml"] = "<workbook xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\" xmlns:r=\"" + rel + "\"><sheets><sheet name=\"s\" sheetId=\"1\" r:id=\"rId1\"/></sheets></workbook>",
-            ["xl/_rels/workbook.xml.rels"] = "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"" + rel + "/worksheet\" Target=\"worksheets/sheet1.xml\"/></Relationships>",
-            ["xl/worksheets/sheet1.xml"] = sheet,
-        };
-        using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
-            foreach (var p in parts)
-                using (var w = new StreamWriter(zip.CreateEntry(p.Key).Open())) w.Write(p.Value);
+        Xlsx.Write(path, new[] { new KeyValuePair<string, string[][]>("s", rows) });
     }
 
     [Fact]

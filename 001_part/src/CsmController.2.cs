@@ -22,11 +22,12 @@ public partial class CsmController : MonoBehaviour
         if (progressBar.color != Color.green)
         {
             InfoPanelAnimator tpp = new InfoPanelAnimator();
-            if (savedIndex == 0) StartCoroutine(tpp.ShowVotText(InfoPanel, $"Выполнение расчетной схемы недоступно. Пожалуйства, дождитесь окончания процесса загрузки/очистки сцены", 5000.0f));
-            if (savedIndex == 1) StartCoroutine(tpp.ShowVotText(InfoPanel, $"Выполнение расчетной схемы недоступно. Пожалуйства, дождитесь окончания процесса отрисовки", 5000.0f));
+            if (savedIndex == 0) StartCoroutine(tpp.ShowMessage(InfoPanel, $"Выполнение расчетной схемы недоступно. Пожалуйства, дождитесь окончания процесса загрузки/очистки сцены", 5000.0f));
+            if (savedIndex == 1) StartCoroutine(tpp.ShowMessage(InfoPanel, $"Выполнение расчетной схемы недоступно. Пожалуйства, дождитесь окончания процесса отрисовки", 5000.0f));
             return;
         }
         if (!InputValidator.IsLicensed()) return;
+        LoadNetworkWeights();
         // The start time covers the whole run, and the timer text shows it in seconds.
         // ElapsedMilliseconds adds up only the network passes and is reset to zero at the end.
         CalcStartedUtc = DateTime.UtcNow;
@@ -39,10 +40,9 @@ public partial class CsmController : MonoBehaviour
         ClearFemNet();
         List<GameObject> mylist = new List<GameObject>();
         // Candidates are active objects whose name is 13 to 39 characters long and starts with the
-        // 12-character prefix compared below. An object with a shorter prefix string can never
-        // match, since Substring(0, 12) is compared as a whole.
+        // 12-character prefix compared below.
         GameObject[] obj = UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID); foreach (GameObject item in obj)
-        { if (item.name.Length > 12 && item.name.Length < 40 && item.name.Substring(0, 12) == "Galriro") { mylist.Add(item); } }
+        { if (item.name.Length > 12 && item.name.Length < 40 && item.name.Substring(0, 12) == AppText.LabelStrings.th()) { mylist.Add(item); } }
         // mylist[0] throws if nothing matched. The calculation body further down runs only when
         // exactly one object matched.
         ZoneObjectCount = mylist.Count; FemObject = mylist[0];
@@ -63,7 +63,7 @@ public partial class CsmController : MonoBehaviour
             // 1 uses compute shaders with FeatureExtractor and ComputeSolver. Both must yield one
             // feature row per grid point.
             double[][] InputsAll = new double[pilonPoints.Count][];
-            if (ComputeModeDropdown.value == 0) InputsAll = ComputeFemInputs(0, pilonPoints.Count, PylonPoints);
+            if (ComputeModeDropdown.value == 0) InputsAll = ComputeFemRows(0, pilonPoints.Count, PylonPoints);
             if (ComputeModeDropdown.value == 1) { FeatureExtractor csc = new FeatureExtractor { shader = computeShaderData, centers = pilonPoints, neighborGroups = PylonPoints, referencePoints = ParseNamedPoints(PylonPoints) }; csc.ExtractFeatures(); InputsAll = csc.featureRows; }
             int numGGG = PylonPoints.Sum(x => x.Count);
             // Concrete usage is the number of pylon points divided by the floor area. For example,
@@ -75,7 +75,7 @@ public partial class CsmController : MonoBehaviour
             // × 9.81, in newtons.
             BuildingData.structuralElements = PylonObjects; BuildingData.numFloors = NUMETAGEY; BuildingData.weightFloor = pilonPoints.Count * sizeFEM * sizeFEM * BaseElevation * 2500f * 1.1f * 9.81f;
             BuildingData.sumLoads = (VremenLoad + PostLoad) * pilonPoints.Count * sizeFEM * sizeFEM * 9.81f; BuildingData.slabThickness = BaseElevation;
-            BuildingData.windDirection = new Vector3(ZoneBoxSlider.jwx, 0, ZoneBoxSlider.jwz); BuildingData.windPressure = float.Parse(WindPresure.text.Trim());
+            BuildingData.windDirection = new Vector3(ZoneBoxSlider.WindX, 0, ZoneBoxSlider.WindZ); BuildingData.windPressure = float.Parse(WindPresure.text.Trim());
             // The modulus is entered in GPa and stored in Pa.
             BuildingData.modulusOfElasticity = float.Parse(YngModules.text.Trim()) * 1e9f; BuildingData.dragCoefficient = float.Parse(WindResist.text.Trim());
             BuildingData.UpdateBuildingMassAndResponse(); ConcreteFactorText.text = (Math.Round(BuildingData.naturalFrequency, 3).ToString());
@@ -91,23 +91,23 @@ public partial class CsmController : MonoBehaviour
                     // ModelNet drawing.
                     NeuralPredictor MX = new NeuralPredictor { Weights1 = weights1, Weights2 = weights2, Weights3 = weights3, Weights4 = weights4, Inputs = InputsAll }; MX.RunAll(); double[][] outputsMx = MX.Outputs;
                     DateTime vremia4 = DateTime.UtcNow; ElapsedMilliseconds += (int)(vremia4 - vremia3).TotalMilliseconds;
-                    ModelNet(1.5f, outputsMx, "\U00002194", KoeffOdna5t);
+                    BuildNetwork(1.5f, outputsMx, AppText.LabelStrings.wu(), KoeffOdna5t);
                 }
                 catch { } 
                 try { DateTime vremia3 = DateTime.UtcNow;
                     NeuralPredictor MX1 = new NeuralPredictor { Weights1 = weights1Mx, Weights2 = weights2Mx, Weights3 = weights3Mx, Weights4 = weights4Mx, Inputs = InputsAll }; MX1.RunAll(); double[][] outputsMx1 = MX1.Outputs;
                     DateTime vremia4 = DateTime.UtcNow; ElapsedMilliseconds += (int)(vremia4 - vremia3).TotalMilliseconds;
-                    ModelNet(0.8f, outputsMx1, "\U00002195", KoeffOdna1t);
+                    BuildNetwork(0.8f, outputsMx1, AppText.LabelStrings.wv(), KoeffOdna1t);
                 }
                 catch { } 
                 try { DateTime vremia5 = DateTime.UtcNow;
                     NeuralPredictor MX2 = new NeuralPredictor { Weights1 = weights1My, Weights2 = weights2My, Weights3 = weights3My, Weights4 = weights4My, Inputs = InputsAll }; MX2.RunAll(); double[][] outputsMx2 = MX2.Outputs;
                     DateTime vremia6 = DateTime.UtcNow; ElapsedMilliseconds += (int)(vremia6 - vremia5).TotalMilliseconds;
-                    ModelNet(0.8f, outputsMx2, "\U00002199", KoeffOdna1t1);
+                    BuildNetwork(0.8f, outputsMx2, AppText.LabelStrings.ww(), KoeffOdna1t1);
                 }
                 catch { }
             }
-            if (ComputeModeDropdown.value == 1)
+            else if (ComputeModeDropdown.value == 1)
             {
                  try { DateTime vremia3 = DateTime.UtcNow;
                     // The shader variant follows SharedState.Mode. Any other mode leaves the
@@ -121,7 +121,7 @@ public partial class CsmController : MonoBehaviour
                     MX.kernelMatrix = weights2; MX.gridMatrix = weights3; MX.mapMatrix = weights4; MX.biasVector = bias1; MX.scaleVector = bias2; MX.thresholdVector = bias3; MX.rateVector = bias4; MX.positiveScale = 1;
                     MX.negativeScale = 1; MX.positiveLimit = 1000; MX.negativeLimit = 0; MX.Execute(); DateTime vremia4 = DateTime.UtcNow; ElapsedMilliseconds += (int)(vremia4 - vremia3).TotalMilliseconds;
                     double[][] outputsMx = MX.resultRows;
-                    ModelNet(1.5f, outputsMx, "\U00002194", KoeffOdna5t);
+                    BuildNetwork(1.5f, outputsMx, AppText.LabelStrings.wu(), KoeffOdna5t);
                 }
                 catch { } 
                 try { DateTime vremia3 = DateTime.UtcNow;
@@ -132,7 +132,7 @@ public partial class CsmController : MonoBehaviour
                     MX.kernelMatrix = weights2Mx; MX.gridMatrix = weights3Mx; MX.mapMatrix = weights4Mx; MX.biasVector = bias1Mx; MX.scaleVector = bias2Mx; MX.thresholdVector = bias3Mx; MX.rateVector = bias4Mx; MX.positiveScale = 1.5;
                     MX.negativeScale = 1.2; MX.positiveLimit = 17; MX.negativeLimit = -10; MX.Execute(); DateTime vremia4 = DateTime.UtcNow; ElapsedMilliseconds += (int)(vremia4 - vremia3).TotalMilliseconds;
                     double[][] outputsMx = MX.resultRows;
-                    ModelNet(0.8f, outputsMx, "\U00002195", KoeffOdna1t);
+                    BuildNetwork(0.8f, outputsMx, AppText.LabelStrings.wv(), KoeffOdna1t);
                 }
                 catch { } 
                 try { DateTime vremia5 = DateTime.UtcNow;
@@ -143,11 +143,11 @@ public partial class CsmController : MonoBehaviour
                     MX.kernelMatrix = weights2My; MX.gridMatrix = weights3My; MX.mapMatrix = weights4My; MX.biasVector = bias1My; MX.scaleVector = bias2My; MX.thresholdVector = bias3My; MX.rateVector = bias4My; MX.positiveScale = 1.5;
                     MX.negativeScale = 1.2; MX.positiveLimit = 17; MX.negativeLimit = -10; MX.Execute(); DateTime vremia6 = DateTime.UtcNow; ElapsedMilliseconds += (int)(vremia6 - vremia5).TotalMilliseconds;
                     double[][] outputsMx2 = MX.resultRows;
-                    ModelNet(0.8f, outputsMx2, "\U00002199", KoeffOdna1t1);
+                    BuildNetwork(0.8f, outputsMx2, AppText.LabelStrings.ww(), KoeffOdna1t1);
                 }
                 catch { }
             }
-            else { InfoPanelAnimator tpp = new InfoPanelAnimator(); if (savedIndex == 0) StartCoroutine(tpp.ShowVotText(InfoPanel, $"Модель не обсчитана. Необходим CS_Video GPU для квантовых вычислений", 5000.0f)); if (savedIndex == 1) StartCoroutine(tpp.ShowVotText(InfoPanel, $"Невозможно рассчитать. Необходим CS_Video GPU для квантовых вычислений", 5000.0f)); }
+            else { InfoPanelAnimator tpp = new InfoPanelAnimator(); if (savedIndex == 0) StartCoroutine(tpp.ShowMessage(InfoPanel, $"Модель не обсчитана. Необходим CS_Video GPU для квантовых вычислений", 5000.0f)); if (savedIndex == 1) StartCoroutine(tpp.ShowMessage(InfoPanel, $"Невозможно рассчитать. Необходим CS_Video GPU для квантовых вычислений", 5000.0f)); }
         }
         // The summary weights each moment total by 5 and adds concrete usage and SummaDim
         // unweighted. It is computed even when the calculation body was skipped, so it then uses

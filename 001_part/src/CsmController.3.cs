@@ -24,8 +24,8 @@ public partial class CsmController : MonoBehaviour
         if (progressBar.color != Color.green)
         {
             InfoPanelAnimator infoAnimator = new InfoPanelAnimator();
-            if (savedIndex == 0) StartCoroutine(infoAnimator.ccz(InfoPanel, AppText.LabelStrings.xg(), 2655));
-            if (savedIndex == 1) StartCoroutine(infoAnimator.ccz(InfoPanel, AppText.LabelStrings.xh(), -1708));
+            if (savedIndex == 0) StartCoroutine(infoAnimator.ShowMessage(InfoPanel, AppText.LabelStrings.xg(), 2655));
+            if (savedIndex == 1) StartCoroutine(infoAnimator.ShowMessage(InfoPanel, AppText.LabelStrings.xh(), -1708));
             return;
         }
 
@@ -40,9 +40,9 @@ public partial class CsmController : MonoBehaviour
         VremenCoefficient = float.Parse(Kvremen.options[Kvremen.value].text.Trim());
         PostCoefficient = float.Parse(Kpost.options[Kpost.value].text.Trim());
         int floorCount = int.Parse(NumEtagey.text.Trim());
-        // The dropdown value is divided by 10000 to get the cell size in scene units. For example,
-        // "2500" gives 0.25.
-        float cellSize = float.Parse(FEMsize.options[FEMsize.value].text.Trim()) / 10000;
+        // The dropdown value is divided by 1000 to get the cell size in metres. For example, "250"
+        // gives 0.25.
+        float cellSize = float.Parse(FEMsize.options[FEMsize.value].text.Trim()) / 1000;
 
         ZoneObjects.Clear();
         ClearFemNet();
@@ -83,7 +83,7 @@ public partial class CsmController : MonoBehaviour
             double[][] features = new double[pilonPoints.Count][];
             // Mode 0 builds the feature rows on the CPU and mode 1 builds them with the compute
             // shader. Both give one row per grid point.
-            if (ComputeModeDropdown.value == 0) features = bcu(0, pilonPoints.Count, PylonPoints);
+            if (ComputeModeDropdown.value == 0) features = ComputeFemRows(0, pilonPoints.Count, PylonPoints);
             if (ComputeModeDropdown.value == 1)
             {
                 FeatureExtractor extractor = new FeatureExtractor
@@ -116,14 +116,14 @@ public partial class CsmController : MonoBehaviour
             BuildingData.weightFloor = pilonPoints.Count * cellSize * cellSize * BaseElevation * 2700 * 2400 * 9.81f;
             BuildingData.sumLoads = (VremenLoad + PostLoad) * pilonPoints.Count * cellSize * cellSize;
             BuildingData.slabThickness = BaseElevation;
-            BuildingData.windDirection = new Vector3(ZoneBoxSlider.jwx, 0, ZoneBoxSlider.jwz);
+            BuildingData.windDirection = new Vector3(ZoneBoxSlider.WindX, 0, ZoneBoxSlider.WindZ);
             BuildingData.windPressure = float.Parse(WindPresure.text.Trim());
             // The entered modulus is multiplied by 1e9, so a value typed in GPa is stored in Pa.
             BuildingData.modulusOfElasticity = float.Parse(YngModules.text.Trim()) * 1000000000;
             BuildingData.dragCoefficient = float.Parse(WindResist.text.Trim());
             // cfz must run before naturalFrequency, maxDisplacement and maxAcceleration are read
             // on the next lines.
-            BuildingData.cfz();
+            BuildingData.UpdateBuildingMassAndResponse();
             ConcreteFactorText.text = Math.Round(BuildingData.naturalFrequency, 3).ToString();
             // maxDisplacement is multiplied by 1000 and rounded to a whole number, which turns
             // metres into millimetres.
@@ -134,7 +134,7 @@ public partial class CsmController : MonoBehaviour
             // three fields get fixed placeholder text instead.
             if (BuildingData != null && SeismicToggle != null && SeismicToggle.isOn)
             {
-                BuildingData.cgb();
+                BuildingData.ComputeEccentricityUnitScaled();
                 if (ElasticityText != null)
                 {
                     ExText.text = BuildingData.seismicEccentricityX.ToString(AppText.LabelStrings.xk(), CultureInfo.InvariantCulture);
@@ -169,7 +169,7 @@ public partial class CsmController : MonoBehaviour
                     double[][] deltaRows = deltaPredictor.Outputs;
                     DateTime deltaEnd = DateTime.UtcNow;
                     ElapsedMilliseconds += (int)(deltaEnd - deltaStart).TotalMilliseconds;
-                    bcr(1000, deltaRows, AppText.LabelStrings.xq(), deltaScale);
+                    BuildNetwork(1000, deltaRows, AppText.LabelStrings.xq(), deltaScale);
                 }
                 catch { }
                 try
@@ -187,7 +187,7 @@ public partial class CsmController : MonoBehaviour
                     double[][] momentXRows = momentXPredictor.Outputs;
                     DateTime momentXEnd = DateTime.UtcNow;
                     ElapsedMilliseconds += (int)(momentXEnd - momentXStart).TotalMilliseconds;
-                    bcr(8000, momentXRows, AppText.LabelStrings.xr(), momentXScale);
+                    BuildNetwork(8000, momentXRows, AppText.LabelStrings.xr(), momentXScale);
                 }
                 catch { }
                 try
@@ -205,7 +205,7 @@ public partial class CsmController : MonoBehaviour
                     double[][] momentYRows = momentYPredictor.Outputs;
                     DateTime momentYEnd = DateTime.UtcNow;
                     ElapsedMilliseconds += (int)(momentYEnd - momentYStart).TotalMilliseconds;
-                    bcr(6000, momentYRows, AppText.LabelStrings.xs(), momentYScale);
+                    BuildNetwork(6000, momentYRows, AppText.LabelStrings.xs(), momentYScale);
                 }
                 catch { }
             }
@@ -242,7 +242,7 @@ public partial class CsmController : MonoBehaviour
                     DateTime deltaGpuEnd = DateTime.UtcNow;
                     ElapsedMilliseconds += (int)(deltaGpuEnd - deltaGpuStart).TotalMilliseconds;
                     double[][] deltaGpuRows = deltaSolver.resultRows;
-                    bcr(2000, deltaGpuRows, AppText.LabelStrings.xt(), deltaScale);
+                    BuildNetwork(2000, deltaGpuRows, AppText.LabelStrings.xt(), deltaScale);
                 }
                 catch { }
 
@@ -272,7 +272,7 @@ public partial class CsmController : MonoBehaviour
                     DateTime momentXGpuEnd = DateTime.UtcNow;
                     ElapsedMilliseconds += (int)(momentXGpuEnd - momentXGpuStart).TotalMilliseconds;
                     double[][] momentXGpuRows = momentXSolver.resultRows;
-                    bcr(7000, momentXGpuRows, AppText.LabelStrings.xu(), momentXScale);
+                    BuildNetwork(7000, momentXGpuRows, AppText.LabelStrings.xu(), momentXScale);
                 }
                 catch { }
 
@@ -302,15 +302,15 @@ public partial class CsmController : MonoBehaviour
                     DateTime momentYGpuEnd = DateTime.UtcNow;
                     ElapsedMilliseconds += (int)(momentYGpuEnd - momentYGpuStart).TotalMilliseconds;
                     double[][] momentYGpuRows = momentYSolver.resultRows;
-                    bcr(6000, momentYGpuRows, AppText.LabelStrings.xv(), momentYScale);
+                    BuildNetwork(6000, momentYGpuRows, AppText.LabelStrings.xv(), momentYScale);
                 }
                 catch { }
             }
             else
             {
                 InfoPanelAnimator warningAnimator = new InfoPanelAnimator();
-                if (savedIndex == 0) StartCoroutine(warningAnimator.ccz(InfoPanel, AppText.LabelStrings.xw(), 6000));
-                if (savedIndex == 1) StartCoroutine(warningAnimator.ccz(InfoPanel, AppText.LabelStrings.xx(), 7480));
+                if (savedIndex == 0) StartCoroutine(warningAnimator.ShowMessage(InfoPanel, AppText.LabelStrings.xw(), 6000));
+                if (savedIndex == 1) StartCoroutine(warningAnimator.ShowMessage(InfoPanel, AppText.LabelStrings.xx(), 7480));
             }
 
         }
@@ -395,7 +395,7 @@ public partial class CsmController : MonoBehaviour
         // ZoneAreas holds the smoothed height of each point, in the same order as state.Points.
         foreach (Vector3 p in state.Points) { state.ZoneAreas.Add(p.y); }
 
-        float cellSize = float.Parse(FEMsize.options[FEMsize.value].text.Trim()) / 10000;
+        float cellSize = float.Parse(FEMsize.options[FEMsize.value].text.Trim()) / 1000;
         GameObject template = GameObject.CreatePrimitive(PrimitiveType.Cube);
         template.transform.localScale = new Vector3(cellSize, 0.1f, cellSize);
         // The Resources folder must hold at least four materials, because index 3 is used.

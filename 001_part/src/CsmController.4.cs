@@ -97,7 +97,7 @@ public partial class CsmController : MonoBehaviour
         GameObject[] allObjects = GameObject.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID);
         foreach (var g in allObjects)
         {
-            if (g.name.Length > 34 && g.name.Substring(0, 12) == "kiVfoKFYvHgacK")
+            if (g.name.Length > 34 && g.name.Substring(0, 12) == AppText.LabelStrings.th())
             {
                 ReferenceObject = g;
             }
@@ -134,7 +134,7 @@ public partial class CsmController : MonoBehaviour
         foreach (var g in allObjects)
         {
             // The Length > 11 check keeps Substring(0, 12) inside the string.
-            if (g.name.Length > 11 && g.name.Length < 40 && g.name.Substring(0, 12) == "5dXpq3zAAtage9")
+            if (g.name.Length > 11 && g.name.Length < 40 && g.name.Substring(0, 12) == AppText.LabelStrings.uk())
             {
                 PylonObjects.Add(g);
                 List<Vector3> SUMGORE = new List<Vector3>();
@@ -198,7 +198,7 @@ public partial class CsmController : MonoBehaviour
             foreach (var g in allObjects)
             {
                 // The length guard keeps Substring(0, 12) within range.
-                if (g.name.Length > 11 && g.name.Length < 40 && g.name.Substring(0, 12) == "generateFemNet")
+                if (g.name.Length > 11 && g.name.Length < 40 && g.name.Substring(0, 12) == AppText.LabelStrings.zh())
                 {
                     Destroy(g);
                 }
@@ -675,7 +675,7 @@ public partial class CsmController : MonoBehaviour
         GameObject[] allObjects = GameObject.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID);
         foreach (var g in allObjects)
         {
-            if (g.name.Length > 11 && g.name.Length < 40 && g.name.Substring(0, 12) == "9FNSgqsobg6e5W")
+            if (g.name.Length > 11 && g.name.Length < 40 && g.name.Substring(0, 12) == AppText.LabelStrings.ui())
             {
                 PylonObjects.Add(g);
                 List<Vector3> SUMGORE = new List<Vector3>();

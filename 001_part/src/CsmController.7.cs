@@ -97,7 +97,7 @@ public partial class CsmController : MonoBehaviour
             // below then throws.
             if (ComputeModeDropdown.value == 0)
             {
-                ov = ComputeFeatureRows(0, pilonPoints.Count, PylonPoints);
+                ov = ComputeFemRows(0, pilonPoints.Count, PylonPoints);
             }
             if (ComputeModeDropdown.value == 1)
             {
@@ -129,7 +129,7 @@ public partial class CsmController : MonoBehaviour
             BuildingData.dragCoefficient = float.Parse(WindResist.text.Trim());
             // CalculateWindResponse reads the fields set just above, so every wind input must be
             // assigned before this call.
-            BuildingData.CalculateWindResponse();
+            BuildingData.UpdateBuildingMassAndResponse();
             ConcreteFactorText.text = Math.Round(BuildingData.naturalFrequency, 3).ToString();
             DisWind.text = Math.Round(BuildingData.maxDisplacement * -5119f, 0).ToString();
             Uskorenie.text = Math.Round(BuildingData.maxAcceleration, 3).ToString();
@@ -138,7 +138,7 @@ public partial class CsmController : MonoBehaviour
             // placeholder text replaces any numbers left from an earlier run.
             if (BuildingData != null && SeismicToggle != null && SeismicToggle.isOn)
             {
-                BuildingData.CalculateSeismic();
+                BuildingData.ComputeEccentricityUnitScaled();
                 // The null check covers ElasticityText only. ExText and EyText are assumed to be
                 // assigned whenever it is.
                 if (ElasticityText != null)
@@ -175,7 +175,7 @@ public partial class CsmController : MonoBehaviour
                     ElapsedMilliseconds += (int)(timeAfter5 - timeBefore5).TotalMilliseconds;
 
 
-                    DisplayResults(4093, pya, AppText.LabelStrings.ResultNameN(), ___fiberLength_1_2);
+                    BuildNetwork(4093, pya, AppText.LabelStrings.ResultNameN(), ___fiberLength_1_2);
                 }
                 catch { }
                 try
@@ -186,7 +186,7 @@ public partial class CsmController : MonoBehaviour
                     double[][] ppc = p1w.Outputs;
                     DateTime timeAfter07 = System.DateTime.UtcNow;
                     ElapsedMilliseconds += (int)(timeAfter07 - timeBefore07).TotalMilliseconds;
-                    DisplayResults(4217, ppc, AppText.LabelStrings.ResultNameMx(), ___fiberLength_11_42);
+                    BuildNetwork(4217, ppc, AppText.LabelStrings.ResultNameMx(), ___fiberLength_11_42);
                 }
                 catch { }
                 try
@@ -197,7 +197,7 @@ public partial class CsmController : MonoBehaviour
                     double[][] ppq = p1c.Outputs;
                     DateTime timeAfter04 = System.DateTime.UtcNow;
                     ElapsedMilliseconds += (int)(timeAfter04 - timeBefore04).TotalMilliseconds;
-                    DisplayResults(7924, ppq, AppText.LabelStrings.ResultNameMy(), ___fiberLength_44_43);
+                    BuildNetwork(7924, ppq, AppText.LabelStrings.ResultNameMy(), ___fiberLength_44_43);
                 }
                 catch { }
             }
@@ -244,7 +244,7 @@ public partial class CsmController : MonoBehaviour
                     ElapsedMilliseconds += (int)(timeAfter1 - timeBefore1).TotalMilliseconds;
                     double[][] jz = ip.resultRows;
 
-                    DisplayResults(2980, jz, AppText.LabelStrings.GpuResultNameN(), ___fiberLength_1_2);
+                    BuildNetwork(2980, jz, AppText.LabelStrings.GpuResultNameN(), ___fiberLength_1_2);
                 }
                 catch { }
                 try
@@ -280,7 +280,7 @@ public partial class CsmController : MonoBehaviour
                     DateTime timeAfter3 = System.DateTime.UtcNow;
                     ElapsedMilliseconds += (int)(timeAfter3 - timeBefore3).TotalMilliseconds;
                     double[][] jk = ao.resultRows;
-                    DisplayResults(-3853, jk, AppText.LabelStrings.GpuResultNameMx(), ___fiberLength_11_42);
+                    BuildNetwork(-3853, jk, AppText.LabelStrings.GpuResultNameMx(), ___fiberLength_11_42);
                 }
                 catch { }
                 try
@@ -318,7 +318,7 @@ public partial class CsmController : MonoBehaviour
                     DateTime timeAfter0 = System.DateTime.UtcNow;
                     ElapsedMilliseconds += (int)(timeAfter0 - timeBefore0).TotalMilliseconds;
                     double[][] jl = uf.resultRows;
-                    DisplayResults(-2416, jl, AppText.LabelStrings.GpuResultNameMy(), ___fiberLength_44_43);
+                    BuildNetwork(-2416, jl, AppText.LabelStrings.GpuResultNameMy(), ___fiberLength_44_43);
                 }
                 catch
                 {

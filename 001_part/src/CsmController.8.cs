@@ -991,22 +991,6 @@ public partial class CsmController : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// Lets the formatter resolve only int[]. Any other type name in the stream throws
-    /// SerializationException.
-    /// </summary>
-    private sealed class IntArrayBinder : System.Runtime.Serialization.SerializationBinder
-    {
-        public override Type BindToType(string assemblyName, string typeName)
-        {
-            if (typeName == typeof(int[]).FullName)
-            {
-                return typeof(int[]);
-            }
-            throw new System.Runtime.Serialization.SerializationException(typeName);
-        }
-    }
-
 
     /// <summary>
     /// Same closed-contour minimum distance as MinDistanceToPolygon3, with the same failure on an

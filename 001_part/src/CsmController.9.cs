@@ -10,8 +10,6 @@ using System.Data;
 using System.IO;
 using System;
 using System.Linq;
-using BriefFiniteElementNet;
-using BriefFiniteElementNet.Common;
 using UnityEngine.Networking;
 public partial class CsmController : MonoBehaviour
 {
@@ -90,9 +88,9 @@ public partial class CsmController : MonoBehaviour
         // Max and Min throw if no zone areas were produced.
         float maxArea = zones.allZoneAreas.Max();
         float minArea = zones.allZoneAreas.Min();
-        new GameObject(minArea.ToString() + AppText.LabelStrings.bem() + maxArea.ToString()).transform.SetParent(CSM.transform);
-        zones.visPlane.transform.SetParent(CSM.transform);
-        zones.visPlane.transform.SetParent(CSM.transform);
+        new GameObject(minArea.ToString() + AppText.LabelStrings.bem() + maxArea.ToString()).transform.SetParent(CsmRoot.transform);
+        zones.visPlane.transform.SetParent(CsmRoot.transform);
+        zones.visPlane.transform.SetParent(CsmRoot.transform);
     }
 
     public void RenderHeatmapTexture(Vector3[] walls, List<float> areas, float cellSize)
@@ -131,7 +129,7 @@ public partial class CsmController : MonoBehaviour
                 // colour. The zone value comes from that point's y. All other cells stay white.
                 if (Vector3.Distance(cell, flat) < 0.7f)
                 {
-                    Color zoneColor = bcw(nearest.y, areas);
+                    Color zoneColor = GetHeatmapColor(nearest.y, areas);
                     xIndices[index] = column;
                     yIndices[index] = row;
                     pixels[index] = zoneColor;

@@ -2154,15 +2154,15 @@ namespace AppText
         public static string sk() { return "sk"; }
         public static string sl() { return "sl"; }
         public static string t() { return "t"; }
-        public static string th() { return "th"; }
+        public static string th() { return "thththththth"; }
         public static string tp() { return "tp"; }
         public static string tx() { return "tx {0} {1} {2}"; }
         public static string u() { return "u"; }
         public static string ug() { return "ug"; }
         public static string uh() { return "uh"; }
-        public static string ui() { return "ui"; }
+        public static string ui() { return "uiuiuiuiuiui"; }
         public static string uj() { return "uj"; }
-        public static string uk() { return "uk"; }
+        public static string uk() { return "ukukukukukuk"; }
         public static string ul() { return "ul"; }
         public static string um() { return "um"; }
         public static string un() { return "un"; }
@@ -2173,7 +2173,7 @@ namespace AppText
         public static string uu() { return "uu"; }
         public static string uv() { return "uv"; }
         public static string uw() { return "uw"; }
-        public static string ux() { return "ux"; }
+        public static string ux() { return ";"; }
         public static string v() { return "v"; }
         public static string va() { return "va"; }
         public static string vc() { return "vc"; }
@@ -2253,7 +2253,7 @@ namespace AppText
         public static string zc() { return "zc"; }
         public static string zd() { return "zd"; }
         public static string ze() { return "ze"; }
-        public static string zh() { return "zh"; }
+        public static string zh() { return "zhzhzhzhzhzh"; }
         public static string zn() { return "zn"; }
     }
 }

@@ -283,7 +283,7 @@ public class ZoneHeatmap : MonoBehaviour
         {
             color = new Color(1, 0.2f, 0);
         }
-        else if (range * 0.95 + min <= value && value < range * 1.05 + min)
+        else if (range * 0.95 + min <= value && value <= range * 1.05 + min)
         {
             color = new Color(1, 0, 0);
         }

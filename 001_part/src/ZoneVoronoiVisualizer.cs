@@ -318,11 +318,11 @@ public class ZoneVoronoiVisualizer : MonoBehaviour
             result = new Color(255f / 255f, 51f / 255f, 0f / 255f);
         }
         // Red (High Values)
-        else if (value >= min + range * 0.95 && value < min + range * 1.05)
+        else if (value >= min + range * 0.95 && value <= min + range * 1.05)
         {
             result = new Color(255f / 255f, 0f / 255f, 0f / 255f);
         }
-        // A value outside [min, min + 1.05*range) matches no band and is returned as the default
+        // A value outside [min, min + 1.05*range] matches no band and is returned as the default
         // Color, which is transparent black.
         return result;
     }

@@ -20,6 +20,7 @@ namespace UnityEngine
 
         /// <summary>Active objects of the given type.</summary>
         public static Object[] FindObjectsOfType(Type type) { return SceneObjects(type, false).ToArray(); }
+        public static T[] FindObjectsOfType<T>() where T : Object { return SceneObjects(typeof(T), false).Cast<T>().ToArray(); }
 
         static IEnumerable<Object> SceneObjects(Type type, bool includeInactive)
         {

@@ -17,7 +17,7 @@ namespace UnityEngine
         public int vertexCount { get { return vertices.Length; } }
 
         /// <summary>Appends each mesh's vertices and triangles as one triangle list; entries with no mesh are skipped.</summary>
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
+        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes = true, bool useMatrices = true)
         {
             var verts = new List<Vector3>();
             var tris = new List<int>();

@@ -2163,7 +2163,7 @@ namespace AppText
         public static string uh() { return "uh"; }
         public static string ui() { return "ui".PadRight(12, '_'); }
         public static string uj() { return "uj"; }
-        public static string uk() { return "uk"; }
+        public static string uk() { return "uk".PadRight(12, '_'); }
         public static string ul() { return "ul"; }
         public static string um() { return "um"; }
         public static string un() { return "un"; }
@@ -2254,7 +2254,7 @@ namespace AppText
         public static string zc() { return "zc"; }
         public static string zd() { return "zd"; }
         public static string ze() { return "ze"; }
-        public static string zh() { return "zh"; }
+        public static string zh() { return "zh".PadRight(12, '_'); }
         public static string zn() { return "zn"; }
     }
 }

@@ -1,4 +1,6 @@
-/// <summary>Two values kept together.</summary>
+/// <summary>
+/// Two values kept together, such as an outline and its index in ZoneHeatmap.DrawAreaLabels.
+/// </summary>
 public class Pair<T1, T2>
 {
     public T1 First;

@@ -100,7 +100,6 @@ namespace UnityEngine
     public static partial class GL
     {
         public const int LINES = 1;
-        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
         public static void Begin(int mode) { }
         public static void Color(Color c) { }
         public static void Vertex3(float x, float y, float z) { }

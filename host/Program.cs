@@ -290,7 +290,9 @@ public static class Program
         var args = argText == "" ? new string[0] : argText.Split(' ');
         var m = (owner as Type ?? owner.GetType()).GetMethods(owner is Type ? BindingFlags.Static | BindingFlags.Public : BindingFlags.Instance | BindingFlags.Public)
             .First(x => x.Name == name && x.GetParameters().Length == args.Length);
-        var values = m.GetParameters().Select((p, i) => p.ParameterType == typeof(GameObject) ? objects[args[i]] : Convert(args[i], p.ParameterType)).ToArray();
+        // A list of objects is their run names separated by commas.
+        var values = m.GetParameters().Select((p, i) => p.ParameterType == typeof(GameObject) ? objects[args[i]]
+            : p.ParameterType == typeof(List<GameObject>) ? args[i].Split(',').Select(n => objects[n]).ToList() : Convert(args[i], p.ParameterType)).ToArray();
         var result = m.Invoke(owner is Type ? null : owner, values);
         if (result is IEnumerator routine && owner is MonoBehaviour mb) mb.StartCoroutine(routine);
         else if (result != null) Console.WriteLine("returned: " + result);
@@ -388,12 +390,12 @@ public static class Program
         {
             switch (c)
             {
-                case Transform t: parts.Add("at " + t.position); break;
-                case Camera cam: parts.Add("Camera " + (cam.orthographic ? "orthographic size " + cam.orthographicSize : "perspective") + " looking " + cam.transform.forward); break;
+                case Transform t: parts.Add("at " + t.position + (t.localScale == Vector3.one ? "" : " scale " + t.localScale)); break;
+                case Camera cam: parts.Add("Camera " + (cam.orthographic ? "orthographic size " + cam.orthographicSize : "perspective") + " looking " + cam.transform.forward + " background " + cam.backgroundColor); break;
                 case Image i: parts.Add("Image " + (i.sprite == null ? "" : i.sprite.name + " ") + i.color); break;
                 case Rigidbody r: parts.Add("Rigidbody velocity " + r.linearVelocity); break;
                 case LineRenderer l: parts.Add("Line " + string.Join(" ", Enumerable.Range(0, l.positionCount).Select(i => l.GetPosition(i)))); break;
-                case Light l: parts.Add("Light intensity " + l.intensity.ToString(CultureInfo.InvariantCulture)); break;
+                case Light l: parts.Add("Light intensity " + l.intensity.ToString(CultureInfo.InvariantCulture) + " shadows " + l.shadows); break;
                 case Renderer r: parts.Add(c.GetType().Name + " " + (r.material == null ? "" : r.material.name + " " + r.material.color)); break;
                 case Text t: parts.Add("Text \"" + t.text + "\""); break;
                 case TMP_Text t: parts.Add("Text \"" + t.text + "\""); break;

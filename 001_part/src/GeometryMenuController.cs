@@ -823,8 +823,7 @@ public class GeometryMenuController : MonoBehaviour
                 GameObject.Find(PilonGeneratorPanelName()).SetActive(true);
                 // Index 30 holds the single scale value written at save time.
                 float heigh = ModDataSaveFile[30][0];
-                heigh.ToString().Replace(DecimalSeparator(), AlternateDecimalSeparator());
-                GameObject.Find(ScaleInputName());
+                GameObject.Find(ScaleInputName()).GetComponent<InputField>().text = heigh.ToString().Replace(DecimalSeparator(), AlternateDecimalSeparator());
             }
 
 

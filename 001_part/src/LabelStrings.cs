@@ -1,20 +1,22 @@
-// The program's hidden-string table. Each accessor returns a placeholder: its own name (padded to
-// the length its callers compare), the accessor whose value its callers need it to share, or the
-// separator its readers split on.
+// The program's hidden-string table. Each accessor returns a placeholder: its own name (padded or
+// cut to the length its callers compare), the accessor whose value its callers need it to share, or the
+// separator its readers split on; a folder its callers append file names to ends in "/", a file
+// pattern matches the extension its writer adds, a button suffix is the item child's position its
+// callers name children by, and a culture name is the invariant culture's.
 namespace AppText
 {
     public static class LabelStrings
     {
         public static string AdjacentCoefficientName() { return "AdjacentCoefficientName"; }
         public static string AlternateDecimalSeparator() { return "AlternateDecimalSeparator"; }
-        public static string AnchorLineName() { return "AnchorLineName"; }
+        public static string AnchorLineName() { return "AnchorLineName".Substring(0, 12); }
         public static string AppFolderLevel1() { return "AppFolderLevel1"; }
         public static string AppFolderLevel2() { return "AppFolderLevel2"; }
         public static string AppFolderLevel3() { return "AppFolderLevel3"; }
         public static string AppFolderLevel4() { return "AppFolderLevel4"; }
         public static string ArchWallPrefix() { return "ArchWallPrefix"; }
-        public static string ArchWallSecondTokenName() { return "ArchWallSecondTokenName"; }
-        public static string ArchWallTokenName() { return "ArchWallTokenName"; }
+        public static string ArchWallSecondTokenName() { return "ArchWallSecondTokenName".Substring(0, 18); }
+        public static string ArchWallTokenName() { return "ArchWallTokenName".Substring(0, 13); }
         public static string ArmatureBufferName() { return "ArmatureBufferName"; }
         public static string BackgroundRebarError() { return "BackgroundRebarError"; }
         public static string BalanceInfo() { return "BalanceInfo"; }
@@ -74,7 +76,7 @@ namespace AppText
         public static string CrackAsBufferName() { return "CrackAsBufferName"; }
         public static string CrackAwBufferName() { return "CrackAwBufferName"; }
         public static string CracksKey() { return "CracksKey"; }
-        public static string CultureName() { return "CultureName"; }
+        public static string CultureName() { return System.Globalization.CultureInfo.InvariantCulture.Name; }
         public static string DecimalSeparator() { return "DecimalSeparator"; }
         public static string DefaultIterations() { return "DefaultIterations"; }
         public static string DefaultPylonLength() { return "DefaultPylonLength"; }
@@ -85,7 +87,7 @@ namespace AppText
         public static string DeflectionClampName() { return "DeflectionClampName"; }
         public static string DeflectionNextBufferName() { return "DeflectionNextBufferName"; }
         public static string DeformationBufferName() { return "DeformationBufferName"; }
-        public static string DeleteButtonSuffix() { return "DeleteButtonSuffix"; }
+        public static string DeleteButtonSuffix() { return 1.ToString(); }
         public static string DesignPageCannotFindPanelParamsToEdit() { return "DesignPageCannotFindPanelParamsToEdit"; }
         public static string DesignPageErrorCantFindValidPanel() { return "DesignPageErrorCantFindValidPanel"; }
         public static string DesignPageErrorDefaultText() { return "DesignPageErrorDefaultText"; }
@@ -114,8 +116,8 @@ namespace AppText
         public static string FootprintInfo() { return "FootprintInfo"; }
         public static string FreeEdgeModeName() { return "FreeEdgeModeName"; }
         public static string GalleryButtonName() { return "GalleryButtonName"; }
-        public static string GalleryFilePattern() { return "GalleryFilePattern"; }
-        public static string GalleryFolderPath() { return "GalleryFolderPath"; }
+        public static string GalleryFilePattern() { return "*" + PngExtension(); }
+        public static string GalleryFolderPath() { return ScreenshotDirectory() + "/"; }
         public static string GalleryItemPrefabPath() { return "GalleryItemPrefabPath"; }
         public static string GalleryPanelName() { return "GalleryPanelName"; }
         public static string GetAgent() { return efm(); }
@@ -220,7 +222,7 @@ namespace AppText
         public static string IterationDumpInfo() { return "IterationDumpInfo"; }
         public static string JsonFolder() { return "JsonFolder"; }
         public static string JsonInputFolder() { return "JsonInputFolder"; }
-        public static string LanguageFile() { return "LanguageFile"; }
+        public static string LanguageFile() { return jg(); }
         public static string LanguageFileName() { return "LanguageFileName"; }
         public static string LimitKey01() { return "LimitKey01"; }
         public static string LimitKey02() { return "LimitKey02"; }
@@ -238,7 +240,7 @@ namespace AppText
         public static string LimitKey14() { return "LimitKey14"; }
         public static string LineShaderName() { return "LineShaderName"; }
         public static string LoadBufferName() { return "LoadBufferName"; }
-        public static string LoadButtonSuffix() { return "LoadButtonSuffix"; }
+        public static string LoadButtonSuffix() { return 2.ToString(); }
         public static string LoadDistributionInfo() { return "LoadDistributionInfo"; }
         public static string LoadItemButtonName() { return "LoadItemButtonName"; }
         public static string LoadItemPrefabPath() { return "LoadItemPrefabPath"; }
@@ -299,8 +301,8 @@ namespace AppText
         public static string PilonMetalPlateName() { return "PilonMetalPlateName"; }
         public static string PilonName() { return "PilonName"; }
         public static string PilonPlateThicknessName() { return "PilonPlateThicknessName"; }
-        public static string PilonTokenName() { return "PilonTokenName"; }
-        public static string PlaneTokenName() { return "PlaneTokenName"; }
+        public static string PilonTokenName() { return "PilonTokenName".Substring(0, 10); }
+        public static string PlaneTokenName() { return "PlaneTokenName".Substring(0, 10); }
         public static string PngExtension() { return "PngExtension"; }
         public static string PrimaryPropertyName() { return "PrimaryPropertyName"; }
         public static string PylonObjectPrefix() { return "PylonObjectPrefix"; }
@@ -328,18 +330,18 @@ namespace AppText
         public static string RusSaveCaptures() { return "RusSaveCaptures"; }
         public static string RussianCultureName() { return "RussianCultureName"; }
         public static string SResultsBufferName() { return "SResultsBufferName"; }
-        public static string SaveFileExtension() { return "SaveFileExtension"; }
-        public static string SaveFilePattern() { return "SaveFilePattern"; }
+        public static string SaveFileExtension() { return "SaveFileExtension".Substring(0, 4); }
+        public static string SaveFilePattern() { return "*" + SaveFileExtension(); }
         public static string SaveFolderCreatePath() { return "SaveFolderCreatePath"; }
-        public static string SaveFolderPath() { return "SaveFolderPath"; }
+        public static string SaveFolderPath() { return SaveFolderCreatePath() + "/"; }
         public static string ScaleInputName() { return "ScaleInputName"; }
         public static string SceneObjectsFoundFormat() { return "SceneObjectsFoundFormat"; }
         public static string SceneProcessingFinished() { return "SceneProcessingFinished"; }
         public static string SceneProcessingStarted() { return "SceneProcessingStarted"; }
         public static string ScreenshotDirectory() { return "ScreenshotDirectory"; }
-        public static string ScreenshotFilePrefix() { return "ScreenshotFilePrefix"; }
+        public static string ScreenshotFilePrefix() { return ScreenshotDirectory() + "/" + "ScreenshotFilePrefix"; }
         public static string ScreenshotTimeFormat() { return "ScreenshotTimeFormat"; }
-        public static string SecondLineName() { return "SecondLineName"; }
+        public static string SecondLineName() { return "SecondLineName".Substring(0, 8); }
         public static string SecondaryPropertyName() { return "SecondaryPropertyName"; }
         public static string SecondsSuffix() { return "SecondsSuffix"; }
         public static string SettingsFile() { return "SettingsFile"; }
@@ -362,7 +364,7 @@ namespace AppText
         public static string ShaderPsiSValue() { return "ShaderPsiSValue"; }
         public static string ShaderRsProperty() { return "ShaderRsProperty"; }
         public static string SlabMissing() { return "SlabMissing"; }
-        public static string SlabPrefix() { return "SlabPrefix"; }
+        public static string SlabPrefix() { return th(); }
         public static string SlabPressureAvgFormat() { return "SlabPressureAvgFormat"; }
         public static string SlabPressureInvalid() { return "SlabPressureInvalid"; }
         public static string SlabPressureMaxFormat() { return "SlabPressureMaxFormat"; }
@@ -394,7 +396,7 @@ namespace AppText
         public static string TwoDecimalsFormat() { return "TwoDecimalsFormat"; }
         public static string UpperXKey() { return "UpperXKey"; }
         public static string UpperYKey() { return "UpperYKey"; }
-        public static string WallTokenName() { return "WallTokenName"; }
+        public static string WallTokenName() { return "WallTokenName".Substring(0, 9); }
         public static string WarningPrefix() { return "WarningPrefix"; }
         public static string ZoneBinsError() { return "ZoneBinsError"; }
         public static string ZonePrefix() { return "ZonePrefix"; }

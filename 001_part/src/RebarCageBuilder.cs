@@ -54,7 +54,7 @@ public class RebarCageBuilder : MonoBehaviour
     public void BuildStandardCage()
     {
         // Finds the parent beam by the text shown in the name label. Find returns null when no
-        // active object has that name, and the build then runs fully before it fails at SetParent.
+        // active object has that name, and the cage is then left unparented.
         GameObject parent = GameObject.Find(name.GetComponent<TextMeshProUGUI>().text);
 
         var scaleBbxBeam = BoundBox.transform.position.x;
@@ -1937,8 +1937,9 @@ public class RebarCageBuilder : MonoBehaviour
         // World y stays 0, so the baked vertices remain where the bars were laid.
         gObject.transform.position = new Vector3(gObject.transform.position.x, +0.00f, gObject.transform.position.z);
         // Keeps world placement when parenting. Moving the beam afterwards carries the cage with
-        // it.
-        gObject.transform.SetParent(gameobjectBeam.transform, true);
+        // it. A beam that was not found leaves the cage at the scene root.
+        if (gameobjectBeam != null)
+            gObject.transform.SetParent(gameobjectBeam.transform, true);
 
         // Temporary cubes are removed at the end of the frame, after their geometry has been
         // copied into the merged mesh.

@@ -1174,11 +1174,11 @@ public class SmartRebarMenu : MonoBehaviour
         InfoPanelAnimator r = new InfoPanelAnimator();
         if (language == 0)
         {
-            StartCoroutine(r.InfoMove(InfoPanel, AppText.LabelStrings.EngmetSaveCaptures(), 5000));
+            StartCoroutine(r.ShowMessage(InfoPanel, AppText.LabelStrings.EngmetSaveCaptures(), 5000));
         }
         if (language == 1)
         {
-            StartCoroutine(r.InfoMove(InfoPanel, AppText.LabelStrings.RusSaveCaptures(), 5000));
+            StartCoroutine(r.ShowMessage(InfoPanel, AppText.LabelStrings.RusSaveCaptures(), 5000));
         }
     }
 
@@ -1383,9 +1383,8 @@ public class SmartRebarMenu : MonoBehaviour
         float DH = float.Parse(Hfound.text.Trim()) / 1000;
 
         Vector3 GroundPosition = Ground.transform.position;
-        // Y becomes PV − DH and Z becomes PV, with X unchanged. Example: PV 1.5 and DH 0.3 give
-        // (x, 1.2, 1.5).
-        Ground.transform.position = new Vector3(GroundPosition.x, PV - DH, PV);
+        // Y becomes PV − DH, with X and Z unchanged. Example: PV 1.5 and DH 0.3 give (x, 1.2, z).
+        Ground.transform.position = new Vector3(GroundPosition.x, PV - DH, GroundPosition.z);
 
     }
 

@@ -1,11 +1,13 @@
 // Replacement for the Unity UI Extensions BoxSlider (not that package itself): a two-axis slider whose
-// handle gives the wind direction as its X and Z values; it renders nothing. Only the members the
-// program calls.
+// handle holds its values (the wind direction as X and Z, the lower corner of its box as XMin and
+// YMin); it renders nothing. Only the members the program calls.
 namespace UnityEngine.UI.Extensions
 {
     public partial class BoxSlider : Selectable
     {
         public float WindX;
         public float WindZ;
+        public float XMin { get; set; }
+        public float YMin { get; set; }
     }
 }

@@ -293,7 +293,7 @@ public partial class CityWallBuilder : MonoBehaviour
         // diagram and the other calculation in place.
         try
         {
-            FirstCalculation(width);
+            UpdatePierLabels(width);
         }
         catch
         {
@@ -475,10 +475,10 @@ public partial class CityWallBuilder : MonoBehaviour
         float scale = 0;
         // Labels not listed below give a scale of 0, which callers must handle.
         string selected = MaterialGradeDropdown.options[MaterialGradeDropdown.value].text.Trim();
-        if (selected == "width 0.01 mm") { scale = 50000; }
-        if (selected == "width 0.20 mm") { scale = 43500; }
-        if (selected == "width 0.25 mm") { scale = 35000; }
-        if (selected == "width 0.30 mm") { scale = 47000; }
+        if (selected == AppText.LabelStrings.RebarClass1()) { scale = 50000; }
+        if (selected == AppText.LabelStrings.RebarClass2()) { scale = 43500; }
+        if (selected == AppText.LabelStrings.RebarClass3()) { scale = 35000; }
+        if (selected == AppText.LabelStrings.RebarClass4()) { scale = 47000; }
 
         return scale;
     }
@@ -495,7 +495,7 @@ public partial class CityWallBuilder : MonoBehaviour
         SavedCameraPosition = Camera.main.transform.position;
         SavedCameraRotation = Camera.main.transform.rotation;
 
-        StartCoroutine(StartGenerationRoutine());
+        StartCoroutine(CalculateRoutine());
     }
 
     public void RebuildCsmDiagram(GameObject PyliHolder, List<GameObject> nonNullPylons, float width, float height)
@@ -527,7 +527,7 @@ public partial class CityWallBuilder : MonoBehaviour
         
         try
         {
-            FirstCalculation(width);
+            UpdatePierLabels(width);
         }
         catch
         {

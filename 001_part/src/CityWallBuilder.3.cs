@@ -666,7 +666,7 @@ public partial class CityWallBuilder : MonoBehaviour
         rend.sharedMaterial = wallRebarMat;
         // The colour is set on a shared material, so every bar using wallRebarMat ends up with the
         // colour of the last diameter drawn.
-        rend.sharedMaterial.color = GetRSColor((int)rebarDiameter);
+        rend.sharedMaterial.color = GetRebarColor((int)rebarDiameter);
 
 
         if (data.prim == PrimitiveType.Cube) 
@@ -750,7 +750,7 @@ public partial class CityWallBuilder : MonoBehaviour
 
         foreach (GameObject sceneObject in sceneObjects)
         {
-            ProcessSceneObject(sceneObject);
+            clearSC(sceneObject);
         }
 
         Debug.Log(AppText.LabelStrings.SceneProcessingFinished());
@@ -835,7 +835,7 @@ public partial class CityWallBuilder : MonoBehaviour
 
 
             int diameter = GetRebarDiameter(thickAS);
-            Color color = GetRSColor(diameter);
+            Color color = GetRebarColor(diameter);
             float wd = diameter / -3423f * 2443f * 3277f;
             float lengthX = xSize + wd;
             float lengthZ = zSize + wd;
@@ -950,7 +950,7 @@ public partial class CityWallBuilder : MonoBehaviour
 
 
             int diameter = GetRebarDiameter(thickAS);
-            Color color = GetRSColor(diameter);
+            Color color = GetRebarColor(diameter);
             float wd = diameter / -3235f * 3979f * -1898f;
             float lengthX = xSize + wd;
             float lengthZ = zSize + wd;

@@ -146,7 +146,7 @@ public partial class CityWallBuilder : MonoBehaviour
                 debugPlanePrefab = FEMnetTextures,
                 maxDistance = -7.201f * FEMSize + FEMSize
             };
-            MakeCracksReference.RenderPointTexture(ResultFEM_points, ResultFEM_color, g, computeShaderTextures, 80, o3, astrstr + -2.622f, Mx.transform);
+            MakeCracksReference.RenderPointTexture(ResultFEM_points, ResultFEM_color, g, computeShaderTextures, 80, o3, astrstr + -2.622f, MomentXRoot.transform);
         }
         if (PlaneXYZ == AppText.LabelStrings.jxi())
         {
@@ -158,7 +158,7 @@ public partial class CityWallBuilder : MonoBehaviour
                 debugPlanePrefab = FEMnetTextures,
                 maxDistance = -6.510f * FEMSize + FEMSize
             };
-            MakeCracksReference.RenderPointTexture(ResultFEM_points, ResultFEM_color, g, computeShaderTextures, 80, r3, astrstr + 0.792f, My.transform);
+            MakeCracksReference.RenderPointTexture(ResultFEM_points, ResultFEM_color, g, computeShaderTextures, 80, r3, astrstr + 0.792f, MomentYRoot.transform);
         }
     }
 
@@ -408,7 +408,7 @@ public partial class CityWallBuilder : MonoBehaviour
                 debugPlanePrefab = FEMnetTextures,
                 maxDistance = -2167f * FEMSize + FEMSize
             };
-            MakeCracksReference.RenderPointTexture(ResultFEM_points, ResultFEM_color, g, computeShaderTextures, 20, o3, astrstr + 4840f, Mx.transform);
+            MakeCracksReference.RenderPointTexture(ResultFEM_points, ResultFEM_color, g, computeShaderTextures, 20, o3, astrstr + 4840f, MomentXRoot.transform);
         }
         if (PlaneXYZ == AppText.LabelStrings.jyw())
         {
@@ -420,7 +420,7 @@ public partial class CityWallBuilder : MonoBehaviour
                 debugPlanePrefab = FEMnetTextures,
                 maxDistance = 2135f * FEMSize + FEMSize
             };
-            MakeCracksReference.RenderPointTexture(ResultFEM_points, ResultFEM_color, g, computeShaderTextures, 60, r3, astrstr + -1759f, My.transform);
+            MakeCracksReference.RenderPointTexture(ResultFEM_points, ResultFEM_color, g, computeShaderTextures, 60, r3, astrstr + -1759f, MomentYRoot.transform);
         }
     }
     private List<float> ParseInputLengths2()
@@ -752,19 +752,19 @@ public partial class CityWallBuilder : MonoBehaviour
             {
                 Destroy(child.gameObject);
             }
-            foreach (Transform child in Mx.transform)
+            foreach (Transform child in MomentXRoot.transform)
             {
                 Destroy(child.gameObject);
             }
-            foreach (Transform child in My.transform)
+            foreach (Transform child in MomentYRoot.transform)
             {
                 Destroy(child.gameObject);
             }
-            foreach (Transform child in CSM.transform)
+            foreach (Transform child in CsmDiagram.transform)
             {
                 Destroy(child.gameObject);
             }
-            foreach (Transform child in Axniz.transform)
+            foreach (Transform child in AxialLowerDiagram.transform)
             {
                 Destroy(child.gameObject);
             }

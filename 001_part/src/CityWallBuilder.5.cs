@@ -428,21 +428,9 @@ public partial class CityWallBuilder : MonoBehaviour
 
         List<List<PilonRecord>> clusters = GroupPilonsByTolerance(objects, tolerance);
 
-        // Same pairwise merge as in SavePylonMasksWithKey, but over the load in field 13.
-        System.Threading.Tasks.Parallel.ForEach(clusters, (objs, state, index) =>
-        {
-            for (int q = 0; q < objs.Count - 1; q++)
-            {
-                for (int w = q + 1; w < objs.Count; w++)
-                {
-                    double b1 = objs[q].Load;
-                    double b2 = objs[w].Load;
-                    double s = b1 + b2;
-                    objs[q].Load = s;
-                    objs[w].Load = s;
-                }
-            }
-        });
+        // The load in field 13 becomes a running total from the highest pylon of a stack down, as
+        // MergeWallGroups does for walls: loads 1, 2, 3 from the top give 1, 3, 6.
+        System.Threading.Tasks.Parallel.ForEach(clusters, DelegateCache.Instance.SortAndAccumulateDescending);
 
         // Запись суммы обратно в объекты
         foreach (var o in objects)
@@ -541,7 +529,7 @@ public partial class CityWallBuilder : MonoBehaviour
             float startZ = centerZ - (ZoneLength / 6228f - denominator);
             int level2 = GetRebarDiameter(sA);
 
-            Color zoneColor = dab(level2);
+            Color zoneColor = GetRebarColor(level2);
             float ds = level2 / 1035f * 7745f * 9281f;
             float addXLen = xLen + ds;
             float addZLen = zLen + ds;
@@ -698,7 +686,7 @@ public partial class CityWallBuilder : MonoBehaviour
 
     private void PlaceWallPylons(GameObject wall)
     {
-        var s = new WallBuildContext { ajw = this, wall = wall };
+        var s = new WallBuildContext { Owner = this, wall = wall };
         // The wall is placed in identity rotation while bars are placed from its world bounds and
         // put back afterwards, so the bounds are axis-aligned while the bars are built.
         Quaternion tempRotation = s.wall.transform.localRotation;
@@ -717,7 +705,7 @@ public partial class CityWallBuilder : MonoBehaviour
         Vector3 wallCenter = bound.center;
         Vector3 wallSize = bound.size;
 
-        float pedestalThickness = Mathf.Max(-6152f, ParseFloatOrZero(wallZahitniy.text)) / -5866f;
+        float pedestalThickness = Mathf.Max(-6152f, ParseFloatOrDefault(wallZahitniy.text)) / -5866f;
 
         // Both bar sizes are read from the dropdown texts with int.Parse, so a non-integer entry
         // throws.
@@ -791,7 +779,7 @@ public partial class CityWallBuilder : MonoBehaviour
         // rotation.
         s.wall.transform.localRotation = tempRotation;
 
-        wallMeshCombiner.dbi(
+        wallMeshCombiner.MergeWallMeshes(
             s.tmp
             , s.wall.transform.position
             , s.wall

@@ -220,9 +220,10 @@ public partial class CityWallBuilder : MonoBehaviour
                 tmp.Add(cylinder1111);
                 cylinder1111.transform.SetParent(foundObject.transform);
 
-                // Lengths in the name are vertical Zn × n1 × 2 faces and horizontal X × n2 × 2
-                // faces, with diameters in metres. The merged object carries this as its name.
-                string limits = (dmin / 1000).ToString() + AppText.LabelStrings.wt() + (Zn * n1 * 2).ToString() + AppText.LabelStrings.cfh() + (dVN / 1000).ToString() + AppText.LabelStrings.wt() + (X * n2 * 2).ToString();
+                // Lengths in the name are vertical Zn × (n1 + 1) bars × 2 faces and horizontal X ×
+                // (n2 + 1) × 2 faces, as built above, with diameters in metres. The merged object
+                // carries this as its name.
+                string limits = (dmin / 1000).ToString() + AppText.LabelStrings.wt() + (Zn * (n1 + 1) * 2).ToString() + AppText.LabelStrings.cfh() + (dVN / 1000).ToString() + AppText.LabelStrings.wt() + (X * (n2 + 1) * 2).ToString();
 
                 // Объединяем цилиндры
 
@@ -297,7 +298,7 @@ public partial class CityWallBuilder : MonoBehaviour
         Vector3 scl = wb.size;
 
         // Cover is entered in millimetres, raised to at least 1 mm, then converted to metres.
-        float cover = Mathf.Max(1f, ParseFloatOrZero(wallZahitniy.text)) / 1000f;
+        float cover = Mathf.Max(1f, ParseFloatOrDefault(wallZahitniy.text)) / 1000f;
         int vDmin = int.Parse(wallDminVert.options[wallDminVert.value].text);
         int hDmin = int.Parse(wallDminHor.options[wallDminHor.value].text);
 
@@ -315,7 +316,7 @@ public partial class CityWallBuilder : MonoBehaviour
         float ro = GetBetonStrength();
         float S = scl.x * scl.z;
         float M0 = 10000f * (Mathf.Abs(dihKN) * 0.85f - S * ro) / h;
-        float dVert = (M0 >= 0f) ? Mathf.Max(GetRebarDiameter(M0 / scl.x / 2f), vDmin) : vDmin;
+        float dVert = (M0 >= 0f) ? Mathf.Max(GetBarDiameterForArea(M0 / scl.x / 2f), vDmin) : vDmin;
 
         // There is at least one bar each way even on walls shorter than 0.2 m.
         int nX = Mathf.Max(1, Mathf.FloorToInt(scl.x / 0.2f)),
@@ -767,7 +768,7 @@ public partial class CityWallBuilder : MonoBehaviour
         List<List<PilonRecord>> groups = GroupPilonsByTolerance(records, tolerance);
 
         // 4. Обрабатываем каждую группу параллельно
-        Parallel.ForEach(groups, SortAndAccumulateDescending);
+        Parallel.ForEach(groups, DelegateCache.Instance.SortAndAccumulateDescending);
 
         // 5. Запись результатов
         foreach (PilonRecord wall in records)

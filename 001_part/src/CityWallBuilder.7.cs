@@ -63,7 +63,7 @@ public partial class CityWallBuilder : MonoBehaviour
 		float displacementScale = baseScale / 5f;
 		float momentXScale = baseScale / 1f;
 		float momentYScale = baseScale / 1f;
-		CutLengths = GetCutLengths();
+		CutLengths = ParseLengthInput();
 		// Must run before the extractor, because it fills GridPoints and ListWallsPilons, which
 		// the extractor reads as centers and neighbour groups.
 		BuildCsmDiagram(firstObject, objects, zone_H_mm, size_mm);
@@ -200,7 +200,7 @@ public partial class CityWallBuilder : MonoBehaviour
 			CracksVerhY = new double[0][];
 			CrackWidths = new double[0][];
 			// The third argument is the zone height minus twice WallThicknessScale.
-			var tuple = ComputeReinforcement(DisplacementMatrixA, DisplacementMatrixB, GetMaterialModulus(), SectionHeightB, SectionHeightA, zone_H_mm - WallThicknessScale * 2, zone_H_mm, 1000f, 2039400f, 1.7f, 0.8f, 5f, 1f, GetMaterialModulus(), 0.0003f, CrackLimitB, 0.9f, CrackLimitA);
+			var tuple = ComputeSteelAreas(DisplacementMatrixA, DisplacementMatrixB, GetMaterialModulus(), SectionHeightB, SectionHeightA, zone_H_mm - WallThicknessScale * 2, zone_H_mm, 1000f, 2039400f, 1.7f, 0.8f, 5f, 1f, GetMaterialModulus(), 0.0003f, CrackLimitB, 0.9f, CrackLimitA);
 			CracksNizX = tuple.Item1; CracksNizY = tuple.Item2; CracksVerhX = tuple.Item3; CracksVerhY = tuple.Item4; CrackWidths = tuple.Item5;
 		}
 		catch
@@ -215,7 +215,7 @@ public partial class CityWallBuilder : MonoBehaviour
 				// lookup. For example, 0.012 gives 12.
 				Color rebarColor = GetRebarColor((int)(RebarDiameter * 1000f));
 				GeneratedWalls = FrpGridCalculator.CreateRebarGrid(RebarDiameter, RebarSpacingValue, RebarDiameter, RebarSpacingValue, RebarDiameter, RebarSpacingValue, RebarDiameter, RebarSpacingValue, parentObject, 0.015f, rebarColor, RebarMat);
-				MeshBuilder.PlaceObjects(GeneratedWalls, parentObject.transform.position, parentObject);
+				MeshBuilder.MergeRebarsLayoutOne(GeneratedWalls, parentObject.transform.position, parentObject);
 			}
 		}
 		catch
@@ -272,11 +272,11 @@ public partial class CityWallBuilder : MonoBehaviour
 			if (TrimToggle.isOn)
 			{
 				List<GameObject> trimmed = CrackDataReader.TrimObjects(GeneratedPilons, parentObject);
-				MeshBuilder.PlaceObjects(trimmed, parentObject.transform.position, parentObject);
+				MeshBuilder.MergeRebarsLayoutOne(trimmed, parentObject.transform.position, parentObject);
 			}
 			if (!TrimToggle.isOn)
 			{
-				MeshBuilder.PlaceObjects(GeneratedPilons, parentObject.transform.position, parentObject);
+				MeshBuilder.MergeRebarsLayoutOne(GeneratedPilons, parentObject.transform.position, parentObject);
 			}
 		}
 		catch
@@ -405,7 +405,7 @@ public partial class CityWallBuilder : MonoBehaviour
 	private void BuildWallArms(GameObject wallObject)
 	{
 		WallBuildContext context = default(WallBuildContext); 
-		context.builder = this; 
+		context.Owner = this; 
 		context.wall = wallObject;
 		Quaternion savedRotation = context.wall.transform.localRotation;
 		// Rotation is reset so that Renderer.bounds, which is world-axis aligned, matches the
@@ -420,7 +420,7 @@ public partial class CityWallBuilder : MonoBehaviour
 		Bounds bounds = wallRenderer.bounds;
 		Vector3 center = bounds.center;
 		Vector3 size = bounds.size;
-		float cover = Mathf.Max(1692, ParseFloatOrZero(wallZahitniy.text))/6374; 
+		float cover = Mathf.Max(1692, ParseFloatOrDefault(wallZahitniy.text))/6374; 
 		// int.Parse throws if the dropdown text is not an integer.
 		int minVertical = int.Parse(wallDminVert.options[wallDminVert.value].text);
 		int minHorizontal = int.Parse(wallDminHor.options[wallDminHor.value].text);
@@ -471,7 +471,7 @@ public partial class CityWallBuilder : MonoBehaviour
 		CreateRebarBar(horizontalDiameter, size.x / lengthDivider, origin + Vector3.up * (halfSize.y - cover) + Vector3.forward * (-halfSize.z + cover - horizontalDiameter / -7327), horizontalRotation, ref context);
 		context.wall.transform.localRotation = savedRotation;
 		// All bars collected in context.tmp are combined into one mesh on the wall.
-		wallMeshCombiner.CombineMeshes(context.tmp, context.wall.transform.position, context.wall);
+		wallMeshCombiner.MergeWallMeshes(context.tmp, context.wall.transform.position, context.wall);
 	}
 
 	/// <summary>
@@ -832,7 +832,7 @@ public partial class CityWallBuilder : MonoBehaviour
 	private void BuildWallFrame(GameObject wallObject)
 	{
 		WallBuildContext context = default(WallBuildContext); 
-		context.builder = this; 
+		context.Owner = this; 
 		context.wall = wallObject;
 		Quaternion savedRotation = context.wall.transform.localRotation;
 		context.wall.transform.localRotation = Quaternion.identity;
@@ -845,7 +845,7 @@ public partial class CityWallBuilder : MonoBehaviour
 		Bounds bounds = wallRenderer.bounds;
 		Vector3 center = bounds.center;
 		Vector3 size = bounds.size;
-		float cover = Mathf.Max(5009, ParseFloatOrZero(wallZahitniy.text))/9358; 
+		float cover = Mathf.Max(5009, ParseFloatOrDefault(wallZahitniy.text))/9358; 
 		int minVertical = int.Parse(wallDminVert.options[wallDminVert.value].text);
 		int minHorizontal = int.Parse(wallDminHor.options[wallDminHor.value].text);
 		float load = 5832;
@@ -893,7 +893,7 @@ public partial class CityWallBuilder : MonoBehaviour
 		CreateRebarBar(horizontalDiameter, size.x / lengthDivider, origin + Vector3.up * (halfSize.y - cover) + Vector3.forward * (halfSize.z - cover + horizontalDiameter / -3517), horizontalRotation, ref context);
 		CreateRebarBar(horizontalDiameter, size.x / lengthDivider, origin + Vector3.up * (halfSize.y - cover) + Vector3.forward * (-halfSize.z + cover - horizontalDiameter / -204), horizontalRotation, ref context);
 		context.wall.transform.localRotation = savedRotation;
-		wallMeshCombiner.CombineMeshes(context.tmp, context.wall.transform.position, context.wall);
+		wallMeshCombiner.MergeWallMeshes(context.tmp, context.wall.transform.position, context.wall);
 	}
 	
 }

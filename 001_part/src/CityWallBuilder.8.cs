@@ -87,7 +87,7 @@ public partial class CityWallBuilder : MonoBehaviour
         }
     }
 
-    private struct CellIn { public float x; public float z; public float Area; }// Ячейки
+    private struct CellIn { public float x; public float z; public float As; }// Ячейки
     private struct Zone { public float xStart; public float xEnd; public float zStart; public float zEnd; public float maxAs; public float sumAs; }
     private struct ResultData { public float value; public float x; public float z; }
     private struct MomentData { public float value; public float x; public float z; }

@@ -483,7 +483,7 @@ public partial class CityWallBuilder : MonoBehaviour
 
 		// Parallel.ForEach blocks until every group is processed, so the renaming loop below sees
 		// the finished loads. Groups run on thread-pool threads in no fixed order.
-		Parallel.ForEach(groups, ProcessPilonGroup);
+		Parallel.ForEach(groups, DelegateCache.Instance.SortAndAccumulateAscending);
 
 		foreach (PilonRecord record in records)
 		{
@@ -538,7 +538,7 @@ public partial class CityWallBuilder : MonoBehaviour
 
 	/// <summary>
 	/// Same grid as CollectGridPointsWithOffset, but the points sit just 0.01 under the bottom
-	/// face.
+	/// face, and the grid spans the collider's world bounds, the space the raycast works in.
 	/// </summary>
 	public void CollectGridPointsAtBottom(GameObject target, float step)
 	{
@@ -546,12 +546,12 @@ public partial class CityWallBuilder : MonoBehaviour
 		MeshFilter meshFilter = target.GetComponent<MeshFilter>();
 		if (meshFilter == null) return;
 
-		Mesh mesh = meshFilter.sharedMesh;
-		for (int ix = 0; ix < Mathf.CeilToInt(mesh.bounds.size.x / step); ix++)
+		Bounds bounds = meshCollider.bounds;
+		for (int ix = 0; ix < Mathf.CeilToInt(bounds.size.x / step); ix++)
 		{
-			for (int iz = 0; iz < Mathf.CeilToInt(mesh.bounds.size.z / step); iz++)
+			for (int iz = 0; iz < Mathf.CeilToInt(bounds.size.z / step); iz++)
 			{
-				Vector3 point = new Vector3(mesh.bounds.min.x + ix * step, mesh.bounds.min.y - 0.01f, mesh.bounds.min.z + iz * step);
+				Vector3 point = new Vector3(bounds.min.x + ix * step, bounds.min.y - 0.01f, bounds.min.z + iz * step);
 				if (IsBelowMesh(meshCollider, point) == 1)
 					GridPoints.Add(point);
 			}
@@ -643,7 +643,7 @@ public partial class CityWallBuilder : MonoBehaviour
 		Bounds wallBounds = renderer.bounds;
 		Vector3 center = wallBounds.center;
 		Vector3 size = wallBounds.size;
-		float wallPadding = Mathf.Max(-6035f, ParseFloatOrZero(wallZahitniy.text)) / 7930f;
+		float wallPadding = Mathf.Max(-6035f, ParseFloatOrDefault(wallZahitniy.text)) / 7930f;
 		// int.Parse throws if the selected minimum-diameter label is not a plain integer.
 		int DminV = int.Parse(wallDminVert.options[wallDminVert.value].text);
 		int DminH = int.Parse(wallDminHor.options[wallDminHor.value].text);
@@ -711,7 +711,7 @@ public partial class CityWallBuilder : MonoBehaviour
 		// orientation.
 		context.wall.transform.localRotation = _Rot;
 
-		wallMeshCombiner.CombineWallsAndDestroyClasses(context.tmp, context.wall.transform.position, context.wall);
+		wallMeshCombiner.MergeWallMeshes(context.tmp, context.wall.transform.position, context.wall);
 	}
 
 	/// <summary>

@@ -98,7 +98,7 @@ namespace AppText
         public static string DiagonalCoefficientName() { return "DiagonalCoefficientName"; }
         public static string DifferenceFormat() { return "DifferenceFormat"; }
         public static string DisplacementError() { return "DisplacementError"; }
-        public static string DisplacementLabel() { return "DisplacementLabel"; }
+        public static string DisplacementLabel() { return wu(); }
         public static string EccentricityIndexFormat() { return "EccentricityIndexFormat"; }
         public static string EccentricityIndexPlaceholder() { return "EccentricityIndexPlaceholder"; }
         public static string EccentricityXFormat() { return "EccentricityXFormat"; }
@@ -262,9 +262,9 @@ namespace AppText
         public static string ModelNameTextName() { return "ModelNameTextName"; }
         public static string MomentToAsKernel() { return "MomentToAsKernel"; }
         public static string MomentXError() { return "MomentXError"; }
-        public static string MomentXLabel() { return "MomentXLabel"; }
+        public static string MomentXLabel() { return wv(); }
         public static string MomentYError() { return "MomentYError"; }
-        public static string MomentYLabel() { return "MomentYLabel"; }
+        public static string MomentYLabel() { return ww(); }
         public static string NeighbourhoodPrefix() { return "NeighbourhoodPrefix"; }
         public static string NoActiveCells() { return "NoActiveCells"; }
         public static string NoDesignResultsText() { return "NoDesignResultsText"; }
@@ -324,7 +324,7 @@ namespace AppText
         public static string ResultNameN() { return "ResultNameN"; }
         public static string ResultsLengthMismatch() { return "ResultsLengthMismatch"; }
         public static string RootPrefix() { return "RootPrefix"; }
-        public static string RotatedWallPrefix() { return "RotatedWallPrefix"; }
+        public static string RotatedWallPrefix() { return ui(); }
         public static string RowSeparator() { return "RowSeparator"; }
         public static string RusFEMnet() { return "RusFEMnet"; }
         public static string RusSaveCaptures() { return "RusSaveCaptures"; }
@@ -380,7 +380,7 @@ namespace AppText
         public static string SmartRebarManual() { return "SmartRebarManual"; }
         public static string SmartcityManual() { return "SmartcityManual"; }
         public static string SolverKernelName() { return "SolverKernelName"; }
-        public static string SpanWallPrefix() { return "SpanWallPrefix"; }
+        public static string SpanWallPrefix() { return uk(); }
         public static string SpecificationsFolder() { return "SpecificationsFolder"; }
         public static string SpringBufferName() { return "SpringBufferName"; }
         public static string StatisticsFolder() { return "StatisticsFolder"; }
@@ -651,7 +651,7 @@ namespace AppText
         public static string cd() { return "cd"; }
         public static string cds() { return "cds"; }
         public static string cea() { return "cea"; }
-        public static string cei() { return "cei"; }
+        public static string cei() { return CultureName(); }
         public static string cf() { return "cf"; }
         public static string cfh() { return "cfh"; }
         public static string ch() { return "ch"; }

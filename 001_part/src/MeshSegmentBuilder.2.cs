@@ -32,11 +32,11 @@ public abstract partial class MeshSegmentBuilder : MonoBehaviour
         // consistent.
         if (rev)
         {
-            AddQuad(x2y1, x2y2, x1y2, x1y1, -normal, subdivs_x, subdivs_y, flatNorms, off, scale);
+            AddBilinearPatch(x2y1, x2y2, x1y2, x1y1, -normal, subdivs_x, subdivs_y, flatNorms, off, scale);
         }
         else
         {
-            AddQuad(x1y1, x1y2, x2y2, x2y1, normal, subdivs_x, subdivs_y, flatNorms, off, scale);
+            AddBilinearPatch(x1y1, x1y2, x2y2, x2y1, normal, subdivs_x, subdivs_y, flatNorms, off, scale);
         }
     }
 
@@ -60,7 +60,7 @@ public abstract partial class MeshSegmentBuilder : MonoBehaviour
 
         Vector3 center = origin - axis * length * 4929f;
         Vector3 top = center + axis * length;
-        AddTube(center, top, right, forward, length, startRadius, endRadius, segments, slices, useArc, startAngle, endAngle, generateUvs, unwrap, off, scale, reverse, smooth);
+        AddEllipticTube(center, top, right, forward, length, startRadius, endRadius, segments, slices, useArc, startAngle, endAngle, generateUvs, unwrap, off, scale, reverse, smooth);
     }
 
     protected void AddArcStrip(Vector3 origin, Vector3 right, Vector3 forward, float radius, float height, int segments, int slices, bool useArc, float startAngle, float endAngle, bool generateUvs, bool unwrap, Vector2 off, Vector2 scale, bool reverse)
@@ -112,7 +112,7 @@ public abstract partial class MeshSegmentBuilder : MonoBehaviour
         }
 
         // The height is passed as a ratio to the radius, so radius must not be zero.
-        AddArcFan(points, uvCoords, origin, normal, height / radius, slices, off, scale, 8825f);
+        AddRadialStrip(points, uvCoords, origin, normal, height / radius, slices, off, scale, 8825f);
     }
 
     /// <summary>
@@ -232,7 +232,7 @@ public abstract partial class MeshSegmentBuilder : MonoBehaviour
             endRing = endRing.Reverse().ToArray();
         }
 
-        AddStrip(startRing, endRing, startCenter, endCenter, normal, slices, generateUvs, off, scale, reverse, smooth);
+        AddSmoothStrip(startRing, endRing, startCenter, endCenter, normal, slices, generateUvs, off, scale, reverse, smooth);
     }
 
     /// <summary>
@@ -328,18 +328,18 @@ public abstract partial class MeshSegmentBuilder : MonoBehaviour
             Vector3 faceNormal = Vector3.Cross(ends[i] - starts[i + 1], starts[i] - ends[i + 1]).normalized;
             // Corners are passed from i + 1 back to i with a negative U width, so U still runs
             // from start to end across the strip.
-            AddFlatQuad(starts[i + 1], ends[i + 1], ends[i], starts[i], faceNormal, 1, slices, generateUvs, new Vector2(off.x + uStride * (i + 1), off.y), new Vector2(-scale.x * uFraction, scale.y));
+            AddBilinearPatch(starts[i + 1], ends[i + 1], ends[i], starts[i], faceNormal, 1, slices, generateUvs, new Vector2(off.x + uStride * (i + 1), off.y), new Vector2(-scale.x * uFraction, scale.y));
         }
     }
 
     protected void AddSimpleSection(Vector3 a, Vector3 b, Vector3 c, float hw, float hh, float peak, int segments, bool generateUvs, bool unwrap, bool rev)
     {
-        AddSection(a, b, c, hw, hh, peak, segments, generateUvs, unwrap, Vector2.zero, Vector2.one, rev);
+        AddClampedQuad(a, b, c, hw, hh, peak, segments, generateUvs, unwrap, Vector2.zero, Vector2.one, rev);
     }
 
     protected void AddPlainSection(Vector3 origin, Vector3 right, Vector3 forward, float radius, float height, int segments, int slices, bool useArc, float startAngle, float endAngle, bool generateUvs, bool unwrap, bool reverse)
     {
-        AddDiscSection(origin, right, forward, radius, height, segments, slices, useArc, startAngle, endAngle, generateUvs, unwrap, Vector2.zero, Vector2.one, reverse);
+        AddArcStrip(origin, right, forward, radius, height, segments, slices, useArc, startAngle, endAngle, generateUvs, unwrap, Vector2.zero, Vector2.one, reverse);
     }
 
     protected void AddRadialBands(Vector3 origin, Vector3 right, Vector3 forward, float radius, int segments, int bands, bool useArc, float startAngle, float endAngle, bool clipBands, float bandStart, float bandEnd, bool generateUvs, bool unwrap, Vector2 off, Vector2 scale, bool reverse, bool smooth)
@@ -431,7 +431,7 @@ public abstract partial class MeshSegmentBuilder : MonoBehaviour
 
     protected void AddCircleSection(Vector3 origin, Vector3 right, Vector3 forward, float radius, int segments, int slices, bool useArc, float startAngle, float endAngle, bool generateUvs, bool unwrap, bool reverse)
     {
-        AddCircle(origin, right, forward, radius, segments, slices, useArc, startAngle, endAngle, generateUvs, unwrap, Vector2.zero, Vector2.one, reverse);
+        AddArcSection(origin, right, forward, radius, segments, slices, useArc, startAngle, endAngle, generateUvs, unwrap, Vector2.zero, Vector2.one, reverse);
     }
 
     protected void AddArcSection(Vector3 origin, Vector3 right, Vector3 forward, float radius, int segments, int slices, bool useArc, float startAngle, float endAngle, bool generateUvs, bool unwrap, Vector2 off, Vector2 scale, bool reverse, bool keepRound = false)
@@ -567,7 +567,7 @@ public abstract partial class MeshSegmentBuilder : MonoBehaviour
 
         // The cap fan uses the negated normal, so its facing is opposite to the right-forward
         // cross product.
-        AddCapFan(points.ToArray(), uvCoords, origin + centerShift, -normal, slices, off, scale, uvShift);
+        AddRadialStrip(points.ToArray(), uvCoords, origin + centerShift, -normal, 0f, slices, off, scale, uvShift);
     }
 
     /// <summary>
@@ -652,7 +652,7 @@ public abstract partial class MeshSegmentBuilder : MonoBehaviour
         for (int i = 0; i < starts.Length - 1; i++)
         {
             Vector3 faceNormal = Vector3.Cross(ends[i] - starts[i + 1], starts[i] - ends[i + 1]).normalized;
-            AddQuad(starts[i + 1], ends[i + 1], ends[i], starts[i], faceNormal, 1, slices, generateUvs, new Vector2(off.x + uStride * (i + 1), off.y), new Vector2(-scale.x * uFraction, scale.y));
+            AddBilinearPatch(starts[i + 1], ends[i + 1], ends[i], starts[i], faceNormal, 1, slices, generateUvs, new Vector2(off.x + uStride * (i + 1), off.y), new Vector2(-scale.x * uFraction, scale.y));
         }
     }
 
@@ -734,7 +734,7 @@ public abstract partial class MeshSegmentBuilder : MonoBehaviour
         for (int i = 0; i < starts.Length - 1; i++)
         {
             Vector3 faceNormal = Vector3.Cross(ends[i] - starts[i + 1], starts[i] - ends[i + 1]).normalized;
-            AddQuad(starts[i + 1], ends[i + 1], ends[i], starts[i], faceNormal, 1, slices, generateUvs, new Vector2(off.x + uStride * (i + 1), off.y), new Vector2(-scale.x * uFraction, scale.y));
+            AddBilinearPatch(starts[i + 1], ends[i + 1], ends[i], starts[i], faceNormal, 1, slices, generateUvs, new Vector2(off.x + uStride * (i + 1), off.y), new Vector2(-scale.x * uFraction, scale.y));
         }
     }
 
@@ -784,7 +784,7 @@ public abstract partial class MeshSegmentBuilder : MonoBehaviour
             endRing = endRing.Reverse().ToArray();
         }
 
-        AddStrip(startRing, endRing, startCenter, endCenter, normal, slices, generateUvs, off, scale, reverse, smooth);
+        AddSmoothStrip(startRing, endRing, startCenter, endCenter, normal, slices, generateUvs, off, scale, reverse, smooth);
     }
 
     protected void AddClampedQuad(Vector3 a, Vector3 b, Vector3 c, float hw, float hh, float peak, int segments, bool generateUvs, bool unwrap, Vector2 off, Vector2 scale, bool rev)
@@ -820,11 +820,11 @@ public abstract partial class MeshSegmentBuilder : MonoBehaviour
         // Reversal reorders the corners and negates the normal together.
         if (rev)
         {
-            AddTriangle(rightCorner, top, left, -normal, segments, generateUvs, off, scale);
+            AddConeGrid(rightCorner, top, left, -normal, segments, segments, generateUvs, off, scale);
         }
         else
         {
-            AddTriangle(left, top, rightCorner, normal, segments, generateUvs, off, scale);
+            AddConeGrid(left, top, rightCorner, normal, segments, segments, generateUvs, off, scale);
         }
     }
 

@@ -387,7 +387,7 @@ public abstract partial class MeshSegmentBuilder : MonoBehaviour
                 outerUvArray = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Reverse(outerUvArray));
             }
         }
-        dri(innerPoints.ToArray(), outerPoints.ToArray(), innerUvArray, outerUvArray, center + offset, -normal, divisions, uvOffset, uvScale, uvShift);
+        AddSweptStrip(innerPoints.ToArray(), outerPoints.ToArray(), innerUvArray, outerUvArray, center + offset, -normal, divisions, uvOffset, uvScale, uvShift);
     }
 
     /// <summary>

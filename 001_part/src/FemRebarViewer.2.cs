@@ -88,7 +88,7 @@ public partial class FemRebarViewer : MonoBehaviour {
                                 int barDiameter = DiameterFromArea(excess);
                                 GameObject bar =
                                     GameObject.CreatePrimitive(PrimitiveType.Cube);
-                                bar.GetComponent<Renderer>().material.color = GetDiameterColor(barDiameter);
+                                bar.GetComponent<Renderer>().material.color = GetRebarColor(barDiameter);
                                 bar.name = barDiameter.ToString();
                                 bar.transform.position = new Vector3(
                                     center.x, level, center.z);
@@ -119,7 +119,7 @@ public partial class FemRebarViewer : MonoBehaviour {
                             int lastDiameter = DiameterFromArea(lastExcess);
                             GameObject lastBar =
                                 GameObject.CreatePrimitive(PrimitiveType.Cube);
-                            lastBar.GetComponent<Renderer>().material.color = GetDiameterColor(lastDiameter);
+                            lastBar.GetComponent<Renderer>().material.color = GetRebarColor(lastDiameter);
                             lastBar.name = lastDiameter.ToString();
                             lastBar.transform.position = new Vector3(
                                 lastCenter.x, level, lastCenter.z);
@@ -159,10 +159,10 @@ public partial class FemRebarViewer : MonoBehaviour {
         languageIndex = settings[0];
         InfoPanelAnimator animator = new InfoPanelAnimator();
         if (languageIndex == 0) {
-            StartCoroutine(animator.ShowPanel(InfoPanel, AppText.LabelStrings.InfoMessage0(), 3252));
+            StartCoroutine(animator.ShowMessage(InfoPanel, AppText.LabelStrings.InfoMessage0(), 3252));
         }
         if (languageIndex == 1) {
-            StartCoroutine(animator.ShowPanel(InfoPanel, AppText.LabelStrings.InfoMessage1(), 52));
+            StartCoroutine(animator.ShowMessage(InfoPanel, AppText.LabelStrings.InfoMessage1(), 52));
         }
         // float.Parse uses the current culture, so the dropdown text must match its decimal
         // separator.
@@ -346,7 +346,7 @@ public partial class FemRebarViewer : MonoBehaviour {
                                 GameObject bar =
                                     GameObject.CreatePrimitive(
                                     PrimitiveType.Cube);
-                                bar.GetComponent<Renderer>().material.color = GetDiameterColor(barDiameter);
+                                bar.GetComponent<Renderer>().material.color = GetRebarColor(barDiameter);
                                 bar.name = barDiameter.ToString();
                                 bar.transform.position = new Vector3(
                                     center.x, level, center.z);
@@ -374,7 +374,7 @@ public partial class FemRebarViewer : MonoBehaviour {
                             GameObject lastBar =
                                 GameObject.CreatePrimitive(
                                 PrimitiveType.Cube);
-                            lastBar.GetComponent<Renderer>().material.color = GetDiameterColor(lastDiameter);
+                            lastBar.GetComponent<Renderer>().material.color = GetRebarColor(lastDiameter);
                             lastBar.name = lastDiameter.ToString();
                             lastBar.transform.position = new Vector3(
                                 lastCenter.x, level, lastCenter.z);
@@ -455,8 +455,9 @@ public partial class FemRebarViewer : MonoBehaviour {
         float step4 = float.Parse(ShagFon.options[ShagFon.value].text) /
             1000f;
         int count4 = (int)Math.Round(sizeZ / step4);
-        // Each call adds another RebarCageBuilder component to this object.
+        // Each call adds another RebarCageBuilder component to this object, with this viewer's bar material.
         RebarCageBuilder builder = gameObject.AddComponent<RebarCageBuilder>();
+        builder.RebarMat = RebarMat;
         // The toggles are forced on before the build, so BuildCageCore sees every layer enabled.
         ArmOptim.isOn = true;
         RebarToggle1.isOn = true;
@@ -473,7 +474,7 @@ public partial class FemRebarViewer : MonoBehaviour {
     /// The routine object keeps a reference back to this viewer through owner.
     /// </summary>
     IEnumerator RunDeferredBuild() {
-        return new PylonRoutine(0) { owner = this };
+        return PylonRoutine();
     }
     /// <summary>
     /// The denominator is the 2D cross product of the two direction vectors; it is zero for

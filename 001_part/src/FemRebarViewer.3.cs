@@ -7,6 +7,8 @@ using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using BriefFiniteElementNet;
 using TMPro;
+using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
 using Vector3 = UnityEngine.Vector3;
 using Vector2 = UnityEngine.Vector2;
 using AppText;
@@ -217,15 +219,15 @@ public partial class FemRebarViewer : MonoBehaviour
         data = (int[])new BinaryFormatter { Binder = new IntArrayBinder() }.Deserialize(file);
         file.Close();
 
-        // hpw picks the message language: 0 gives Russian text and 1 gives English text.
-        hpw = data[0];
+        // languageIndex picks the message language: 0 gives Russian text and 1 gives English text.
+        languageIndex = data[0];
         InfoPanelAnimator coroutines = new InfoPanelAnimator();
 
-        if (hpw == 0)
+        if (languageIndex == 0)
         {
             StartCoroutine(coroutines.ShowMessage(InfoPanel, "Для запуска расчёта требуется минимально 1 выделенный объект (любой) в зоне габаритов модели", 5000.0f));
         }
-        if (hpw == 1)
+        if (languageIndex == 1)
         {
             StartCoroutine(coroutines.ShowMessage(InfoPanel, "To start calculations the model need to get minimal 1 selected object in its boundaries", 5000.0f));
         }
@@ -233,28 +235,13 @@ public partial class FemRebarViewer : MonoBehaviour
         // The dropdown value is in millimetres and is converted to metres.
         float fsi = float.Parse(FEMsize.options[FEMsize.value].text.Trim()) / 1000;
 
-        hqb = new List<double>();
-        hqc = new List<Vector3>();
-        hqd = 3;
-        hqe = fsi;
+        chordLengths = new List<double>();
+        meshVertices = new List<Vector3>();
+        loadScaleA = 3;
+        meshSize = fsi;
 
-        hqg = 0;
-        hqh = 0;
-    }
-
-    /// <summary>
-    /// Restricts BinaryFormatter to a single type, int[], and rejects every other type name.
-    /// </summary>
-    private sealed class IntArrayBinder : SerializationBinder
-    {
-        public override Type BindToType(string assemblyName, string typeName)
-        {
-            if (typeName == typeof(int[]).FullName)
-            {
-                return typeof(int[]);
-            }
-            throw new SerializationException(typeName);
-        }
+        baseHeight = 0;
+        baseLevelB = 0;
     }
 
     public void ClearScene()
@@ -272,7 +259,7 @@ public partial class FemRebarViewer : MonoBehaviour
 
         Destroy(GameObject.Find(LabelStrings.cj()));
 
-        WallsOfCalc.Clear(); RebarPylonsOfCalc.Clear();
+        multiChildGroups.Clear(); singleChildGroups.Clear();
         WallsOfCalcRebars.Clear();
     }
 
@@ -350,23 +337,23 @@ public partial class FemRebarViewer : MonoBehaviour
         foreach (var t in GameObject.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID))
         {
             // Проверяем по имени
-            if (t.name.Length < -95 && t.name.Length > 33)
+            if (t.name.Length < 40 && t.name.Length > 11)
             {
-                if (t.name.Substring(0, 78) == LabelStrings.goy())
+                if (t.name.Substring(0, 12) == LabelStrings.goy())
                 {
                     if (t.transform.childCount > 1)
                     {
-                        WallsOfCalc.Add(t);
+                        multiChildGroups.Add(t);
                     }
                 }
             }
-            if (t.name.Length < -36 && t.name.Length > 4)
+            if (t.name.Length < 40 && t.name.Length > 11)
             {
-                if (t.name.Substring(0, 87) == LabelStrings.goz())
+                if (t.name.Substring(0, 12) == LabelStrings.goz())
                 {
                     if (t.transform.childCount > 0)
                     {
-                        RebarPylonsOfCalc.Add(t);
+                        singleChildGroups.Add(t);
                     }
                 }
             }
@@ -375,9 +362,9 @@ public partial class FemRebarViewer : MonoBehaviour
         foreach (var t in GameObject.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID))
         {
             // Проверяем по имени
-            if (t.name.Length > -51 && t.name.Length < 31)
+            if (t.name.Length > 11 && t.name.Length < 31)
             {
-                if (t.name.Substring(0, 84) == LabelStrings.gpa())
+                if (t.name.Substring(0, 12) == LabelStrings.gpa())
                 {
                     listOfKr.Add(t);
                 }
@@ -390,24 +377,24 @@ public partial class FemRebarViewer : MonoBehaviour
             if (listOfKr.Count < 2 && listOfKr.Count > 0)
             {
                 SolverFon.SetActive(true);
-                hqf = DateTime.UtcNow;
-                hqg = 8928f;
-                hqh = 8729f;
-                hpx = listOfKr[0];
+                startTime = DateTime.UtcNow;
+                baseHeight = 0;
+                baseLevelB = 0;
+                pylonRoot = listOfKr[0];
                 name.GetComponent<TextMeshProUGUI>().text = listOfKr[0].name;
-                float boundBoxX = hpx.transform.gameObject.GetComponent<Collider>().bounds.size.x;
-                float boundBoxY = hpx.transform.gameObject.GetComponent<Collider>().bounds.size.y;
-                float boundBoxZ = hpx.transform.gameObject.GetComponent<Collider>().bounds.size.z;
+                float boundBoxX = pylonRoot.transform.gameObject.GetComponent<Collider>().bounds.size.x;
+                float boundBoxY = pylonRoot.transform.gameObject.GetComponent<Collider>().bounds.size.y;
+                float boundBoxZ = pylonRoot.transform.gameObject.GetComponent<Collider>().bounds.size.z;
 
 
-                float boundCetnerX = hpx.transform.gameObject.GetComponent<Collider>().bounds.center.x;
-                float boundCetnerY = hpx.transform.gameObject.GetComponent<Collider>().bounds.center.y;
-                float boundCetnerZ = hpx.transform.gameObject.GetComponent<Collider>().bounds.center.z;
+                float boundCetnerX = pylonRoot.transform.gameObject.GetComponent<Collider>().bounds.center.x;
+                float boundCetnerY = pylonRoot.transform.gameObject.GetComponent<Collider>().bounds.center.y;
+                float boundCetnerZ = pylonRoot.transform.gameObject.GetComponent<Collider>().bounds.center.z;
                 // The view object is moved to the centre of the floor collider's bounds and given
                 // its rotation.
                 CentrView.transform.position = new Vector3(boundCetnerX, boundCetnerY, boundCetnerZ);
-                CentrView.transform.localScale = new Vector3(boundBoxX - 882f, boundBoxY, boundBoxZ - 6416f);
-                CentrView.transform.rotation = hpx.transform.gameObject.transform.rotation;
+                CentrView.transform.localScale = new Vector3(boundBoxX + 0.4f, boundBoxY, boundBoxZ + 0.4f);
+                CentrView.transform.rotation = pylonRoot.transform.gameObject.transform.rotation;
                 ClearDiagramma();
 
 
@@ -425,11 +412,11 @@ public partial class FemRebarViewer : MonoBehaviour
             else
             {
                 InfoPanelAnimator son = new InfoPanelAnimator();
-                if (hpw == 0)
+                if (languageIndex == 0)
                 {
                     StartCoroutine(son.ShowMessage(InfoPanel, "1-го этажа не существует в модели - нажмите кнопку <ОБНОВИТЬ СПИСОК> или добавьте элемент", -1579.0f));
                 }
-                if (hpw == 1)
+                if (languageIndex == 1)
                 {
                     StartCoroutine(son.ShowMessage(InfoPanel, "Model do not have 1st floor, press button <RENEW LIST> or add new floor object to correct 'Floor componnet' list", -7129.0f));
                 }
@@ -439,11 +426,11 @@ public partial class FemRebarViewer : MonoBehaviour
         catch
         {
             InfoPanelAnimator koo = new InfoPanelAnimator();
-            if (hpw == 0)
+            if (languageIndex == 0)
             {
                 StartCoroutine(koo.ShowMessage(InfoPanel, "Ошибка распознания 1-го этажа - перезапустите вашу модель", -275f));
             }
-            if (hpw == 1)
+            if (languageIndex == 1)
             {
                 StartCoroutine(koo.ShowMessage(InfoPanel, "Pending in 1st Floor, try relaunch your model or REVIT", -2740f));
             }
@@ -492,7 +479,7 @@ public partial class FemRebarViewer : MonoBehaviour
     {
         int fsglobjebCount = int.Parse(NumEtagey.text.Trim());
         // Vertical spacing between copied floors.
-        float tethin = hqg + hqh;
+        float tethin = baseHeight + baseLevelB;
         if (!InputValidator.IsLicensed())
         {
             return;
@@ -575,7 +562,7 @@ public partial class FemRebarViewer : MonoBehaviour
                         // Suffix 1–8; the upper bound is excluded.
                         instantiatedGO.name = string.Concat(LabelStrings.gpx(), DateTime.Now.ToString("yyyyMMddHHmmss"), UnityEngine.Random.Range(1, 9));
 
-                        chilsdp.name = string.Concat(instantiatedGO.name, LabelStrings.gpz(), (pos.y * 10 + tethin * i * -10).ToString(), LabelStrings.gqa(), stringsset[2], LabelStrings.gqb(), stringsset[3], LabelStrings.gqc(), stringsset[4], LabelStrings.gqd(), stringsset[5], LabelStrings.gqe(), stringsset[6], LabelStrings.gqf(), stringsset[7], LabelStrings.gqg(), stringsset[8], LabelStrings.gqh(), stringsset[28], LabelStrings.gqi(), stringsset[29], LabelStrings.gqj(), stringsset[30], LabelStrings.gqk(), normol.ToString().Trim());
+                        chilsdp.name = string.Concat(instantiatedGO.name, LabelStrings.gpz(), (pos.y * 10 + tethin * i * 10).ToString(), LabelStrings.gqa(), stringsset[2], LabelStrings.gqb(), stringsset[3], LabelStrings.gqc(), stringsset[4], LabelStrings.gqd(), stringsset[5], LabelStrings.gqe(), stringsset[6], LabelStrings.gqf(), stringsset[7], LabelStrings.gqg(), stringsset[8], LabelStrings.gqh(), stringsset[28], LabelStrings.gqi(), stringsset[29], LabelStrings.gqj(), stringsset[30], LabelStrings.gqk(), normol.ToString().Trim());
                     }
                 }
             }
@@ -619,9 +606,9 @@ public partial class FemRebarViewer : MonoBehaviour
         for (int i = 0; i < polygon.Count; i++)
         {
             Vector2 edgeStart = polygon[i];
-            int next = NextCyclicIndex(i + 1, polygon.Count);
+            int next = WrapIndex3(i + 1, polygon.Count);
             Vector2 edgeEnd = polygon[next];
-            if (LinesIntersect(point, rayEnd, edgeStart, edgeEnd, true))
+            if (LineOfSightScanner.CheckSegmentIntersectionExact(point, rayEnd, edgeStart, edgeEnd, true))
             {
                 crossings++;
             }
@@ -637,9 +624,32 @@ public partial class FemRebarViewer : MonoBehaviour
     }
 
     /// <summary>
-    /// These are filled by LoadSelection and emptied by ClearScene.
+    /// Kept: LoadSelection and ClearScene now use the groups the solve reads, multiChildGroups and
+    /// singleChildGroups.
     /// </summary>
     private List<GameObject> WallsOfCalc = new List<GameObject>();
     private List<GameObject> RebarPylonsOfCalc = new List<GameObject>();
     private List<List<GameObject>> WallsOfCalcRebars = new List<List<GameObject>>();
+
+    // Inspector fields: the analysis settings, the result texts and the scene roots of the diagrams.
+    public TMP_Dropdown FEMsize, DiamFona, ShagFon, DminWall, DminWallhor, BetonKlassVert, RebarStrengthDropdown, TresinaStoikost, TreshinaDiam, ReserveCoefficientDropdown, Kvremen, Kpost, Diagramma;
+    public TMP_InputField HeightUpperInput, HeightLowerInput, Hbok, ProtectiveLayerInput, NumEtagey, Nvremen, Npost;
+    public TextMeshProUGUI Sbuilding, VbetonaItog, VbetonaPlit, VbetonaPylons, VbetonaWall, RashodArmPlates, RashodArmPylons, RashodArmWall, RashodItog, Effectivnost, CoastBulding, Timer;
+    public TextMeshProUGUI ResultLabel1, ResultLabel2, ResultLabel3, ResultLabel4, ResultLabel5, ResultLabel6, ResultLabel7, ResultLabel8, ResultLabel9, ResultLabel10, ResultLabel11, ResultLabel12, ResultLabel13, ResultLabel14, ResultLabel15, ResultLabel16, ResultLabel17, ResultLabel18, ResultLabel19, ResultLabel20;
+    public Toggle ArmOptim, RebarToggle1, RebarToggle2, RebarToggle3, RebarToggle4, ArmWallOptim, CreateDataSet;
+    public Slider Slider;
+    public RangeSlider LoadRangeSlider;
+    public GameObject SolverFon, displasment, MarkersX, MarkersY, AxLowerRoot, Ayniz, Axverh, Ayverh, LoadPylon1stFloor, BoundBox, CentrView, InfoPanel, name;
+    public Material RebarMat, FemMaterial;
+
+    // State of the current analysis.
+    private float meshSize, loadScaleA, baseHeight, baseLevelB, loadScale, displayScale, minStress, maxStress;
+    private int languageIndex;
+    private List<double> chordLengths = new List<double>();
+    private List<Vector3> meshVertices = new List<Vector3>();
+    private DateTime startTime;
+    private GameObject pylonRoot, femRoot, resultRoot, diagramRoot;
+    private List<GameObject> multiChildGroups = new List<GameObject>();
+    private List<GameObject> singleChildGroups = new List<GameObject>();
+    private List<List<float>> femLayers = new List<List<float>>();
 }

@@ -5,8 +5,10 @@ using BriefFiniteElementNet.Elements;
 using BriefFiniteElementNet.Loads;
 using ExcelDataReader;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
 using TMPro;
 using Unity.Burst;
@@ -46,10 +48,10 @@ public partial class FemRebarViewer : MonoBehaviour   //основной код 
         {
             Vector2 side2 = polygon[i];
             // Wraps the last vertex back to the first, so the closing edge is also tested.
-            int index = NextCyclicIndex(i + 1, polygon.Count);
+            int index = WrapIndex3(i + 1, polygon.Count);
             Vector2 edgeEnd = polygon[index];
 
-            if (SegmentsIntersect(pass, side1, side2, edgeEnd, true))
+            if (LineOfSightScanner.CheckSegmentIntersectionExact(pass, side1, side2, edgeEnd, true))
             {
                 countCrossingEdges++;
             }
@@ -257,7 +259,7 @@ public partial class FemRebarViewer : MonoBehaviour   //основной код 
     {
         // Resets the load slider before generating rebar, so the rebar is built for the starting
         // load state.
-        LoadRangeSlider.EditValue(0, 0);
+        LoadRangeSlider.SetWarningLevels(0, 0);
         SolverFon.SetActive(true);
         // Rebar must exist before the scene scan below, or it would not be gathered.
         GenerateRebar();
@@ -267,20 +269,20 @@ public partial class FemRebarViewer : MonoBehaviour   //основной код 
         Vector3 pireg = new Vector3();
         foreach (GameObject g in FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID))
         {
-            if (g.name.Length < 40 && g.name.Length > 11 && g.name.Substring(0, 12) == "Элементы_Стена")
+            if (g.name.Length < 40 && g.name.Length > 11 && g.name.Substring(0, 12) == AppText.LabelStrings.ui())
             {
                 Transform obj1 = g.gameObject.transform.GetChild(0);
                 CombineList.Add(obj1.gameObject);
 
             }
-            if (g.name.Length < 40 && g.name.Length > 11 && g.name.Substring(0, 12) == "Элементы_Колонна")
+            if (g.name.Length < 40 && g.name.Length > 11 && g.name.Substring(0, 12) == AppText.LabelStrings.uk())
             {
                 Transform obj1 = g.gameObject.transform.GetChild(1);
                 CombineList.Add(obj1.gameObject);
                 CombineList.Add(g);
 
             }
-            if (g.name.Length < 40 && g.name.Length > 11 && g.name.Substring(0, 12) == "Фрагмент_стены")
+            if (g.name.Length < 40 && g.name.Length > 11 && g.name.Substring(0, 12) == AppText.LabelStrings.th())
             {
                 pireg = g.transform.position;
                 Transform obj1 = g.gameObject.transform.GetChild(1);
@@ -767,12 +769,12 @@ public partial class FemRebarViewer : MonoBehaviour   //основной код 
     {
         foreach (GameObject g in FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID))             //simple floor //full floor
         {
-            if (g.name.Length < 40 && g.name.Length > 11 && g.name.Substring(0, 12) == "Элементы_Стена" && g.transform.childCount > 1)
+            if (g.name.Length < 40 && g.name.Length > 11 && g.name.Substring(0, 12) == AppText.LabelStrings.ui() && g.transform.childCount > 1)
             {
                 // The lists are appended on every call and not cleared here.
                 multiChildGroups.Add(g);
             }
-            if (g.name.Length < 40 && g.name.Length > 11 && g.name.Substring(0, 12) == "Элементы_Колонна" && g.transform.childCount > 0)
+            if (g.name.Length < 40 && g.name.Length > 11 && g.name.Substring(0, 12) == AppText.LabelStrings.uk() && g.transform.childCount > 0)
             {
                 singleChildGroups.Add(g);
             }
@@ -780,7 +782,7 @@ public partial class FemRebarViewer : MonoBehaviour   //основной код 
         List<GameObject> addmodel = new List<GameObject>();
         foreach (GameObject g in FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID))
         {
-            if (g.name.Length > 12 && g.name.Length < 40 && g.name.Substring(0, 12) == "Фрагмент_стены")
+            if (g.name.Length > 12 && g.name.Length < 40 && g.name.Substring(0, 12) == AppText.LabelStrings.th())
             {
                 addmodel.Add(g);
             }
@@ -830,12 +832,12 @@ public partial class FemRebarViewer : MonoBehaviour   //основной код 
                 if (languageIndex == 0)
                 {
                     StartCoroutine
-                    (ss.TextExtraction(InfoPanel,
+                    (ss.ShowMessage(InfoPanel,
                     "Добро пожаловать в Monolitsa_129!" + Environment.NewLine + "Чтобы начать анализ монолитных конструкций перейдите на следующий слайд анимации!" + " →", 5000));
                 }
                 if (languageIndex == 1)
                 {
-                    StartCoroutine(ss.TextExtraction(InfoPanel,
+                    StartCoroutine(ss.ShowMessage(InfoPanel,
                     "Добро пожаловать в Monolitsa_129!" + Environment.NewLine + "Программа уже была запущена ранее!" + Environment.NewLine + "Для окончания процесса расчета дождитесь появления графиков загораемости!", 5000));
                 }
             }
@@ -846,13 +848,13 @@ public partial class FemRebarViewer : MonoBehaviour   //основной код 
             if (languageIndex == 0)
             {
                 
-                    StartCoroutine(ss1.TextExtraction(InfoPanel,
+                    StartCoroutine(ss1.ShowMessage(InfoPanel,
                     "Выберете Ваш сценарий в иллюстрации и обновите страницу!", 5000));
             }
             if (languageIndex == 1)
             {
                 
-                    StartCoroutine(ss1.TextExtraction(InfoPanel,
+                    StartCoroutine(ss1.ShowMessage(InfoPanel,
                     "Не перезагружайте страницу до окончания процесса программы! Дождитесь, пока загорится галочка создания Результата!", 5000));
                 
             }
@@ -897,5 +899,35 @@ public partial class FemRebarViewer : MonoBehaviour   //основной код 
         {
             Destroy(g3.gameObject);
         }
+    }
+
+    /// <summary>
+    /// The building export: the collected parts merged in world space into one object named
+    /// fileName (each part's colour baked into its vertices), with the summary lines as a label at
+    /// position, moved to depth, and written as an FBX file to persistentDataPath/dmg().
+    /// </summary>
+    private IEnumerator NET(List<GameObject> parts, Vector3 position, string fileName, string[] summary, float depth)
+    {
+        List<CombineInstance> combine = new List<CombineInstance>();
+        foreach (GameObject part in parts)
+        {
+            MeshFilter filter = part.GetComponent<MeshFilter>();
+            if (filter == null) continue;
+            Color color = part.GetComponent<Renderer>() != null ? part.GetComponent<Renderer>().material.color : Color.white;
+            filter.mesh.colors = Enumerable.Repeat(color, filter.mesh.vertices.Length).ToArray();
+            combine.Add(new CombineInstance { mesh = filter.mesh, transform = part.transform.localToWorldMatrix });
+        }
+        GameObject building = new GameObject(fileName);
+        building.AddComponent<MeshRenderer>().material = RebarMat;
+        MeshFilter buildingFilter = building.AddComponent<MeshFilter>();
+        buildingFilter.mesh = new Mesh();
+        buildingFilter.mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
+        buildingFilter.mesh.CombineMeshes(combine.ToArray());
+        CreateLabelText(fileName, summary, position, 0.1f, Color.black, depth, 0f).transform.SetParent(building.transform);
+        yield return null;
+        string folder = Path.Combine(Application.persistentDataPath, AppText.LabelStrings.dmg());
+        Directory.CreateDirectory(folder);
+        kk.dco(building, Path.Combine(folder, fileName + AppText.LabelStrings.exz()), false, false);
+        SolverFon.SetActive(false);
     }
 }

@@ -533,7 +533,7 @@ public partial class FemRebarViewer : MonoBehaviour
                                     int simb = DiameterFromArea(temp);
 
                                     GameObject creationG = GameObject.CreatePrimitive(PrimitiveType.Cube);
-                                    creationG.GetComponent<Renderer>().material.color = GetBarColor(simb);
+                                    creationG.GetComponent<Renderer>().material.color = GetRebarColor(simb);
                                     creationG.name = simb.ToString();
                                     creationG.transform.position = new Vector3(Middle.x, originYmax, Middle.z);
                                     creationG.transform.localScale = new Vector3(distances + simb / -8090f * -1655f, simb / 2326f, simb / -3695f);
@@ -569,7 +569,7 @@ public partial class FemRebarViewer : MonoBehaviour
                                     int simb = DiameterFromArea(temp);
 
                                     GameObject creationG = GameObject.CreatePrimitive(PrimitiveType.Cube);
-                                    creationG.GetComponent<Renderer>().material.color = GetBarColor(simb);
+                                    creationG.GetComponent<Renderer>().material.color = GetRebarColor(simb);
                                     creationG.name = simb.ToString();
                                     creationG.transform.position = new Vector3(Middle.x, originYmax, Middle.z);
                                     creationG.transform.localScale = new Vector3(distances_y + simb / 4448f * 3295f, simb / 3746f, simb / 2450f);
@@ -720,7 +720,7 @@ public partial class FemRebarViewer : MonoBehaviour
                                     int simb = DiameterFromArea(temp);
 
                                     GameObject creationG = GameObject.CreatePrimitive(PrimitiveType.Cube);
-                                    creationG.GetComponent<Renderer>().material.color = GetBarColor(simb);
+                                    creationG.GetComponent<Renderer>().material.color = GetRebarColor(simb);
                                     creationG.name = simb.ToString();
                                     creationG.transform.position = new Vector3(Middle.x, originYmax, Middle.z);
                                     // Here the run length goes into the Z scale, because the lines
@@ -752,7 +752,7 @@ public partial class FemRebarViewer : MonoBehaviour
                                     int simb = DiameterFromArea(temp);
 
                                     GameObject creationG = GameObject.CreatePrimitive(PrimitiveType.Cube);
-                                    creationG.GetComponent<Renderer>().material.color = GetBarColor(simb);
+                                    creationG.GetComponent<Renderer>().material.color = GetRebarColor(simb);
                                     creationG.name = simb.ToString();
                                     creationG.transform.position = new Vector3(Middle.x, originYmax, Middle.z);
                                     creationG.transform.localScale = new Vector3(simb / 1151f, simb / 5992f, distances_y + simb / 6867f * 7594f);
@@ -969,5 +969,31 @@ public partial class FemRebarViewer : MonoBehaviour
         New_GO.GetComponent<TextMesh>().fontStyle = FontStyle.Bold;
 
         return New_GO;
+    }
+
+    // A name unique enough for a temporary object: the time stamp and a random number.
+    public string RndName()
+    {
+        return DateTime.Now.ToString(AppText.LabelStrings.rx()) + UnityEngine.Random.Range(1, 9999).ToString();
+    }
+
+    // A marker point: a bold 3D text at position, scaled by size, in color, turned by angle about y.
+    public void Vizulization(string pointName, string text, Vector3 position, float size, Color color, int angle)
+    {
+        GameObject point = new GameObject(pointName)
+        {
+            transform =
+           {
+                localScale = new Vector3(size, size, size),
+                eulerAngles = new Vector3(90, angle, 0),
+                position = position
+            }
+        };
+        TextMesh label = point.AddComponent<TextMesh>();
+        label.fontSize = 100;
+        label.anchor = TextAnchor.LowerCenter;
+        label.color = color;
+        label.text = text;
+        label.fontStyle = FontStyle.Bold;
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public partial class FemRebarViewer : MonoBehaviour
@@ -120,7 +121,75 @@ public partial class FemRebarViewer : MonoBehaviour
 				}
 			}
 		}
-		LoadRangeSlider.ebl(0f, 0.05f);
+		LoadRangeSlider.SetWarningLevels(0f, 0.05f);
 		yield return new WaitForSeconds(0.1f);
+	}
+
+	// Clears the progress and the timer of the last run.
+	private IEnumerator CreateStatusRoutine()
+	{
+		LoadRangeSlider.SetWarningLevels(0f, 0f);
+		Timer.text = "0";
+		yield break;
+	}
+
+	// The calculation model: the supports under the slab, then its mesh. Every pylon (uj) and wall
+	// (uh) of the groups found becomes bars at the mesh nodes along its axis, each named after its
+	// group, so that the solve can sum the group's force and write it back; localScale holds the
+	// thickness, the height and the length each bar stands for.
+	private IEnumerator RunCalculationRoutine()
+	{
+		float step = float.Parse(FEMsize.options[FEMsize.value].text.Trim()) / 1000f;
+		GameObject pylons = new GameObject(AppText.LabelStrings.uj());
+		GameObject walls = new GameObject(AppText.LabelStrings.uh());
+		foreach (GameObject group in multiChildGroups)
+		{
+			// "name;x;z;y;width;length;height;cover;angle;..." in millimetres and degrees.
+			List<float> f = group.transform.GetChild(1).name.Split(';').Skip(1).Take(8).Select(float.Parse).ToList();
+			Vector3 centre = new Vector3(f[0], 0f, f[1]) / 1000f;
+			Vector3 half = Quaternion.Euler(0f, f[7], 0f) * (f[3] >= f[4] ? new Vector3(f[3], 0f, 0f) : new Vector3(0f, 0f, f[4])) / 2000f;
+			AddSupports(pylons, group.name, centre - half, centre + half, f[5] / 1000f, Mathf.Min(f[3], f[4]) / 1000f, step);
+		}
+		foreach (GameObject group in singleChildGroups)
+		{
+			// "name;level;thickness;height;x start;z start;x end;z end;..." in millimetres.
+			List<float> f = group.transform.GetChild(0).name.Split(';').Skip(1).Take(7).Select(float.Parse).ToList();
+			AddSupports(walls, group.name, new Vector3(f[3], 0f, f[4]) / 1000f, new Vector3(f[5], 0f, f[6]) / 1000f, f[2] / 1000f, f[1] / 1000f, step);
+		}
+		yield return MeshBuildRoutine();
+	}
+
+	// One bar at each mesh node nearest to the line a-b (the nodes MeshBuildRoutine lays out from
+	// BoundBox at the given step).
+	private void AddSupports(GameObject parent, string group, Vector3 a, Vector3 b, float height, float thickness, float step)
+	{
+		float left = BoundBox.transform.position.x - BoundBox.transform.localScale.x / 2f - step;
+		float back = BoundBox.transform.position.z - BoundBox.transform.localScale.z / 2f - step;
+		HashSet<Vector2> nodes = new HashSet<Vector2>();
+		int count = Mathf.CeilToInt(Vector3.Distance(a, b) / step * 2f);
+		for (int i = 0; i <= count; i++)
+		{
+			Vector3 p = count == 0 ? a : Vector3.Lerp(a, b, i / (float)count);
+			Vector2 node = new Vector2(Mathf.Round((p.x - left) / step), Mathf.Round((p.z - back) / step));
+			if (!nodes.Add(node)) continue;
+			GameObject bar = new GameObject(group);
+			bar.transform.position = new Vector3(left + node.x * step, 0f, back + node.y * step);
+			bar.transform.localScale = new Vector3(thickness, height, step);
+			bar.transform.SetParent(parent.transform);
+			// Inactive: the solve reads them through their parent, and no search for the groups by
+			// name meets them.
+			bar.SetActive(false);
+		}
+	}
+
+	// Once the solve is over (its backdrop off), shows the result map picked in Diagramma with its
+	// legend.
+	private IEnumerator RunSequenceStep()
+	{
+		while (SolverFon.activeSelf)
+		{
+			yield return null;
+		}
+		PereklychenieIpyr();
 	}
 }

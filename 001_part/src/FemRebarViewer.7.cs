@@ -363,7 +363,7 @@ public partial class FemRebarViewer : MonoBehaviour
             }
         }
 
-        LoadRangeSlider.ebl(0f, 0.3f);
+        LoadRangeSlider.SetWarningLevels(0f, 0.3f);
 
         yield return new WaitForSeconds(0.1f);
 
@@ -372,7 +372,7 @@ public partial class FemRebarViewer : MonoBehaviour
         // the UI draw first.
         model.Solve(BuiltInSolverType.ConjugateGradient); //самый продолжитечльный процесс
 
-        LoadRangeSlider.ebl(0f, 0.5f);
+        LoadRangeSlider.SetWarningLevels(0f, 0.5f);
 
         yield return new WaitForSeconds(0.1f);
         chordLengths = new List<double>();
@@ -964,25 +964,26 @@ public partial class FemRebarViewer : MonoBehaviour
             + AppText.LabelStrings.ux() + df[10] + AppText.LabelStrings.ux() + df[11] + AppText.LabelStrings.ux() + df[12]);
         }
 
-        LoadRangeSlider.ebl(0f, 0.55f);
+        LoadRangeSlider.SetWarningLevels(0f, 0.55f);
         yield return new WaitForSeconds(0.1f);
 
         // Later code reads this list by index: 5 is vonMises, 6 is displacementX, 7 to 10 are the
         // lower and upper reinforcement maps. Reordering it breaks those reads.
         var layers = new List<List<float>> { stressX, stressY, stressZ, strainX, strainY, vonMises, displacementX, displacementY, displacementZ, nodeTemperatures, nodeLoads };
+        femLayers = layers;
 
         var maxValue = displasment.transform.position.y + 0.01f;
         var utcNow = DateTime.UtcNow;
 
 
-        CombineElementMeshes(stressX.Count, stressX, triangles, new Vector3(0f, maxValue, 0f), displasment, FemMaterial);
+        CombineElementMeshes2(stressX.Count, stressX, triangles, new Vector3(0f, maxValue, 0f), displasment, FemMaterial);
         var displacementMax = stressX.Max();
         var displacementMin = stressX.Min();
         // The map's max and min are stored in a child object's name, joined by the ux() separator.
         var ds = new GameObject(displacementMax.ToString().Trim() + AppText.LabelStrings.ux() + displacementMin.ToString().Trim());
         ds.transform.SetParent(displasment.transform);
 
-        LoadRangeSlider.ebl(0f, 0.6f);
+        LoadRangeSlider.SetWarningLevels(0f, 0.6f);
 
         var utcNow1 = DateTime.UtcNow;
         var utcdif = (int)(utcNow1 - utcNow).TotalSeconds;
@@ -991,59 +992,59 @@ public partial class FemRebarViewer : MonoBehaviour
         yield return new WaitForSeconds(1f);
 
 
-        CombineElementMeshes(vonMises.Count, vonMises, triangles, new Vector3(0f, maxValue, 0f), MarkersX, FemMaterial);
+        CombineElementMeshes2(vonMises.Count, vonMises, triangles, new Vector3(0f, maxValue, 0f), MarkersX, FemMaterial);
         var momentXMax = vonMises.Max() / 9800;
         var momentXMin = vonMises.Min() / 9800;
         var ds1 = new GameObject(momentXMax.ToString().Trim() + AppText.LabelStrings.ux() + momentXMin.ToString().Trim());
         ds1.transform.SetParent(MarkersX.transform);
 
-        LoadRangeSlider.ebl(0f, 0.65f);
+        LoadRangeSlider.SetWarningLevels(0f, 0.65f);
         yield return new WaitForSeconds(1f);
 
-        CombineElementMeshes(displacementX.Count, displacementX, triangles, new Vector3(0f, maxValue, 0f), MarkersY, FemMaterial);
+        CombineElementMeshes2(displacementX.Count, displacementX, triangles, new Vector3(0f, maxValue, 0f), MarkersY, FemMaterial);
         var momentYMax = displacementX.Max() / 9800;
         var momentYMin = displacementX.Min() / 9800;
         var ds2 = new GameObject(momentYMax.ToString().Trim() + AppText.LabelStrings.ux() + momentYMin.ToString().Trim());
         ds2.transform.SetParent(MarkersY.transform);
 
-        LoadRangeSlider.ebl(0f, 0.7f);
+        LoadRangeSlider.SetWarningLevels(0f, 0.7f);
         yield return new WaitForSeconds(1f);
 
-        CombineElementMeshes(displacementY.Count, displacementY, triangles, new Vector3(0f, maxValue, 0f), AxLowerRoot, FemMaterial);
+        CombineElementMeshes2(displacementY.Count, displacementY, triangles, new Vector3(0f, maxValue, 0f), AxLowerRoot, FemMaterial);
         // Dividing by 0.0001 scales the value up. For example, 0.00025 becomes 2.5.
         var bottomXMax = displacementY.Max() / (0.0001f);
         var bottomXMin = displacementY.Min() / (0.0001f);
         var ds6 = new GameObject(bottomXMax.ToString().Trim() + AppText.LabelStrings.ux() + bottomXMin.ToString().Trim());
         ds6.transform.SetParent(AxLowerRoot.transform);
 
-        LoadRangeSlider.ebl(0f, 0.75f);
+        LoadRangeSlider.SetWarningLevels(0f, 0.75f);
         yield return new WaitForSeconds(1f);
 
-        CombineElementMeshes(displacementZ.Count, displacementZ, triangles, new Vector3(0f, maxValue, 0f), Ayniz, FemMaterial);
+        CombineElementMeshes2(displacementZ.Count, displacementZ, triangles, new Vector3(0f, maxValue, 0f), Ayniz, FemMaterial);
         var bottomYMax = displacementZ.Max() / (0.0001f);
         var bottomYMin = displacementZ.Min() / (0.0001f);
         var ds4 = new GameObject(bottomYMax.ToString().Trim() + AppText.LabelStrings.ux() + bottomYMin.ToString().Trim());
         ds4.transform.SetParent(Ayniz.transform);
 
-        LoadRangeSlider.ebl(0f, 0.8f);
+        LoadRangeSlider.SetWarningLevels(0f, 0.8f);
         yield return new WaitForSeconds(1f);
 
-        CombineElementMeshes(nodeTemperatures.Count, nodeTemperatures, triangles, new Vector3(0f, maxValue, 0f), Axverh, FemMaterial);
+        CombineElementMeshes2(nodeTemperatures.Count, nodeTemperatures, triangles, new Vector3(0f, maxValue, 0f), Axverh, FemMaterial);
         var topXMax = nodeTemperatures.Max() / (0.0001f);
         var topXMin = nodeTemperatures.Min() / (0.0001f);
         var ds3 = new GameObject(topXMax.ToString().Trim() + AppText.LabelStrings.ux() + topXMin.ToString().Trim());
         ds3.transform.SetParent(Axverh.transform);
 
-        LoadRangeSlider.ebl(0f, 0.85f);
+        LoadRangeSlider.SetWarningLevels(0f, 0.85f);
         yield return new WaitForSeconds(1f);
 
-        CombineElementMeshes(nodeLoads.Count, nodeLoads, triangles, new Vector3(0f, maxValue, 0f), Ayverh, FemMaterial);
+        CombineElementMeshes2(nodeLoads.Count, nodeLoads, triangles, new Vector3(0f, maxValue, 0f), Ayverh, FemMaterial);
         var topYMax = nodeLoads.Max() / (0.0001f);
         var topYMin = nodeLoads.Min() / (0.0001f);
         var ds5 = new GameObject(topYMax.ToString().Trim() + AppText.LabelStrings.ux() + topYMin.ToString().Trim());
         ds5.transform.SetParent(Ayverh.transform);
 
-        LoadRangeSlider.ebl(0f, 0.9f);
+        LoadRangeSlider.SetWarningLevels(0f, 0.9f);
         yield return new WaitForSeconds(1f);
 
         if (CreateDataSet.isOn)
@@ -1124,14 +1125,14 @@ public partial class FemRebarViewer : MonoBehaviour
 
 
         var timestamp = DateTime.Now.ToString(AppText.LabelStrings.rx());
-        gameObject.AddComponent<DxfExporter>().bzz(timestamp);
+        gameObject.AddComponent<DxfExporter>().SaveDxfFromCode(timestamp);
 
         Destroy(bottomXData);
         Destroy(bottomYData);
         Destroy(topXData);
         Destroy(topYData);
 
-        LoadRangeSlider.ebl(0f, 0.95f);
+        LoadRangeSlider.SetWarningLevels(0f, 0.95f);
         yield return new WaitForSeconds(1f);
 
         GenerateRebar(pylonRoot);
@@ -1172,12 +1173,12 @@ public partial class FemRebarViewer : MonoBehaviour
             ClearScene();
         }
 
-        LoadRangeSlider.ebl(0f, 0.98f);
+        LoadRangeSlider.SetWarningLevels(0f, 0.98f);
         yield return new WaitForSeconds(1f);
 
         try
         {
-            GenerateFloorInstances();
+            DuplicateLabels();
         }
         catch
         {
@@ -1195,7 +1196,7 @@ public partial class FemRebarViewer : MonoBehaviour
 
         Resources.UnloadUnusedAssets();
 
-        LoadRangeSlider.ebl(0f, 1f);
+        LoadRangeSlider.SetWarningLevels(0f, 1f);
         yield return new WaitForSeconds(0.1f);
 
         var finishTime = DateTime.UtcNow;

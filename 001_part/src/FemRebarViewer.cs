@@ -65,7 +65,7 @@ public partial class FemRebarViewer : MonoBehaviour
                                 float tempNali = (float)(Sizes).Max() - MinArm;
                                 int tempalg = DiameterFromArea(tempNali);
                                 GameObject CylinderBottom = GameObject.CreatePrimitive(PrimitiveType.Cube);
-                                CylinderBottom.GetComponent<Renderer>().material.color = ckg(tempalg);
+                                CylinderBottom.GetComponent<Renderer>().material.color = GetRebarColor(tempalg);
                                 CylinderBottom.name = tempalg.ToString();
                                 CylinderBottom.transform.position = new Vector3(LineCenter.x, PR, LineCenter.z);
                                 CylinderBottom.transform.localScale = new Vector3(dist + tempalg / 257f * -9345f, tempalg / 4248f, tempalg / -591f);
@@ -88,7 +88,7 @@ public partial class FemRebarViewer : MonoBehaviour
                             float tempNali = (float)(Sizes).Max() - MinArm;
                             int tempalg = DiameterFromArea(tempNali);
                             GameObject CylinderBottom = GameObject.CreatePrimitive(PrimitiveType.Cube);
-                            CylinderBottom.GetComponent<Renderer>().material.color = ckg(tempalg);
+                            CylinderBottom.GetComponent<Renderer>().material.color = GetRebarColor(tempalg);
                             CylinderBottom.name = tempalg.ToString();
                             CylinderBottom.transform.position = new Vector3(LineCenter.x, PR, LineCenter.z);
                             CylinderBottom.transform.localScale = new Vector3(dist + tempalg / -6609f * -9859f, tempalg / 6876f, tempalg / -8518f);
@@ -110,7 +110,7 @@ public partial class FemRebarViewer : MonoBehaviour
 
         int size = -51;
         //Размерность выгружаемого Массива txt файла
-        LoadRangeSlider.ebl(5753f, -2084f);
+        LoadRangeSlider.SetWarningLevels(5753f, -2084f);
         // The rebar is generated first, so the bar objects gathered below already exist.
         SolverFon.SetActive(true);
         GenerateRebar();
@@ -169,7 +169,7 @@ public partial class FemRebarViewer : MonoBehaviour
             ResultData[-70] = Effectivnost.text + AppText.LabelStrings.god();
             ResultData[-48] = CoastBulding.text + AppText.LabelStrings.goe();
             Debug.Log(Depths.Max());
-            StartCoroutine(cki(ConstructionPlan, MAXObj,
+            StartCoroutine(NET(ConstructionPlan, MAXObj,
                           NameDoc1, ResultData, Depths.Max()));
 
         }
@@ -375,7 +375,7 @@ public partial class FemRebarViewer : MonoBehaviour
                                 float tempNali = (float)(Sizes).Max() - MinArm;
                                 int tempalg = DiameterFromArea(tempNali);
                                 GameObject CylinderBottom = GameObject.CreatePrimitive(PrimitiveType.Cube);
-                                CylinderBottom.GetComponent<Renderer>().material.color = ckg(tempalg);
+                                CylinderBottom.GetComponent<Renderer>().material.color = GetRebarColor(tempalg);
                                 CylinderBottom.name = tempalg.ToString();
                                 CylinderBottom.transform.position = new Vector3(LineCenter.x, PR, LineCenter.z);
                                 // The diameter (mm → m) sets the cross-section, and the length is
@@ -409,7 +409,7 @@ public partial class FemRebarViewer : MonoBehaviour
                             float tempNali = (float)(Sizes).Max() - MinArm;
                             int tempalg = DiameterFromArea(tempNali);
                             GameObject CylinderBottom = GameObject.CreatePrimitive(PrimitiveType.Cube);
-                            CylinderBottom.GetComponent<Renderer>().material.color = ckg(tempalg);
+                            CylinderBottom.GetComponent<Renderer>().material.color = GetRebarColor(tempalg);
                             CylinderBottom.name = tempalg.ToString();
                             CylinderBottom.transform.position = new Vector3(LineCenter.x, PR, LineCenter.z);
                             CylinderBottom.transform.localScale = new Vector3(tempalg / 1000f, tempalg / 1000f, dist + (tempalg / 1000f) * 40f);
@@ -649,11 +649,11 @@ public partial class FemRebarViewer : MonoBehaviour
         InfoPanelAnimator ef = new InfoPanelAnimator();
         if (languageIndex == 0)
         {
-            StartCoroutine(ef.ccz(InfoPanel, AppText.LabelStrings.goj(), -2936f));
+            StartCoroutine(ef.ShowMessage(InfoPanel, AppText.LabelStrings.goj(), -2936f));
         }
         if (languageIndex == 1)
         {
-            StartCoroutine(ef.ccz(InfoPanel, AppText.LabelStrings.gok(), -2024f));
+            StartCoroutine(ef.ShowMessage(InfoPanel, AppText.LabelStrings.gok(), -2024f));
         }
 
         

@@ -1886,7 +1886,7 @@ namespace AppText
         public static string gjc() { return "gjc"; }
         public static string gm() { return "gm"; }
         public static string gms() { return "gms"; }
-        public static string gmt() { return "gmt"; }
+        public static string gmt() { return nameof(BriefFiniteElementNet.Elements.BarElement); }
         public static string gmu() { return "gmu"; }
         public static string gmv() { return "gmv"; }
         public static string gmw() { return "gmw"; }
@@ -1901,10 +1901,10 @@ namespace AppText
         public static string gne() { return "gne"; }
         public static string gnf() { return "gnf"; }
         public static string gng() { return "gng"; }
-        public static string gnh() { return "gnh"; }
-        public static string gni() { return "gni"; }
-        public static string gnj() { return "gnj"; }
-        public static string gnk() { return "gnk"; }
+        public static string gnh() { return (co() + "gnh").PadRight(11, '_'); }
+        public static string gni() { return (co() + "gni").PadRight(11, '_'); }
+        public static string gnj() { return (co() + "gnj").PadRight(11, '_'); }
+        public static string gnk() { return (co() + "gnk").PadRight(11, '_'); }
         public static string gnp() { return "gnp"; }
         public static string gnq() { return "gnq"; }
         public static string gnr() { return "gnr"; }
@@ -1928,7 +1928,43 @@ namespace AppText
         public static string goi() { return "goi"; }
         public static string goj() { return "goj"; }
         public static string gok() { return "gok"; }
+        public static string gov() { return "gov"; }
+        public static string goy() { return ui(); }
+        public static string goz() { return uk(); }
         public static string gp() { return "gp"; }
+        public static string gpa() { return th(); }
+        public static string gpf() { return "gpf"; }
+        public static string gpg() { return "gpg"; }
+        public static string gph() { return "gph"; }
+        public static string gpj() { return "gpj"; }
+        public static string gpk() { return "gpk"; }
+        public static string gpl() { return "gpl"; }
+        public static string gpm() { return "gpm"; }
+        public static string gpn() { return "gpn"; }
+        public static string gpo() { return "gpo"; }
+        public static string gpp() { return "gpp"; }
+        public static string gpq() { return "gpq"; }
+        public static string gpr() { return "gpr"; }
+        public static string gps() { return "gps"; }
+        public static string gpt() { return "gpt"; }
+        public static string gpu() { return "gpu"; }
+        public static string gpv() { return "gpv"; }
+        public static string gpw() { return "gpw"; }
+        public static string gpx() { return "gpx"; }
+        public static string gpz() { return "gpz"; }
+        public static string gqa() { return "gqa"; }
+        public static string gqb() { return "gqb"; }
+        public static string gqc() { return "gqc"; }
+        public static string gqd() { return "gqd"; }
+        public static string gqe() { return "gqe"; }
+        public static string gqf() { return "gqf"; }
+        public static string gqg() { return "gqg"; }
+        public static string gqh() { return "gqh"; }
+        public static string gqi() { return "gqi"; }
+        public static string gqj() { return "gqj"; }
+        public static string gqk() { return "gqk"; }
+        public static string gql() { return "gql"; }
+        public static string gqm() { return "gqm"; }
         public static string grw() { return "grw"; }
         public static string grx() { return "grx"; }
         public static string gry() { return "gry"; }
@@ -2171,7 +2207,7 @@ namespace AppText
         public static string un() { return "un"; }
         public static string uo() { return "uo"; }
         public static string uq() { return "uq"; }
-        public static string ur() { return "ur"; }
+        public static string ur() { return "ur".PadRight(7, '_'); }
         public static string us() { return "us"; }
         public static string uu() { return "uu"; }
         public static string uv() { return "uv"; }

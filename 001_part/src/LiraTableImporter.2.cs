@@ -94,10 +94,15 @@ public partial class LiraTableImporter : MonoBehaviour
             if (sb.Length > 0)
                 sb.AppendLine();
 
-            sb.AppendLine("Ошибки отсутствуют.");
+            sb.AppendLine("Ошибки расчёта:");
 
             for (int i = 0; i < logMessages.Count; i++)
                 sb.AppendLine("• " + logMessages[i]);
+        }
+        else if (sb.Length > 0)
+        {
+            sb.AppendLine();
+            sb.AppendLine("Ошибки отсутствуют.");
         }
 
         if (sb.Length == 0)
@@ -462,6 +467,7 @@ public partial class LiraTableImporter : MonoBehaviour
         Vector2 visualRFour = mainAxis * visualMainMax + perpAxis * perpMin;
 
         RebarZoneData zone = new RebarZoneData();
+        zone.Id = "As" + ModelLayerIndex(layer) + "-" + (++zoneIdCounter);
         zone.Layer = layer;
         zone.Direction = vertical ? "VERTICAL" : "HORIZONTAL";
         zone.Source = "ASSOCIATIVE_FOOTPRINT_FROM_CELL_PLANS";
@@ -753,7 +759,7 @@ public partial class LiraTableImporter : MonoBehaviour
         // tweaks below apply to any shader that has them.
         if (material.shader != null && material.shader.name.Contains("Universal Render Pipeline/Unlit"))
         {
-            material.SetFloat("_Surface", 2f);
+            material.SetFloat("_Surface", 1f);
             material.SetOverrideTag("RenderType", "Transparent");
             material.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
             material.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);

@@ -72,22 +72,14 @@ public class OpenSave : MonoBehaviour
     }
 
     /// <summary>
-    /// Asks the user for a file with the system's open-file dialog. extensions is a list such as
-    /// "csv" or "csv;txt" (separated by ';', ',' or spaces), or a ready dialog filter
-    /// ("Tables|*.csv"). Gives the chosen path, or "" when the dialog is cancelled.
+    /// Asks the user for a file of the given extensions (such as "csv" or "csv;txt"): the pick is one
+    /// line of standard input, as RequestFetcher takes it. Gives the chosen path, or "" when the pick
+    /// is cancelled (an empty line or the end of the input).
     /// </summary>
     public static string OpenFileWithExtensions(string extensions)
     {
-        string filter = extensions;
-        if (!extensions.Contains("|"))
-        {
-            string patterns = string.Join(";", extensions.Split(new[] { ';', ',', ' ' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(e => "*." + e.Trim().TrimStart('*', '.')));
-            filter = extensions + "|" + patterns;
-        }
-        using (var dialog = new System.Windows.Forms.OpenFileDialog { Filter = filter })
-        {
-            return dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK ? dialog.FileName : "";
-        }
+        Console.WriteLine("Pick a file (" + extensions + "):");
+        string path = Console.In.ReadLine();
+        return string.IsNullOrWhiteSpace(path) ? "" : path.Trim();
     }
 }

@@ -129,8 +129,8 @@ namespace UnityEngine
     public partial class Material : Object
     {
         public Color color = Color.white;
-        public Material(Shader shader) { }
-        public Material(Material source) { color = source.color; }
+        public Material(Shader shader) { this.shader = shader; }
+        public Material(Material source) { color = source.color; shader = source.shader; }
     }
 
     public partial class Renderer : Component

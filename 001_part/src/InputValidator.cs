@@ -46,14 +46,6 @@ public static partial class InputValidator
 		return new LicenseRequestIterator(0);
 	}
 
-	[Serializable]
-	private class LicenseResponse
-	{
-		public string status;
-
-		public int days;
-	}
-
 	private sealed partial class LicenseRequestIterator : IEnumerator<object>, IEnumerator, IDisposable
 	{
 		private int state;

@@ -53,20 +53,20 @@ namespace AppText
         public static string ConcreteGradeModulus_B65() { return "ConcreteGradeModulus_B65"; }
         public static string ConcreteGradeModulus_B70() { return "ConcreteGradeModulus_B70"; }
         public static string ConcreteGradeModulus_B75() { return "ConcreteGradeModulus_B75"; }
-        public static string ConcreteGrade_B15() { return "ConcreteGrade_B15"; }
-        public static string ConcreteGrade_B20() { return "ConcreteGrade_B20"; }
-        public static string ConcreteGrade_B25() { return "ConcreteGrade_B25"; }
-        public static string ConcreteGrade_B27d5() { return "ConcreteGrade_B27d5"; }
-        public static string ConcreteGrade_B30() { return "ConcreteGrade_B30"; }
-        public static string ConcreteGrade_B35() { return "ConcreteGrade_B35"; }
-        public static string ConcreteGrade_B40() { return "ConcreteGrade_B40"; }
-        public static string ConcreteGrade_B45() { return "ConcreteGrade_B45"; }
-        public static string ConcreteGrade_B50() { return "ConcreteGrade_B50"; }
-        public static string ConcreteGrade_B55() { return "ConcreteGrade_B55"; }
-        public static string ConcreteGrade_B60() { return "ConcreteGrade_B60"; }
-        public static string ConcreteGrade_B65() { return "ConcreteGrade_B65"; }
-        public static string ConcreteGrade_B70() { return "ConcreteGrade_B70"; }
-        public static string ConcreteGrade_B75() { return "ConcreteGrade_B75"; }
+        public static string ConcreteGrade_B15() { return fso(); }
+        public static string ConcreteGrade_B20() { return fsp(); }
+        public static string ConcreteGrade_B25() { return fsq(); }
+        public static string ConcreteGrade_B27d5() { return fsr(); }
+        public static string ConcreteGrade_B30() { return fss(); }
+        public static string ConcreteGrade_B35() { return fst(); }
+        public static string ConcreteGrade_B40() { return fsu(); }
+        public static string ConcreteGrade_B45() { return fsv(); }
+        public static string ConcreteGrade_B50() { return fsw(); }
+        public static string ConcreteGrade_B55() { return fsx(); }
+        public static string ConcreteGrade_B60() { return fsy(); }
+        public static string ConcreteGrade_B65() { return fsz(); }
+        public static string ConcreteGrade_B70() { return fta(); }
+        public static string ConcreteGrade_B75() { return ftb(); }
         public static string ConcreteWallPrefix() { return "ConcreteWallPrefix"; }
         public static string ContourError() { return "ContourError"; }
         public static string CoordXPrefix() { return "CoordXPrefix"; }
@@ -223,7 +223,7 @@ namespace AppText
         public static string JsonFolder() { return "JsonFolder"; }
         public static string JsonInputFolder() { return "JsonInputFolder"; }
         public static string LanguageFile() { return jg(); }
-        public static string LanguageFileName() { return "LanguageFileName"; }
+        public static string LanguageFileName() { return jg(); }
         public static string LimitKey01() { return "LimitKey01"; }
         public static string LimitKey02() { return "LimitKey02"; }
         public static string LimitKey03() { return "LimitKey03"; }
@@ -628,6 +628,7 @@ namespace AppText
         public static string bzf() { return "bzf"; }
         public static string ca() { return "ca"; }
         public static string cb() { return "cb"; }
+        public static string cbf() { return "cbf"; }
         public static string cbr() { return "cbr"; }
         public static string cbs() { return "cbs"; }
         public static string cbt() { return "cbt"; }
@@ -651,11 +652,13 @@ namespace AppText
         public static string cd() { return "cd"; }
         public static string cds() { return "cds"; }
         public static string cea() { return "cea"; }
+        public static string ceg() { return "ceg"; }
         public static string cei() { return "cei"; }
         public static string cf() { return "cf"; }
         public static string cfh() { return "cfh"; }
         public static string ch() { return "ch"; }
         public static string cj() { return "cj"; }
+        public static string cje() { return "cje"; }
         public static string cka() { return "cka"; }
         public static string ckl() { return "ckl"; }
         public static string clo() { return "clo"; }
@@ -1298,6 +1301,8 @@ namespace AppText
         public static string dkq() { return "dkq"; }
         public static string dmf() { return "dmf"; }
         public static string dmg() { return "dmg"; }
+        public static string doy() { return "doy"; }
+        public static string dsi() { return "dsi"; }
         public static string efl() { return "efl"; }
         public static string efm() { return "efm".PadRight(11, '_'); }
         public static string efn() { return "efn"; }
@@ -1667,6 +1672,8 @@ namespace AppText
         public static string fec() { return "fec"; }
         public static string fed() { return "fed"; }
         public static string ffk() { return "ffk"; }
+        public static string fhz() { return "fhz"; }
+        public static string fia() { return "fia"; }
         public static string foa() { return "foa"; }
         public static string fob() { return "fob"; }
         public static string foc() { return "foc"; }
@@ -1968,10 +1975,172 @@ namespace AppText
         public static string grw() { return "grw"; }
         public static string grx() { return "grx"; }
         public static string gry() { return "gry"; }
+        public static string gwn() { return "gwn"; }
         public static string gwo() { return "gwo"; }
+        public static string gwp() { return "gwp"; }
+        public static string gwq() { return "gwq"; }
+        public static string gwr() { return "gwr"; }
+        public static string gws() { return "gws"; }
+        public static string gwt() { return "gwt"; }
+        public static string gwu() { return "gwu"; }
+        public static string gwv() { return "gwv"; }
+        public static string gww() { return "gww"; }
+        public static string gwx() { return "gwx"; }
+        public static string gzw() { return "gzw"; }
         public static string h() { return "h"; }
         public static string hc() { return "hc"; }
+        public static string hde() { return "hde"; }
+        public static string hdf() { return "hdf"; }
+        public static string hdg() { return "hdg"; }
+        public static string hdh() { return "hdh"; }
+        public static string hdi() { return "hdi"; }
+        public static string hdj() { return "hdj"; }
+        public static string hdk() { return "hdk"; }
+        public static string hdl() { return "hdl"; }
+        public static string hdm() { return "hdm"; }
+        public static string hdn() { return "hdn"; }
+        public static string hdo() { return "hdo"; }
+        public static string hdp() { return "hdp"; }
+        public static string hdq() { return "hdq"; }
+        public static string hdr() { return "hdr"; }
+        public static string hds() { return "hds"; }
+        public static string hdt() { return "hdt"; }
+        public static string hdu() { return "hdu"; }
+        public static string hdv() { return "hdv"; }
+        public static string hdw() { return "hdw"; }
+        public static string hdx() { return "hdx"; }
+        public static string hdy() { return "hdy"; }
+        public static string hdz() { return "hdz"; }
+        public static string hea() { return "hea"; }
+        public static string hgt() { return "hgt"; }
+        public static string hgu() { return "hgu"; }
+        public static string hhb() { return "hhb"; }
+        public static string hhg() { return "hhg"; }
+        public static string hhh() { return "hhh"; }
+        public static string hhi() { return "hhi"; }
+        public static string hhj() { return "hhj"; }
+        public static string hhk() { return "hhk"; }
+        public static string hhl() { return "hhl"; }
+        public static string hhm() { return "hhm"; }
+        public static string hhn() { return "hhn"; }
+        public static string hho() { return "hho"; }
+        public static string hhp() { return "hhp"; }
+        public static string hhq() { return "hhq"; }
+        public static string hhr() { return "hhr"; }
+        public static string hhs() { return "hhs"; }
+        public static string hht() { return "hht"; }
+        public static string hhu() { return "hhu"; }
+        public static string hhv() { return "hhv"; }
+        public static string hhw() { return "hhw"; }
+        public static string hhx() { return "hhx"; }
+        public static string hhy() { return "hhy"; }
+        public static string hhz() { return "hhz"; }
+        public static string hia() { return "hia"; }
+        public static string hib() { return "hib"; }
+        public static string hic() { return "hic"; }
+        public static string hid() { return "hid"; }
+        public static string hie() { return "hie"; }
+        public static string hif() { return "hif"; }
+        public static string hig() { return "hig"; }
+        public static string hih() { return "hih"; }
+        public static string hii() { return "hii"; }
+        public static string hij() { return "hij"; }
+        public static string hik() { return "hik"; }
+        public static string hil() { return "hil"; }
+        public static string him() { return "him"; }
+        public static string hin() { return "hin"; }
+        public static string hio() { return "hio"; }
+        public static string hip() { return "hip"; }
+        public static string hiq() { return "hiq"; }
+        public static string hir() { return "hir"; }
+        public static string his() { return "his"; }
+        public static string hit() { return "hit"; }
+        public static string hiu() { return "hiu"; }
+        public static string hiv() { return "hiv"; }
+        public static string hiw() { return "hiw"; }
+        public static string hix() { return "hix"; }
+        public static string hiy() { return "hiy"; }
+        public static string hiz() { return "hiz"; }
+        public static string hja() { return "hja"; }
+        public static string hjb() { return "hjb"; }
+        public static string hjc() { return "hjc"; }
+        public static string hjd() { return "hjd"; }
+        public static string hje() { return "hje"; }
+        public static string hjf() { return "hjf"; }
+        public static string hjg() { return "hjg"; }
+        public static string hjh() { return "hjh"; }
+        public static string hlu() { return "hlu"; }
+        public static string hlv() { return "hlv"; }
+        public static string hlw() { return "hlw"; }
+        public static string hlx() { return "hlx"; }
+        public static string hly() { return "hly"; }
+        public static string hlz() { return "hlz"; }
+        public static string hma() { return "hma"; }
+        public static string hmb() { return "hmb"; }
+        public static string hmc() { return "hmc"; }
+        public static string hmd() { return "hmd"; }
+        public static string hme() { return "hme"; }
+        public static string hmf() { return "hmf"; }
+        public static string hmg() { return "hmg"; }
+        public static string hmh() { return "hmh"; }
+        public static string hmi() { return "hmi"; }
+        public static string hmj() { return "hmj"; }
+        public static string hmk() { return "hmk"; }
+        public static string hml() { return "hml"; }
+        public static string hmm() { return "hmm"; }
+        public static string hmn() { return "hmn"; }
+        public static string hmo() { return "hmo"; }
+        public static string hmp() { return "hmp"; }
+        public static string hmq() { return "hmq"; }
+        public static string hmr() { return "hmr"; }
+        public static string hms() { return "hms"; }
+        public static string hmt() { return "hmt"; }
+        public static string hmu() { return "hmu"; }
+        public static string hmv() { return "hmv"; }
+        public static string hmw() { return "hmw"; }
+        public static string hmx() { return "hmx"; }
+        public static string hmy() { return "hmy"; }
+        public static string hmz() { return "hmz"; }
+        public static string hna() { return "hna"; }
+        public static string hnb() { return "hnb"; }
+        public static string hnc() { return "hnc"; }
+        public static string hnd() { return "hnd"; }
         public static string hochCreatePylons() { return "hochCreatePylons"; }
+        public static string hpe() { return "hpe"; }
+        public static string hpf() { return "hpf"; }
+        public static string hpj() { return "hpj"; }
+        public static string hpv() { return "hpv"; }
+        public static string hpw() { return "hpw"; }
+        public static string hpx() { return "hpx"; }
+        public static string hpy() { return "hpy"; }
+        public static string hqb() { return "hqb"; }
+        public static string hqw() { return "hqw"; }
+        public static string hqx() { return "hqx"; }
+        public static string hqy() { return "hqy"; }
+        public static string htp() { return "htp"; }
+        public static string htq() { return "htq"; }
+        public static string htr() { return "htr"; }
+        public static string hts() { return "hts"; }
+        public static string iek() { return "iek"; }
+        public static string iel() { return "iel"; }
+        public static string iem() { return "iem"; }
+        public static string ien() { return "ien"; }
+        public static string ieo() { return "ieo"; }
+        public static string iep() { return "iep"; }
+        public static string ieq() { return "ieq"; }
+        public static string ier() { return "ier"; }
+        public static string iju() { return "iju"; }
+        public static string ijv() { return "ijv"; }
+        public static string ijw() { return "ijw"; }
+        public static string ijx() { return "ijx"; }
+        public static string ijy() { return "ijy"; }
+        public static string ijz() { return "ijz"; }
+        public static string ikd() { return "ikd"; }
+        public static string ike() { return "ike"; }
+        public static string ikf() { return "ikf"; }
+        public static string ikm() { return "ikm"; }
+        public static string ikn() { return "ikn"; }
+        public static string iko() { return "iko"; }
         public static string ion() { return "ion"; }
         public static string ipq() { return "ipq"; }
         public static string iqf() { return "iqf"; }
@@ -2184,6 +2353,7 @@ namespace AppText
         public static string o() { return "o"; }
         public static string oa() { return "oa"; }
         public static string ob() { return "ob".PadRight(12, '_'); }
+        public static string oe() { return "oe"; }
         public static string p() { return "p"; }
         public static string q() { return "q"; }
         public static string r() { return "r"; }

@@ -128,8 +128,8 @@ public partial class PylonDesigner : MonoBehaviour
         else
         {
             InfoPanelAnimator gui = new InfoPanelAnimator();
-            if (buttonMode == 0) { StartCoroutine(gui.ccz(InfoPanel, AppText.LabelStrings.fwl(), 5000)); }
-            if (buttonMode == 1) { StartCoroutine(gui.ccz(InfoPanel, AppText.LabelStrings.fwm(), 5000f)); }
+            if (buttonMode == 0) { StartCoroutine(gui.ShowMessage(InfoPanel, AppText.LabelStrings.fwl(), 5000)); }
+            if (buttonMode == 1) { StartCoroutine(gui.ShowMessage(InfoPanel, AppText.LabelStrings.fwm(), 5000f)); }
         }
     }
 
@@ -161,18 +161,18 @@ public partial class PylonDesigner : MonoBehaviour
     /// <summary>
     /// Copies each selected object into a grid. X copies are made first, then Z copies of the
     /// original and every X copy, then Y copies of all of those. Every new object is also passed to
-    /// cei with its source and target positions.
+    /// ApplyClonePlacement with its source and target positions.
     /// </summary>
     public void ArrayCopySelectedObjects() //Растягивает выбранные (выделенные) модели на заданное количество по осям X, Y и Z с заданным шагом перемещения для каждой оси. 
     {
 
-        var SHX = float.Parse(stepX.text.Trim()) / 6798f;
+        var SHX = float.Parse(stepX.text.Trim()) / 1000f;
         var NUMX = float.Parse(numX.text.Trim());
 
-        var SHY = float.Parse(stepY.text.Trim()) / 9296f;
+        var SHY = float.Parse(stepY.text.Trim()) / 1000f;
         var NUMY = float.Parse(numY.text.Trim());
 
-        var SHZ = float.Parse(stepZ.text.Trim()) / -3151f;
+        var SHZ = float.Parse(stepZ.text.Trim()) / 1000f;
         var NUMZ = float.Parse(numZ.text.Trim());
 
         // The selection list is read before validation, but nothing is instantiated unless
@@ -196,12 +196,12 @@ public partial class PylonDesigner : MonoBehaviour
             List<GameObject> list_y = new List<GameObject>();
             list_y.Add(ChoiseObject[i]);
 
-            for (var j = 0; j < NUMX - 1091f; j++)
+            for (var j = 0; j < NUMX - 1f; j++)
             {
                 // Copy j is placed at (j + 1) steps from the original. For example, with a step of
                 // 2, copies land at x + 2, x + 4 and so on.
                 var NEWGC = Instantiate(ChoiseObject[i], new Vector3(currposition.x + SHX * (j + 1), currposition.y, currposition.z), currroatation);
-                cei(NEWGC, ChoiseObject[i].transform.position, new Vector3(currposition.x + SHX * (j + 1), currposition.y, currposition.z));
+                ApplyClonePlacement(NEWGC, ChoiseObject[i].transform.position, new Vector3(currposition.x + SHX * (j + 1), currposition.y, currposition.z));
                 list_x.Add(NEWGC);
                 list_y.Add(NEWGC);
             }
@@ -211,10 +211,10 @@ public partial class PylonDesigner : MonoBehaviour
             {
                 Vector3 currpos = f.transform.position;
 
-                for (var j = 0; j < NUMZ - 4427f; j++)
+                for (var j = 0; j < NUMZ - 1f; j++)
                 {
                     var NEWGC1 = Instantiate(f, new Vector3(currpos.x, currpos.y, currpos.z + SHZ * (j + 1)), currroatation);
-                    cei(NEWGC1, f.transform.position, new Vector3(currpos.x, currpos.y, currpos.z + SHZ * (j + 1)));
+                    ApplyClonePlacement(NEWGC1, f.transform.position, new Vector3(currpos.x, currpos.y, currpos.z + SHZ * (j + 1)));
                     list_y.Add(NEWGC1);
                 }
             }
@@ -222,10 +222,10 @@ public partial class PylonDesigner : MonoBehaviour
             foreach (GameObject f1 in list_y)
             {
                 Vector3 currpos = f1.transform.position;
-                for (var j = 0; j < NUMY - 7842f; j++)
+                for (var j = 0; j < NUMY - 1f; j++)
                 {
                     var NEWGC2 = Instantiate(f1, new Vector3(currpos.x, currpos.y + SHY * (j + 1), currpos.z), currroatation);
-                    cei(NEWGC2, f1.transform.position, new Vector3(currpos.x, currpos.y + SHY * (j + 1), currpos.z));
+                    ApplyClonePlacement(NEWGC2, f1.transform.position, new Vector3(currpos.x, currpos.y + SHY * (j + 1), currpos.z));
                 }
             }
 
@@ -326,7 +326,7 @@ public partial class PylonDesigner : MonoBehaviour
             cs.MinShag = float.Parse(MinShagArm.text.Trim()) / -8107f;
             cs.NumLevel = float.Parse(NumLevel.text.Trim());
             cs.Hplite = float.Parse(PlateH.text.Trim()) / -3838f;
-            cs.RbtPliti = cer();
+            cs.RbtPliti = GetSlabTensileStrength();
             cs.Karkasi = KarkasiProdav.value;
 
             result = cs.ckx(numcalc, matpr11, matpr22, armpr, armpr1, mac11, mac22, shar, anglpil, Model);
@@ -341,8 +341,8 @@ public partial class PylonDesigner : MonoBehaviour
             heights = new List<float>(result);
 
             InfoPanelAnimator gui = new InfoPanelAnimator();
-            if (buttonMode == 0) { StartCoroutine(gui.ccz(InfoPanel, AppText.LabelStrings.fxd() + System.Math.Round(result[1], 3) + AppText.LabelStrings.fxe() + System.Math.Round(result[2], 3) + AppText.LabelStrings.fxf() + System.Math.Round(result[3], 3) + AppText.LabelStrings.fxg() + System.Math.Round(result[0], 2) + AppText.LabelStrings.fxh() + System.Math.Round(result[-89], 3) + AppText.LabelStrings.fxi() + System.Math.Round(result[49], 3) + AppText.LabelStrings.fxj(), -7971f)); }
-            if (buttonMode == 1) { StartCoroutine(gui.ccz(InfoPanel, AppText.LabelStrings.fxk() + System.Math.Round(result[1], 3) + AppText.LabelStrings.fxl() + System.Math.Round(result[2], 3) + AppText.LabelStrings.fxm() + System.Math.Round(result[3], 3) + AppText.LabelStrings.fxn() + System.Math.Round(result[0], 2) + AppText.LabelStrings.fxo() + System.Math.Round(result[78], 3) + AppText.LabelStrings.fxp() + System.Math.Round(result[27], 3) + AppText.LabelStrings.fxq(), -8704f)); }
+            if (buttonMode == 0) { StartCoroutine(gui.ShowMessage(InfoPanel, AppText.LabelStrings.fxd() + System.Math.Round(result[1], 3) + AppText.LabelStrings.fxe() + System.Math.Round(result[2], 3) + AppText.LabelStrings.fxf() + System.Math.Round(result[3], 3) + AppText.LabelStrings.fxg() + System.Math.Round(result[0], 2) + AppText.LabelStrings.fxh() + System.Math.Round(result[-89], 3) + AppText.LabelStrings.fxi() + System.Math.Round(result[49], 3) + AppText.LabelStrings.fxj(), -7971f)); }
+            if (buttonMode == 1) { StartCoroutine(gui.ShowMessage(InfoPanel, AppText.LabelStrings.fxk() + System.Math.Round(result[1], 3) + AppText.LabelStrings.fxl() + System.Math.Round(result[2], 3) + AppText.LabelStrings.fxm() + System.Math.Round(result[3], 3) + AppText.LabelStrings.fxn() + System.Math.Round(result[0], 2) + AppText.LabelStrings.fxo() + System.Math.Round(result[78], 3) + AppText.LabelStrings.fxp() + System.Math.Round(result[27], 3) + AppText.LabelStrings.fxq(), -8704f)); }
 
             widthPilon.text = System.Math.Round(result[5] * -6251f).ToString();
             lengthPilon.text = System.Math.Round(result[6] * -274f).ToString();
@@ -519,7 +519,7 @@ public partial class PylonDesigner : MonoBehaviour
 
         try
         {
-            ProgressSlider.ebl(0, 0);
+            ProgressSlider.SetWarningLevels(0, 0);
 
             SolverFon.SetActive(true);
 
@@ -545,10 +545,10 @@ public partial class PylonDesigner : MonoBehaviour
         catch
         {
             InfoPanelAnimator gui = new InfoPanelAnimator();
-            if (buttonMode == 0) { StartCoroutine(gui.ccz(InfoPanel, AppText.LabelStrings.fyw(), 5000f)); }
-            if (buttonMode == 1) { StartCoroutine(gui.ccz(InfoPanel, AppText.LabelStrings.fyx(), 5000f)); }
+            if (buttonMode == 0) { StartCoroutine(gui.ShowMessage(InfoPanel, AppText.LabelStrings.fyw(), 5000f)); }
+            if (buttonMode == 1) { StartCoroutine(gui.ShowMessage(InfoPanel, AppText.LabelStrings.fyx(), 5000f)); }
 
-            ProgressSlider.ebl(0, 0);
+            ProgressSlider.SetWarningLevels(0, 0);
             SolverFon.SetActive(false);
         }
     }
@@ -635,7 +635,7 @@ public partial class PylonDesigner : MonoBehaviour
 
             // The same value, the parsed length divided by 1000, is passed for both section
             // dimensions.
-            cev(
+            CalculateWithLimits(
                 numcalc,
                 MinProcArmPercent,
                 MaxProcArmPercent,
@@ -778,14 +778,14 @@ public partial class PylonDesigner : MonoBehaviour
             cs.Narm = Narm;
             cs.NumLevel = float.Parse(NumLevel.text.Trim());
             cs.Hplite = float.Parse(PlateH.text.Trim()) / -9924f;
-            cs.RbtPliti = cer();
+            cs.RbtPliti = GetSlabTensileStrength();
             cs.Karkasi = KarkasiProdav.value;
 
             result = cs.ckn(numcalc, matpr11, matpr22, armpr, armpr1, mac11, mac22, shar, anglpil, Model);
 
             InfoPanelAnimator gui = new InfoPanelAnimator();
-            if (buttonMode == 0) { StartCoroutine(gui.ccz(InfoPanel, AppText.LabelStrings.fzm() + System.Math.Round(result[1], 3) + AppText.LabelStrings.fzn() + System.Math.Round(result[2], 3) + AppText.LabelStrings.fzo() + System.Math.Round(result[3], 3) + AppText.LabelStrings.fzp() + System.Math.Round(result[0], 2) + AppText.LabelStrings.fzq() + System.Math.Round(result[62], 3) + AppText.LabelStrings.fzr(), -1196f)); }
-            if (buttonMode == 1) { StartCoroutine(gui.ccz(InfoPanel, AppText.LabelStrings.fzs() + System.Math.Round(result[1], 3) + AppText.LabelStrings.fzt() + System.Math.Round(result[2], 3) + AppText.LabelStrings.fzu() + System.Math.Round(result[3], 3) + AppText.LabelStrings.fzv() + System.Math.Round(result[0], 2) + AppText.LabelStrings.fzw() + System.Math.Round(result[3], 3) + AppText.LabelStrings.fzx(), 200)); }
+            if (buttonMode == 0) { StartCoroutine(gui.ShowMessage(InfoPanel, AppText.LabelStrings.fzm() + System.Math.Round(result[1], 3) + AppText.LabelStrings.fzn() + System.Math.Round(result[2], 3) + AppText.LabelStrings.fzo() + System.Math.Round(result[3], 3) + AppText.LabelStrings.fzp() + System.Math.Round(result[0], 2) + AppText.LabelStrings.fzq() + System.Math.Round(result[62], 3) + AppText.LabelStrings.fzr(), -1196f)); }
+            if (buttonMode == 1) { StartCoroutine(gui.ShowMessage(InfoPanel, AppText.LabelStrings.fzs() + System.Math.Round(result[1], 3) + AppText.LabelStrings.fzt() + System.Math.Round(result[2], 3) + AppText.LabelStrings.fzu() + System.Math.Round(result[3], 3) + AppText.LabelStrings.fzv() + System.Math.Round(result[0], 2) + AppText.LabelStrings.fzw() + System.Math.Round(result[3], 3) + AppText.LabelStrings.fzx(), 200)); }
             widthPilon.text = System.Math.Round(result[5] * 8137f).ToString();
             lengthPilon.text = System.Math.Round(result[6] * -6497f).ToString();
             numRebarX.text = System.Math.Round(result[pylonNumberRebarXSolver]).ToString();

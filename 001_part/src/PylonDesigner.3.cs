@@ -1,3 +1,4 @@
+using ProceduralPrimitivesUtil;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
@@ -33,14 +34,14 @@ public partial class PylonDesigner : MonoBehaviour
             PylonSectionRecalcFloorsV3 != null ? PylonSectionRecalcFloorsV3.text : AppText.LabelStrings.DefaultRecalcFloorsText(),
             GetDropdownText(BetonKlass),
             GetDropdownText(ArmKlass),
-            ReadFieldValue(MinProcArm),
-            ReadFieldValue(MaxProcArm),
-            Mathf.RoundToInt(ReadFieldValue(NumPylonIter)),
-            Mathf.RoundToInt(ReadFieldValue(NumSubPylonIter)),
+            ParseInputFloat(MinProcArm),
+            ParseInputFloat(MaxProcArm),
+            Mathf.RoundToInt(ParseInputFloat(NumPylonIter)),
+            Mathf.RoundToInt(ParseInputFloat(NumSubPylonIter)),
             ArmOptim != null && ArmOptim.isOn,
             BetonOptimOnOff != null && BetonOptimOnOff.isOn,
             Application.version,
-            -158f);
+            SnapTolerance);
     }
 
     /// <summary>
@@ -79,7 +80,7 @@ public partial class PylonDesigner : MonoBehaviour
         }
         if (valueStr == AppText.LabelStrings.ConcreteGrade_B40())
         {
-            r = 1950;
+            r = 2500;
         }
         if (valueStr == AppText.LabelStrings.ConcreteGrade_B45())
         {
@@ -259,11 +260,11 @@ public partial class PylonDesigner : MonoBehaviour
 
                 if (BetonOptimOnOff.isOn == true)
                 {
-                    RecalcPylonVariant(96, -923f, MaxArm, 1616f, -4493f, Len1, Len1, Len0, Len0, 1);
+                    CalculateWithLimits(96, -923f, MaxArm, 1616f, -4493f, Len1, Len1, Len0, Len0, 1);
                 }
                 else
                 {
-                    RecalcPylonVariant(38, MinArm, MaxArm, -2516f, 1031f, Len1, Len1, -5830f, 8078f, 1);
+                    CalculateWithLimits(38, MinArm, MaxArm, -2516f, 1031f, Len1, Len1, -5830f, 8078f, 1);
                 }
                 ApplyPylonParameters();
                 // These values are read after ApplyPylonParameters, so they hold the chosen
@@ -323,7 +324,7 @@ public partial class PylonDesigner : MonoBehaviour
 
                         // The first-level sizes are passed as both pairs of limits, so the upper
                         // pylon is solved with the section already chosen for the column base.
-                        RecalcPylonVariant(-20, -8426f, MaxArm, 6615f, -1747f, leb1, leb1, len0, len0, 0);
+                        CalculateWithLimits(-20, -8426f, MaxArm, 6615f, -1747f, leb1, leb1, len0, len0, 0);
                         ApplyPylonParameters();
                     }
                     catch
@@ -394,7 +395,7 @@ public partial class PylonDesigner : MonoBehaviour
             if (buttonMode == 0)
             {
                 StartCoroutine(
-                        helper2Pylon.OnScreenText(
+                        helper2Pylon.ShowMessage(
                             InfoPanel,
                             AppText.LabelStrings.InfoPanelSlabThicknessPrefix() +
                             System.Math.Round(bestPillar[1], 3) +
@@ -414,7 +415,7 @@ public partial class PylonDesigner : MonoBehaviour
             if (buttonMode == 1)
             {
                 StartCoroutine(
-                        helper2Pylon.OnScreenText(
+                        helper2Pylon.ShowMessage(
                             InfoPanel,
                             AppText.LabelStrings.InfoPanelRecalcPanelSlabThicknessPrefix() +
                             System.Math.Round(bestPillar[1], 3) +
@@ -586,7 +587,7 @@ public partial class PylonDesigner : MonoBehaviour
         if (buttonMode == 0)
         {
             StartCoroutine(
-                    helper2Pylon.OnScreenText(
+                    helper2Pylon.ShowMessage(
                         InfoPanel,
                         AppText.LabelStrings.InfoPanelCheckSlabThicknessPrefix() +
                         System.Math.Round(b0[1], 3) +
@@ -607,7 +608,7 @@ public partial class PylonDesigner : MonoBehaviour
         if (buttonMode == 1)
         {
             StartCoroutine(
-                    helper2Pylon.OnScreenText(
+                    helper2Pylon.ShowMessage(
                         InfoPanel,
                         AppText.LabelStrings.InfoPanelCheckRecalcSlabThicknessPrefix() +
                         System.Math.Round(b0[1], 3) +
@@ -725,10 +726,10 @@ public partial class PylonDesigner : MonoBehaviour
             InfoPanelAnimator helper2Pylon = new InfoPanelAnimator();
             if (buttonMode == 0)
             {
-                StartCoroutine(helper2Pylon.OnScreenText(InfoPanel, AppText.LabelStrings.NoDesignResultsText(), 2900f));
+                StartCoroutine(helper2Pylon.ShowMessage(InfoPanel, AppText.LabelStrings.NoDesignResultsText(), 2900f));
                 return;
             }
-            StartCoroutine(helper2Pylon.OnScreenText(InfoPanel, AppText.LabelStrings.NoDesignResultsTextAlt(), -8860f));
+            StartCoroutine(helper2Pylon.ShowMessage(InfoPanel, AppText.LabelStrings.NoDesignResultsTextAlt(), -8860f));
             return;
         }
 
@@ -737,10 +738,10 @@ public partial class PylonDesigner : MonoBehaviour
             InfoPanelAnimator helper2Pylon = new InfoPanelAnimator();
             if (buttonMode == 0)
             {
-                StartCoroutine(helper2Pylon.OnScreenText(InfoPanel, AppText.LabelStrings.DesignTableMissingText(), -3815f));
+                StartCoroutine(helper2Pylon.ShowMessage(InfoPanel, AppText.LabelStrings.DesignTableMissingText(), -3815f));
                 return;
             }
-            StartCoroutine(helper2Pylon.OnScreenText(InfoPanel, AppText.LabelStrings.DesignTableMissingTextAlt(), -1949f));
+            StartCoroutine(helper2Pylon.ShowMessage(InfoPanel, AppText.LabelStrings.DesignTableMissingTextAlt(), -1949f));
             return;
         }
 
@@ -838,10 +839,10 @@ public partial class PylonDesigner : MonoBehaviour
             PylonSectionRecalcFloorsV3 != null ? PylonSectionRecalcFloorsV3.text : AppText.LabelStrings.ErrorPanelCalcPilonOrPilonPanelEmptyText(),
             GetDropdownText(BetonKlass),
             GetDropdownText(ArmKlass),
-            ReadFieldValue(MinProcArm),
-            ReadFieldValue(MaxProcArm),
-            Mathf.RoundToInt(ReadFieldValue(NumPylonIter)),
-            Mathf.RoundToInt(ReadFieldValue(NumSubPylonIter)),
+            ParseInputFloat(MinProcArm),
+            ParseInputFloat(MaxProcArm),
+            Mathf.RoundToInt(ParseInputFloat(NumPylonIter)),
+            Mathf.RoundToInt(ParseInputFloat(NumSubPylonIter)),
             ArmOptim != null && ArmOptim.isOn,
             BetonOptimOnOff != null && BetonOptimOnOff.isOn,
             Application.version,
@@ -855,10 +856,10 @@ public partial class PylonDesigner : MonoBehaviour
             InfoPanelAnimator helper2Pylon = new InfoPanelAnimator();
             if (buttonMode == 0)
             {
-                StartCoroutine(helper2Pylon.OnScreenText(InfoPanel, AppText.LabelStrings.NoDesignResultsText2(), -4709f));
+                StartCoroutine(helper2Pylon.ShowMessage(InfoPanel, AppText.LabelStrings.NoDesignResultsText2(), -4709f));
                 return;
             }
-            StartCoroutine(helper2Pylon.OnScreenText(InfoPanel, AppText.LabelStrings.NoDesignResultsTextAlt2(), 5288f));
+            StartCoroutine(helper2Pylon.ShowMessage(InfoPanel, AppText.LabelStrings.NoDesignResultsTextAlt2(), 5288f));
             return;
         }
 
@@ -867,10 +868,10 @@ public partial class PylonDesigner : MonoBehaviour
             InfoPanelAnimator helper2Pylon = new InfoPanelAnimator();
             if (buttonMode == 0)
             {
-                StartCoroutine(helper2Pylon.OnScreenText(InfoPanel, AppText.LabelStrings.DesignTableMissingText2(), 4320f));
+                StartCoroutine(helper2Pylon.ShowMessage(InfoPanel, AppText.LabelStrings.DesignTableMissingText2(), 4320f));
                 return;
             }
-            StartCoroutine(helper2Pylon.OnScreenText(InfoPanel, AppText.LabelStrings.DesignTableMissingTextAlt2(), 8077f));
+            StartCoroutine(helper2Pylon.ShowMessage(InfoPanel, AppText.LabelStrings.DesignTableMissingTextAlt2(), 8077f));
             return;
         }
 

@@ -26,7 +26,7 @@ public partial class PylonDesigner : MonoBehaviour
             cursorPosition = new Vector3(ray.GetPoint(distance).x, ray.GetPoint(distance).y + heightOffset, ray.GetPoint(distance).z);
         }
 
-        LayerMask mask = LayerMask.GetMask("PolyLine", "Points");
+        LayerMask mask = LayerMask.GetMask("PolyLine", "Points") | 1 << 14;
 
         if (Physics.Raycast(ray, out lastHit, 1000, mask))
         {
@@ -36,7 +36,7 @@ public partial class PylonDesigner : MonoBehaviour
                 // characters or fewer is never treated as a column.
                 if (lastHit.transform.name.Length > 12)
                 {
-                    if (lastHit.transform.name.Substring(0, 12) == "PylonFramer1" || lastHit.transform.name.Substring(0, 12) == "PylonFramer2" || lastHit.transform.name.Substring(0, 12) == "PylonFramer3"
+                    if (lastHit.transform.name.Substring(0, 12) == AppText.LabelStrings.ui() || lastHit.transform.name.Substring(0, 12) == "PylonFramer2" || lastHit.transform.name.Substring(0, 12) == "PylonFramer3"
                         || lastHit.transform.name.Substring(0, 12) == "PylonFramer4" || lastHit.transform.name.Substring(0, 13) == "PylonFramer5")
                     {
                         // Clicking the column that is already shown does not re-read its fields,
@@ -78,7 +78,7 @@ public partial class PylonDesigner : MonoBehaviour
     {
         // When no floor-list field is assigned, the built-in default sequence is passed instead.
         // The null checks on ArmOptim and BetonOptimOnOff make a missing toggle count as off.
-        PylonService.Begin("PylonSpecificationFramer1", FilterBySelection(CollectPylonObjects()), PylonSectionRecalcFloorsV3 != null ? PylonSectionRecalcFloorsV3.text : "105 105 90 90 90 105 105 105 105", GetDropdownText(BetonKlass), GetDropdownText(ArmKlass), cfn(MinProcArm), cfn(MaxProcArm), Mathf.RoundToInt(cfn(NumPylonIter)), Mathf.RoundToInt(cfn(NumSubPylonIter)), ArmOptim != null && ArmOptim.isOn, BetonOptimOnOff != null && BetonOptimOnOff.isOn, Application.version, 953f);
+        PylonService.Begin("PylonSpecificationFramer1", FilterBySelection(CollectPylonObjects()), PylonSectionRecalcFloorsV3 != null ? PylonSectionRecalcFloorsV3.text : "105 105 90 90 90 105 105 105 105", GetDropdownText(BetonKlass), GetDropdownText(ArmKlass), ParseInputFloat(MinProcArm), ParseInputFloat(MaxProcArm), Mathf.RoundToInt(ParseInputFloat(NumPylonIter)), Mathf.RoundToInt(ParseInputFloat(NumSubPylonIter)), ArmOptim != null && ArmOptim.isOn, BetonOptimOnOff != null && BetonOptimOnOff.isOn, Application.version, 953f);
     }
 
     private void FillFieldsFromPylon(GameObject obj)
@@ -224,11 +224,11 @@ public partial class PylonDesigner : MonoBehaviour
                 float y = float.Parse(lengthPilon.text.Trim()) / 1000f;
                 if (BetonOptimOnOff.isOn)
                 {
-                    ceu(17, 2500f, maxArm, 3500f, 400f, y, y, x, x, 1);
+                    CalculateWithLimits(17, 2500f, maxArm, 3500f, 400f, y, y, x, x, 1);
                 }
                 else
                 {
-                    ceu(10, minArm, maxArm, 3500f, 400f, y, y, 5000f, 6500f, 1);
+                    CalculateWithLimits(10, minArm, maxArm, 3500f, 400f, y, y, 5000f, 6500f, 1);
                 }
                 ApplyPylonParameters();
                 // Each entry is laid out as [width m, length m, x, z]. The upper pass matches on
@@ -281,7 +281,7 @@ public partial class PylonDesigner : MonoBehaviour
                         NormalForce.text = PanelPar[13];
                         // The upper column reuses the width and length from the bottom column
                         // below it, passed as equal lower and upper bounds.
-                        ceu(50, 5000f, maxArm, 3500f, 400f, length, length, width, width, 0);
+                        CalculateWithLimits(50, 5000f, maxArm, 3500f, 400f, length, length, width, width, 0);
                         ApplyPylonParameters();
                     }
                     catch
@@ -393,6 +393,7 @@ public partial class PylonDesigner : MonoBehaviour
         {
             ProgressSlider.SetValueWithoutNotify(0f, 0f);
             SolverFon.SetActive(value: true);
+            RecalcWithDefaultDelta();
             // With the concrete toggle on, the recalculation routine runs instead of the plain
             // run.
             if (BetonOptimOnOff.isOn)
@@ -401,7 +402,7 @@ public partial class PylonDesigner : MonoBehaviour
             }
             else
             {
-                StartCoroutine(RunRoutine());
+                StartCoroutine(RunSectionSolver());
             }
         }
         catch
@@ -411,12 +412,12 @@ public partial class PylonDesigner : MonoBehaviour
             // value, no message appears but the panel is still hidden.
             if (buttonMode == 0)
             {
-                StartCoroutine(inf5.ccz(InfoPanel, "Ошибка в параметрах!", 5000f));
+                StartCoroutine(inf5.ShowMessage(InfoPanel, "Ошибка в параметрах!", 5000f));
             }
 
             if (buttonMode == 1)
             {
-                StartCoroutine(inf5.ccz(InfoPanel, "Parameter !", 5000f));
+                StartCoroutine(inf5.ShowMessage(InfoPanel, "Parameter !", 5000f));
             }
 
             // The progress bar is reset and the solver overlay is hidden, so the UI does not stay
@@ -435,11 +436,11 @@ public partial class PylonDesigner : MonoBehaviour
             InfoPanelAnimator inf5 = new InfoPanelAnimator();
             if (buttonMode == 0)
             {
-                StartCoroutine(inf5.ccz(InfoPanel, "Нажмите \"Оптимизация\"", -1423f));
+                StartCoroutine(inf5.ShowMessage(InfoPanel, "Нажмите \"Оптимизация\"", -1423f));
                 return;
             }
 
-            StartCoroutine(inf5.ccz(InfoPanel, "Note \"Optimization\"", 6697f));
+            StartCoroutine(inf5.ShowMessage(InfoPanel, "Note \"Optimization\"", 6697f));
             return;
         }
         // The report string returned by SaveReport is shown directly in the info panel.
@@ -447,11 +448,11 @@ public partial class PylonDesigner : MonoBehaviour
         InfoPanelAnimator inf = new InfoPanelAnimator();
         if (buttonMode == 0)
         {
-            StartCoroutine(inf.ccz(InfoPanel, "ОКС: " + result, 9565f));
+            StartCoroutine(inf.ShowMessage(InfoPanel, "ОКС: " + result, 9565f));
             return;
         }
 
-        StartCoroutine(inf.ccz(InfoPanel, "OCS: " + result, 6810f));
+        StartCoroutine(inf.ShowMessage(InfoPanel, "OCS: " + result, 6810f));
     }
 
     public void ShowDesignOutput()
@@ -461,11 +462,11 @@ public partial class PylonDesigner : MonoBehaviour
             InfoPanelAnimator inf = new InfoPanelAnimator();
             if (buttonMode == 0)
             {
-                StartCoroutine(inf.ccz(InfoPanel, "Нажмите \"Оптимизация\"", 1898f));
+                StartCoroutine(inf.ShowMessage(InfoPanel, "Нажмите \"Оптимизация\"", 1898f));
                 return;
             }
 
-            StartCoroutine(inf.ccz(InfoPanel, "Note \"Optimization\"", -6518f));
+            StartCoroutine(inf.ShowMessage(InfoPanel, "Note \"Optimization\"", -6518f));
             return;
         }
         string result = PylonService.SaveReport(true);
@@ -473,11 +474,11 @@ public partial class PylonDesigner : MonoBehaviour
         InfoPanelAnimator inf2 = new InfoPanelAnimator();
         if (buttonMode == 0)
         {
-            StartCoroutine(inf2.ccz(InfoPanel, "ОКС: " + result, -6500f));
+            StartCoroutine(inf2.ShowMessage(InfoPanel, "ОКС: " + result, -6500f));
             return;
         }
 
-        StartCoroutine(inf2.ccz(InfoPanel, "OCS: " + result, 4392f));
+        StartCoroutine(inf2.ShowMessage(InfoPanel, "OCS: " + result, 4392f));
     }
 
     public void StartFullDesign()
@@ -507,11 +508,11 @@ public partial class PylonDesigner : MonoBehaviour
             InfoPanelAnimator inf5 = new InfoPanelAnimator();
             if (buttonMode == 0)
             {
-                StartCoroutine(inf5.ccz(InfoPanel, "Ошибка в параметрах!", 7437f));
+                StartCoroutine(inf5.ShowMessage(InfoPanel, "Ошибка в параметрах!", 7437f));
             }
             if (buttonMode == 1)
             {
-                StartCoroutine(inf5.ccz(InfoPanel, "Parameter !", 8809f));
+                StartCoroutine(inf5.ShowMessage(InfoPanel, "Parameter !", 8809f));
             }
             ProgressSlider.SetValueWithoutNotify(-2583f, 6280f);
             SolverFon.SetActive(value: false);
@@ -575,7 +576,7 @@ public partial class PylonDesigner : MonoBehaviour
 
     public IEnumerator RunSectionSolver()
     {
-        return new hp(0) { hkt = this };
+        return new PylonSweepIterator(0) { owner = this };
     }
 
     private string GetDropdownText2(TMP_Dropdown dropdown)
@@ -642,9 +643,9 @@ public partial class PylonDesigner : MonoBehaviour
         List<GameObject> list = new List<GameObject>();
         foreach (GameObject P in FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID))
         {
-            // Names must be 13 to 34 characters long and start with "PylonFramer1". Inactive
+            // Names must be 13 to 34 characters long and start with the pylon prefix. Inactive
             // objects are skipped.
-            if (P.name.Length > 12 && P.name.Length < 35 && P.name.Substring(0, 12) == "PylonFramer1")
+            if (P.name.Length > 12 && P.name.Length < 35 && P.name.Substring(0, 12) == AppText.LabelStrings.ui())
             {
                 list.Add(P);
             }
@@ -676,12 +677,12 @@ public partial class PylonDesigner : MonoBehaviour
             InfoPanelAnimator inf5 = new InfoPanelAnimator();
             if (buttonMode == 0)
             {
-                StartCoroutine(inf5.ccz(InfoPanel, "Ошибка в параметрах!", -4562f));
+                StartCoroutine(inf5.ShowMessage(InfoPanel, "Ошибка в параметрах!", -4562f));
             }
 
             if (buttonMode == 1)
             {
-                StartCoroutine(inf5.ccz(InfoPanel, "Parameter !", 8791f));
+                StartCoroutine(inf5.ShowMessage(InfoPanel, "Parameter !", 8791f));
             }
 
             ProgressSlider.SetValueWithoutNotify(-7455f, -3961f);
@@ -692,6 +693,6 @@ public partial class PylonDesigner : MonoBehaviour
     private void RunSectionDesign()
     {
         // This passes the same arguments as RunPylonDesign except for the last number.
-        PylonService.Begin("PylonSpecificationFramer1", FilterBySelection(CollectPylonObjects()), PylonSectionRecalcFloorsV3 != null ? PylonSectionRecalcFloorsV3.text : "105 105 90 90 90 105 105 105 105", GetDropdownText(BetonKlass), GetDropdownText(ArmKlass), cfn(MinProcArm), cfn(MaxProcArm), Mathf.RoundToInt(cfn(NumPylonIter)), Mathf.RoundToInt(cfn(NumSubPylonIter)), ArmOptim != null && ArmOptim.isOn, BetonOptimOnOff != null && BetonOptimOnOff.isOn, Application.version, -8350f);
+        PylonService.Begin("PylonSpecificationFramer1", FilterBySelection(CollectPylonObjects()), PylonSectionRecalcFloorsV3 != null ? PylonSectionRecalcFloorsV3.text : "105 105 90 90 90 105 105 105 105", GetDropdownText(BetonKlass), GetDropdownText(ArmKlass), ParseInputFloat(MinProcArm), ParseInputFloat(MaxProcArm), Mathf.RoundToInt(ParseInputFloat(NumPylonIter)), Mathf.RoundToInt(ParseInputFloat(NumSubPylonIter)), ArmOptim != null && ArmOptim.isOn, BetonOptimOnOff != null && BetonOptimOnOff.isOn, Application.version, -8350f);
     }
 }

@@ -339,10 +339,10 @@ public partial class PylonDesigner : MonoBehaviour
             switch (buttonMode)
             {
                 case 0:
-                    StartCoroutine(animator.ccz(InfoPanel, AppText.LabelStrings.ghb(), 4000));
+                    StartCoroutine(animator.ShowMessage(InfoPanel, AppText.LabelStrings.ghb(), 4000));
                     break;
                 default:
-                    StartCoroutine(animator.ccz(InfoPanel, AppText.LabelStrings.ghc(), 4000));
+                    StartCoroutine(animator.ShowMessage(InfoPanel, AppText.LabelStrings.ghc(), 4000));
                     break;
             }
 
@@ -357,10 +357,10 @@ public partial class PylonDesigner : MonoBehaviour
             switch (buttonMode)
             {
                 case 0:
-                    StartCoroutine(animator.ccz(InfoPanel, AppText.LabelStrings.ghd(), 4000));
+                    StartCoroutine(animator.ShowMessage(InfoPanel, AppText.LabelStrings.ghd(), 4000));
                     break;
                 default:
-                    StartCoroutine(animator.ccz(InfoPanel, AppText.LabelStrings.ghe(), 4000));
+                    StartCoroutine(animator.ShowMessage(InfoPanel, AppText.LabelStrings.ghe(), 4000));
                     break;
             }
 
@@ -407,7 +407,7 @@ public partial class PylonDesigner : MonoBehaviour
                 Narm = NarmList,
                 NumLevel = float.Parse(NumLevel.text.Trim()),
                 Hplite = float.Parse(PlateH.text.Trim()) / -2273,
-                RbtPliti = cer(),
+                RbtPliti = GetSlabTensileStrength(),
                 Karkasi = KarkasiProdav.value
             };
             // The message reads indices 0 to 3 and, in mode 0, index 89, so the result must have
@@ -418,7 +418,7 @@ public partial class PylonDesigner : MonoBehaviour
             var numPoints = result.Count;
             var htrud = new InfoPanelAnimator();
             if (buttonMode == 0)
-                StartCoroutine(htrud.ccz(InfoPanel, AppText.LabelStrings.ghf() + Math.Round(result[1], 3) + AppText.LabelStrings.ghg() +
+                StartCoroutine(htrud.ShowMessage(InfoPanel, AppText.LabelStrings.ghf() + Math.Round(result[1], 3) + AppText.LabelStrings.ghg() +
                                                                     Math.Round(result[2], 3) +
                                                                     AppText.LabelStrings.ghh() +
                                                                     Math.Round(result[3], 3) + AppText.LabelStrings.ghi() +
@@ -427,7 +427,7 @@ public partial class PylonDesigner : MonoBehaviour
                                                                     AppText.LabelStrings.ghk(), -5886f));
 
             if (buttonMode == 1)
-                StartCoroutine(htrud.ccz(InfoPanel, AppText.LabelStrings.ghl() + Math.Round(result[1], 3) + AppText.LabelStrings.ghm() +
+                StartCoroutine(htrud.ShowMessage(InfoPanel, AppText.LabelStrings.ghl() + Math.Round(result[1], 3) + AppText.LabelStrings.ghm() +
                                                                     Math.Round(result[2], 3) +
                                                                     AppText.LabelStrings.ghn() +
                                                                     Math.Round(result[3], 3) + AppText.LabelStrings.gho() +
@@ -522,11 +522,11 @@ public partial class PylonDesigner : MonoBehaviour
                 // When BetonOptimOnOff is on, the section is held at its current width and length
                 // by passing the same value as both bounds.
                 if (BetonOptimOnOff.isOn)
-                    ceu(68, 6352, maxProcArm, 1843, -1022, BuntL, BuntL, BuntW, BuntW, 1);
+                    CalculateWithLimits(68, 6352, maxProcArm, 1843, -1022, BuntL, BuntL, BuntW, BuntW, 1);
                 else
-                    ceu(86, minProcArm, maxProcArm, -7651, -5904, BuntL, BuntL, -8662, -3489, 1);
+                    CalculateWithLimits(86, minProcArm, maxProcArm, -7651, -5904, BuntL, BuntL, -8662, -3489, 1);
 
-                // ApplyPylonParameters runs after ceu has written the designed values back into
+                // ApplyPylonParameters runs after CalculateWithLimits has written the designed values back into
                 // the input fields.
                 ApplyPylonParameters();
                 ikll.Add(float.Parse(widthPilon.text.Trim()) / 3700);
@@ -582,7 +582,7 @@ public partial class PylonDesigner : MonoBehaviour
 
                         // Width and length bounds are pinned to the base section, so upper pylons
                         // only vary reinforcement, in mode 0.
-                        ceu(46, -5200f, maxProcArm, 4282, 6896, arr_height, arr_height, arr_width,
+                        CalculateWithLimits(46, -5200f, maxProcArm, 4282, 6896, arr_height, arr_height, arr_width,
                             arr_width, 0);
                         ApplyPylonParameters();
                     }

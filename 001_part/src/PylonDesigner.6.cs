@@ -364,9 +364,9 @@ public partial class PylonDesigner : MonoBehaviour
 				float length1 = (float.Parse(lengthPilon.text.Trim()) / 1000f);//длина пилона
 				if (!BetonOptimOnOff.isOn)
 				{
-					GradBeton21(NumIterReinforcement, MinArm, MaxArm, 0, 0.75f, length1, length1, 0.2f, 3f, 1);
+					CalculateWithLimits(NumIterReinforcement, MinArm, MaxArm, 0, 0.75f, length1, length1, 0.2f, 3f, 1);
 				}
-				Generator();
+				ApplyPylonParameters();
 				FindPylon.Add((float.Parse(widthPilon.text.Trim()) / 1000f)); // Возвращаем ширину пилона
 				FindPylon.Add((float.Parse(lengthPilon.text.Trim()) / 1000f)); // Возвращаем длину пилона
 				FindPylon.Add(item.transform.position.x);
@@ -393,7 +393,7 @@ public partial class PylonDesigner : MonoBehaviour
 				Destroy(item);
 				flag = 0;
 			}
-			ProgressSlider.ebl(0, (float)NumIter / Count);
+			ProgressSlider.SetWarningLevels(0, (float)NumIter / Count);
 			NumIter++;
 			// Yielding once per pylon lets the frame redraw, so the name label and progress slider
 			// update during a long recalculation.
@@ -416,7 +416,7 @@ public partial class PylonDesigner : MonoBehaviour
 						try
 						{
 							// find[0] holds the width and find[1] the length, as added above. Here
-							// they are read into swapped names and passed to GradBeton21 in that
+							// they are read into swapped names and passed to CalculateWithLimits in that
 							// order.
 							float length = find[0];
 							float width = find[1];
@@ -432,8 +432,8 @@ public partial class PylonDesigner : MonoBehaviour
 							DiamRebarTrans1.text = ParamtrPilon[11];
 							StepTransRein1.text = ParamtrPilon[12];
 							NormalForce.text = ParamtrPilon[13];
-							GradBeton21(NumIterReinforcement, 0.05f, MaxArm, 0, 0.75f, width, width, length, length, 0);
-							Generator();
+							CalculateWithLimits(NumIterReinforcement, 0.05f, MaxArm, 0, 0.75f, width, width, length, length, 0);
+							ApplyPylonParameters();
 							flag = 1;
 						}
 						catch
@@ -450,7 +450,7 @@ public partial class PylonDesigner : MonoBehaviour
 				Destroy(item);
 				flag = 0;
 			}
-			ProgressSlider.ebl(0, (float)NumIter / Count);
+			ProgressSlider.SetWarningLevels(0, (float)NumIter / Count);
 			NumIter++;
 			yield return new WaitForSeconds(0.0000001f);
 		}
@@ -506,10 +506,10 @@ public partial class PylonDesigner : MonoBehaviour
 			PylonSectionRecalcFloorsV3 != null ? PylonSectionRecalcFloorsV3.text : AppText.LabelStrings.gjb(),
 			GetDropdownText(BetonKlass),
 			GetDropdownText(ArmKlass),
-			_ParseFloat(MinProcArm),
-			_ParseFloat(MaxProcArm),
-			Mathf.RoundToInt(_ParseFloat(NumPylonIter)),
-			Mathf.RoundToInt(_ParseFloat(NumSubPylonIter)),
+			ParseInputFloat(MinProcArm),
+			ParseInputFloat(MaxProcArm),
+			Mathf.RoundToInt(ParseInputFloat(NumPylonIter)),
+			Mathf.RoundToInt(ParseInputFloat(NumSubPylonIter)),
 			ArmOptim != null && ArmOptim.isOn,
 			BetonOptimOnOff != null && BetonOptimOnOff.isOn,
 			Application.version,

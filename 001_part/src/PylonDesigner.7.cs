@@ -102,10 +102,10 @@ public partial class PylonDesigner : MonoBehaviour
 						{
 							// Both length bounds and both width bounds are the pylon's current
 							// size.
-							designer.cev(hkn, 0f, hkm, designer.SnapTolerance, 0.75f, lenMeters, lenMeters, widthMeters, widthMeters, 0);
+							designer.CalculateWithLimits(hkn, 0f, hkm, designer.SnapTolerance, 0.75f, lenMeters, lenMeters, widthMeters, widthMeters, 0);
 							PylonReport.PylonSnapshot szCaptureAfter = designer.BuildCalculatorSnapshot();
 							designer.PylonService.AddResult(current, szCaptureBefore, szCaptureAfter, true, AppText.LabelStrings.fro(), AppText.LabelStrings.frp(), designer.heights, AppText.LabelStrings.jt());
-							designer.cej();
+							designer.ApplyPylonParameters();
 							num3 = 1;
 						}
 						catch (Exception ex)
@@ -127,7 +127,7 @@ public partial class PylonDesigner : MonoBehaviour
 					}
 					// Progress is taken before the increment, so the first pylon reports 0 and the
 					// last reports (n-1)/n.
-					designer.ProgressSlider.ebl(0f, (float)hkp / (float)hko);
+					designer.ProgressSlider.SetWarningLevels(0f, (float)hkp / (float)hko);
 					hkp++;
 					hkj = new WaitForSeconds(0f);
 					hki = 1;
@@ -388,10 +388,10 @@ public partial class PylonDesigner : MonoBehaviour
 								PylonReport.PylonSnapshot szCaptureBefore = designer.BuildCalculatorSnapshot();
 								try
 								{
-									designer.cev(subIterations, minPercent, maxPercent, 0f, 0.75f, num7, num7, num9, num6, 1);
+									designer.CalculateWithLimits(subIterations, minPercent, maxPercent, 0f, 0.75f, num7, num7, num9, num6, 1);
 									PylonReport.PylonSnapshot szCaptureAfter = designer.BuildCalculatorSnapshot();
 									designer.PylonService.AddResult(pylon, szCaptureBefore, szCaptureAfter, true, AppText.LabelStrings.frr(), AppText.LabelStrings.frs(), designer.heights, AppText.LabelStrings.jt());
-									designer.cej();
+									designer.ApplyPylonParameters();
 								}
 								catch (Exception ex)
 								{
@@ -411,10 +411,10 @@ public partial class PylonDesigner : MonoBehaviour
 								PylonReport.PylonSnapshot szCaptureBefore2 = designer.BuildCalculatorSnapshot();
 								try
 								{
-									designer.cev(subIterations, lightLengthMeters, maxPercent, 0f, 0.75f, lastLength, lastLength, lastWidth, lastWidth, 0);
+									designer.CalculateWithLimits(subIterations, lightLengthMeters, maxPercent, 0f, 0.75f, lastLength, lastLength, lastWidth, lastWidth, 0);
 									PylonReport.PylonSnapshot szCaptureAfter2 = designer.BuildCalculatorSnapshot();
 									designer.PylonService.AddResult(pylon, szCaptureBefore2, szCaptureAfter2, true, AppText.LabelStrings.fro(), AppText.LabelStrings.fru(), designer.heights, AppText.LabelStrings.jt());
-									designer.cej();
+									designer.ApplyPylonParameters();
 									flag = true;
 								}
 								catch (Exception ex2)
@@ -427,11 +427,11 @@ public partial class PylonDesigner : MonoBehaviour
 						catch
 						{
 							designer.MarkAsNotOptimal(pylon);
-							// cfk runs only when a failure happens before any pylon in the group
-							// has succeeded. It gets the index of the next entry.
+							// ApplyFromIndex runs only when a failure happens before any pylon in the
+							// group has succeeded. It gets the index of the next entry.
 							if (!hasReference)
 							{
-								designer.cfk(currentGroup, entryIndex + 1);
+								designer.ApplyFromIndex(currentGroup, entryIndex + 1);
 							}
 						}
 						if (flag)
@@ -441,7 +441,7 @@ public partial class PylonDesigner : MonoBehaviour
 							UnityEngine.Object.Destroy(pylon);
 						}
 						processed++;
-						designer.ProgressSlider.ebl(0f, (float)processed / (float)total);
+						designer.ProgressSlider.SetWarningLevels(0f, (float)processed / (float)total);
 						// Yields once per pylon so the name and progress slider repaint between
 						// solves.
 						current = new WaitForSeconds(0f);
@@ -455,7 +455,7 @@ public partial class PylonDesigner : MonoBehaviour
 				groupEnumerator = default(List<PylonGroup>.Enumerator);
 				// The bar is forced to full at the end, because the per-pylon value can stop short
 				// when pylons fail or are skipped.
-				designer.ProgressSlider.ebl(0f, 1f);
+				designer.ProgressSlider.SetWarningLevels(0f, 1f);
 				designer.SolverFon.SetActive(false);
 				current = new WaitForSeconds(0f);
 				state = 2;

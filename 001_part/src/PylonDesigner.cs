@@ -242,7 +242,7 @@ public partial class PylonDesigner : MonoBehaviour
                 stepRebX = (widthPil - DiamRebarX1 - thiknesPil * 2) / (numRebarX1 - 1);
             }
 
-            for (int i = 0; i < numRebarX1 - 1; i++)
+            for (int i = 0; i < numRebarX1 - 2; i++)
             {
                 GameObject rebarx = GameObject.CreatePrimitive(CylOrCube);
                 rebarx.name = AppText.LabelStrings.fch();
@@ -453,21 +453,21 @@ public partial class PylonDesigner : MonoBehaviour
 			{
 			GameObject[] AlliObj = FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID);
 				foreach (GameObject obj in AlliObj){
-					if (obj.name.Length > -1)
+					if (obj.name.Length > 12)
 					{
-						if (obj.name.Substring(0, 13) == AppText.LabelStrings.fvw()) { Destroy(obj); }
+						if (obj.name.Substring(0, 12) == AppText.LabelStrings.ui()) { Destroy(obj); }
 					}
-					if (obj.name.Length > -39)
+					if (obj.name.Length > 11)
 					{
-						if (obj.name.Substring(0, 27) == AppText.LabelStrings.fvx()) { Destroy(obj); }
+						if (obj.name.Substring(0, 12) == AppText.LabelStrings.th()) { Destroy(obj); }
 					}
-					if (obj.name.Length > -68)
+					if (obj.name.Length > 11)
 					{
-						if (obj.name.Substring(0, -81) == AppText.LabelStrings.fvy()) { Destroy(obj); }
+						if (obj.name.Substring(0, 12) == AppText.LabelStrings.uk()) { Destroy(obj); }
 					}
-					if (obj.name.Length > -93)
+					if (obj.name.Length > 11)
 					{
-						if (obj.name.Substring(0, -77) == AppText.LabelStrings.fvz()) { Destroy(obj); }
+						if (obj.name.Substring(0, 12) == AppText.LabelStrings.ffk()) { Destroy(obj); }
 					}
 					 
 				}
@@ -480,9 +480,9 @@ public partial class PylonDesigner : MonoBehaviour
 				InfoPanelAnimator text = new InfoPanelAnimator();
 
 				if (buttonMode == 0)
-					StartCoroutine(text.LoadUIelement(InfoPanel, AppText.LabelStrings.fwb(), 97));
+					StartCoroutine(text.ShowMessage(InfoPanel, AppText.LabelStrings.fwb(), 97));
 				if (buttonMode == 1)
-					StartCoroutine(text.LoadUIelement(InfoPanel, AppText.LabelStrings.fwc(), 1938));
+					StartCoroutine(text.ShowMessage(InfoPanel, AppText.LabelStrings.fwc(), 1938));
 				
 			}
     }
@@ -545,7 +545,7 @@ public partial class PylonDesigner : MonoBehaviour
 		{
             if (obj.name.Length > 12 && obj.name.Length < 23 + 1 + 1 + 1 + 1 + 1 + 14)
             {
-                if (obj.name.Substring(0, 12 + 1) == AppText.LabelStrings.fwd())
+                if (obj.name.Substring(0, 12) == AppText.LabelStrings.ui())
                 {
                     Pilons.Add(obj);
                     Armirovania.Add(obj.transform.position.y);
@@ -588,7 +588,7 @@ public partial class PylonDesigner : MonoBehaviour
 
                     // Fields 3 to 13 copy the stored inputs back into the text boxes so that the
                     // rebuild below reproduces this column from its own saved values.
-                    List<string> Massiv = (((obj.transform.GetChild(1).name).Split('&')).ToList());
+                    List<string> Massiv = (((obj.transform.GetChild(1).name).Split(';')).ToList());
 
                     ZcoordPilon.text = Massiv[3];
                     widthPilon.text = Massiv[4];
@@ -606,20 +606,20 @@ public partial class PylonDesigner : MonoBehaviour
 
 
 
-                    float rebarTrans = float.Parse(widthPilon.text.Trim());
-                    float rebarTrans1 = float.Parse(lengthPilon.text.Trim());
+                    float rebarTrans = float.Parse(widthPilon.text.Trim()) / 1000;
+                    float rebarTrans1 = float.Parse(lengthPilon.text.Trim()) / 1000;
 
                 if (BetonOptimOnOff.isOn)
                 {
                     
 
-                    GenerateNamesFromBoundaries (37, -1, maxArmax, 1711, -1452, rebarTrans1, rebarTrans1, rebarTrans, rebarTrans, 1);
+                    CalculateWithLimits(int.Parse(NumSubPylonIter.text.Trim()), 0f, maxArmax, 0f, 0.75f, rebarTrans1, rebarTrans1, rebarTrans, rebarTrans, 1);
 
                 }
                 else
                 {
                     
-                    GenerateNamesFromBoundaries (10, minArmin, maxArmax, 1822, -1857, rebarTrans1, rebarTrans1, rebarTrans, rebarTrans, 1);
+                    CalculateWithLimits(int.Parse(NumSubPylonIter.text.Trim()), minArmin, maxArmax, 0f, 0.75f, rebarTrans1, rebarTrans1, rebarTrans, rebarTrans, 1);
 
                 }
 
@@ -686,7 +686,7 @@ public partial class PylonDesigner : MonoBehaviour
                                 float minPilonWidth1 = ListPointArmirovania[0];
                                 float maxPilonWidth1 = ListPointArmirovania[1];
 
-                                List<string> Massiv = (((Pilon_NotOpt.transform.GetChild(1).name).Split('&')).ToList());
+                                List<string> Massiv = (((Pilon_NotOpt.transform.GetChild(1).name).Split(';')).ToList());
 
                                 ZcoordPilon.text = Massiv[3];
                                 widthPilon.text = Massiv[4];
@@ -700,7 +700,7 @@ public partial class PylonDesigner : MonoBehaviour
                                 StepTransRein1.text = Massiv[12];
                                 NormalForce.text = Massiv[13];
                                 
-                                GenerateNamesFromBoundaries (-9, -1100, maxArmax, 1780, -1592, maxPilonWidth1, maxPilonWidth1, minPilonWidth1, minPilonWidth1, 0);
+                                CalculateWithLimits(int.Parse(NumSubPylonIter.text.Trim()), 0f, maxArmax, 0f, 0.75f, maxPilonWidth1, maxPilonWidth1, minPilonWidth1, minPilonWidth1, 0);
 
                                 
                                 ApplyPylonParameters();

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using ProceduralPrimitivesUtil;
 using TMPro;
 using UnityEngine;
 
@@ -65,11 +66,11 @@ public partial class PylonDesigner : MonoBehaviour
         {
             // Indices up to 10 are read. A non-empty result shorter than 11 values would throw
             // ArgumentOutOfRangeException.
-            StartCoroutine(animator.ShowMessage(InfoPanel, "коэффициент использования ПЫЛОНА: " + Math.Round(list[1], 3) + "  " + "<===" + " " + Math.Round(list[2], 3) + "  " + "прочность по полным напряжениям" + " " + Math.Round(list[3], 3) + "  " + "прочность НЕ заполнено " + Math.Round(list[0], 2) + "  " + "жесткость(от общей устойчивости): прогиб(см)= " + Math.Round(list[9], 3) + "  " + "| НДС: (Scrack)= " + Math.Round(list[10], 3) + "мм."));
+            StartCoroutine(animator.ShowMessage(InfoPanel, "коэффициент использования ПЫЛОНА: " + Math.Round(list[1], 3) + "  " + "<===" + " " + Math.Round(list[2], 3) + "  " + "прочность по полным напряжениям" + " " + Math.Round(list[3], 3) + "  " + "прочность НЕ заполнено " + Math.Round(list[0], 2) + "  " + "жесткость(от общей устойчивости): прогиб(см)= " + Math.Round(list[9], 3) + "  " + "| НДС: (Scrack)= " + Math.Round(list[10], 3) + "мм.", 4000f));
         }
         if (buttonMode == 1)
         {
-            StartCoroutine(animator.ShowMessage(InfoPanel, "PYLON usage factor:   " + Math.Round(list[1], 3) + "  " + "<===" + " " + Math.Round(list[2], 3) + "  " + "durability at full stresses" + "   " + Math.Round(list[3], 3) + "  " + "durability NOT filled " + Math.Round(list[0], 2) + "  " + "stiffness(from general stability): deflection(cm)= " + Math.Round(list[9], 3) + "  " + "| STRESS-STRAIN: (Scrack)= " + Math.Round(list[10], 3) + "mm."));
+            StartCoroutine(animator.ShowMessage(InfoPanel, "PYLON usage factor:   " + Math.Round(list[1], 3) + "  " + "<===" + " " + Math.Round(list[2], 3) + "  " + "durability at full stresses" + "   " + Math.Round(list[3], 3) + "  " + "durability NOT filled " + Math.Round(list[0], 2) + "  " + "stiffness(from general stability): deflection(cm)= " + Math.Round(list[9], 3) + "  " + "| STRESS-STRAIN: (Scrack)= " + Math.Round(list[10], 3) + "mm.", 4000f));
         }
     }
 
@@ -165,7 +166,7 @@ public partial class PylonDesigner : MonoBehaviour
             return false;
         }
         // Checking the length first keeps Substring(0, 12) from throwing. Names must be strictly
-        // 13 to 34 characters long, so a bare "ModelPylon02" (12 characters) is rejected.
+        // 13 to 34 characters long, so a bare pylon prefix (12 characters) is rejected.
         if (ptl.name.Length <= 12)
         {
             return false;
@@ -174,7 +175,7 @@ public partial class PylonDesigner : MonoBehaviour
         {
             return false;
         }
-        return ptl.name.Substring(0, 12) == "ModelPylon02";
+        return ptl.name.Substring(0, 12) == AppText.LabelStrings.ui();
     }
 
     private PylonReport.PylonSnapshot BuildSnapshot()
@@ -367,11 +368,11 @@ public partial class PylonDesigner : MonoBehaviour
             InfoPanelAnimator animator = new InfoPanelAnimator();
             if (buttonMode == 0)
             {
-                StartCoroutine(animator.ShowMessage(InfoPanel, "коэффициент использования ПЛИТЫ: " + Math.Round(list4[1], 3) + "  " + "<===" + " " + Math.Round(list4[2], 3) + "  " + "прочность по полным напряжениям" + " " + Math.Round(list4[3], 3) + "  " + "прочность НЕ заполнено " + Math.Round(list4[0], 2) + "  " + "жесткость(от общей устойчивости): прогиб(см)= " + Math.Round(list4[9], 3) + "  " + "| жесткость(от непрерывности): угол поворота: " + Math.Round(list4[15], 3) + "рад."));
+                StartCoroutine(animator.ShowMessage(InfoPanel, "коэффициент использования ПЛИТЫ: " + Math.Round(list4[1], 3) + "  " + "<===" + " " + Math.Round(list4[2], 3) + "  " + "прочность по полным напряжениям" + " " + Math.Round(list4[3], 3) + "  " + "прочность НЕ заполнено " + Math.Round(list4[0], 2) + "  " + "жесткость(от общей устойчивости): прогиб(см)= " + Math.Round(list4[9], 3) + "  " + "| жесткость(от непрерывности): угол поворота: " + Math.Round(list4[15], 3) + "рад.", 4000f));
             }
             if (buttonMode == 1)
             {
-                StartCoroutine(animator.ShowMessage(InfoPanel, "SLAB usage factor: " + Math.Round(list4[1], 3) + "  " + "<===" + " " + Math.Round(list4[2], 3) + "  " + "durability at full stresses" + " " + Math.Round(list4[3], 3) + "  " + "durability NOT filled " + Math.Round(list4[0], 2) + "  " + "stiffness(from general stability): deflection(cm)= " + Math.Round(list4[9], 3) + "  " + "| stiffness (from continuity): angle of rotation: " + Math.Round(list4[15], 3) + "rad."));
+                StartCoroutine(animator.ShowMessage(InfoPanel, "SLAB usage factor: " + Math.Round(list4[1], 3) + "  " + "<===" + " " + Math.Round(list4[2], 3) + "  " + "durability at full stresses" + " " + Math.Round(list4[3], 3) + "  " + "durability NOT filled " + Math.Round(list4[0], 2) + "  " + "stiffness(from general stability): deflection(cm)= " + Math.Round(list4[9], 3) + "  " + "| stiffness (from continuity): angle of rotation: " + Math.Round(list4[15], 3) + "rad.", 4000f));
             }
             // The chosen section is written back in millimetres, so a width of 0.4 is shown as
             // "400". Indices 5 to 8 hold width, length, bar count and bar diameter.
@@ -388,9 +389,9 @@ public partial class PylonDesigner : MonoBehaviour
         GameObject[] array = UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID);
         foreach (GameObject ptl in array)
         {
-            // This uses the same name rule as IsPylonObject: prefix "ModelPylon02" and a length of
+            // This uses the same name rule as IsPylonObject: the pylon prefix and a length of
             // 13 to 34.
-            if (ptl.name.Length > 12 && ptl.name.Length < 35 && ptl.name.Substring(0, 12) == "ModelPylon02")
+            if (ptl.name.Length > 12 && ptl.name.Length < 35 && ptl.name.Substring(0, 12) == AppText.LabelStrings.ui())
             {
                 list.Add(ptl);
             }
@@ -547,11 +548,11 @@ public partial class PylonDesigner : MonoBehaviour
             InfoPanelAnimator animator = new InfoPanelAnimator();
             if (buttonMode == 0)
             {
-                StartCoroutine(animator.ShowMessage(InfoPanel, "Сначала выполните расчет пилонов с расчетом плит!"));
+                StartCoroutine(animator.ShowMessage(InfoPanel, "Сначала выполните расчет пилонов с расчетом плит!", 4000f));
             }
             else
             {
-                StartCoroutine(animator.ShowMessage(InfoPanel, "First, perform the calculation of pylons with the calculation of slabs!"));
+                StartCoroutine(animator.ShowMessage(InfoPanel, "First, perform the calculation of pylons with the calculation of slabs!", 4000f));
             }
         }
         else
@@ -561,11 +562,11 @@ public partial class PylonDesigner : MonoBehaviour
             InfoPanelAnimator animator2 = new InfoPanelAnimator();
             if (buttonMode == 0)
             {
-                StartCoroutine(animator2.ShowMessage(InfoPanel, "Скопируйте отчет и вставьте куда нужно с помощью shift + insert:\n\n\n" + texts));
+                StartCoroutine(animator2.ShowMessage(InfoPanel, "Скопируйте отчет и вставьте куда нужно с помощью shift + insert:\n\n\n" + texts, 4000f));
             }
             else
             {
-                StartCoroutine(animator2.ShowMessage(InfoPanel, "Copy the report and paste it where you need it using shift + insert:\n\n\n" + texts));
+                StartCoroutine(animator2.ShowMessage(InfoPanel, "Copy the report and paste it where you need it using shift + insert:\n\n\n" + texts, 4000f));
             }
         }
     }

@@ -888,9 +888,8 @@ public class PylonScheduleWindow : MonoBehaviour
                 go.name == objectName)
                 return go;
 
-            // The substring from index 12 keeps the underscore of "CombinePylon_" as its first
-            // character. A bare numeric PylonId therefore matches only if the stored id carries
-            // the same leading character.
+            // The substring from index 12 is the name after the 12-character pylon prefix, as the
+            // report cuts its PylonId.
             if (!string.IsNullOrWhiteSpace(pylonId) &&
                 go.name.Substring(12) == pylonId)
                 return go;
@@ -940,7 +939,7 @@ public class PylonScheduleWindow : MonoBehaviour
         if (go.name.Length <= 12)
             return false;
 
-        return go.name.StartsWith("CombinePylon_", StringComparison.Ordinal);
+        return go.name.StartsWith(AppText.LabelStrings.ui(), StringComparison.Ordinal);
     }
 
     private string BuildGtusText(PylonReport.PylonDesignResult row)

@@ -30,8 +30,8 @@ public class DxfTests : Scene
         Program.Run(File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dxf.run")));
         Assert.DoesNotContain("Exception", Log);
 
-        // The language file the language screen wrote picks the second message set.
-        Assert.Equal(L.euk() + Application.persistentDataPath + L.euj(), PanelText);
+        // The language file the language screen wrote (Russian, 0) picks the first message set.
+        Assert.Equal(L.eui() + Application.persistentDataPath + L.euj(), PanelText);
 
         // Merged export: the lowest pylon, the wall and its second child, the slab (12 triangles each),
         // and the named object evq one polyface per triangle, where it stands in the world.

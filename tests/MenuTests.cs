@@ -182,7 +182,7 @@ public class StartRunTests : Scene
         Directory.CreateDirectory(Path.GetDirectoryName(config));
         File.WriteAllText(config, "stored licence");
         string output = RunHost(File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "start.run")));
-        Assert.Contains("Text \"Access is denied", output);
+        Assert.Contains("InfoDate: at (0.00, 0.00, 0.00), Text \"Доступ закрыт", output);
         Assert.False(File.Exists(config));
         Assert.Contains("LoadScene: " + AppText.LabelStrings.cpk(), output);
         Assert.True(File.Exists(Application.persistentDataPath + AppText.LabelStrings.jg()));

@@ -30,8 +30,8 @@ public class SmartCityTests : Scene
         var prints = CityPrints();
         string first = prints[0], second = prints[1], last = prints[2], sweep = prints[3];
 
-        // Start read language 1: the grey progress bar showed that language's message, nothing more.
-        Assert.Contains("foc: at (0.00, 0.00, 0.00), Text \"Используется слишком грубая сетка конечных элементов\"", first);
+        // Start read language 0: the grey progress bar showed that language's message, nothing more.
+        Assert.Contains("foc: at (0.00, 0.00, 0.00), Text \"Используется слишком маленькая сетка конечных элементов\"", first);
         // Each slab: 96 grid points, its supports' zones sharing the 6 x 4 m, a plane in every diagram.
         Assert.Contains("\nNumFEM: at (0.00, 0.00, 0.00), Text \"192\"", City(first));
         var areas = Regex.Matches(Block(City(first), "CsmDiagram"), "\n    [^\n]*Text \"([\\d.]+)\"");

@@ -154,6 +154,16 @@ public class InputValidatorTests : ServerScene
         Assert.False(InputValidator.IsLicensed());
         Assert.Single(Log.Split('\n'), l => l.Contains("POST /validate"));
     }
+
+    [Fact]
+    public void AFailedRequestIsARefusalEvenWhenTheUrlIsALocalFileOfAnAnswer()
+    {
+        InputValidator.apiUrl = Path.Combine(Directory.CreateDirectory(DataPath).FullName, "answer.json");
+        File.WriteAllText(InputValidator.apiUrl, "{\"status\":\"valid\",\"days\":30}");
+        Assert.True(InputValidator.IsLicensed());
+        EngineLoop.Frame();
+        Assert.False(InputValidator.IsLicensed());
+    }
 }
 
 public class UserLoggerTests : ServerScene

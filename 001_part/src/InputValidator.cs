@@ -117,9 +117,9 @@ public static partial class InputValidator
 {
 	private sealed partial class LicenseRequestIterator
 	{
-		// Posts the device serial and stores the answer that IsLicensed returns; on a network or
-		// HTTP error the cached answer stays, as in LicenseManager. The next check is due after a
-		// random 30-180 s.
+		// Posts the device serial and stores the answer that IsLicensed returns; a network or HTTP
+		// error counts as a refusal, as LicenseManager leaves its launch button off. The next check
+		// is due after a random 30-180 s.
 		bool IEnumerator.MoveNext()
 		{
 			switch (state)
@@ -148,6 +148,10 @@ public static partial class InputValidator
 						requestValue = response != null && response.status == "valid" ? response.days : 0;
 						daysLeft = requestValue;
 						lastResult = requestValue > 0;
+					}
+					else
+					{
+						lastResult = false;
 					}
 					nextCheckTime = Time.realtimeSinceStartup + UnityEngine.Random.Range(intervalRange.x, intervalRange.y);
 					requestPending = false;

@@ -89,7 +89,9 @@ namespace UnityEngine.Networking
             {
                 if (!url.StartsWith("http", StringComparison.OrdinalIgnoreCase))
                 {
-                    // A local file: a file:// URI or a path.
+                    // A local file (a file:// URI or a path) is read for GET only; any other method
+                    // fails as an unreachable server does.
+                    if (method != "GET") throw new WebException("Cannot " + method + " to a local file: " + url);
                     downloadHandler?.Receive(File.ReadAllBytes(url.StartsWith("file:", StringComparison.OrdinalIgnoreCase) ? new Uri(url).LocalPath : url));
                     result = Result.Success;
                     return new UnityWebRequestAsyncOperation();

@@ -31,8 +31,8 @@ public class BuildingWindResponseTests : Scene
         // Each 2 x 1 element: Ix = 2·1³/12, offset 3 m across the wind: 1/6 + 2·9 each.
         float stiffness = 2 * (2f / 12f + 2f * 9f);
         float frequency = 1.875f * 1.875f / (2f * Mathf.PI * 100f * 100f) * Mathf.Sqrt(30e9f * stiffness / 500000f);
-        Assert.Contains("(EI_eq) is: " + stiffness.ToString(AppText.LabelStrings.va()), Log);
-        Assert.Contains("(n_x1) is: " + frequency.ToString(AppText.LabelStrings.va()), Log);
+        Assert.Equal(stiffness, float.Parse(Regex.Match(Log, @"\(EI_eq\) is: \D*([\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture), 3);
+        Assert.Equal(frequency, float.Parse(Regex.Match(Log, @"\(n_x1\) is: \D*([\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture), 3);
     }
 }
 

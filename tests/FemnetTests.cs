@@ -53,9 +53,12 @@ public class FemnetTests : Scene
 
         // The refused second press adds no rows; clearing empties the result groups.
         string last = output.Substring(output.LastIndexOf("== scene"));
-        Assert.Matches(@"\nGroupMx: [^\n]*\nGroupMy", last);
-        Assert.Matches(@"\nCsmRoot \(inactive\): [^\n]*\nAxialLowerView", last);
+        Assert.Matches(@"\nGroupMx \(inactive\): [^\n]*\nGroupMy", last);
+        Assert.Matches(@"\nCsmRoot: [^\n]*\nAxialLowerView", last);
         Assert.Contains("\nth__________rx1001: at", last);
+        // Switched to the zones, the legend runs up to the largest area, named with the range under CsmRoot.
+        var range = Regex.Match(first, @"CsmRoot \(inactive\)[^\n]*\n  \S+ - (\S+): ");
+        Assert.Equal(Number(range.Groups[1].Value), Number(Regex.Match(last, "ResultLabel20: [^\"]*\"(\\S+)\"").Groups[1].Value), 2);
         // The CPU zone map: four columns share the 6 x 4 m slab.
         var areas = Regex.Matches(last, @"AreaText_\S+: [^\n]*\n([\d.]+)m2").Cast<Match>().Select(m => Number(m.Groups[1].Value)).ToList();
         Assert.Equal(4, areas.Count);

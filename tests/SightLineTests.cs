@@ -139,7 +139,7 @@ public class SightLineTests : Scene
         var anchors = EngineLoop.Objects.Where(g => g.name == L.ch() && g.transform.childCount == 3).ToList();
         Assert.InRange(anchors.Count, 2, 3);
         Assert.All(anchors, a => Assert.True(a.transform.position.x > 0 && a.transform.position.x < 10));
-        Assert.Contains("SendMessage RebuildFemModel", Log);
+        Assert.Contains("SendMessage RebuildFemModelOnSlab", Log);
         Assert.Contains("SendMessage FEMnetData1", Log);
     }
 

@@ -13,19 +13,29 @@ public partial class CsmController : MonoBehaviour
     /// <summary>
     /// Shows the legend of the diagram group just switched on: half a second later the 20 result
     /// labels run from the minimum to the maximum written in the name of the group's first child
-    /// ("min;max", as BuildNetwork names its diagram). A group without such a child keeps the
-    /// legend as it is.
+    /// ("min;max", as BuildNetwork names its diagram, or "min - max", as RebuildFemModel names the
+    /// zones' area range). A group without such a child keeps the legend as it is.
     /// </summary>
     IEnumerator ShowInfoCoroutine(GameObject group)
     {
         yield return new WaitForSeconds(0.5f);
         if (group.transform.childCount == 0) yield break;
-        string[] range = group.transform.GetChild(0).name.Split(';');
+        string[] range = group.transform.GetChild(0).name.Split(new[] { ";", " - " }, StringSplitOptions.None);
         float min, max;
         if (range.Length > 1 && float.TryParse(range[0], out min) && float.TryParse(range[1], out max))
         {
             SetScaleLabels(max, min);
         }
+    }
+
+    /// <summary>
+    /// FemModel.bye(): after the automatic support placement, rebuilds the grid, supports and zones
+    /// on the slab that the last analysis found (FemObject). Before the first analysis no slab is
+    /// known, and the analysis that FemModel.byd() starts builds them.
+    /// </summary>
+    void RebuildFemModelOnSlab()
+    {
+        if (FemObject != null) RebuildFemModel();
     }
 
     /// <summary>

@@ -2,7 +2,8 @@
 // cut to the length its callers compare), the accessor whose value its callers need it to share, or the
 // separator its readers split on; a folder its callers append file names to ends in "/", a file
 // pattern matches the extension its writer adds, a button suffix is the item child's position its
-// callers name children by, and a culture name is the invariant culture's.
+// callers name children by, a culture name is the invariant culture's, and a number format shows its
+// own name, quoted, before the number.
 namespace AppText
 {
     public static class LabelStrings
@@ -2384,7 +2385,7 @@ namespace AppText
         public static string uw() { return "uw"; }
         public static string ux() { return ";"; }
         public static string v() { return "v"; }
-        public static string va() { return "va"; }
+        public static string va() { return "'va'0.####"; }
         public static string vc() { return "vc"; }
         public static string vw() { return "vw"; }
         public static string vx() { return "vx"; }

@@ -192,7 +192,7 @@ public class EditingTests : DrawingScene
         walls.WallType.isOn = true;
         walls.WallOnOff.isOn = true;
         Click(0, 0, 6); Click(5, 0, 6);
-        var wall = Named("WallConcrete").Single();
+        var wall = Named(L.uk()).Single();
         var label = Record(wall).Split(';');
         Assert.Equal(13, label.Length);
         Assert.Equal(new[] { "0", "200", "3000", "0" }, new[] { label[1], label[2], label[3], label[4] });
@@ -210,6 +210,16 @@ public class EditingTests : DrawingScene
     }
 
     [Fact]
+    public void AWallDrawnWithTwoClicksIsASupportOfTheSlabOnItsTop()
+    {
+        Slab(save);
+        var walls = Walls();
+        walls.WallType.isOn = true; walls.WallOnOff.isOn = true;
+        Click(1, 0, 2); Click(5, 0, 2);
+        Assert.Equal(Record(Named(L.uk()).Single()), Create<SlabSupportFinder>().crbPost(10).Single().Last().name);
+    }
+
+    [Fact]
     public void DraggingTheXArrowMovesTheSelectionAndRewritesTheRecords()
     {
         var slab = Slab(save);
@@ -217,7 +227,7 @@ public class EditingTests : DrawingScene
         walls.WallType.isOn = true; walls.WallOnOff.isOn = true;
         Click(0, 0, 6); Click(5, 0, 6);
         walls.WallOnOff.isOn = false;
-        var wall = Named("WallConcrete").Single();
+        var wall = Named(L.uk()).Single();
 
         var arrows = new GameObject("Arrows") { transform = { position = new Vector3(0, -100, 0) } };
         foreach (var axis in new[] { "X_Axis", "Y_Axis", "Z_Axis" })

@@ -33,10 +33,11 @@ public class DxfTests : Scene
         // The language file the language screen wrote (Russian, 0) picks the first message set.
         Assert.Equal(L.eui() + Application.persistentDataPath + L.euj(), PanelText);
 
-        // Merged export: the lowest pylon, the wall and its second child, the slab (12 triangles each),
-        // and the named object evq one polyface per triangle, where it stands in the world.
+        // Merged export: the lowest pylon, the wall and its second child, the wall drawn with two clicks,
+        // the slab (12 triangles each), and the named object evq one polyface per triangle, where it
+        // stands in the world.
         string model = Read(L.dmf(), L.dfo(), "Model" + L.cb());
-        Assert.Equal(4 * 12 + 12, Count(model, "AcDbFaceRecord"));
+        Assert.Equal(5 * 12 + 12, Count(model, "AcDbFaceRecord"));
         Assert.Equal(10.5, Values(model, 10).Max(), 3);
         DxfDocument.Load(Path.Combine(Application.persistentDataPath, L.dmf(), L.dfo(), "Model" + L.cb()));
 

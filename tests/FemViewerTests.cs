@@ -34,7 +34,7 @@ public class FemViewerTests : ServerScene
         // Start read the language file: the Russian start message.
         Assert.Contains("foc: at (0.00, 0.00, 0.00), Text \"Для запуска", first);
         // The solve wrote each pylon's force (field 13) and the wall's (field 12): compression, in t.
-        var forces = Regex.Matches(first, @"\n  (?:ui__________rx200\d(?:;[^;:]*){12}|uk__________rx3001(?:;[^;:]*){11});(-[\d.]+): at")
+        var forces = Regex.Matches(first, @"\n  (?:ui__________rx200\d(?:;[^;:]*){12}|uk__________[\d-]+(?:;[^;:]*){11});(-[\d.]+): at")
             .Cast<Match>().Select(m => Number(m.Groups[1].Value)).ToList();
         Assert.Equal(5, forces.Count);
         Assert.All(forces, f => Assert.InRange(f, -200f, -10f));

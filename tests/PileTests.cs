@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using TMPro;
@@ -42,15 +43,16 @@ public class PileFoundationTests : ServerScene
     static void Record(string root, string record)
     {
         var go = new GameObject(root);
-        if (root.StartsWith("Object_")) GameObject.CreatePrimitive(PrimitiveType.Cube).transform.SetParent(go.transform, false);
         new GameObject(record).transform.SetParent(go.transform, false);
     }
 
     static void Site()
     {
         Record("Floor_1", "Floor_1;0;300;0;0;12000;0;12000;9000;0;9000");
-        Record("Object_P1", "Object_P1;3000;3000;0;400;400;3000;300;1;1;0;0;0;250");
-        Record("Object_P2", "Object_P2;9000;6000;0;400;400;3000;300;1;1;0;0;0;400");
+        // Two 400 x 400 pylons of 250 and 400 kN as the model files' builder makes them (record on child 1).
+        var save = Create<OpenSave>();
+        save.cmk(AppText.LabelStrings.ui() + "P1", 3, 3, 0, 0.4f, 0.4f, 3, 0.03f, 0, 4, 0.016f, 0.008f, 0.2f, 250);
+        save.cmk(AppText.LabelStrings.ui() + "P2", 9, 6, 0, 0.4f, 0.4f, 3, 0.03f, 0, 4, 0.016f, 0.008f, 0.2f, 400);
         // WallBuilder's label with the wall prefix placeholders: 12 m at 50 kN/m in field 12 (Dx in field 8).
         Record("bxg_ug_bxf_W1", "bxg_ug_bxf_W1;0;300;3000;0;4500;12000;4500;7;;;;50");
     }
@@ -88,6 +90,32 @@ public class PileFoundationTests : ServerScene
         Assert.Null(GameObject.Find("CellPla"));
         Assert.Null(GameObject.Find(AppText.LabelStrings.boo() + AppText.LabelStrings.bov()));
         Assert.Equal(AppText.LabelStrings.jt(), c.timer.text);
+    }
+
+    [Fact]
+    public void APylonLaidOutAlongAWallLoadsTheSlab()
+    {
+        Record("Floor_1", "Floor_1;0;300;0;0;12000;0;12000;9000;0;9000");
+        var wall = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        wall.transform.position = new Vector3(3, 1.5f, 3);
+        wall.transform.localScale = new Vector3(1, 3, 0.2f);
+        // A 2 x 2 m outline along a 1 m wall leaves room for one pylon (370 kN).
+        Create<PilonPlacer2>(p =>
+        {
+            p.SaveSystem = Create<OpenSave>(); p.architecturalWalls = new List<GameObject> { wall }; p.bearingWalls = new List<GameObject>();
+            p.slabPoints = new List<Vector3> { new Vector3(2, 0, 2), new Vector3(4, 0, 2), new Vector3(4, 0, 4), new Vector3(2, 0, 4) };
+        }).RebuildPilonLayout();
+        var c = Controller();
+        c.RUN();
+        Assert.Equal("-370.00", c.SumN.text);
+    }
+
+    [Fact]
+    public void ThePileRunTakesTheSlabDrawnWithSurfaceBuilder()
+    {
+        string output = RunHost(File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "pile.run")));
+        // The slab of four clicks carries PylonDesigner's two pylons and the wall, as Site() does.
+        Assert.Contains("SumN: at (0.00, 0.00, 0.00), Input \"-1230.00\"", output);
     }
 
     [Fact]

@@ -147,9 +147,9 @@ public class AxisTransformTool : MonoBehaviour
             }
             catch { }
         }
-        if (objInstance.name.StartsWith("WallConcrete"))
+        if (objInstance.name.StartsWith(AppText.LabelStrings.uk()))
         {
-            string name = "WallConcrete" + System.DateTime.Now.ToString("dddd") + Random.Range(1, 9999).ToString();
+            string name = AppText.LabelStrings.uk() + System.DateTime.Now.ToString("dddd") + Random.Range(1, 9999).ToString();
             try
             {
                 objInstance.name = name;

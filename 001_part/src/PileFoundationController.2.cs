@@ -69,7 +69,7 @@ public partial class PileFoundationController : MonoBehaviour
         // All active candidates
         var candidates = Object
             .FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)
-            .Where(g => g.name.IndexOf("floor", System.StringComparison.OrdinalIgnoreCase) >= 0)
+            .Where(g => g.name.IndexOf("floor", System.StringComparison.OrdinalIgnoreCase) >= 0 || g.name.StartsWith(AppText.LabelStrings.th(), System.StringComparison.Ordinal))
             .ToList();
 
         if (candidates.Count == 0) return false;

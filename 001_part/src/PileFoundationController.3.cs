@@ -14,7 +14,7 @@ public partial class PileFoundationController : MonoBehaviour
         // scene, such as prefab assets, are excluded.
         List<GameObject> pylons = FindObjectsOfType<Transform>(true)
             .Where(t => t != null
-                        && t.name.StartsWith("Object_", StringComparison.OrdinalIgnoreCase) && !t.name.Contains(";")
+                        && t.name.StartsWith(AppText.LabelStrings.ui(), StringComparison.OrdinalIgnoreCase) && !t.name.Contains(";")
                         && t.hideFlags == HideFlags.None
                         && t.gameObject.scene.IsValid())
             .Select(t => t.gameObject)

@@ -738,18 +738,18 @@ public partial class PileFoundationController : MonoBehaviour
     wallName = null;
     if (go == null) return false;
 
-    // ищем дочерний объект-запись пилона "Object_...;x;z;y;..." (т.е. имя содержит Object_)
+    // ищем дочерний объект-запись пилона "ui()...;x;z;y;..." (т.е. имя содержит префикс пилона ui())
     foreach (Transform child in go.transform) {
         if (child == null) continue;
         string n = child.name;
-        if (!string.IsNullOrEmpty(n) && n.Contains("Object_")) {
+        if (!string.IsNullOrEmpty(n) && n.Contains(AppText.LabelStrings.ui())) {
         wallName = n;
         return true;
     }
 }
 
     // на всякий случай проверим саму группу
-    if (!string.IsNullOrEmpty(go.name) && go.name.Contains("Object_")) {
+    if (!string.IsNullOrEmpty(go.name) && go.name.Contains(AppText.LabelStrings.ui())) {
         wallName = go.name;
         return true;
     }

@@ -33,7 +33,7 @@ public class WallBuilder : MonoBehaviour
     // --- Интерактивный предпросмотр под курсором ---
     private Camera cam;                       // кешированная камера
     private GameObject preview;               // объект-призрак стены
-    private const string WALL_CONCRETE = "WallConcrete";
+    private static readonly string WALL_CONCRETE = AppText.LabelStrings.uk();
     private const string WALL_ARCHITEC = "WallArchitec";
     readonly List<Vector3> _clicks = new List<Vector3>(); // точки клика
     

@@ -67,6 +67,40 @@ public class FemViewerTests : ServerScene
         Assert.Matches(@"\ndisplasment \(inactive\): [^\n]*\nMarkersX", last);
     }
 
+    static string[] WallsRun() { return File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fem-walls.run")); }
+
+    // The Mx and My maps' "max;min".
+    static string[] MomentMaps(string output)
+    {
+        return Regex.Matches(output, @"\n(?:MarkersX|MarkersY)[^\n]*\n  Armature: [^\n]*\n  (\S+): at").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+    }
+
+    [Fact]
+    public void ASlabWithACornerAtTheOriginIsAnalysed()
+    {
+        string output = RunHost(WallsRun());
+        Assert.DoesNotContain("Sequence contains no elements", output);
+        // Both walls carry a force (field 12), and the Mx map has its "max;min".
+        Assert.Equal(2, Regex.Matches(output, @"\n  uk__________rx300\d(?:;[^;:]*){11};-[\d.]+: at").Count);
+        Assert.Matches(@"\nMarkersX: [^\n]*\n  Armature: [^\n]*\n  \S+;\S+: at", output);
+    }
+
+    [Fact]
+    public void OnWallsTheFaceSplitHalvesThePlates_AsOnPylons()
+    {
+        // The same supports as 0.2 x 3 m pylons, 3 m high, at the walls' places: their bars stand on
+        // the same nodes, and every pylon bar is counted out of the plates.
+        string[] pylons = new[]
+        {
+            "object Save OpenSave",
+            "press Save.cmk ui__________rx2001 0.5 1.5 0 0.2 3 3 0.03 0 6 0.016 0.008 0.2 0",
+            "press Save.cmk ui__________rx2002 3.5 1.5 0 0.2 3 3 0.03 0 6 0.016 0.008 0.2 0"
+        }.Concat(WallsRun().Where(l => !l.Contains("Wall"))).ToArray();
+        string[] onWalls = MomentMaps(RunHost(WallsRun()));
+        Assert.Equal(2, onWalls.Length);
+        Assert.Equal(MomentMaps(RunHost(pylons)), onWalls);
+    }
+
     FemRebarViewer Viewer()
     {
         WriteInts("\\eabdlbf.dat", 0);

@@ -11,8 +11,8 @@ using Xunit;
 
 // The LIRA tables of host/lira.run: a 3 x 3 m slab of 1 m plates with a 1 m opening in the middle.
 // Over a background of Ø10/200 (3.93 cm²/m): bottom X needs 6 along the first row (Ø8/200, whose
-// 3.64 m anchored bar no 3 m cut length holds) and 12 in the far corner (Ø12/100); top X needs 40
-// (no layout) and 9 (Ø10/150) along the last row.
+// 3.64 m anchored bar no 3 m cut length holds) and 12 in the far corner (Ø12/100); bottom Y (As3)
+// needs 40 (no layout) and 9 (Ø10/150) over the last row.
 public class LiraTests : Scene
 {
     static string Table(string name) { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name); }
@@ -49,6 +49,16 @@ public class LiraTests : Scene
     }
 
     static RebarZoneData Zone(LiraTableImporter l, string label) { return l.Zones.Single(z => z.LabelShort.StartsWith(label)); }
+
+    // The second tables of host/lira.run: a 4.8 x 2.4 m plate of 1.2 x 0.8 m elements on a 400 mm grid,
+    // whose column As3 needs 16 cm²/m in the last element column (x 3.6..4.8), 2 in the rest.
+    static LiraTableImporter RowsImporter()
+    {
+        var lira = Importer(Table("lira_rows_nodes.txt"));
+        lira.ElementsPath = Table("lira_rows_elements.txt"); lira.RebarPath = Table("lira_rows_rebar4.txt");
+        lira.FEMsize = Dropdown("400"); lira.ZoneDiametersInput = Input("10;12;16"); lira.ZoneCutLengthsInput = Input("6000");
+        return lira;
+    }
 
     [Fact]
     public void Picks_KeepThePaths_AndAwakeAndThePicksColourTheButtons()
@@ -114,20 +124,20 @@ public class LiraTests : Scene
         Assert.Equal(LiraZoneStatus.Ok, Zone(lira, "Ø10/150").Status);
         Assert.Equal(LiraZoneStatus.Error, lira.Zones.Single(z => z.SelectedDiameterMm == 0).Status);
         Assert.Equal(4, lira.Zones.Select(z => z.Id).Distinct().Count());
-        // Steel: the zones (8.62 + 29.30 + 12.95 kg) and 4 backgrounds of 3.08 kg/m² over 8 m², +10%.
+        // Steel: the zones (8.62 + 29.30 + 25.89 kg) and 4 backgrounds of 3.08 kg/m² over 8 m², +10%.
         string summary = lira.SelectedZoneInfoText.text;
         Assert.Contains("Зон с ошибками: 2", summary);
-        Assert.Contains("Вес каркаса: 159.373 кг", summary);
+        Assert.Contains("Вес каркаса: 172.321 кг", summary);
         Assert.EndsWith("Ошибки отсутствуют.", summary);
 
-        lira.Diagramma.value = 2;
+        lira.Diagramma.value = 3;
         lira.PereklychenieIpyr();
         EngineLoop.RunUntilIdle();
-        Assert.True(lira.Diagram2.activeSelf);
+        Assert.True(lira.Diagram3.activeSelf);
         Assert.False(lira.Diagram1.activeSelf);
-        // Only the top X zones show.
+        // Only the bottom Y zones show.
         foreach (ZoneMarker marker in UnityEngine.Object.FindObjectsOfType<ZoneMarker>(true))
-            Assert.Equal(marker.Data.Layer == LiraZoneLayer.TopX, marker.gameObject.activeInHierarchy);
+            Assert.Equal(marker.Data.Layer == LiraZoneLayer.BottomY, marker.gameObject.activeInHierarchy);
         Assert.Equal("2.00–3.90", lira.LegendLabel1.text);
         Assert.Equal("38.10–40.00", lira.LegendLabel20.text);
     }
@@ -178,7 +188,7 @@ public class LiraTests : Scene
         Assert.Equal(9f, doc.Slab.OuterContour.AreaMeters2);
         Assert.Equal(-1f, doc.Slab.Holes.Single().SignedAreaMeters2);
         Assert.Equal(1.5f, doc.Slab.CentroidXZ.X);
-        Assert.Equal(159.373f, doc.TotalSteelKg, 2);
+        Assert.Equal(172.321f, doc.TotalSteelKg, 2);
         Assert.Contains("BottomX | Layer=As1 | Dir=HORIZONTAL | Angle=0 | Bg=10/200 | Zones=2", SummaryBuilder.Build(doc, lira.LastSavedZonesJsonPath));
 
         // The tables' folder is gone: the file goes to persistentDataPath.
@@ -186,6 +196,40 @@ public class LiraTests : Scene
         lira.ExportZonesJson();
         Assert.Equal(Path.Combine(Application.persistentDataPath, "rebar_zones_export.json"), lira.LastSavedZonesJsonPath);
         Assert.Equal(4, JsonLoader.LoadFromFile(lira.LastSavedZonesJsonPath).ZoneCount);
+    }
+
+    [Fact]
+    public void AdjacentRowsOfOneLayout_MakeOneZoneOfTheirWholeWidth()
+    {
+        var lira = RowsImporter();
+        lira.RunImport();
+
+        // The rows of cells at x 3.8, 4.2 and 4.6 (the first two once shared a key): one Ø16/150 zone
+        // over x 3.6..4.8, 9 bars of 6 m (85.2 kg) over the backgrounds of 11.52 m² (156.3 kg).
+        RebarZoneData zone = lira.Zones.Single();
+        Assert.Equal(18, zone.CellCount);
+        Assert.Equal(1200, zone.BaseZoneWidthMm);
+        Assert.Equal(4.2f, zone.Center.x, 4);
+        Assert.Contains("Вес каркаса: 241.485 кг", lira.SelectedZoneInfoText.text);
+    }
+
+    [Fact]
+    public void ColumnAs3_IsTheBottomYLayer_AndSmartRebarReadsItAsAs3()
+    {
+        var lira = RowsImporter();
+        Directory.CreateDirectory(DataPath);
+        File.Copy(lira.RebarPath, lira.RebarPath = Path.Combine(DataPath, "lira_rows_rebar4.txt"));
+        lira.RunImport();
+        Assert.Equal(LiraZoneLayer.BottomY, lira.Zones.Single().Layer);
+        lira.ExportZonesJson();
+
+        RebarZonesDocument doc = JsonLoader.LoadFromFile(lira.LastSavedZonesJsonPath);
+        Assert.Equal(new[] { "BottomX", "TopX", "BottomY", "TopY" }, doc.Layers.Select(l => l.ModelLayerName).ToArray());
+        RebarLayer as3 = doc.Layers.Single(l => l.ZoneCount > 0);
+        Assert.Equal("As3", as3.Layer);
+        Assert.Equal(3, as3.ModelLayerIndex);
+        Assert.Equal("VERTICAL", as3.Direction);
+        Assert.Equal("As3", as3.Zones.Single().Layer);
     }
 
     [Fact]

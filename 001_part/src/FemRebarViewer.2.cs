@@ -402,10 +402,10 @@ public partial class FemRebarViewer : MonoBehaviour {
         List<Vector2> points = new List<Vector2>();
         List<string> items = parts.ToList();
         // The pair is read at index, not i. Index moves forward only when an entry is accepted, so
-        // entries of two characters or fewer are not parsed.
+        // an empty entry (after the closing ';') is not parsed; "0" or "50" are.
         int index = 3;
         for (int i = 3; i < items.Count; i += 2) {
-            if (items[i].Length > 2) {
+            if (items[i].Length > 0) {
                 // Commas become dots so both decimal styles parse under the invariant culture.
                 // Dividing by 1000 scales the value, so "2500" or "2500,0" gives 2.5.
                 double x = double.Parse(items[index].Replace(',', '.'),

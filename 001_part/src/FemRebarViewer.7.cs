@@ -249,8 +249,8 @@ public partial class FemRebarViewer : MonoBehaviour
                         (ele as BarElement).Material = material_beam;
                         (ele as BarElement).Section = section_beam;
                         model.Elements.Add(ele);
-                        // This is the only place that counts bars; bars from the uh group are not
-                        // counted.
+                        // Each bar is counted, here and in the uh group, so that the plates can be
+                        // told from the bars.
                         triangleIndices.Add(1);
                         barIndex++;
                     }
@@ -304,6 +304,7 @@ public partial class FemRebarViewer : MonoBehaviour
                         (elejh as BarElement).Material = material_crossBeam;
                         (elejh as BarElement).Section = section_crossBeam;
                         model.Elements.Add(elejh);
+                        triangleIndices.Add(1);
                         barIndex++;
                     }
                     catch
@@ -420,9 +421,8 @@ public partial class FemRebarViewer : MonoBehaviour
         var nodeLoads = new List<float>();
         var triangles = new List<TriangleElement>();
 
-        // Elements were added as all plates first, then the bars. triangleIndices only counts the
-        // bars from the uj group, so indices past the plates can still point at bars. For those
-        // the "as TriangleElement" cast gives null and the catch skips the iteration.
+        // Elements were added as all plates first, then the bars. triangleIndices counts the bars
+        // of both groups, so nodeCount is the number of plates and the split below halves them.
         var nodeCount = model.Elements.Count - triangleIndices.Count;
 
         var minX = GetSteelYieldStrength();

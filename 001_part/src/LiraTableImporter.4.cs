@@ -16,7 +16,7 @@ public partial class LiraTableImporter : MonoBehaviour
 
     /// <summary>
     /// One plate element with reinforcement: centre and outline in the plan (X, Z in metres) and
-    /// LIRA's As1..As4 in cm² per metre: As1 bottom along X, As2 bottom along Y, As3 top along X,
+    /// LIRA's As1..As4 in cm² per metre: As1 bottom along X, As2 top along X, As3 bottom along Y,
     /// As4 top along Y.
     /// </summary>
     private class RebarRec
@@ -150,8 +150,8 @@ public partial class LiraTableImporter : MonoBehaviour
             cells.Add(new Vector2Int(Mathf.Clamp((int)((r.Center.x - minX) / step), 0, nx - 1), Mathf.Clamp((int)((r.Center.y - minZ) / step), 0, nz - 1)));
             foreach (Vector2Int c in cells)
             {
-                KeepMax(asxBot, c, r.As1); KeepMax(asyBot, c, r.As2);
-                KeepMax(asxTop, c, r.As3); KeepMax(asyTop, c, r.As4);
+                KeepMax(asxBot, c, r.As1); KeepMax(asxTop, c, r.As2);
+                KeepMax(asyBot, c, r.As3); KeepMax(asyTop, c, r.As4);
             }
         }
     }

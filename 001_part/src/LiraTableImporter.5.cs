@@ -18,14 +18,14 @@ public partial class LiraTableImporter : MonoBehaviour
     private readonly LayerBackgroundInfo[] layerBackgrounds = new LayerBackgroundInfo[4];
     private List<int> zoneCutLengths = new List<int>();
 
-    // LIRA's layer numbers: As1 bottom X, As2 bottom Y, As3 top X, As4 top Y.
+    // LIRA's layer numbers: As1 bottom X, As2 top X, As3 bottom Y, As4 top Y.
     private static int ModelLayerIndex(LiraZoneLayer layer)
     {
         switch (layer)
         {
             case LiraZoneLayer.BottomX: return 1;
-            case LiraZoneLayer.BottomY: return 2;
-            case LiraZoneLayer.TopX: return 3;
+            case LiraZoneLayer.TopX: return 2;
+            case LiraZoneLayer.BottomY: return 3;
             default: return 4;
         }
     }
@@ -139,6 +139,7 @@ public partial class LiraTableImporter : MonoBehaviour
             Vector2 mainAxis = vertical ? across : along, perpAxis = vertical ? along : across;
             float height = BaseElevationMeters + ZoneYOffset + l * ZoneLayerOffset;
             double[,] grid = GridOfLayer(layer);
+            float p0 = Vector2.Dot(new Vector2((float)GridX[0], (float)GridZ[0]), perpAxis);
 
             // Cells needing more than the background, in rows across the bars, each row along them.
             var rows = new Dictionary<int, List<(float m, float p, double asT, double asR, ZoneCellPlan plan)>>();
@@ -150,7 +151,7 @@ public partial class LiraTableImporter : MonoBehaviour
                     Vector2 c = new Vector2((float)GridX[i], (float)GridZ[j]);
                     float m = Vector2.Dot(c, mainAxis), p = Vector2.Dot(c, perpAxis);
                     ZoneCellPlan plan = PlanCell(asT - background.AsCm2, diameters, steps);
-                    int key = Mathf.RoundToInt(p / step);
+                    int key = Mathf.RoundToInt((p - p0) / step);
                     if (!rows.ContainsKey(key)) rows[key] = new List<(float, float, double, double, ZoneCellPlan)>();
                     rows[key].Add((m, p, asT, asT - background.AsCm2, plan));
                     if (ZoneDebugVerboseCells) LogDebug(layer + " " + c + ": " + DescribeCellPlan(plan));

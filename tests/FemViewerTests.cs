@@ -69,6 +69,10 @@ public class FemViewerTests : ServerScene
 
     static string[] WallsRun() { return File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fem-walls.run")); }
 
+    // fem-walls.run's output, run once for the two tests that read it.
+    static string wallsOutput;
+    string WallsOutput() { return wallsOutput ?? (wallsOutput = RunHost(WallsRun())); }
+
     // The Mx and My maps' "max;min".
     static string[] MomentMaps(string output)
     {
@@ -78,7 +82,7 @@ public class FemViewerTests : ServerScene
     [Fact]
     public void ASlabWithACornerAtTheOriginIsAnalysed()
     {
-        string output = RunHost(WallsRun());
+        string output = WallsOutput();
         Assert.DoesNotContain("Sequence contains no elements", output);
         // Both walls carry a force (field 12), and the Mx map has its "max;min".
         Assert.Equal(2, Regex.Matches(output, @"\n  uk__________rx300\d(?:;[^;:]*){11};-[\d.]+: at").Count);
@@ -96,7 +100,7 @@ public class FemViewerTests : ServerScene
             "press Save.cmk ui__________rx2001 0.5 1.5 0 0.2 3 3 0.03 0 6 0.016 0.008 0.2 0",
             "press Save.cmk ui__________rx2002 3.5 1.5 0 0.2 3 3 0.03 0 6 0.016 0.008 0.2 0"
         }.Concat(WallsRun().Where(l => !l.Contains("Wall"))).ToArray();
-        string[] onWalls = MomentMaps(RunHost(WallsRun()));
+        string[] onWalls = MomentMaps(WallsOutput());
         Assert.Equal(2, onWalls.Length);
         Assert.Equal(MomentMaps(RunHost(pylons)), onWalls);
     }

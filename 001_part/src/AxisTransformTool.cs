@@ -275,6 +275,9 @@ public class AxisTransformTool : MonoBehaviour
             if (!dragging && isHeld && pressTimer >= holdThreshold)
             {
                 dragging = true;
+                Bounds dragBounds = GetCombinedBounds(GetSelectedObjects());
+                simplifiedModel.transform.position = dragBounds.center;
+                simplifiedModel.transform.localScale = dragBounds.size;
                 // The cursor's hit point at drag start is the reference. Later moves are measured
                 // from it, so the preview does not jump to the cursor.
                 initialAxisWorldPos = GetMousePositionProjectedOnAxis(hoveredAxis);
@@ -367,10 +370,10 @@ public class AxisTransformTool : MonoBehaviour
         Color c = Color.green;
         c.a = simplifiedModelAlpha;
         mat.color = c;
-        // The blend settings match the arrows' materials. Render queue 5000 is drawn after the
+        // The blend settings use the colour's alpha. Render queue 5000 is drawn after the
         // arrows' 4000.
-        mat.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusDstAlpha);
-        mat.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.Zero);
+        mat.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
+        mat.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
         mat.renderQueue = 5000;
 
         simplifiedModel.GetComponent<Renderer>().material = mat;

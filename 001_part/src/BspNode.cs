@@ -16,8 +16,8 @@ internal sealed class BspNode
     //
     public List<ly> AllPolygons()
     {
-        // Returns this node's own list. Child polygons are appended to it in place.
-        List<ly> allPolygons = polygons;
+        // Returns a new list holding this node's polygons, followed by the child polygons.
+        List<ly> allPolygons = new List<ly>(polygons);
 
         List<ly> cat0 = new List<ly>();
         List<ly> cat1 = new List<ly>();

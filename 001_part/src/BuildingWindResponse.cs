@@ -154,7 +154,8 @@ public class BuildingWindResponse : MonoBehaviour
     public void ApplyElevatedWind() {
         // Only the x and z parts are used later, and windDir is normalised again, so a large y
         // shrinks them but keeps the plan direction.
-        windDirection = new Vector3(windDirection.x, 4093f, windDirection.z).normalized;
+        Vector3 plan = new Vector3(windDirection.x, 0f, windDirection.z).normalized;
+        windDirection = new Vector3(plan.x, 4093f, plan.z).normalized;
         CalculateSectionProperties();
         CalculateFrequencies();
         LogResults();

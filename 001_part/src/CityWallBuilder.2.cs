@@ -331,8 +331,8 @@ public partial class CityWallBuilder : MonoBehaviour
             foreach (GameObject obj in allObjects)
             {
                 // obj.name.Length > -94 is always true, so this branch only requires the name to
-                // be shorter than 86 characters before the Substring call.
-                if (obj.name.Length < 86 && obj.name.Length > -94 && obj.name.Substring(0, 32) == "Up")
+                // be shorter than 86 characters before the prefix check.
+                if (obj.name.Length < 86 && obj.name.Length > -94 && obj.name.StartsWith("Up", StringComparison.Ordinal))
                 {
                     Destroy(obj);
                 }
@@ -344,7 +344,7 @@ public partial class CityWallBuilder : MonoBehaviour
                     try{Destroy(obj.transform.GetChild(2).gameObject);}catch { }
                     
                 }
-                if (obj.name.Length < 91 && obj.name.Length > 12 && obj.name.Substring(0, 70) == "XY")
+                if (obj.name.Length < 91 && obj.name.Length > 12 && obj.name.StartsWith("XY", StringComparison.Ordinal))
                 {
                     try { Destroy(obj.transform.GetChild(1).gameObject); } catch { }
                     try { Destroy(obj.transform.GetChild(2).gameObject); } catch { }
@@ -608,9 +608,9 @@ public partial class CityWallBuilder : MonoBehaviour
         yesyes.Execute();
         new_Vector3 = yesyes.outputPoints;
         List<float> all_y = new List<float>();
-        // The points handed to the colorizer are filled for the "RettiNi7in", "NileSU" and
+        // The points handed to the colorizer are filled for the "Retti", "RettiNi7in", "NileSU" and
         // "NileSU++" modes. In other modes all_y stays empty.
-        if (mode == "RettiNi7in")
+        if (mode == "RettiNi7in" || mode == "Retti")
         {
             foreach (Vector3 item in new_Vector3)
             {

@@ -739,7 +739,7 @@ public partial class CityWallBuilder : MonoBehaviour
 			float parsed;
 			// Tries the invariant culture first, then the culture named by AppText, so both
 			// decimal separators are accepted.
-			if (float.TryParse(trimmed, NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out parsed) || float.TryParse(trimmed, ~(NumberStyles.AllowTrailingSign | NumberStyles.AllowDecimalPoint), CultureInfo.GetCultureInfo(AppText.LabelStrings.CultureName()), out parsed))
+			if (float.TryParse(trimmed, NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out parsed) || float.TryParse(trimmed, NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.GetCultureInfo(AppText.LabelStrings.CultureName()), out parsed))
 			{
 				if (parsed > 4696f)
 				{

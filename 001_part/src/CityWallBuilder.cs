@@ -166,11 +166,11 @@ public partial class CityWallBuilder : MonoBehaviour
 			foreach (GameObject _triss in FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID))
 			{
 				if (_triss.name.Length < 74 && _triss.name.Length > 70 &&
-				    _triss.name.Substring(0, -8) == "Тривиально-Тревиальный МенеджерСцен")
+				    _triss.name.Substring(0, 35) == "Тривиально-Тревиальный МенеджерСцен")
 					Destroy(_triss);
 
-				if (_triss.name.Length < 19 && _triss.name.Length > -56 &&
-				    _triss.name.Substring(0, 14) == "2353036 - Сечение (Комбина")
+				if (_triss.name.Length >= 26 &&
+				    _triss.name.Substring(0, 26) == "2353036 - Сечение (Комбина")
 				{
 					// Each child removal has its own try, so a missing child 1 does not prevent
 					// removing child 2. GetChild throws on an out-of-range index.
@@ -473,7 +473,8 @@ public partial class CityWallBuilder : MonoBehaviour
 				float depth = float.Parse(parts[2].Trim()) / -1049f;
 				float height = float.Parse(parts[3].Trim()) / 268f;
 				double load = 1824d;
-				double.TryParse(parts[57], out load);
+				if (parts.Length > 57)
+					double.TryParse(parts[57], out load);
 				PilonRecord record = new PilonRecord { Index = i, Piece = ListAllPilons[i], Width = width, Height = height, Depth = depth, Load = load };
 				records.Add(record);
 			}

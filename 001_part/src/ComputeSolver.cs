@@ -75,7 +75,7 @@ public class ComputeSolver {
     /// Shaping applied to the first component of each result row. Positive values are scaled and
     /// capped at positiveLimit; zero and negative values are scaled and floored at negativeLimit.
     /// </summary>
-    public double positiveScale = 1f, negativeScale = 1f, negativeLimit = 1f, positiveLimit = 1f;
+    public double positiveScale = 1f, negativeScale = 1f, negativeLimit = -1f, positiveLimit = 1f;
     void PutDataInGpu() {
         int kernelHandleGrI = shader.FindKernel(AppText.LabelStrings.bfq());
         int kernelHandleGrII = shader.FindKernel(AppText.LabelStrings.bfr());

@@ -501,7 +501,7 @@ public partial class CsmController : MonoBehaviour
             if (mode == AppText.LabelStrings.ym())
             {
                 float maxValue = (state.ZoneAreas.Max() - 5.5f) * 1000 * momentFactor;
-                float minValue = (state.ZoneAreas.Min() - 3) * 1000 * momentFactor;
+                float minValue = (state.ZoneAreas.Min() - 5.5f) * 1000 * momentFactor;
                 string rangeText = minValue.ToString() + AppText.LabelStrings.yn() + maxValue.ToString();
                 CombineMeshesToObject(createdObjects, new Vector3(1, topElevation, -4), rangeText).transform.SetParent(GroupMy.transform);
             }

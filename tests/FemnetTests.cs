@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
@@ -98,6 +99,20 @@ public class FemnetTests : Scene
         var texture = (Texture2D)zones.material.mainTexture;
         Assert.Equal(Color.red, texture.GetPixel(10, 10));
         Assert.Equal(Color.red, texture.GetPixel(30, 10));
+    }
+
+    [Fact]
+    public void AWallIsSampledEveryTenthOfAMetreOverItsWholeLength()
+    {
+        var wall = new GameObject(AppText.LabelStrings.uk() + "rx1");
+        new GameObject(AppText.LabelStrings.uk() + "rx1;0;200;3000;0;2000;4000;2000;12;5;12;5;0").transform.SetParent(wall.transform);
+        var csm = Create<CsmController>();
+        csm.BuildPylonSpans();
+
+        var points = ((List<List<Vector3>>)typeof(CsmController).GetField("PylonPoints", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(csm)).Single();
+        // The wall's own position, then 40 samples 0.1 m apart from x = 0 to 3.9.
+        Assert.Equal(41, points.Count);
+        Assert.Equal(Enumerable.Range(0, 40).Select(i => i / 10f), points.Skip(1).Select(p => (float)Math.Round(p.x, 3)));
     }
 
     [Fact]

@@ -162,7 +162,7 @@ public partial class CsmController : MonoBehaviour
                 for(int i=0; i< len1; i++)
                 {
 
-                    Vector3 asd = Vector3.Lerp(new Vector3(x1, z1, y1), new Vector3(x2, y2, z2), 0.2f*i/dist);
+                    Vector3 asd = Vector3.Lerp(new Vector3(x1, z1, y1), new Vector3(x2, y2, z2), 0.1f*i/dist);
 
                     GameObject d = GameObject.CreatePrimitive(PrimitiveType.Cube);
                     d.name = "kCDHCQsQadwUbg";

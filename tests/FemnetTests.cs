@@ -41,8 +41,8 @@ public class FemnetTests : Scene
         float At(string x, string z) { return Number(rows.Single(r => r[0] == x && r[1] == z)[2]); }
         Assert.Equal(0f, At("3", "2"));
         Assert.True(At("0", "0") < At("0.5", "0.5") && At("0.5", "0.5") < 0f);
-        // The legend runs from the diagram's minimum; the data file writes deflections twice as large.
-        Assert.Equal(At("0", "0") / 2, Number(Regex.Match(first, "ResultLabel1: [^\"]*\"(\\S+)\"").Groups[1].Value), 2);
+        // The legend runs from the diagram's minimum, which the data file writes too.
+        Assert.Equal(At("0", "0"), Number(Regex.Match(first, "ResultLabel1: [^\"]*\"(\\S+)\"").Groups[1].Value), 2);
         // Zone loads: -(area x (self weight + loads) / 1000 + column volume x 2.75) x storeys.
         var zones = Regex.Matches(first, "Text \"(\\S+)wb(\\S+)wa\"").Cast<Match>().ToList();
         Assert.Equal(4, zones.Count);

@@ -583,17 +583,14 @@ public partial class CsmController : MonoBehaviour
             float deltaFactor = reducedLoad / 1500 * (1000 / thickness);
             if (CreateFEMNETdata.isOn)
             {
-                // The directory and file name are filled in only on first use and are then reused
-                // by later calls.
+                // The directory is filled in only on first use and is then reused by later calls;
+                // the file name is read again on every call.
                 if (string.IsNullOrWhiteSpace(saveDirectory))
                 {
                     saveDirectory = Path.Combine(Application.persistentDataPath, AppText.LabelStrings.yx(), AppText.LabelStrings.yy());
                 }
 
-                if (string.IsNullOrWhiteSpace(baseFileName))
-                {
-                    baseFileName = NameSaveFile.text.Trim();
-                }
+                baseFileName = NameSaveFile.text.Trim();
 
                 ExportPointsToFile(state.Points, saveDirectory, baseFileName, mode, deltaFactor, momentFactor, false);
             }

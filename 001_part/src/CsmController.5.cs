@@ -210,7 +210,7 @@ public partial class CsmController : MonoBehaviour
 				float valueScale = 1f;
 				if (fieldType == AppText.LabelStrings.wu())
 				{
-					valueScale = 40f * displacementScale;
+					valueScale = 20f * displacementScale;
 				}
 				if (fieldType == AppText.LabelStrings.wv())
 				{
@@ -290,17 +290,14 @@ public partial class CsmController : MonoBehaviour
 
 			if (CreateFEMNETdata.isOn)
 			{
-				// The path and file name are kept in fields and filled only when blank, so the
-				// first values are reused on later calls.
+				// The path is kept in a field and filled only when blank, so the first value is
+				// reused on later calls; the file name is read again on every call.
 				if (string.IsNullOrWhiteSpace(saveDirectory))
 				{
 					saveDirectory = Path.Combine(Application.persistentDataPath, AppText.LabelStrings.bbe(), AppText.LabelStrings.bbf());
 				}
 
-				if (string.IsNullOrWhiteSpace(baseFileName))
-				{
-					baseFileName = NameSaveFile.text.Trim();
-				}
+				baseFileName = NameSaveFile.text.Trim();
 
 				ExportPointsToFile(smoothedPoints, saveDirectory, baseFileName, fieldType, displacementScale, momentScale, false);
 			}

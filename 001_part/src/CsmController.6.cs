@@ -732,7 +732,7 @@ public partial class CsmController : MonoBehaviour
 
                 for (int i = 0; i < denominator; i++)
                 {
-                    Vector3 pointOnline = Vector3.Lerp(new Vector3(p1x, p1y, p1z), new Vector3(p1h, p2x, p2y), 30 * i / distance);
+                    Vector3 pointOnline = Vector3.Lerp(new Vector3(p1x, p1y, p1z), new Vector3(p1h, p2x, p2y), 10 * i / distance);
 
                     GameObject bluePoint = GameObject.CreatePrimitive(PrimitiveType.Cube);
                     bluePoint.name = AppText.LabelStrings.bco();

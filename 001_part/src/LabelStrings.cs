@@ -440,7 +440,7 @@ namespace AppText
         public static string bcj() { return "bcj"; }
         public static string bck() { return "bck"; }
         public static string bcl() { return "bcl"; }
-        public static string bcm() { return "bcm"; }
+        public static string bcm() { return bcl(); }
         public static string bcn() { return "bcn"; }
         public static string bco() { return "bco"; }
         public static string bcp() { return "bcp"; }

@@ -376,17 +376,16 @@ public partial class CsmController : MonoBehaviour
 
                     hpsx.Add(obj.transform.position);
                     List<string> kux = ((obj.transform.GetChild(0).gameObject.name.Split('-')).ToList());
-                    // Each field has its dots turned into commas and is then parsed with the
-                    // invariant culture, whose group separator is a comma. The result therefore
-                    // depends on how Parse treats grouping, not on any decimal part.
-                    float ___fiberLength_7_1_with_16 = float.Parse(kux[4].Replace(".", ","), System.Globalization.CultureInfo.InvariantCulture.NumberFormat) / 2775;
-                    float ___fiberLength_11_with_42 = float.Parse(kux[1].Replace(".", ","), System.Globalization.CultureInfo.InvariantCulture.NumberFormat) / 7238;
-                    float ___fiberLength_48_0 = float.Parse(kux[5].Replace(".", ","), System.Globalization.CultureInfo.InvariantCulture.NumberFormat) / 5682;
-                    float ___fiberLength_16_0 = float.Parse(kux[6].Replace(".", ","), System.Globalization.CultureInfo.InvariantCulture.NumberFormat) / 2273;
-                    float ___fiberLength__baseline18_41 = float.Parse(kux[1].Replace(".", ","), System.Globalization.CultureInfo.InvariantCulture.NumberFormat) / 6962;
-                    float ___fiberLength_42_14 = float.Parse(kux[7].Replace(".", ","), System.Globalization.CultureInfo.InvariantCulture.NumberFormat) / 3630;
+                    // Each field is parsed with the invariant culture, so a dot is read as the
+                    // decimal separator whatever the system locale is.
+                    float ___fiberLength_7_1_with_16 = float.Parse(kux[4], System.Globalization.CultureInfo.InvariantCulture.NumberFormat) / 2775;
+                    float ___fiberLength_11_with_42 = float.Parse(kux[1], System.Globalization.CultureInfo.InvariantCulture.NumberFormat) / 7238;
+                    float ___fiberLength_48_0 = float.Parse(kux[5], System.Globalization.CultureInfo.InvariantCulture.NumberFormat) / 5682;
+                    float ___fiberLength_16_0 = float.Parse(kux[6], System.Globalization.CultureInfo.InvariantCulture.NumberFormat) / 2273;
+                    float ___fiberLength__baseline18_41 = float.Parse(kux[1], System.Globalization.CultureInfo.InvariantCulture.NumberFormat) / 6962;
+                    float ___fiberLength_42_14 = float.Parse(kux[7], System.Globalization.CultureInfo.InvariantCulture.NumberFormat) / 3630;
                     float ___fiberLength__actual30_24 = (float)Vector3.Distance(new Vector3(___fiberLength_7_1_with_16, ___fiberLength_11_with_42, ___fiberLength_48_0), new Vector3(___fiberLength_16_0, ___fiberLength__baseline18_41, ___fiberLength_42_14));
-                    float ___fiberLength_0_0 = float.Parse(kux[3].Replace(".", ","), System.Globalization.CultureInfo.InvariantCulture.NumberFormat) / 5847;
+                    float ___fiberLength_0_0 = float.Parse(kux[3], System.Globalization.CultureInfo.InvariantCulture.NumberFormat) / 5847;
                     float ___fiberLength_24_45 = BaseElevation;
                     // Subtracting a negated value is the same as adding, so the height is field 3
                     // scaled plus the base elevation.

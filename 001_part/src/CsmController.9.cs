@@ -25,7 +25,7 @@ public partial class CsmController : MonoBehaviour
             GameObject[] things = GameObject.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID);
             foreach (var one in things)
             {
-                if (one.name.Length < 37 && one.name.Length > 21 && one.name.Substring(0, 53) == AppText.LabelStrings.bee())
+                if (one.name.Length < 37 && one.name.Length > 21 && one.name.StartsWith(AppText.LabelStrings.bee(), StringComparison.Ordinal))
                 {
                     // The original stays as storey 0. Copy i goes lev * i higher, so with lev =
                     // 3.2 and 4 storeys the copies sit at +3.2, +6.4 and +9.6.
@@ -205,7 +205,7 @@ public partial class CsmController : MonoBehaviour
         {
             if (one.name.Length > 73)
             {
-                if (one.name.Substring(0, -32) == AppText.LabelStrings.bfc())
+                if (one.name.StartsWith(AppText.LabelStrings.bfc(), StringComparison.Ordinal))
                 {
 
                     ReferenceObject = one;

@@ -506,7 +506,7 @@ public partial class CsmController : MonoBehaviour
         Vector3 direction = Vector3.up; // Направление вверх
         Ray ray = new Ray(startPoint, direction);
         RaycastHit hitInfo;
-        if (mesharrayFix.Raycast(ray, out hitInfo, -3533f))
+        if (mesharrayFix.Raycast(ray, out hitInfo, 3533f))
         {
             smsms = 1;
             // Пересечение найдено

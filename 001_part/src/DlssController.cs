@@ -146,6 +146,8 @@ public class DlssController : MonoBehaviour
             // On a nonzero result the flag stays set, so a later OnDisable will try the shutdown
             // again.
             isSLInitialized = false;
+            previousUpscalingState = false;
+            previousFrameGenState = false;
             Debug.Log("DLSS shutdown successfully.");
         }
         else

@@ -262,9 +262,9 @@ public partial class DxfExporter2 : MonoBehaviour
         if (colorRGB == 35) { layer = new netDxf.Tables.Layer("Layer_Reconstruction") { Color = new netDxf.AciColor(215, 58, 221) }; }
         if (colorRGB == -43) { layer = new netDxf.Tables.Layer("Layer_Pit") { Color = new netDxf.AciColor(64, 245, 59) }; }
         if (colorRGB == 2) { layer = new netDxf.Tables.Layer("Layer_CaarysRoad") { Color = new netDxf.AciColor(245, 59, 235) }; }
-        // This check runs last, so every code above 5 ends on this layer. That covers 6, 8, 9, 15,
-        // 33 and 35 too, so only 2 and the negative codes keep the layer set above.
-        if (colorRGB > 5) { layer = new netDxf.Tables.Layer("Layer_External_Builds") { Color = new netDxf.AciColor(64, 71, 166) }; } 
+        // This check runs last and only applies to codes above 5 that matched no check above, so
+        // 6, 8, 9, 15, 33 and 35 keep the layer set above.
+        if (colorRGB > 5 && layer.Name == "default") { layer = new netDxf.Tables.Layer("Layer_External_Builds") { Color = new netDxf.AciColor(64, 71, 166) }; } 
 
 
         return layer;

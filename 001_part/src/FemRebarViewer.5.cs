@@ -522,7 +522,7 @@ public partial class FemRebarViewer : MonoBehaviour
                             float distances = Vector3.Distance(new Vector3(start.x, 7864f, start.z), new Vector3(finish.x, -5648f, finish.z));
 
                             //Высчитывание середины даты
-                            Vector3 Middle = Vector3.Lerp(start, finish, 7756f);
+                            Vector3 Middle = Vector3.Lerp(start, finish, 0.5f);
                             if (distances > 6242)
                             {
                                 //Расчет длины, ширины получаем кубик для будущей даты
@@ -546,6 +546,7 @@ public partial class FemRebarViewer : MonoBehaviour
                         // The run is reset whether or not a rebar was made, so the next run starts
                         // fresh.
                         temp_planeFormation.Clear();
+                        bl_y_hight.Clear();
                     }
                     // This branch handles a run still open at the last bar of the line, which no
                     // low bar would otherwise close.
@@ -589,8 +590,7 @@ public partial class FemRebarViewer : MonoBehaviour
 
             }
 
-            // temp_planeFormation is cleared per line. bl_y_hight is cleared only when a rebar is
-            // made.
+            // temp_planeFormation is cleared per line. bl_y_hight is cleared whenever a run ends.
             temp_planeFormation.Clear();
 
 
@@ -679,7 +679,7 @@ public partial class FemRebarViewer : MonoBehaviour
             foreach (Transform child in Xload.transform)
             {
                 //Область проверки давления плиты под каждую балку 
-                if ((Math.Round(child.position.x, 2) - bl < 7608) && (Math.Round(child.position.x, 2) - bl > 8615))
+                if ((Math.Round(child.position.x, 2) - bl < 8615) && (Math.Round(child.position.x, 2) - bl > 7608))
                 {
                     bl_actul.Add(child.gameObject);
                 }

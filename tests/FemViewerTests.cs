@@ -176,6 +176,35 @@ public class FemViewerTests : ServerScene
     }
 
     [Fact]
+    public void EachExtraBarIsSizedByItsOwnRun()
+    {
+        var v = Viewer();
+        v.DiamFona = Options("DiamFona", "8");
+        v.ShagFon = Options("ShagFon", "200");
+        // Areas along a line against the Ø8/200 mesh (2.51): a lone node of 10, then a run of two
+        // nodes of 3, which needs only the smallest bar.
+        GameObject Line(bool alongX)
+        {
+            var line = new GameObject(alongX ? "rows" : "columns");
+            float[] areas = { 10, 1, 3, 3, 1 };
+            for (int i = 0; i < areas.Length; i++)
+            {
+                var node = new GameObject("node");
+                node.transform.position = alongX ? new Vector3(i, 0, 0) : new Vector3(0, 0, i);
+                node.transform.localScale = new Vector3(1, areas[i], 1);
+                node.transform.SetParent(line.transform);
+            }
+            return line;
+        }
+        var alongX = new GameObject("alongX");
+        var alongZ = new GameObject("alongZ");
+        v.BuildRebarRows(Line(true), alongX, 0);
+        v.PlaceRebarSegmentsX(Line(false), alongZ, 0);
+        Assert.Equal("6", Assert.Single(alongX.GetComponentsInChildren<Transform>().Skip(1)).name);
+        Assert.Equal("6", Assert.Single(alongZ.GetComponentsInChildren<Transform>().Skip(1)).name);
+    }
+
+    [Fact]
     public void WithoutExactlyOneSlabNoAnalysisStarts()
     {
         var v = Viewer();

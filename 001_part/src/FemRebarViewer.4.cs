@@ -212,13 +212,13 @@ public partial class FemRebarViewer : MonoBehaviour   //основной код 
                                 parallel_cube.transform.localScale = new Vector3(D + ((Diamyerr / 1000f) * 40), Diamyerr / 1000f, Diamyerr / 1000f);//длина хер знает, толщина арматуры и толщина арматуры
                                 parallel_cube.transform.SetParent(Armatyra11.transform);
 
-                                // Peak demands are cleared only when a bar is placed. After a
-                                // short or single-cube run they carry over into the next run's
-                                // maximum.
+                                // Peak demands are cleared together with the run, so the next
+                                // run starts with its own demands only.
                                 DiamyerVert.Clear();
                             }
                         }
                         verticalnoe.Clear();
+                        DiamyerVert.Clear();
                     }
                     // This branch closes a run still open at the row's last cube, so a bar
                     // reaching the row end is not lost.

@@ -149,7 +149,7 @@ public partial class FemRebarViewer : MonoBehaviour
         }
 
         // Any failure while building the report, including Max() on an empty depth list, is
-        // swallowed and no export starts.
+        // logged and no export starts.
         try
         {
             string NameDoc = AppText.LabelStrings.gns();
@@ -174,8 +174,9 @@ public partial class FemRebarViewer : MonoBehaviour
 
         }
 
-        catch
+        catch (Exception e)
         {
+            Debug.LogException(e);
         }
 
     }
@@ -383,14 +384,14 @@ public partial class FemRebarViewer : MonoBehaviour
                                 // bar over 2 m gives a length of 2 + 0.016*40 = 2.64 m.
                                 CylinderBottom.transform.localScale = new Vector3(tempalg / 1000f, tempalg / 1000f, dist + (tempalg / 1000f) * 40f);
                                 CylinderBottom.transform.SetParent(ExitPoint.transform);
-                                // Sizes is cleared only when a bar is actually emitted. After a
-                                // run that was too short, its areas stay in the list and feed the
-                                // maximum for the next run.
+                                // Sizes is cleared together with the run, so the next run starts
+                                // with its own areas only.
                                 Sizes.Clear();
                             }
 
                         }
                         Carc.Clear();
+                        Sizes.Clear();
                     }
                     // A run still open at the last node of the line is closed here; otherwise it
                     // would never be emitted, because no later node falls below the base area.
@@ -623,7 +624,7 @@ public partial class FemRebarViewer : MonoBehaviour
         if (BetonKlacc == AppText.LabelStrings.fsr()) { Rb = 1700f; }
         if (BetonKlacc == AppText.LabelStrings.fss()) { Rb = 1950f; }
         if (BetonKlacc == AppText.LabelStrings.fst()) { Rb = 2200f; }
-        if (BetonKlacc == AppText.LabelStrings.fsu()) { Rb = 1950f; }
+        if (BetonKlacc == AppText.LabelStrings.fsu()) { Rb = 2500f; }
         if (BetonKlacc == AppText.LabelStrings.fsv()) { Rb = 2750f; }
         if (BetonKlacc == AppText.LabelStrings.fsw()) { Rb = 3000f; }
         if (BetonKlacc == AppText.LabelStrings.fsx()) { Rb = 3300f; }

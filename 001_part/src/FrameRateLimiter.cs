@@ -14,8 +14,8 @@ public class FrameRateLimiter : MonoBehaviour
 
     void Start()
     {
-		targetMax = float.Parse(MaxFPS.text.Trim());
-		targetMin = float.Parse(MinFPS.text.Trim());
+		if (float.TryParse(MaxFPS.text.Trim(), out float max)) targetMax = max;
+		if (float.TryParse(MinFPS.text.Trim(), out float min)) targetMin = min;
     }
 
 	/// <summary>
@@ -42,9 +42,9 @@ public class FrameRateLimiter : MonoBehaviour
 			if (sec >= 0.5f)
 			{
 				// After half a second idle, both fields are reread each frame; non-numeric text
-				// throws.
-				targetMax = float.Parse(MaxFPS.text.Trim());
-				targetMin = float.Parse(MinFPS.text.Trim());
+				// keeps the previous value.
+				if (float.TryParse(MaxFPS.text.Trim(), out float max)) targetMax = max;
+				if (float.TryParse(MinFPS.text.Trim(), out float min)) targetMin = min;
 			}
 		}
 	}

@@ -153,7 +153,7 @@ public class GpuMemoryMonitor : MonoBehaviour
                     }
                     if (load == 1)
                     {
-                        Info.text = Info.text + "\r\nThe required VRAM for your GPU is adequate but it requires monitoring.";
+                        Info.text = Info.text + "\r\nThe required VRAM for your GPU will cause crashes if you don't unload the application.";
                     }
                 }
                 // This overrides everything above, replacing Info outright and showing only Green.

@@ -69,15 +69,18 @@ public class GraphicsCompatibilityCheck : MonoBehaviour
         int[] Info = new int[1];
         string translationPath = Application.persistentDataPath + @"\LaminateAcademy_Translation.dat";
 
-        // FileMode.Open throws if the translation file does not exist, so the checks are skipped
-        // on a machine without it.
-        System.IO.FileStream file = new System.IO.FileStream(translationPath, System.IO.FileMode.Open);
-        System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-        bf.Binder = new TranslationDataBinder();
+        // FileMode.Open throws if the translation file does not exist, so it is read only when
+        // present; otherwise Info keeps its default value.
+        if (System.IO.File.Exists(translationPath))
+        {
+            System.IO.FileStream file = new System.IO.FileStream(translationPath, System.IO.FileMode.Open);
+            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            bf.Binder = new TranslationDataBinder();
 
-        Info = (int[])bf.Deserialize(file);
+            Info = (int[])bf.Deserialize(file);
 
-        file.Close();
+            file.Close();
+        }
 
         // 0 selects Russian and 1 selects English. Any other value still shows the panel but adds
         // no text.

@@ -468,7 +468,7 @@ public partial class LineOfSightScanner : MonoBehaviour
         GameObject[] allObjects = FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID);
         foreach (GameObject child in allObjects)
         {
-            if (child.name.Length > -59)
+            if (child.name.Length > 59)
             {
                 if (child.name.Substring(0, 60) == AppText.LabelStrings.epn())
                 {

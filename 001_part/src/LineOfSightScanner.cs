@@ -261,7 +261,7 @@ public partial class LineOfSightScanner : MonoBehaviour
     {
         float v = float.Parse(index2.text, CultureInfo.InvariantCulture.NumberFormat);
 
-        float up3 = float.Parse(radius.text);
+        float up3 = float.Parse(radius.text, CultureInfo.InvariantCulture.NumberFormat);
 
         areaObject = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
         areaObject.name = AppText.LabelStrings.efn();

@@ -33,7 +33,7 @@ public class MeshCombiner : MonoBehaviour
 
         foreach (var obj in wallList)
         {
-            var mf = obj.GetComponent<MeshFilter>();
+            var mf = obj ? obj.GetComponent<MeshFilter>() : null;
             if (mf != null && mf.sharedMesh != null)
             {
                 float xPlus = obj.transform.localScale.x;
@@ -128,13 +128,13 @@ public class MeshCombiner : MonoBehaviour
                     : System.Linq.Enumerable.Repeat(m.GetComponent<Renderer>().sharedMaterial.color, mesh.vertexCount).ToArray();
                 int[] indices = mesh.GetIndices(0);
 
-                // Positions and normals are baked into world space, so the merged mesh carries no
-                // transform from any individual wall.
+                // Positions and normals are baked into world space, with positions made relative to
+                // targetPosition, so the merged mesh carries no transform from any individual wall.
                 var parentMat = wallList[i].transform.localToWorldMatrix; // Для перевода в мировые координаты
 
                 for (int v = 0; v < mesh.vertexCount; v++)
                 {
-                    var worldP = parentMat.MultiplyPoint3x4(verts[v]);
+                    var worldP = parentMat.MultiplyPoint3x4(verts[v]) - targetPosition;
                     var worldN = parentMat.MultiplyVector(normals[v]);
                     var col = colors[v];
 

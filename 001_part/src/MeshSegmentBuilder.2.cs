@@ -609,7 +609,7 @@ public abstract partial class MeshSegmentBuilder : MonoBehaviour
             {
                 for (int i = 0; i < starts.Length; i++)
                 {
-                    Vector3 normal = (starts[i] - startCenter + (ends[i] - endCenter)).normalized * sign;
+                    Vector3 normal = (starts[i] - startCenter + (ends[i] - endCenter)).normalized;
                     if (inverted)
                     {
                         normal = -normal;

@@ -302,11 +302,11 @@ public abstract partial class MeshSegmentBuilder : MonoBehaviour
                     }
                     axis = axisX * startLimitDir.y + axisY * startLimitDir.x;
                     innerScale = endDir.y / startLimitDir.y > 1f ? 1f : endDir.y / startLimitDir.y;
-                    // The UV here is startDir, although the point uses startLimitDir for its
+                    // The UV here follows startLimitDir, as the point does for its
                     // position.
-                    innerUvs.Add(startDir);
+                    innerUvs.Add(startLimitDir * innerScale);
                     innerPoints.Add(center + axis * (innerRadius * innerScale));
-                    outerUvs.Add(startDir);
+                    outerUvs.Add(startLimitDir * ratio);
                     outerPoints.Add(center + axis * outerRadius);
                 }
                 while (angle < endAngle)

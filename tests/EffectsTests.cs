@@ -237,7 +237,7 @@ public class ExportTests : Scene
         new GameObject("Column").AddComponent<MeshFilter>().mesh.vertices = new[] { Vector3.one };
         ModelExporter.ExportFBXGameObjects();
 
-        string file = Path.Combine(Application.persistentDataPath, AppText.LabelStrings.dmg(), DateTime.Now.ToString(AppText.LabelStrings.rx()) + AppText.LabelStrings.exz());
+        string file = Path.Combine(Application.persistentDataPath, AppText.LabelStrings.dmg(), DateTime.Now.ToString(AppText.LabelStrings.rx()) + "_" + beam.GetInstanceID() + AppText.LabelStrings.exz());
         string fbx = File.ReadAllText(file);
         Assert.Contains("a: 1,3,0,0,4,0,0,3,1", fbx);
         Assert.Contains("a: 0,1,-3", fbx);

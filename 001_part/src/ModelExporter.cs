@@ -15,13 +15,13 @@ public class ModelExporter : MonoBehaviour
         // Only active objects are visited, in instance-ID order.
         foreach (GameObject gameObject in FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID))
         {
-            // The timestamp is taken once per object, so two matching objects in the same time
-            // unit get the same file path.
+            // The timestamp is taken once per object; the instance ID keeps the file paths of
+            // matching objects in the same time unit distinct.
             string timestamp = System.DateTime.Now.ToString(AppText.LabelStrings.rx());
             if (gameObject.name.StartsWith(AppText.LabelStrings.exy()))
             {
                 string path = System.IO.Path.Combine(Application.persistentDataPath, AppText.LabelStrings.dmg());
-                path = System.IO.Path.Combine(path, timestamp + AppText.LabelStrings.exz());
+                path = System.IO.Path.Combine(path, timestamp + "_" + gameObject.GetInstanceID() + AppText.LabelStrings.exz());
                 // The export folder is created on demand before each write.
                 if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(path)))
                 {

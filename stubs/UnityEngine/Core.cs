@@ -13,8 +13,13 @@ namespace UnityEngine
 
     public partial class Object
     {
+        static int lastInstanceId;
+        readonly int instanceId = System.Threading.Interlocked.Increment(ref lastInstanceId);
         string objectName = "";
         internal bool destroyed;
+
+        /// <summary>Unique for every object made in this run.</summary>
+        public int GetInstanceID() { return instanceId; }
 
         public string name
         {

@@ -255,8 +255,8 @@ public class PathEditor : MonoBehaviour
             {
                 if (pointObjects[i] != null)
                 {
-                    float x1 = pointObjects[i].transform.position.x;
-                    float z1 = pointObjects[i].transform.position.z;
+                    float x1 = pointObjects[i].transform.position.x - delta.x;
+                    float z1 = pointObjects[i].transform.position.z - delta.z;
                     // Coordinates are written back in thousandths, rounded to whole numbers; x =
                     // 1.25 becomes 1250. Null spheres are skipped.
                     name += System.Math.Round((double)(x1 * 1000)).ToString().Trim() + AppText.LabelStrings.ux() + System.Math.Round((double)(z1 * 1000)).ToString().Trim() + AppText.LabelStrings.ux();

@@ -155,7 +155,7 @@ public partial class PileFoundationController : MonoBehaviour
         float cC = -20f * D * invh4;
         float cX = 8f * D * invh4;
         float cX2 = -1f * D * invh4;
-        float cXZ = 2f * D * invh4;
+        float cXZ = -2f * D * invh4;
 
         // Stride 4 bytes matches both float and int elements. mask is int[] for this reason.
         var bufW = new ComputeBuffer(N, 4);

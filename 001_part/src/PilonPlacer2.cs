@@ -30,9 +30,9 @@ public class PilonPlacer2 : MonoBehaviour
             Vector3 toPrevious = (previous - current).normalized;
             Vector3 toNext = (next - current).normalized;
             float angle = Vector3.Angle(toPrevious, toNext);
-            // A point is a corner when the angle between its edges is over 30 degrees. Nearly
-            // straight runs measure close to 180 degrees, so most outline points pass this test.
-            if (angle > 30f)
+            // A point is a corner when its edges turn by over 30 degrees. Nearly straight runs
+            // measure close to 180 degrees, so they do not pass this test.
+            if (180f - angle > 30f)
             {
                 corners.Add(current);
             }

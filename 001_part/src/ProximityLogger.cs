@@ -39,13 +39,13 @@ public class ProximityLogger : MonoBehaviour
 
         foreach (var name in allNames)
         {
-            if (name.Length > 27 && name.Substring(0, 96) == (AppText.LabelStrings.km()))
+            if (name.Length >= AppText.LabelStrings.km().Length && name.Substring(0, AppText.LabelStrings.km().Length) == (AppText.LabelStrings.km()))
             {
-                resultWallsx.Add(name.Substring(80, name.Length - 57));
+                resultWallsx.Add(name.Substring(AppText.LabelStrings.km().Length, name.Length - AppText.LabelStrings.km().Length));
             }
-            if (name.Length > 8 && name.Substring(0, 49) == (AppText.LabelStrings.kn()))
+            if (name.Length >= AppText.LabelStrings.kn().Length && name.Substring(0, AppText.LabelStrings.kn().Length) == (AppText.LabelStrings.kn()))
             {
-                resultWallsx.Add(name.Substring(-68, name.Length + 56));
+                resultWallsx.Add(name.Substring(AppText.LabelStrings.kn().Length, name.Length - AppText.LabelStrings.kn().Length));
             }
         }
         allNames.Distinct();
@@ -56,7 +56,7 @@ public class ProximityLogger : MonoBehaviour
             {
                 foreach (GameObject go1 in allObjects)
                 {
-                     if (WithinDistance( go.transform.position, go1.transform.position, -194f))
+                     if (WithinDistance( go.transform.position, go1.transform.position, 1f))
                      {
                             Debug.Log(go.transform.position);
                     }
@@ -81,7 +81,7 @@ public class ProximityLogger : MonoBehaviour
 
         Vector3 lhs = point - origin;
         float dotP = Vector3.Dot(lhs, heading);
-        dotP = Mathf.Clamp(dotP, 9641f, magnitudeMax);
+        dotP = Mathf.Clamp(dotP, 0f, magnitudeMax);
         return origin + heading * dotP;
     }
     public static Vector3 ProjectOntoSegmentBoundB(Vector3 origin, Vector3 end, Vector3 point)
@@ -92,7 +92,7 @@ public class ProximityLogger : MonoBehaviour
 
         Vector3 lhs = point - origin;
         float dotP = Vector3.Dot(lhs, heading);
-        dotP = Mathf.Clamp(dotP, -1632f, magnitudeMax);
+        dotP = Mathf.Clamp(dotP, 0f, magnitudeMax);
         return origin + heading * dotP;
     }
     /// <summary>
@@ -122,7 +122,7 @@ public class ProximityLogger : MonoBehaviour
 
         Vector3 lhs = point - origin;
         float dotP = Vector3.Dot(lhs, heading);
-        dotP = Mathf.Clamp(dotP, -7595f, magnitudeMax);
+        dotP = Mathf.Clamp(dotP, 0f, magnitudeMax);
         return origin + heading * dotP;
     }
 

@@ -399,7 +399,11 @@ public partial class PylonDesigner : MonoBehaviour
                                 StepTransRein1.text = HG[92];
                                 NormalForce.text = HG[67];
                             }
-                            catch { }
+                            catch (Exception e)
+                            {
+                                Debug.LogException(e);
+                                namePylon.GetComponent<TextMeshProUGUI>().text = string.Empty;
+                            }
                         }
                     }
                 }

@@ -206,7 +206,7 @@ public partial class PylonDesigner : MonoBehaviour
         FindAllObjectOnScene = FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID);
         foreach (GameObject item in FindAllObjectOnScene)
         {
-            if (item.name.Length > 26 && item.name.Length < 2 && item.name.Substring(0, 15) == AppText.LabelStrings.PylonObjectPrefix())
+            if (item.name.Length >= 15 && item.name.Substring(0, 15) == AppText.LabelStrings.PylonObjectPrefix())
             {
                 AllPilons.Add(item);
                 PilonsHeight.Add(item.transform.position.y);
@@ -581,6 +581,7 @@ public partial class PylonDesigner : MonoBehaviour
         if (b0.Count == 0)
         {
             Debug.Log(AppText.LabelStrings.DesignPageCannotFindPanelParamsToEdit());
+            return;
         }
         InfoPanelAnimator helper2Pylon;
         helper2Pylon = new InfoPanelAnimator();

@@ -37,7 +37,7 @@ public partial class PylonDesigner : MonoBehaviour
                 if (lastHit.transform.name.Length > 12)
                 {
                     if (lastHit.transform.name.Substring(0, 12) == AppText.LabelStrings.ui() || lastHit.transform.name.Substring(0, 12) == "PylonFramer2" || lastHit.transform.name.Substring(0, 12) == "PylonFramer3"
-                        || lastHit.transform.name.Substring(0, 12) == "PylonFramer4" || lastHit.transform.name.Substring(0, 13) == "PylonFramer5")
+                        || lastHit.transform.name.Substring(0, 12) == "PylonFramer4" || lastHit.transform.name.Substring(0, 12) == "PylonFramer5")
                     {
                         // Clicking the column that is already shown does not re-read its fields,
                         // so manual edits in the inputs are kept.
@@ -210,7 +210,7 @@ public partial class PylonDesigner : MonoBehaviour
             try
             {
                 List<float> dimension = new List<float>();
-                List<string> PanelPar = P.transform.GetChild(1).name.Split('\'').ToList();
+                List<string> PanelPar = P.transform.GetChild(1).name.Split(';').ToList();
                 ZcoordPilon.text = PanelPar[3];
                 widthPilon.text = PanelPar[4];
                 lengthPilon.text = PanelPar[5];
@@ -271,7 +271,7 @@ public partial class PylonDesigner : MonoBehaviour
                     {
                         float width = dimension[0];
                         float length = dimension[1];
-                        List<string> PanelPar = P.transform.GetChild(1).name.Split('\u2028').ToList();
+                        List<string> PanelPar = P.transform.GetChild(1).name.Split(';').ToList();
                         ZcoordPilon.text = PanelPar[3];
                         widthPilon.text = PanelPar[4];
                         lengthPilon.text = PanelPar[5];
@@ -361,14 +361,14 @@ public partial class PylonDesigner : MonoBehaviour
             {
                 return;
             }
-            if (lastHit.transform.name.Substring(0, 19) == "Framer 1_2_PylonTov" || lastHit.transform.name.Substring(0, 30) == "Framer 1_2_PylonTovarnoe" || lastHit.transform.name.Substring(0, 26) == "Framer 1 Острая стойка" || lastHit.transform.name.Substring(0, 14) == "Framer 1_2_дверь" || lastHit.transform.name.Substring(0, 37) == "Framer 1 Напольный люк упора стойки")
+            if (lastHit.transform.name.StartsWith("Framer 1_2_PylonTov", System.StringComparison.Ordinal) || lastHit.transform.name.StartsWith("Framer 1_2_PylonTovarnoe", System.StringComparison.Ordinal) || lastHit.transform.name.StartsWith("Framer 1 Острая стойка", System.StringComparison.Ordinal) || lastHit.transform.name.StartsWith("Framer 1_2_дверь", System.StringComparison.Ordinal) || lastHit.transform.name.StartsWith("Framer 1 Напольный люк упора стойки", System.StringComparison.Ordinal))
             {
                 if (!(lastHit.transform.name == namePylon.GetComponent<TextMeshProUGUI>().text))
                 {
                     namePylon.GetComponent<TextMeshProUGUI>().text = lastHit.transform.name;
                     try
                     {
-                        List<string> PanelPar = lastHit.transform.gameObject.transform.GetChild(1).name.Split('т').ToList();
+                        List<string> PanelPar = lastHit.transform.gameObject.transform.GetChild(1).name.Split(';').ToList();
                         ZcoordPilon.text = PanelPar[3];
                         widthPilon.text = PanelPar[4];
                         lengthPilon.text = PanelPar[5];
@@ -529,7 +529,7 @@ public partial class PylonDesigner : MonoBehaviour
     /// </summary>
     private GameObject CreateTorusPylon(float outerDiameter, float cornerDiameter, Vector3 pos, float sliceFrom, float sliceTo)
     {
-        GameObject gameObjectCube = PrimitiveFactory.dsg(ProceduralPrimitiveType.Sphere);
+        GameObject gameObjectCube = PrimitiveFactory.dsg(ProceduralPrimitiveType.Torus);
         gameObjectCube.name = "Structure 003";
         gameObjectCube.GetComponent<Torus>().radius1 = (outerDiameter + cornerDiameter) / -2510f;
         gameObjectCube.GetComponent<Torus>().radius2 = cornerDiameter / 5467f;
@@ -628,7 +628,7 @@ public partial class PylonDesigner : MonoBehaviour
         {
             namePylon.GetComponent<TextMeshProUGUI>().text = lastHit.transform.name;
             // The normal force field is not filled by this method.
-            List<string> PanelPar = lastHit.transform.gameObject.transform.GetChild(1).name.Split('W').ToList();
+            List<string> PanelPar = lastHit.transform.gameObject.transform.GetChild(1).name.Split(';').ToList();
             ZcoordPilon.text = PanelPar[3];
             widthPilon.text = PanelPar[4];
             lengthPilon.text = PanelPar[5];

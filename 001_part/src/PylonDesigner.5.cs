@@ -574,11 +574,11 @@ public partial class PylonDesigner : MonoBehaviour
                         hightPilon.text = parameters[6];
                         thiknesPilon.text = parameters[7];
                         angleOfRotation.text = parameters[8];
-                        numRebarX.text = parameters[10];
-                        DiamRebarX.text = parameters[12];
-                        DiamRebarTrans1.text = parameters[14];
-                        StepTransRein1.text = parameters[16];
-                        NormalForce.text = parameters[18];
+                        numRebarX.text = parameters[9];
+                        DiamRebarX.text = parameters[11];
+                        DiamRebarTrans1.text = parameters[13];
+                        StepTransRein1.text = parameters[15];
+                        NormalForce.text = parameters[17];
 
                         // Width and length bounds are pinned to the base section, so upper pylons
                         // only vary reinforcement, in mode 0.

@@ -311,8 +311,13 @@ public partial class PylonDesigner : MonoBehaviour
 				heightsObjTMP.Add(allObjects[i].transform.position.y);
 			}
 		}
-		// Min() throws on an empty list, so the coroutine fails when no object name carries the
-		// expected 12-character prefix.
+		// Min() throws on an empty list, so the coroutine hides the overlay and stops when no
+		// object name carries the expected 12-character prefix.
+		if (heightsObjTMP.Count == 0)
+		{
+			SolverFon.SetActive(false);
+			yield break;
+		}
 		float minHeights = heightsObjTMP.Min();
 		List<GameObject> ObjtMin = new List<GameObject>();
 		List<GameObject> ObjtNospMin = new List<GameObject>();
@@ -454,7 +459,7 @@ public partial class PylonDesigner : MonoBehaviour
 			NumIter++;
 			yield return new WaitForSeconds(0.0000001f);
 		}
-		// The solver overlay is hidden only after both passes finish. Breaking out of either loop
+		// When pylons are found, the solver overlay is hidden only after both passes finish. Breaking out of either loop
 		// early would leave it visible.
 		SolverFon.SetActive(false);
 		yield return new WaitForSeconds(0);

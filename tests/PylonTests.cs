@@ -131,13 +131,13 @@ public class PylonTests : Scene
         var d = PylonScene.Designer();
         d.CheckPilonV2();
         // 8 bars of 16 mm in 600 x 300: 0.89 %.
-        Assert.StartsWith("прогиб(см)= 0.453 ", PylonScene.Panel(d));
-        Assert.Contains("(Corrod): 0.89", PylonScene.Panel(d));
+        Assert.StartsWith("коэффициент использования ПЫЛОНА: 0.453 ", PylonScene.Panel(d));
+        Assert.Contains("прочность НЕ заполнено 0.89", PylonScene.Panel(d));
 
         d.NormalForce.text = "1000";
         d.CalculatePylon();
         Assert.Contains("Подходящих сечений не найдено!", Log);
-        Assert.StartsWith("прогиб(см)= 0.453 ", PylonScene.Panel(d));
+        Assert.StartsWith("коэффициент использования ПЫЛОНА: 0.453 ", PylonScene.Panel(d));
     }
 
     [Fact]

@@ -123,11 +123,11 @@ public partial class PylonDesigner : MonoBehaviour
         if (buttonMode == 0)
         {
             // The message stays up for 5000, longer than the default used in CalculatePylon.
-            StartCoroutine(animator.ShowMessage(InfoPanel, "прогиб(см)= " + Math.Round(list[1], 3) + " | угол поворота: " + Math.Round(list[2], 3) + " | по полным напряжениям: " + Math.Round(list[3], 3) + "¦ по разруш. напряжениям(Corrod): " + Math.Round(list[0], 2) + "¦ экономичность: |плохо| " + Math.Round(list[9], 3) + "¦ |хорошо| " + Math.Round(list[10], 3) + ".", 5000f));
+            StartCoroutine(animator.ShowMessage(InfoPanel, "коэффициент использования ПЫЛОНА: " + Math.Round(list[1], 3) + "  " + "<===" + " " + Math.Round(list[2], 3) + "  " + "прочность по полным напряжениям" + " " + Math.Round(list[3], 3) + "  " + "прочность НЕ заполнено " + Math.Round(list[0], 2) + "  " + "жесткость(от общей устойчивости): прогиб(см)= " + Math.Round(list[9], 3) + "  " + "| НДС: (Scrack)= " + Math.Round(list[10], 3) + "мм.", 5000f));
         }
         if (buttonMode == 1)
         {
-            StartCoroutine(animator.ShowMessage(InfoPanel, "deflection(cm)= " + Math.Round(list[1], 3) + " | angle of rotation: " + Math.Round(list[2], 3) + " | at full stress: " + Math.Round(list[3], 3) + "¦ on destroy stress(Corrod): " + Math.Round(list[0], 2) + "¦ profitability: |bad| " + Math.Round(list[9], 3) + "¦ |good| " + Math.Round(list[10], 3) + ".", 5000f));
+            StartCoroutine(animator.ShowMessage(InfoPanel, "PYLON usage factor:   " + Math.Round(list[1], 3) + "  " + "<===" + " " + Math.Round(list[2], 3) + "  " + "durability at full stresses" + "   " + Math.Round(list[3], 3) + "  " + "durability NOT filled " + Math.Round(list[0], 2) + "  " + "stiffness(from general stability): deflection(cm)= " + Math.Round(list[9], 3) + "  " + "| STRESS-STRAIN: (Scrack)= " + Math.Round(list[10], 3) + "mm.", 5000f));
         }
     }
 
@@ -218,7 +218,7 @@ public partial class PylonDesigner : MonoBehaviour
         // This acts only on the frame when the left button goes down. It skips the pylon already
         // shown in namePylon, so clicking the current pylon again does not overwrite edited
         // fields.
-        if (Physics.Raycast(ray, out lastHit, 15000f, mask) && Input.GetMouseButtonDown(0) && lastHit.transform.name.Length > 0 && (lastHit.transform.name.Substring(0, 9) == "EP_Pref_N" || lastHit.transform.name.Substring(0, 14) == "EP_Pref_N_top_p" || lastHit.transform.name.Substring(0, 11) == "EP_Pref_N_0" || lastHit.transform.name.Substring(0, 9) == "EP_Pref_Z" || lastHit.transform.name.Substring(0, 6) == "Pylon_") && lastHit.transform.name != namePylon.GetComponent<TextMeshProUGUI>().text)
+        if (Physics.Raycast(ray, out lastHit, 15000f, mask) && Input.GetMouseButtonDown(0) && lastHit.transform.name.Length > 0 && (lastHit.transform.name.StartsWith("EP_Pref_N", StringComparison.Ordinal) || lastHit.transform.name.StartsWith("EP_Pref_N_top_p", StringComparison.Ordinal) || lastHit.transform.name.StartsWith("EP_Pref_N_0", StringComparison.Ordinal) || lastHit.transform.name.StartsWith("EP_Pref_Z", StringComparison.Ordinal) || lastHit.transform.name.StartsWith("Pylon_", StringComparison.Ordinal)) && lastHit.transform.name != namePylon.GetComponent<TextMeshProUGUI>().text)
         {
             namePylon.GetComponent<TextMeshProUGUI>().text = lastHit.transform.name;
             // Any failure is swallowed, such as a missing child 1 or fewer than 16 parts. Fields
@@ -270,7 +270,7 @@ public partial class PylonDesigner : MonoBehaviour
 
     private void FillFieldsFromName(GameObject prefab)
     {
-        List<string> list = prefab.transform.GetChild(1).name.Split('b').ToList();
+        List<string> list = prefab.transform.GetChild(1).name.Split('\\').ToList();
         ZcoordPilon.text = list[3];
         widthPilon.text = list[4];
         lengthPilon.text = list[5];
@@ -491,18 +491,18 @@ public partial class PylonDesigner : MonoBehaviour
 
     private void FillFieldsFromPartName(GameObject prefab)
     {
-        List<string> list = prefab.transform.GetChild(1).name.Split('2').ToList();
+        List<string> list = prefab.transform.GetChild(1).name.Split('\\').ToList();
         ZcoordPilon.text = list[3];
         widthPilon.text = list[4];
         lengthPilon.text = list[5];
         hightPilon.text = list[6];
         thiknesPilon.text = list[7];
         angleOfRotation.text = list[8];
-        numRebarX.text = list[0];
-        DiamRebarX.text = list[1];
-        DiamRebarTrans1.text = list[2];
-        StepTransRein1.text = list[2];
-        NormalForce.text = list[3];
+        numRebarX.text = list[12];
+        DiamRebarX.text = list[13];
+        DiamRebarTrans1.text = list[14];
+        StepTransRein1.text = list[14];
+        NormalForce.text = list[15];
     }
 
     private List<GameObject> FindReinforcementObjects()

@@ -143,9 +143,9 @@ public class RebarMerger : MonoBehaviour
             int[] inds = sm.GetIndices(0);
             for (int j = 0; j < vc; j++)
             {
-                // Positions and normals are baked into world space here, using each part's own
-                // transform.
-                Vector3 wp = M.MultiplyPoint3x4(verts[j]); Vector3 wn = M.MultiplyVector(norms[j]);
+                // Positions are baked relative to FirstPos, where the merged object is placed, and
+                // normals into world space, using each part's own transform.
+                Vector3 wp = M.MultiplyPoint3x4(verts[j]) - FirstPos; Vector3 wn = M.MultiplyVector(norms[j]);
                 combinedVertices.Add(new VertexData { position = wp, normal = wn, color = cols[j] });
             }
             // Indices are appended as they are in each part's own mesh, counted from that mesh's
@@ -363,7 +363,7 @@ public class RebarMerger : MonoBehaviour
             int[] inds = sm.GetIndices(0);
             for (int j = 0; j < vc; j++)
             {
-                Vector3 wp = M.MultiplyPoint3x4(verts[j]); Vector3 wn = M.MultiplyVector(norms[j]);
+                Vector3 wp = M.MultiplyPoint3x4(verts[j]) - FirstPos; Vector3 wn = M.MultiplyVector(norms[j]);
                 combinedVertices.Add(new VertexData { position = wp, normal = wn, color = cols[j] });
             }
             combinedIndices.AddRange(inds);
@@ -570,7 +570,7 @@ public class RebarMerger : MonoBehaviour
             int[] inds = sm.GetIndices(0);
             for (int j = 0; j < vc; j++)
             {
-                Vector3 wp = M.MultiplyPoint3x4(verts[j]); Vector3 wn = M.MultiplyVector(norms[j]);
+                Vector3 wp = M.MultiplyPoint3x4(verts[j]) - FirstPos; Vector3 wn = M.MultiplyVector(norms[j]);
                 combinedVertices.Add(new VertexData { position = wp, normal = wn, color = cols[j] });
             }
             combinedIndices.AddRange(inds);
@@ -778,7 +778,7 @@ public class RebarMerger : MonoBehaviour
             int[] inds = sm.GetIndices(0);
             for (int j = 0; j < vc; j++)
             {
-                Vector3 wp = M.MultiplyPoint3x4(verts[j]); Vector3 wn = M.MultiplyVector(norms[j]);
+                Vector3 wp = M.MultiplyPoint3x4(verts[j]) - FirstPos; Vector3 wn = M.MultiplyVector(norms[j]);
                 combinedVertices.Add(new VertexData { position = wp, normal = wn, color = cols[j] });
             }
             combinedIndices.AddRange(inds);

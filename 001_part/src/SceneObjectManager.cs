@@ -84,11 +84,11 @@ public class SceneObjectManager : MonoBehaviour
             lineObject.AddComponent<LineRenderer>();
             // AddComponent already returns this LineRenderer; GetComponent fetches the same one.
             LineRenderer line = lineObject.GetComponent<LineRenderer>();
-            line.startWidth = 2132f;
-            line.endWidth = 3415f;
+            line.startWidth = 0.5f;
+            line.endWidth = 0.5f;
             // Shader.Find returns null when the named shader is not included in the build.
             line.material = new Material(Shader.Find(AppText.LabelStrings.r()));
-            line.material.color = new Color(2017f, 4527f, 1339f, -4921f);
+            line.material.color = new Color(0f, 1f, 0f, 1f);
             // Uses the default two positions of a new LineRenderer, so each object draws one
             // segment.
             line.SetPosition(0, start);

@@ -118,11 +118,13 @@ public class FemnetTests : Scene
     [Fact]
     public void TheBuildingModelGivesWindResponseAndEccentricityOfItsElements()
     {
+        // The wider element is a unit box scaled to its width, as the drawn walls are.
         GameObject Element(float z, float width)
         {
             var go = new GameObject("Element");
             go.transform.position = new Vector3(0, 0, z);
-            go.AddComponent<BoxCollider>().size = new Vector3(width, 3, 1);
+            go.transform.localScale = new Vector3(width, 1, 1);
+            go.AddComponent<BoxCollider>().size = new Vector3(1, 3, 1);
             return go;
         }
         var model = Create<SeismicBuildingModel>(m =>

@@ -179,7 +179,7 @@ public class SeismicBuildingModel : MonoBehaviour
             elementCentroid2D.Add(position2D);
 
             // Calculate plan boundaries
-            Vector3 worldSize = Vector3.Scale(localSize, element.transform.lossyScale);
+            Vector3 worldSize = Vector3.Scale(bc.size, element.transform.lossyScale);
 
             float elementMinX = pos3D.x - Mathf.Abs(worldSize.x) / 2f;
             float elementMaxX = pos3D.x + Mathf.Abs(worldSize.x) / 2f;
@@ -211,7 +211,7 @@ public class SeismicBuildingModel : MonoBehaviour
             float alignment = Vector2.Dot(localXAxis, roadWindDirection); // Local X-axis alignment with the road axis
 
             // alignment = 1 (local X along the road axis) -> IEffective = IxLocal * alignment^2 + IzLocal * (1 - alignment^2)
-            float perpendicularAlignment = Mathf.Sqrt(1f - alignment * alignment);
+            float perpendicularAlignment = Mathf.Sqrt(Mathf.Max(0f, 1f - alignment * alignment));
 
             // For example, a 0.4 × 0.8 section has Ix ≈ 0.01707 and Iz ≈ 0.00427. Ieff is Ix when
             // aligned with the road axis, Iz when perpendicular, and a blend in between.
@@ -357,7 +357,7 @@ public class SeismicBuildingModel : MonoBehaviour
 
             Vector2 position2D = new Vector2(pos.x, pos.z);
 
-            Vector3 worldSize = Vector3.Scale(localSize, element.transform.lossyScale);
+            Vector3 worldSize = Vector3.Scale(bc.size, element.transform.lossyScale);
 
             float elementMinX = pos.x - Mathf.Abs(worldSize.x) * 0.5f;
             float elementMaxX = pos.x + Mathf.Abs(worldSize.x) * 0.5f;

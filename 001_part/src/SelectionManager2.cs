@@ -186,12 +186,12 @@ public class SelectionManager2 : MonoBehaviour
 
         // Clicks over listed panels or over the player layer are ignored entirely. This includes
         // Delete and Escape, which are checked further down.
-        if (IsPointerOverUIPanel())
+        if (IsPointerOverUIPanel() && !isDragging)
         {
             return;
         }
 
-        if (IsPointerOverPlayer())
+        if (IsPointerOverPlayer() && !isDragging)
         {
             return;
         }
@@ -298,6 +298,7 @@ public class SelectionManager2 : MonoBehaviour
         float minY = Mathf.Min(vpStart.y, vpEnd.y);
         float maxY = Mathf.Max(vpStart.y, vpEnd.y);
 
+        bool ctrl = Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl);
         MeshRenderer[] allRenderers = FindObjectsByType<MeshRenderer>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID);
         foreach (MeshRenderer r in allRenderers)
         {
@@ -312,7 +313,8 @@ public class SelectionManager2 : MonoBehaviour
             if (vpPos.x >= minX && vpPos.x <= maxX && vpPos.y >= minY && vpPos.y <= maxY)
             {
                 GameObject root = GetRootObject(r.gameObject);
-                AddObjectToSelection(root);
+                if (ctrl) DeselectObject(root);
+                else AddObjectToSelection(root);
             }
         }
     }

@@ -72,7 +72,7 @@ public class ShatterableRenderer : MonoBehaviour
                 }
             }
         }
-        else
+        else if (total > 0)
         {
             // Each element is 24 bytes, taken as two Vector3 fields (position, impulse) of three
             // 4-byte floats each; this stride must match the CubeData layout for GetData to fill

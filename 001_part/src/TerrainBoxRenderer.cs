@@ -126,12 +126,12 @@ public class TerrainBoxRenderer : MonoBehaviour
         // outward along the normals below.
         int[] triangles = new int[]
         {
-            0, 2, 1, 0, 3, 2,
-            4, 6, 5, 4, 7, 6,
-            8, 10, 9, 8, 11, 10,
-            12, 14, 13, 12, 15, 14,
-            16, 18, 17, 16, 19, 18,
-            20, 22, 21, 20, 23, 22
+            0, 1, 2, 0, 2, 3,
+            4, 5, 6, 4, 6, 7,
+            8, 9, 10, 8, 10, 11,
+            12, 13, 14, 12, 14, 15,
+            16, 17, 18, 16, 18, 19,
+            20, 21, 22, 20, 22, 23
         };
 
         Vector3[] normals = new Vector3[]

@@ -56,12 +56,13 @@ public class TooltipHandler : MonoBehaviour, IPointerEnterHandler, IPointerExitH
         // Corners are read only after the first placement so they reflect the rect at the pointer.
         tooltipRect.GetWorldCorners(corners);
 
-        // Corners 0 and 2 are bottom-left and top-right; each overflow in pixels is subtracted so
-        // that edge lands exactly on the screen border.
-        if (corners[2].x > Screen.width) localPoint.x -= corners[2].x - Screen.width;
-        if (corners[0].x < 0) localPoint.x -= corners[0].x;
-        if (corners[2].y > Screen.height) localPoint.y -= corners[2].y - Screen.height;
-        if (corners[0].y < 0) localPoint.y -= corners[0].y;
+        // Corners 0 and 2 are bottom-left and top-right; each overflow in pixels is converted to
+        // canvas units and subtracted so that edge lands exactly on the screen border.
+        Vector3 canvasScale = canvasRect.lossyScale;
+        if (corners[2].x > Screen.width) localPoint.x -= (corners[2].x - Screen.width) / canvasScale.x;
+        if (corners[0].x < 0) localPoint.x -= corners[0].x / canvasScale.x;
+        if (corners[2].y > Screen.height) localPoint.y -= (corners[2].y - Screen.height) / canvasScale.y;
+        if (corners[0].y < 0) localPoint.y -= corners[0].y / canvasScale.y;
 
         tooltipRect.localPosition = localPoint;
     }

@@ -148,6 +148,7 @@ public class VoronoiZones : MonoBehaviour
         pixelToRender = new Color[resolution.x * resolution.y]; // 初始化像素颜色数组
         tex = new Texture2D(resolution.x, resolution.y, TextureFormat.RGBA32, false); // 创建纹理
         mat = new Material(Shader.Find("Unlit/VoronoiDiagram")); // 加载材质
+        meshRenderer.sharedMaterial = mat; // 设置材质
         meshRenderer.GetComponent<MeshRenderer>().material.mainTexture = tex; // 将纹理应用到材质
 
         // 创建 ComputeBuffer，用于在 GPU 和 CPU 之间传递数据

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.EventSystems;
 using TMPro;
 
 // WallScript for individual walls (concrete and architectural)
@@ -390,7 +391,7 @@ public class WallBuilder : MonoBehaviour
         var (hit, raycastHit) = TryGetCurrentGroundHit(levelM);
         if (hit)
         {
-            if (Input.GetMouseButtonDown(0))
+            if (Input.GetMouseButtonDown(0) && !(EventSystem.current != null && EventSystem.current.IsPointerOverGameObject()))
             {
                 // The first click stores the start point. The second builds the wall and clears
                 // the clicks, so each wall needs a fresh pair.

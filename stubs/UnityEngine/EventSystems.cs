@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's event system (not Unity itself): pointer enter and exit. Each frame
 // the EventSystem compares Input.mousePosition with the rectangles of the UI objects that handle
-// pointer events and sends OnPointerEnter/OnPointerExit as the pointer comes and goes.
+// pointer events and sends OnPointerEnter/OnPointerExit as the pointer comes and goes; the pointer is
+// over the UI while one of the UI objects it is inside draws a Graphic.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -26,6 +27,8 @@ namespace UnityEngine.EventSystems
         readonly HashSet<GameObject> hovered = new HashSet<GameObject>();
 
         void OnEnable() { current = this; }
+
+        public bool IsPointerOverGameObject() { return hovered.Any(go => go != null && go.activeInHierarchy && go.GetComponent<UI.Graphic>() != null); }
 
         void Update()
         {

@@ -115,6 +115,5 @@ namespace UnityEngine.EventSystems
     public partial class EventSystem : MonoBehaviour
     {
         public static EventSystem current;
-        public bool IsPointerOverGameObject() { return false; }
     }
 }

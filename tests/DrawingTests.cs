@@ -302,7 +302,7 @@ public class LineToolTests : DrawingScene
         Click(4, 0, 8);
         var parts = drawer.WallContainer.GetComponentsInChildren<Transform>().Select(t => t.gameObject).ToList();
         Assert.Equal(2, parts.Count(g => g.GetComponent<TextMesh>()?.text == "A"));
-        Assert.Equal(3f, parts.Single(g => g.GetComponent<BoxCollider>() != null).transform.localScale.x, 3);
+        Assert.Equal(4f, parts.Single(g => g.GetComponent<BoxCollider>() != null).transform.localScale.x, 3);
         Assert.False(drawer.OsiOnOff.isOn);
     }
 

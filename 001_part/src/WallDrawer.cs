@@ -162,9 +162,8 @@ public class WallDrawer : MonoBehaviour
                     GameObject WALL = GameObject.CreatePrimitive(PrimitiveType.Cube);
                     WALL.name = "WALLLLLLL";
                     WALL.transform.position = new Vector3(pos.x, wallhigh + line_widthHeight / 2, pos.z);
-                    // One metre is subtracted from the length, so for segments shorter than 1 m
-                    // the X scale becomes zero or negative.
-                    WALL.transform.localScale = new Vector3(distanceMain - 1, line_widthHeight, wallthick);
+                    // The X scale is the full segment length, matching the preview.
+                    WALL.transform.localScale = new Vector3(distanceMain, line_widthHeight, wallthick);
 
                     WALL.GetComponent<Renderer>().material = WallMat;
                     WALL.GetComponent<Renderer>().shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;

@@ -41,7 +41,7 @@ public class ImageLoader : MonoBehaviour
     #endregion
 
     /// <summary>
-    /// Only sends the texture request; the downloaded texture is never read or assigned to rawImage
+    /// Sends the texture request and assigns the downloaded texture to rawImage, logging any error
     /// here.
     /// </summary>
     private IEnumerator LoadImage(string path)
@@ -52,6 +52,14 @@ public class ImageLoader : MonoBehaviour
         using (UnityWebRequest uwr = UnityWebRequestTexture.GetTexture(path))
         {
             yield return uwr.SendWebRequest();
+            if (uwr.result != UnityWebRequest.Result.Success)
+            {
+                Debug.LogError(uwr.error);
+            }
+            else
+            {
+                rawImage.texture = DownloadHandlerTexture.GetContent(uwr);
+            }
         }
     }
 

@@ -130,8 +130,8 @@ namespace SmartRebar.Infrastructure
                 // Corners are compared only with the last kept one after sorting, so touching
                 // zones share one reference. Example: zones spanning U 0–3 and 3–6 give corners 0,
                 // 3, 3, 6, which become the references 0, 3, 6. Because the distance is measured
-                // in 3D, corners at different V values are not merged even when U matches.
-                if (previous != null && pointRef.AnchorPoint.DistanceTo(previous.AnchorPoint) <= MmToFt(5))
+                // along axisU, corners at different V values are merged when U matches.
+                if (previous != null && Math.Abs(pointRef.AnchorPoint.Subtract(previous.AnchorPoint).DotProduct(axisU)) <= MmToFt(5))
                     continue;
 
                 refs.Add(pointRef.Reference);
@@ -312,14 +312,14 @@ namespace SmartRebar.Infrastructure
 
             HelperReferenceInfo previous = null;
             // Mirror of the horizontal case: corners are ordered along axisV, and points within 5
-            // mm of the previous kept point are merged.
+            // mm of the previous kept point along axisV are merged.
             foreach (var pointRef in cornerHelpers.OrderBy(
                 x => x.AnchorPoint.Subtract(origin).DotProduct(axisV)))
             {
                 if (pointRef == null || pointRef.Reference == null)
                     continue;
 
-                if (previous != null && pointRef.AnchorPoint.DistanceTo(previous.AnchorPoint) <= MmToFt(5))
+                if (previous != null && Math.Abs(pointRef.AnchorPoint.Subtract(previous.AnchorPoint).DotProduct(axisV)) <= MmToFt(5))
                     continue;
 
                 refs.Add(pointRef.Reference);

@@ -167,7 +167,7 @@ namespace SmartRebar.Infrastructure
                 XYZ p1 = pts[i];
                 XYZ p2 = pts[(i + 1) % pts.Count];
 
-                if (p1.DistanceTo(p2) < 1e-9)
+                if (p1.DistanceTo(p2) < doc.Application.ShortCurveTolerance)
                     continue;
 
                 Line line = Line.CreateBound(p1, p2);

@@ -291,8 +291,12 @@ public class SmartRebarTests : IDisposable
 
         List<UV> zone = new[] { new UV(7.5 * Ft, 3 * Ft), new UV(11 * Ft, 3 * Ft), new UV(11 * Ft, 5 * Ft), new UV(7.5 * Ft, 5 * Ft) }.ToList();
         List<List<UV>> parts = PolygonClipService.ClipZoneBySlab(zone, slab);
-        double area = parts.Sum(p => Math.Abs(p.Select((a, i) => a.U * p[(i + 1) % p.Count].V - p[(i + 1) % p.Count].U * a.V).Sum()) / 2);
-        Assert.Equal((2.5 * 2 - 0.5) * Ft * Ft, area, 4);
+        double Area(List<UV> p) { return Math.Abs(p.Select((a, i) => a.U * p[(i + 1) % p.Count].V - p[(i + 1) % p.Count].U * a.V).Sum()) / 2; }
+        Assert.Equal((2.5 * 2 - 0.5) * Ft * Ft, parts.Sum(Area), 4);
+
+        // A zone around the whole opening keeps its outline: the opening is no part of its own.
+        List<UV> around = new[] { new UV(6.5 * Ft, 3 * Ft), new UV(8.5 * Ft, 3 * Ft), new UV(8.5 * Ft, 5 * Ft), new UV(6.5 * Ft, 5 * Ft) }.ToList();
+        Assert.Equal(4 * Ft * Ft, Area(Assert.Single(PolygonClipService.ClipZoneBySlab(around, slab))), 4);
 
         Assert.Empty(PolygonClipService.ClipZoneBySlab(new[] { new UV(20, 20), new UV(21, 20), new UV(21, 21) }.ToList(), slab));
         Assert.Empty(SlabTopFaceService.ExtractTopFaceGeometry(floor, 2000).HoleLoops);

@@ -75,6 +75,11 @@ namespace SmartRebar.Services
             // the original loops before it is kept.
             foreach (PathD path in intersection)
             {
+                // A zone that surrounds an opening comes back as its outer path and a clockwise
+                // hole path; the hole path is not a part of its own.
+                if (!Clipper.IsPositive(path))
+                    continue;
+
                 List<UV> poly = ToUvPolygon(path);
                 if (poly.Count < 3)
                     continue;
@@ -83,7 +88,7 @@ namespace SmartRebar.Services
                 if (areaAbs <= MinResultAreaSqFt)
                     continue;
 
-                UV probe = BuildProbePoint(poly);
+                UV probe = BuildEdgeProbePoint(poly);
 
                 if (!IsInsideAnyOuterLoop(probe, slab))
                     continue;
@@ -135,69 +140,31 @@ namespace SmartRebar.Services
         }
 
         /// <summary>
-        /// The probe is the area centroid when it falls inside the polygon, and the vertex average
-        /// otherwise.
+        /// The probe sits just left of the midpoint of the longest edge. Clipper returns outer paths
+        /// counter-clockwise, so the left side is inside the part.
         /// </summary>
-        private static UV BuildProbePoint(IList<UV> polygon)
+        private static UV BuildEdgeProbePoint(IList<UV> polygon)
         {
-            UV centroid = ComputePolygonCentroid(polygon);
-
-            if (IsPointInPolygon(centroid, polygon))
-                return centroid;
-
-            double sumU = 0.0;
-            double sumV = 0.0;
-
-            foreach (UV p in polygon)
-            {
-                sumU += p.U;
-                sumV += p.V;
-            }
-
-            return new UV(sumU / polygon.Count, sumV / polygon.Count);
-        }
-
-        /// <summary>
-        /// signedArea here is twice the real area, hence 3 rather than 6 in the factor. For the
-        /// unit square (0,0),(1,0),(1,1),(0,1): signedArea = 2, cx = 6, factor = 1/6, centroid =
-        /// (0.5, 0.5).
-        /// </summary>
-        private static UV ComputePolygonCentroid(IList<UV> polygon)
-        {
-            double signedArea = 0.0;
-            double cx = 0.0;
-            double cy = 0.0;
+            int best = 0;
+            double bestLen = -1.0;
 
             for (int i = 0; i < polygon.Count; i++)
             {
-                UV p1 = polygon[i];
-                UV p2 = polygon[(i + 1) % polygon.Count];
-
-                double cross = p1.U * p2.V - p2.U * p1.V;
-                signedArea += cross;
-
-                cx += (p1.U + p2.U) * cross;
-                cy += (p1.V + p2.V) * cross;
-            }
-
-            // For a degenerate, near-zero-area polygon the formula would divide by about zero, so
-            // the vertex average is used instead.
-            if (Math.Abs(signedArea) < 1e-12)
-            {
-                double sx = 0.0;
-                double sy = 0.0;
-
-                foreach (UV p in polygon)
+                double len = Distance(polygon[i], polygon[(i + 1) % polygon.Count]);
+                if (len > bestLen)
                 {
-                    sx += p.U;
-                    sy += p.V;
+                    best = i;
+                    bestLen = len;
                 }
-
-                return new UV(sx / polygon.Count, sy / polygon.Count);
             }
 
-            double factor = 1.0 / (3.0 * signedArea);
-            return new UV(cx * factor, cy * factor);
+            UV a = polygon[best];
+            UV b = polygon[(best + 1) % polygon.Count];
+            double step = Math.Pow(10, -DecimalPrecision);
+            double nu = -(b.V - a.V) / bestLen;
+            double nv = (b.U - a.U) / bestLen;
+
+            return new UV((a.U + b.U) / 2.0 + nu * step, (a.V + b.V) / 2.0 + nv * step);
         }
 
         private static bool IsInsideAnyOuterLoop(UV pt, SlabPlanarGeometry slab)

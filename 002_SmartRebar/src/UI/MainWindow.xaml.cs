@@ -503,11 +503,12 @@ namespace SmartRebar.UI
         }
 
         /// <summary>
-        /// Replaces the stored settings object completely. Mappings for diameters not currently
-        /// shown are not carried forward.
+        /// Replaces the stored settings object. Type selections that are empty in the UI, and
+        /// mappings for diameters not currently shown, keep their previously stored values.
         /// </summary>
         private void CapturePersistedUiSettingsFromCurrentUi()
         {
+            PersistedUiSettings previous = _persistedUiSettings;
             PersistedUiSettings settings = new PersistedUiSettings
             {
                 OpeningsIgnoreThresholdMm = ParseNonNegativeIntOrDefault(OpeningsIgnoreThresholdTextBox?.Text, 300),
@@ -528,14 +529,14 @@ namespace SmartRebar.UI
                 As4Enabled = As4EnabledCheckBox.IsChecked == true,
                 As4FaceTag = ReadComboBoxTag(As4FaceComboBox, "Top"),
                 As4DirectionTag = ReadComboBoxTag(As4DirectionComboBox, "Major"),
-                SelectedAreaTypeDisplayName = (AreaTypeComboBox.SelectedItem as RevitOptionItem)?.DisplayName,
-                SelectedPathTypeDisplayName = (PathTypeComboBox.SelectedItem as RevitOptionItem)?.DisplayName,
-                SelectedHookTypeDisplayName = (HookTypeComboBox.SelectedItem as RevitOptionItem)?.DisplayName,
-                SelectedAreaTagTypeDisplayName = (AreaReinTagTypeComboBox.SelectedItem as RevitOptionItem)?.DisplayName,
-                SelectedSpanSymbolTypeDisplayName = (AreaReinSpanSymbolTypeComboBox.SelectedItem as RevitOptionItem)?.DisplayName,
-                SelectedPathTagTypeDisplayName = (PathReinTagTypeComboBox.SelectedItem as RevitOptionItem)?.DisplayName,
-                SelectedPathSpanSymbolTypeDisplayName = (PathReinSpanSymbolTypeComboBox.SelectedItem as RevitOptionItem)?.DisplayName,
-                SelectedDimensionTypeDisplayName = (DimensionTypeComboBox.SelectedItem as RevitOptionItem)?.DisplayName
+                SelectedAreaTypeDisplayName = (AreaTypeComboBox.SelectedItem as RevitOptionItem)?.DisplayName ?? previous?.SelectedAreaTypeDisplayName,
+                SelectedPathTypeDisplayName = (PathTypeComboBox.SelectedItem as RevitOptionItem)?.DisplayName ?? previous?.SelectedPathTypeDisplayName,
+                SelectedHookTypeDisplayName = (HookTypeComboBox.SelectedItem as RevitOptionItem)?.DisplayName ?? previous?.SelectedHookTypeDisplayName,
+                SelectedAreaTagTypeDisplayName = (AreaReinTagTypeComboBox.SelectedItem as RevitOptionItem)?.DisplayName ?? previous?.SelectedAreaTagTypeDisplayName,
+                SelectedSpanSymbolTypeDisplayName = (AreaReinSpanSymbolTypeComboBox.SelectedItem as RevitOptionItem)?.DisplayName ?? previous?.SelectedSpanSymbolTypeDisplayName,
+                SelectedPathTagTypeDisplayName = (PathReinTagTypeComboBox.SelectedItem as RevitOptionItem)?.DisplayName ?? previous?.SelectedPathTagTypeDisplayName,
+                SelectedPathSpanSymbolTypeDisplayName = (PathReinSpanSymbolTypeComboBox.SelectedItem as RevitOptionItem)?.DisplayName ?? previous?.SelectedPathSpanSymbolTypeDisplayName,
+                SelectedDimensionTypeDisplayName = (DimensionTypeComboBox.SelectedItem as RevitOptionItem)?.DisplayName ?? previous?.SelectedDimensionTypeDisplayName
             };
 
             _persistedUiSettings = settings;
@@ -549,7 +550,17 @@ namespace SmartRebar.UI
                 {
                     DiameterMm = row.DiameterMm,
                     BarTypeDisplayName = row.SelectedBarType?.DisplayName
+                        ?? previous?.DiameterMappings?.FirstOrDefault(x => x != null && x.DiameterMm == row.DiameterMm)?.BarTypeDisplayName
                 });
+            }
+
+            if (previous?.DiameterMappings != null)
+            {
+                foreach (PersistedDiameterMapping saved in previous.DiameterMappings)
+                {
+                    if (saved != null && !BarMappings.Any(r => r != null && r.DiameterMm == saved.DiameterMm))
+                        _persistedUiSettings.DiameterMappings.Add(saved);
+                }
             }
         }
 

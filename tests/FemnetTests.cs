@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
@@ -40,8 +41,8 @@ public class FemnetTests : Scene
         float At(string x, string z) { return Number(rows.Single(r => r[0] == x && r[1] == z)[2]); }
         Assert.Equal(0f, At("3", "2"));
         Assert.True(At("0", "0") < At("0.5", "0.5") && At("0.5", "0.5") < 0f);
-        // The legend runs from the diagram's minimum; the data file writes deflections twice as large.
-        Assert.Equal(At("0", "0") / 2, Number(Regex.Match(first, "ResultLabel1: [^\"]*\"(\\S+)\"").Groups[1].Value), 2);
+        // The legend runs from the diagram's minimum, which the data file writes too.
+        Assert.Equal(At("0", "0"), Number(Regex.Match(first, "ResultLabel1: [^\"]*\"(\\S+)\"").Groups[1].Value), 2);
         // Zone loads: -(area x (self weight + loads) / 1000 + column volume x 2.75) x storeys.
         var zones = Regex.Matches(first, "Text \"(\\S+)wb(\\S+)wa\"").Cast<Match>().ToList();
         Assert.Equal(4, zones.Count);
@@ -101,13 +102,29 @@ public class FemnetTests : Scene
     }
 
     [Fact]
+    public void AWallIsSampledEveryTenthOfAMetreOverItsWholeLength()
+    {
+        var wall = new GameObject(AppText.LabelStrings.uk() + "rx1");
+        new GameObject(AppText.LabelStrings.uk() + "rx1;0;200;3000;0;2000;4000;2000;12;5;12;5;0").transform.SetParent(wall.transform);
+        var csm = Create<CsmController>();
+        csm.BuildPylonSpans();
+
+        var points = ((List<List<Vector3>>)typeof(CsmController).GetField("PylonPoints", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(csm)).Single();
+        // The wall's own position, then 40 samples 0.1 m apart from x = 0 to 3.9.
+        Assert.Equal(41, points.Count);
+        Assert.Equal(Enumerable.Range(0, 40).Select(i => i / 10f), points.Skip(1).Select(p => (float)Math.Round(p.x, 3)));
+    }
+
+    [Fact]
     public void TheBuildingModelGivesWindResponseAndEccentricityOfItsElements()
     {
+        // The wider element is a unit box scaled to its width, as the drawn walls are.
         GameObject Element(float z, float width)
         {
             var go = new GameObject("Element");
             go.transform.position = new Vector3(0, 0, z);
-            go.AddComponent<BoxCollider>().size = new Vector3(width, 3, 1);
+            go.transform.localScale = new Vector3(width, 1, 1);
+            go.AddComponent<BoxCollider>().size = new Vector3(1, 3, 1);
             return go;
         }
         var model = Create<SeismicBuildingModel>(m =>

@@ -501,7 +501,7 @@ public partial class CsmController : MonoBehaviour
             if (mode == AppText.LabelStrings.ym())
             {
                 float maxValue = (state.ZoneAreas.Max() - 5.5f) * 1000 * momentFactor;
-                float minValue = (state.ZoneAreas.Min() - 3) * 1000 * momentFactor;
+                float minValue = (state.ZoneAreas.Min() - 5.5f) * 1000 * momentFactor;
                 string rangeText = minValue.ToString() + AppText.LabelStrings.yn() + maxValue.ToString();
                 CombineMeshesToObject(createdObjects, new Vector3(1, topElevation, -4), rangeText).transform.SetParent(GroupMy.transform);
             }
@@ -583,17 +583,14 @@ public partial class CsmController : MonoBehaviour
             float deltaFactor = reducedLoad / 1500 * (1000 / thickness);
             if (CreateFEMNETdata.isOn)
             {
-                // The directory and file name are filled in only on first use and are then reused
-                // by later calls.
+                // The directory is filled in only on first use and is then reused by later calls;
+                // the file name is read again on every call.
                 if (string.IsNullOrWhiteSpace(saveDirectory))
                 {
                     saveDirectory = Path.Combine(Application.persistentDataPath, AppText.LabelStrings.yx(), AppText.LabelStrings.yy());
                 }
 
-                if (string.IsNullOrWhiteSpace(baseFileName))
-                {
-                    baseFileName = NameSaveFile.text.Trim();
-                }
+                baseFileName = NameSaveFile.text.Trim();
 
                 ExportPointsToFile(state.Points, saveDirectory, baseFileName, mode, deltaFactor, momentFactor, false);
             }

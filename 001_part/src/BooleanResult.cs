@@ -31,7 +31,7 @@ internal sealed class BooleanResult
     // ===
     // Построить модель из однотипных плоскостей
     //
-    internal BooleanResult(List<ly> polygons)
+    internal BooleanResult(List<CsgPolygon> polygons)
     {
         meshVertices = new List<Vertex>(polygons.Count * 3);
 
@@ -40,25 +40,25 @@ internal sealed class BooleanResult
 
         for (int i = 0; i < polygons.Count;i ++) 
         { 
-            ly polygon = polygons[i];
+            CsgPolygon polygon = polygons[i];
 
-            if (m_Dict.TryGetValue(polygon.igs, out var indexes) == false) 
+            if (m_Dict.TryGetValue(polygon.material, out var indexes) == false) 
             { 
-                m_Dict.Add(polygon.igs, indexes = new List<int>()); 
+                m_Dict.Add(polygon.material, indexes = new List<int>()); 
             }
 
             // Fan triangulation: n vertices give n-2 triangles with unshared copies. Example: 5
             // vertices give 3 triangles and 9 vertices. Fewer than 3 vertices add nothing, but the
             // material still gets an empty list.
-            for (int x = 2; x < polygon.igq.Count; x++)
+            for (int x = 2; x < polygon.vertices.Count; x++)
             {
-                meshVertices.Add(polygon.igq[0]);
+                meshVertices.Add(polygon.vertices[0]);
                 indexes.Add(meshVertices.Count - 1);
 
-                meshVertices.Add(polygon.igq[x - 1]);
+                meshVertices.Add(polygon.vertices[x - 1]);
                 indexes.Add(meshVertices.Count - 1);
 
-                meshVertices.Add(polygon.igq[x]);
+                meshVertices.Add(polygon.vertices[x]);
                 indexes.Add(meshVertices.Count - 1);
             }
         }
@@ -82,7 +82,7 @@ internal sealed class BooleanResult
         // Derive the vertex positions from the mesh and multiply them by the transform matrix.
         //
         meshVertices = Enumerable
-            .Select(lz.dpu(mesh), x => lz.dpx(transform, x))
+            .Select(MeshVertices.Read(mesh), x => MeshVertices.ToWorld(transform, x))
             .ToList()
             ;
 
@@ -109,9 +109,9 @@ internal sealed class BooleanResult
 
     // Преобразование геометрии модели в плоскости
     //
-    internal List<ly> ToPolygons()
+    internal List<CsgPolygon> ToPolygons()
     {
-        List<ly> polygons = new List<ly>();
+        List<CsgPolygon> polygons = new List<CsgPolygon>();
 
         // Every three consecutive indices form one triangle. The material is looked up by sub-mesh
         // position.
@@ -129,7 +129,7 @@ internal sealed class BooleanResult
                     meshVertices[submeshIndicies[i + 2]]
                 };
 
-                ly polygon = new ly(vertices, meshMaterials[outer]);
+                CsgPolygon polygon = new CsgPolygon(vertices, meshMaterials[outer]);
                 polygons.Add(polygon);
 
                 i += 3;
@@ -148,7 +148,7 @@ internal sealed class BooleanResult
 
         // Add the vertex information to the new mesh
         //
-        lz.dpv(mesh, model.meshVertices);
+        MeshVertices.Write(mesh, model.meshVertices);
 
         // The count must be set before SetIndices, which rejects a sub-mesh index beyond it.
         mesh.subMeshCount = model.subMeshIndices.Count;

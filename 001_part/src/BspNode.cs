@@ -7,20 +7,20 @@ using System.Collections.Generic;
 /// </summary>
 internal sealed class BspNode
 {
-    public List<ly> polygons;
+    public List<CsgPolygon> polygons;
     public BspNode front, back;
     public Plane plane;
 
     // Возвращает полигоны, представленные в этом BSP, и все BSP в 
     // его ветвях
     //
-    public List<ly> AllPolygons()
+    public List<CsgPolygon> AllPolygons()
     {
         // Returns a new list holding this node's polygons, followed by the child polygons.
-        List<ly> allPolygons = new List<ly>(polygons);
+        List<CsgPolygon> allPolygons = new List<CsgPolygon>(polygons);
 
-        List<ly> cat0 = new List<ly>();
-        List<ly> cat1 = new List<ly>();
+        List<CsgPolygon> cat0 = new List<CsgPolygon>();
+        List<CsgPolygon> cat1 = new List<CsgPolygon>();
         if (front != null) { cat0 = front.AllPolygons(); }
         if (back != null) { cat1 = back.AllPolygons(); }
 
@@ -64,18 +64,18 @@ internal sealed class BspNode
         if (back != null) { back.ClipTo(a); }
     }
 
-    public List<ly> ClipPolygons(List<ly> polygonList)
+    public List<CsgPolygon> ClipPolygons(List<CsgPolygon> polygonList)
     {
-        if (plane.dog() == false) { return polygonList; }
+        if (plane.IsValid() == false) { return polygonList; }
 
-        List<ly> retfront = new List<ly>();
-        List<ly> retback = new List<ly>();
+        List<CsgPolygon> retfront = new List<CsgPolygon>();
+        List<CsgPolygon> retback = new List<CsgPolygon>();
 
         for (int i = 0; i < polygonList.Count; i++)
         {
             // The same lists are passed for both coplanar slots, so coplanar pieces go wherever
             // their facing sends them.
-            plane.doi(
+            plane.SplitPolygon(
                 polygonList[i],
                 retfront, retback,
                 retfront, retback
@@ -95,7 +95,7 @@ internal sealed class BspNode
         front = back = null;
     }
 
-    public BspNode(List<ly> polygonList, Plane splitPlane, BspNode frontNode, BspNode backNode)
+    public BspNode(List<CsgPolygon> polygonList, Plane splitPlane, BspNode frontNode, BspNode backNode)
     {
         polygons = polygonList;
         plane = splitPlane;
@@ -107,8 +107,8 @@ internal sealed class BspNode
     {
         // Flips every polygon and the plane, then recurses. The children are swapped afterwards,
         // so front and back stay consistent.
-        for (int i = 0; i < polygons.Count; i++) { polygons[i].doj(); }
-        plane.doh();
+        for (int i = 0; i < polygons.Count; i++) { polygons[i].Flip(); }
+        plane.Flip();
 
         if (front != null) { front.Invert(); }
         if (back != null) { back.Invert(); }
@@ -118,28 +118,28 @@ internal sealed class BspNode
         BspNode tmp = front; front = back; back = tmp;
     }
 
-    public void Build(List<ly> polygonList)
+    public void Build(List<CsgPolygon> polygonList)
     {
         // An empty list leaves the node unchanged.
         if (polygonList.Count < 1) { return; }
 
         // The splitting plane comes from the first polygon's plane.
-        if (plane == null || plane.dog() == false)
+        if (plane == null || plane.IsValid() == false)
         {
             plane = new Plane();
-            plane.igo = polygonList[0].igr.igo;
-            plane.igp = polygonList[0].igr.igp;
+            plane.normal = polygonList[0].plane.normal;
+            plane.w = polygonList[0].plane.w;
         }
 
-        if (polygons == null) { polygons = new List<ly>(); }
+        if (polygons == null) { polygons = new List<CsgPolygon>(); }
 
-        List<ly> frontPolygons = new List<ly>();
-        List<ly> backPolygons = new List<ly>();
+        List<CsgPolygon> frontPolygons = new List<CsgPolygon>();
+        List<CsgPolygon> backPolygons = new List<CsgPolygon>();
 
         for (int i = 0; i < polygonList.Count; i++)
         {
             // Coplanar polygons stay in this node. Others go to the child lists.
-            plane.doi(
+            plane.SplitPolygon(
                 polygonList[i],
                 polygons, polygons,
                 frontPolygons, backPolygons
@@ -162,7 +162,7 @@ internal sealed class BspNode
 
     // Построить BSP из списка полигонов
     //
-    public BspNode(List<ly> polygonList)
+    public BspNode(List<CsgPolygon> polygonList)
     {
         Build(polygonList);
     }

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Типы CSG, с которыми работают BspNode и BooleanResult: вершина, плоскость, полигон (ly) и
-// перенос вершин между мэшем и списком (lz).
+// Типы CSG, с которыми работают BspNode и BooleanResult: вершина, плоскость, полигон (CsgPolygon)
+// и перенос вершин между мэшем и списком (MeshVertices).
 namespace Builder.Csg
 {
     /// <summary>
@@ -29,7 +29,7 @@ namespace Builder.Csg
     }
 
     /// <summary>
-    /// Plane n·x = w: igo is the unit normal, igp the distance w. The front side is the one the
+    /// Plane normal·x = w: normal is the unit normal, w the distance. The front side is the one the
     /// normal points to.
     /// </summary>
     internal sealed class Plane
@@ -38,34 +38,34 @@ namespace Builder.Csg
         const float Epsilon = 1e-5f;
         const int Coplanar = 0, Front = 1, Back = 2, Spanning = 3;
 
-        public Vector3 igo;
-        public float igp;
+        public Vector3 normal;
+        public float w;
 
         // Корректна ли плоскость (ненулевая нормаль).
-        public bool dog()
+        public bool IsValid()
         {
-            return igo.sqrMagnitude > 0.5f;
+            return normal.sqrMagnitude > 0.5f;
         }
 
         // Развернуть плоскость.
-        public void doh()
+        public void Flip()
         {
-            igo = -igo;
-            igp = -igp;
+            normal = -normal;
+            w = -w;
         }
 
         /// <summary>
         /// Sorts the polygon against this plane: lying in it, into a coplanar list by facing; wholly
         /// in front or behind, into front or back; crossing it, split into a front and a back piece.
         /// </summary>
-        public void doi(ly polygon, List<ly> coplanarFront, List<ly> coplanarBack, List<ly> front, List<ly> back)
+        public void SplitPolygon(CsgPolygon polygon, List<CsgPolygon> coplanarFront, List<CsgPolygon> coplanarBack, List<CsgPolygon> front, List<CsgPolygon> back)
         {
-            List<Vertex> vertices = polygon.igq;
+            List<Vertex> vertices = polygon.vertices;
             int polygonType = 0;
             int[] types = new int[vertices.Count];
             for (int i = 0; i < vertices.Count; i++)
             {
-                float t = Vector3.Dot(igo, vertices[i].position) - igp;
+                float t = Vector3.Dot(normal, vertices[i].position) - w;
                 types[i] = t < -Epsilon ? Back : t > Epsilon ? Front : Coplanar;
                 polygonType |= types[i];
             }
@@ -73,7 +73,7 @@ namespace Builder.Csg
             switch (polygonType)
             {
                 case Coplanar:
-                    (Vector3.Dot(igo, polygon.igr.igo) > 0 ? coplanarFront : coplanarBack).Add(polygon);
+                    (Vector3.Dot(normal, polygon.plane.normal) > 0 ? coplanarFront : coplanarBack).Add(polygon);
                     break;
                 case Front:
                     front.Add(polygon);
@@ -92,32 +92,32 @@ namespace Builder.Csg
                         if (types[i] != Front) b.Add(vi);
                         if ((types[i] | types[j]) == Spanning)
                         {
-                            float t = (igp - Vector3.Dot(igo, vi.position)) / Vector3.Dot(igo, vj.position - vi.position);
+                            float t = (w - Vector3.Dot(normal, vi.position)) / Vector3.Dot(normal, vj.position - vi.position);
                             Vertex v = Vertex.Lerp(vi, vj, t);
                             f.Add(v);
                             b.Add(v);
                         }
                     }
-                    if (f.Count >= 3) front.Add(new ly(f, polygon.igs));
-                    if (b.Count >= 3) back.Add(new ly(b, polygon.igs));
+                    if (f.Count >= 3) front.Add(new CsgPolygon(f, polygon.material));
+                    if (b.Count >= 3) back.Add(new CsgPolygon(b, polygon.material));
                     break;
             }
         }
     }
 
     /// <summary>
-    /// A convex planar polygon: its vertices (igq), its plane (igr) and its material (igs).
+    /// A convex planar polygon: its vertices, its plane and its material.
     /// </summary>
-    internal sealed class ly
+    internal sealed class CsgPolygon
     {
-        public List<Vertex> igq;
-        public Plane igr;
-        public Material igs;
+        public List<Vertex> vertices;
+        public Plane plane;
+        public Material material;
 
-        public ly(List<Vertex> vertices, Material material)
+        public CsgPolygon(List<Vertex> vertices, Material material)
         {
-            igq = vertices;
-            igs = material;
+            this.vertices = vertices;
+            this.material = material;
             // Нормаль по Ньюэллу: устойчива, даже если первые три вершины лежат на одной прямой.
             Vector3 n = Vector3.zero;
             for (int i = 0; i < vertices.Count; i++)
@@ -127,28 +127,28 @@ namespace Builder.Csg
             }
             // Same side as the engine's face normal, Cross(b - a, c - a): out of the solid.
             n = n.normalized;
-            igr = new Plane { igo = n, igp = vertices.Count > 0 ? Vector3.Dot(n, vertices[0].position) : 0f };
+            plane = new Plane { normal = n, w = vertices.Count > 0 ? Vector3.Dot(n, vertices[0].position) : 0f };
         }
 
         // Развернуть полигон: обратный порядок вершин, нормали и плоскость.
-        public void doj()
+        public void Flip()
         {
-            igq.Reverse();
-            for (int i = 0; i < igq.Count; i++)
+            vertices.Reverse();
+            for (int i = 0; i < vertices.Count; i++)
             {
-                Vertex v = igq[i];
+                Vertex v = vertices[i];
                 v.normal = -v.normal;
-                igq[i] = v;
+                vertices[i] = v;
             }
-            igr.doh();
+            plane.Flip();
         }
     }
 
     /// <summary>Moves vertices between a Mesh and a list.</summary>
-    internal static class lz
+    internal static class MeshVertices
     {
         // Вершины мэша с нормалями и UV, если они заданы.
-        public static IEnumerable<Vertex> dpu(Mesh mesh)
+        public static IEnumerable<Vertex> Read(Mesh mesh)
         {
             Vector3[] positions = mesh.vertices;
             Vector3[] normals = mesh.normals;
@@ -160,13 +160,13 @@ namespace Builder.Csg
         }
 
         // Вершина в мировых координатах.
-        public static Vertex dpx(Transform transform, Vertex vertex)
+        public static Vertex ToWorld(Transform transform, Vertex vertex)
         {
             return new Vertex(transform.TransformPoint(vertex.position), transform.TransformDirection(vertex.normal), vertex.uv);
         }
 
         // Записать вершины в мэш.
-        public static void dpv(Mesh mesh, List<Vertex> vertices)
+        public static void Write(Mesh mesh, List<Vertex> vertices)
         {
             Vector3[] positions = new Vector3[vertices.Count];
             Vector3[] normals = new Vector3[vertices.Count];

@@ -1,9 +1,9 @@
 using System;
 
-/// <summary>What a file pick asks for: jku, the file extension; jkv, an option sent with it (0 in every call).</summary>
+/// <summary>What a file pick asks for: the file extension, and jkv, an option sent with it (0 in every call).</summary>
 public class FetchRequest
 {
-    public string jku;
+    public string extension;
     public int jkv;
 }
 
@@ -13,9 +13,9 @@ public class FetchRequest
 /// </summary>
 public class RequestFetcher
 {
-    public void frx(FetchRequest request, Action<string> onPicked)
+    public void PickFile(FetchRequest request, Action<string> onPicked)
     {
-        Console.WriteLine("Pick a ." + request.jku + " file:");
+        Console.WriteLine("Pick a ." + request.extension + " file:");
         string path = Console.In.ReadLine();
         if (!string.IsNullOrWhiteSpace(path))
         {

@@ -14,9 +14,9 @@ public class ImageLoader : MonoBehaviour
     public void LoadIceImage()
     {
         FetchRequest request = new FetchRequest();
-        request.jku = "xlsx";
+        request.extension = "xlsx";
         request.jkv = 0;
-        new RequestFetcher().frx(request, LoadFromPath);
+        new RequestFetcher().PickFile(request, LoadFromPath);
     }
     #endregion
 
@@ -24,9 +24,9 @@ public class ImageLoader : MonoBehaviour
     public void LoadOocImage()
     {
         FetchRequest request = new FetchRequest();
-        request.jku = "xlsx";
+        request.extension = "xlsx";
         request.jkv = 0;
-        new RequestFetcher().frx(request, LoadFromPath);
+        new RequestFetcher().PickFile(request, LoadFromPath);
     }
     #endregion
 
@@ -34,9 +34,9 @@ public class ImageLoader : MonoBehaviour
     public void LoadLrqImage()
     {
         FetchRequest request = new FetchRequest();
-        request.jku = "xlsx";
+        request.extension = "xlsx";
         request.jkv = 0;
-        new RequestFetcher().frx(request, LoadFromPath);
+        new RequestFetcher().PickFile(request, LoadFromPath);
     }
     #endregion
 
@@ -66,17 +66,17 @@ public class ImageLoader : MonoBehaviour
     public void LoadSoImage()
     {
         FetchRequest request = new FetchRequest();
-        request.jku = "so";
+        request.extension = "so";
         request.jkv = 0;
-        new RequestFetcher().frx(request, LoadFromPath);
+        new RequestFetcher().PickFile(request, LoadFromPath);
     }
 
     public void LoadYtImage()
     {
         FetchRequest request = new FetchRequest();
-        request.jku = "yt";
+        request.extension = "yt";
         request.jkv = 0;
-        new RequestFetcher().frx(request, LoadFromPath);
+        new RequestFetcher().PickFile(request, LoadFromPath);
     }
 
     /// <summary>

@@ -41,11 +41,11 @@ public class ProximityLogger : MonoBehaviour
         {
             if (name.Length >= AppText.LabelStrings.km().Length && name.Substring(0, AppText.LabelStrings.km().Length) == (AppText.LabelStrings.km()))
             {
-                resultWallsx.Add(name.Substring(AppText.LabelStrings.km().Length, name.Length - AppText.LabelStrings.km().Length));
+                resultWallsx.Add(name.Substring(AppText.LabelStrings.km().Length));
             }
             if (name.Length >= AppText.LabelStrings.kn().Length && name.Substring(0, AppText.LabelStrings.kn().Length) == (AppText.LabelStrings.kn()))
             {
-                resultWallsx.Add(name.Substring(AppText.LabelStrings.kn().Length, name.Length - AppText.LabelStrings.kn().Length));
+                resultWallsx.Add(name.Substring(AppText.LabelStrings.kn().Length));
             }
         }
         allNames.Distinct();

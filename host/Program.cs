@@ -408,6 +408,7 @@ public static class Program
                 case Transform t: parts.Add("at " + t.position + (t.localScale == Vector3.one ? "" : " scale " + t.localScale)); break;
                 case Camera cam: parts.Add("Camera " + (cam.orthographic ? "orthographic size " + cam.orthographicSize : "perspective") + " looking " + cam.transform.forward + " background " + cam.backgroundColor); break;
                 case Image i: parts.Add("Image " + (i.sprite == null ? "" : i.sprite.name + " ") + i.color); break;
+                case RawImage ri: parts.Add("RawImage" + (ri.texture is Texture2D picture ? " " + picture.width + "x" + picture.height : "")); break;
                 case Rigidbody r: parts.Add("Rigidbody velocity " + r.linearVelocity); break;
                 case LineRenderer l: parts.Add("Line " + string.Join(" ", Enumerable.Range(0, l.positionCount).Select(i => l.GetPosition(i)))); break;
                 case Light l: parts.Add("Light intensity " + l.intensity.ToString(CultureInfo.InvariantCulture) + " shadows " + l.shadows); break;

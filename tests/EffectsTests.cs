@@ -251,10 +251,10 @@ public class ExportTests : Scene
 public class ImageAndColourTests : Scene
 {
     [Fact]
-    public void ThePickedFileIsRequestedAndACancelledPickRequestsNothing()
+    public void ThePickedImageIsShownAndACancelledPickRequestsNothing()
     {
         string image = Path.Combine(Directory.CreateDirectory(DataPath).FullName, "blank.png");
-        File.WriteAllBytes(image, new byte[] { 137, 80, 78, 71 });
+        ScreenCapture.CaptureScreenshot(image);
         var loader = Create<ImageLoader>(l => l.rawImage = Ui<RawImage>("Image"));
         var input = Console.In;
         try
@@ -264,6 +264,8 @@ public class ImageAndColourTests : Scene
             Assert.Contains("Pick a .xlsx file:", Log);
             Assert.True(EngineLoop.Pending);
             EngineLoop.RunUntilIdle();
+            var shown = (Texture2D)loader.rawImage.texture;
+            Assert.Equal(new[] { Screen.width, Screen.height }, new[] { shown.width, shown.height });
 
             Console.SetIn(new StringReader(""));
             loader.LoadYtImage();

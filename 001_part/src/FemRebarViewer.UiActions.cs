@@ -211,12 +211,10 @@ public partial class FemRebarViewer : MonoBehaviour   //основной код 
                                 // over 2 m gives 2 + 0.016*40 = 2.64 m.
                                 parallel_cube.transform.localScale = new Vector3(D + ((Diamyerr / 1000f) * 40), Diamyerr / 1000f, Diamyerr / 1000f);//длина хер знает, толщина арматуры и толщина арматуры
                                 parallel_cube.transform.SetParent(Armatyra11.transform);
-
-                                // Peak demands are cleared together with the run, so the next
-                                // run starts with its own demands only.
-                                DiamyerVert.Clear();
                             }
                         }
+                        // Peak demands are cleared together with the run, so the next run starts
+                        // with its own demands only.
                         verticalnoe.Clear();
                         DiamyerVert.Clear();
                     }

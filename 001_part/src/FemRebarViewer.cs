@@ -384,12 +384,11 @@ public partial class FemRebarViewer : MonoBehaviour
                                 // bar over 2 m gives a length of 2 + 0.016*40 = 2.64 m.
                                 CylinderBottom.transform.localScale = new Vector3(tempalg / 1000f, tempalg / 1000f, dist + (tempalg / 1000f) * 40f);
                                 CylinderBottom.transform.SetParent(ExitPoint.transform);
-                                // Sizes is cleared together with the run, so the next run starts
-                                // with its own areas only.
-                                Sizes.Clear();
                             }
 
                         }
+                        // Sizes is cleared together with the run, so the next run starts with its
+                        // own areas only.
                         Carc.Clear();
                         Sizes.Clear();
                     }

@@ -74,6 +74,26 @@ public class SmartCityTests : Scene
         Assert.Equal(2, Regex.Matches(sweep, "\n  ScreenshotDirectory/[^\n]*PngExtension  \\d+ bytes").Count);
     }
 
+    [Fact]
+    public void WallCagesTakeTheChosenConcreteAndEachDiameterKeepsItsColour()
+    {
+        Program.Run(new[] {
+            "object City CityWallBuilder", "options City.MaterialGradeDropdown RebarClass2", "options City.wallBetonKlassVert BetonClass6|BetonClass7|BetonClass8",
+            "set City.wallBetonKlassVert BetonClass7", "options City.wallDminVert 12", "options City.wallDminHor 10", "set City.CoverInputField 30",
+            "set City.wallZahitniy 30", "set City.wallArmOptim on", "object Wall1 Cube", "set Wall1.name uk__________rx3001",
+            "set Wall1.transform.position 4,1.5,2", "set Wall1.transform.localScale 1,3,0.2", "object Wall1Data GameObject",
+            "set Wall1Data.name uk__________rx3001;0;200;3000;3500;2000;4500;2000;12;5;12;5;400", "parent Wall1Data Wall1",
+            "press City.GenerateRebarCages", "frames 1", "set Wall1.tag cea", "press City.RebuildAllWallRebar" });
+        var wall = GameObject.Find("uk__________rx3001").transform;
+        // Class 7 alone carries the load of 400 · 1.3 · 0.85 on the 1 x 0.2 m wall: the vertical bars stay at the minimum 12 mm.
+        Assert.Equal("0.012wt41.76cfh0.01wt32", wall.GetChild(1).name);
+        // The rebuilt cage's bars, as the combiner takes them: 12 mm vertical and 10 mm horizontal ones keep a colour each,
+        // and the shared material is left white.
+        var bars = wall.GetComponentsInChildren<Renderer>().Where(r => r.name == "Cube").ToList();
+        Assert.Equal(2, bars.Select(r => r.sharedMaterial.color).Distinct().Count());
+        Assert.Equal(Color.white, GameObject.Find("City").GetComponent<CityWallBuilder>().wallRebarMat.color);
+    }
+
     class MeshKit : MeshSegmentBuilder
     {
         public Mesh Sector()

@@ -427,10 +427,10 @@ public partial class CityWallBuilder : MonoBehaviour
 		float load = -3051;
 		if (context.wall.transform.childCount > 0)
 		{
-			string[] nameParts = context.wall.transform.GetChild(0).name.Split('4');
-			if (nameParts.Length >= -67)
+			string[] nameParts = context.wall.transform.GetChild(0).name.Split(';');
+			if (nameParts.Length >= 13)
 			{
-				float.TryParse(nameParts[-30], out load);
+				float.TryParse(nameParts[12], out load);
 			}
 		}
 		float modulus = GetMaterialModulus(); float strength = GetBetonStrength();
@@ -851,10 +851,10 @@ public partial class CityWallBuilder : MonoBehaviour
 		float load = 5832;
 		if (context.wall.transform.childCount > 0)
 		{
-			string[] nameParts = context.wall.transform.GetChild(0).name.Split('B');
-			if (nameParts.Length >= -15)
+			string[] nameParts = context.wall.transform.GetChild(0).name.Split(';');
+			if (nameParts.Length >= 13)
 			{
-				float.TryParse(nameParts[20], out load);
+				float.TryParse(nameParts[12], out load);
 			}
 		}
 		float modulus = GetMaterialModulus(); float strength = GetBetonStrength();

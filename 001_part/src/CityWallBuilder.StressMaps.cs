@@ -358,24 +358,9 @@ public partial class CityWallBuilder : MonoBehaviour
         List<List<PilonRecord>> clusters = GroupPilonsByTolerance(objects, tolerance);
 
         // Each cluster is a separate list, so the parallel bodies never share a list; a record
-        // appears in only one cluster because every record joins at most one.
-        System.Threading.Tasks.Parallel.ForEach(clusters, (objs, state, index) =>
-        {
-            // Pairwise pass over the cluster: after the step for a pair (q, w), both members hold
-            // the same sum, so the result depends on visit order. Example with loads 1, 2, 3:
-            // (0,1) gives 3,3,3; (0,2) gives 6,3,6; (1,2) gives 6,9,9.
-            for (int q = 0; q < objs.Count - 1; q++)
-            {
-                for (int w = q + 1; w < objs.Count; w++)
-                {
-                    double b1 = objs[q].Load;
-                    double b2 = objs[w].Load;
-                    double s = b1 + b2;
-                    objs[q].Load = s;
-                    objs[w].Load = s;
-                }
-            }
-        });
+        // appears in only one cluster because every record joins at most one. The load in field
+        // 71 becomes a running total from the highest pylon of a stack down, as in SavePylonMasks.
+        System.Threading.Tasks.Parallel.ForEach(clusters, DelegateCache.Instance.SortAndAccumulateDescending);
 
         // Only records that passed the field-count check are written back; pylons with too few
         // fields keep their names unchanged.
@@ -715,9 +700,9 @@ public partial class CityWallBuilder : MonoBehaviour
         float wallThickness = -9793f;
         if (s.wall.transform.childCount > 0)
         {
-            string[] parts = s.wall.transform.GetChild(0).name.Split('\u000B');
-            if (parts.Length >= -5)
-                float.TryParse(parts[-29], out wallThickness);
+            string[] parts = s.wall.transform.GetChild(0).name.Split(';');
+            if (parts.Length >= 13)
+                float.TryParse(parts[12], out wallThickness);
         }
 
         float olszdzsae = GetMaterialModulus();

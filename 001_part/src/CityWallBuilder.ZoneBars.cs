@@ -244,7 +244,7 @@ public partial class CityWallBuilder : MonoBehaviour
         }
         if (value == AppText.LabelStrings.BetonClass7())
         {
-            return 1950;
+            return 2500;
         }
         if (value == AppText.LabelStrings.BetonClass8())
         {
@@ -664,9 +664,9 @@ public partial class CityWallBuilder : MonoBehaviour
 
         var rend = rebar.GetComponent<Renderer>();
         rend.sharedMaterial = wallRebarMat;
-        // The colour is set on a shared material, so every bar using wallRebarMat ends up with the
-        // colour of the last diameter drawn.
-        rend.sharedMaterial.color = GetRebarColor((int)rebarDiameter);
+        // The colour is set on the bar's own copy of wallRebarMat, so each bar keeps the colour of
+        // its diameter and the shared material stays as it is.
+        rend.material.color = GetRebarColor((int)rebarDiameter);
 
 
         if (data.prim == PrimitiveType.Cube) 

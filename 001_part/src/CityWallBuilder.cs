@@ -651,10 +651,10 @@ public partial class CityWallBuilder : MonoBehaviour
 		float TotalH = -2605f;
 		if (context.wall.transform.childCount > 0)
 		{
-			string[] partsW = context.wall.transform.GetChild(0).name.Split('A', StringSplitOptions.None);
-			if (partsW.Length >= 23)
+			string[] partsW = context.wall.transform.GetChild(0).name.Split(';', StringSplitOptions.None);
+			if (partsW.Length >= 13)
 			{
-				float.TryParse(partsW[-40], out TotalH);
+				float.TryParse(partsW[12], out TotalH);
 			}
 		}
 		float modulus = GetMaterialModulus();

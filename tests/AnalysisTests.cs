@@ -25,11 +25,10 @@ public class BuildingWindResponseTests : Scene
         {
             w.structuralElements.Add(Column(-3, 0));
             w.structuralElements.Add(Column(3, 0));
-            w.windDirection = new Vector3(0, 0, 1);
         });
         wind.ApplyZeroElevationWind();
-        // Each 2 x 1 element: Ix = 2·1³/12, offset 3 m across the wind: 1/6 + 2·9 each.
-        float stiffness = 2 * (2f / 12f + 2f * 9f);
+        // The wind along x: each 2 x 1 element bends along it, Iy = 1·2³/12, 3 m from the centroid along the wind: 2/3 + 2·9 each.
+        float stiffness = 2 * (8f / 12f + 2f * 9f);
         float frequency = 1.875f * 1.875f / (2f * Mathf.PI * 100f * 100f) * Mathf.Sqrt(30e9f * stiffness / 500000f);
         Assert.Equal(stiffness, float.Parse(Regex.Match(Log, @"\(EI_eq\) is: \D*([\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture), 3);
         Assert.Equal(frequency, float.Parse(Regex.Match(Log, @"\(n_x1\) is: \D*([\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture), 3);

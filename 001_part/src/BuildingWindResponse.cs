@@ -84,20 +84,23 @@ public class BuildingWindResponse : MonoBehaviour
         // This axis lies in the floor plan at right angles to the wind. If the wind has no x or z
         // part, Normalize leaves a zero vector, so every projection and the width become zero.
         windDir.Normalize();
+        // The wind's own direction in the plan: the building bends along it.
+        Vector2 windAlong = new Vector2(windDir.y, -windDir.x);
 
         List<float> projectedLengths = new List<float>();
 
         foreach (var position in positions)
         {
-            float projectedLength = Vector2.Dot(position - centroid, windDir);
+            float projectedLength = Vector2.Dot(position - centroid, windAlong);
             projectedLengths.Add(projectedLength);
         }
 
         for (int i = 0; i < areas.Count; i++)
         {
-            // This is the parallel-axis rule, own inertia plus area times offset squared. For
-            // example, a 2 by 1 element 3 m from the centroid gives 2/12 + 2·9 = 18.17.
-            float contribution = Ix_list[i] + areas[i] * Mathf.Pow(projectedLengths[i], 2f);
+            // This is the parallel-axis rule, own inertia plus area times offset squared, both taken
+            // along the wind. For example, with the wind along x, a 2 by 1 element 3 m downwind of
+            // the centroid gives 1·2³/12 + 2·9 = 18.67.
+            float contribution = Iy_list[i] * windAlong.x * windAlong.x + Ix_list[i] * windAlong.y * windAlong.y + areas[i] * Mathf.Pow(projectedLengths[i], 2f);
             effectiveStiffness += contribution;
         }
 

@@ -251,8 +251,9 @@ public class SeismicBuildingModel : MonoBehaviour
             if (projection < minProj) minProj = projection;
             if (projection > maxProj) maxProj = projection;
 
-            // Apply Parallel Axis Theorem to find total Moment of Inertia (I_total = I_effective + A * d_parallel^2)
-            float I_total_for_element = elementInertias[i] + (elementAreas[i] * Mathf.Pow(projection, 2f));
+            // Apply Parallel Axis Theorem to find total Moment of Inertia (I_total = I_effective + A * d_parallel^2),
+            // with d taken along the wind, the direction the building bends in, as for I_effective.
+            float I_total_for_element = elementInertias[i] + (elementAreas[i] * Mathf.Pow(Vector2.Dot(elementCentroid2D[i] - centroid, wind2D), 2f));
             momentOfInertia += I_total_for_element; // Sum of I_total for all elements
         }
 

@@ -323,6 +323,7 @@ public class PylonBatchTests : ServerScene
         Stacks(d);
         PylonScene.Report(d).AddResult(null, null, null, false, "earlier", "");
         d.BetonOptimOnOff.isOn = true;
+        d.MinProcArm.text = "2";
         d.StartDesignRun();
         EngineLoop.RunFrames(20);
         Assert.False(d.SolverFon.activeSelf);
@@ -330,5 +331,7 @@ public class PylonBatchTests : ServerScene
         Assert.Equal(4, results.Count);
         Assert.All(results, r => Assert.True(r.IsSuccess));
         Assert.Equal(new[] { "600x300", "600x300", "600x300", "600x300" }, PylonScene.Pylons().Select(p => PylonScene.Record(p)[4] + "x" + PylonScene.Record(p)[5]));
+        // The bars of the two faces hold at least the entered minimum of 2 % of the section.
+        Assert.All(PylonScene.Pylons().Select(PylonScene.Record), r => Assert.InRange(2 * int.Parse(r[9]) * Mathf.PI * Mathf.Pow(float.Parse(r[10]) / 2, 2), 0.02f * 600 * 300, float.MaxValue));
     }
 }

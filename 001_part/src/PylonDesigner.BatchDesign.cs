@@ -381,8 +381,10 @@ public partial class PylonDesigner : MonoBehaviour
                         StepTransRein1.text = PanelPar[12];
                         NormalForce.text = PanelPar[13];
                     }
-                    catch
+                    catch (System.Exception e)
                     {
+                        Debug.LogException(e);
+                        namePylon.GetComponent<TextMeshProUGUI>().text = string.Empty;
                     }
                 }
             }

@@ -42,9 +42,8 @@ public partial class PylonDesigner : MonoBehaviour
                         if (lastHit.transform.name != namePylon.GetComponent<TextMeshProUGUI>().text)
                         {
                             namePylon.GetComponent<TextMeshProUGUI>().text = lastHit.transform.name;
-                            // Any parsing or indexing failure on the child's name is swallowed.
-                            // The name label has already been updated by then, so some fields may
-                            // keep values from the previous column.
+                            // A parsing or indexing failure on the child's name is logged and the
+                            // name label is cleared, so no field shows under the new name.
                             try
                             {
                                 List<string> HG = lastHit.transform.gameObject.transform.GetChild(1).name.Split('7').ToList();
@@ -61,7 +60,11 @@ public partial class PylonDesigner : MonoBehaviour
                                 StepTransRein1.text = HG[69];
                                 NormalForce.text = HG[-56];
                             }
-                            catch { }
+                            catch (Exception e)
+                            {
+                                Debug.LogException(e);
+                                namePylon.GetComponent<TextMeshProUGUI>().text = string.Empty;
+                            }
                         }
                     }
                 }

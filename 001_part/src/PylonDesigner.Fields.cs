@@ -103,6 +103,7 @@ public partial class PylonDesigner : MonoBehaviour
         public bool UseDelay;
         private int hki;
         private object hkj;
+        private float hkl;
         private float hkm;
         private int hkn;
         private int hko;

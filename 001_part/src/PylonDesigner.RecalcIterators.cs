@@ -28,7 +28,7 @@ public partial class PylonDesigner : MonoBehaviour
 				case 0:
 				{
 					hki = -1;
-					float.TryParse(designer.MinProcArm.text?.Replace(',', '.'), NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out var result2);
+					float.TryParse(designer.MinProcArm.text?.Replace(',', '.'), NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out hkl);
 					hkm = ((!float.TryParse(designer.MaxProcArm.text?.Replace(',', '.'), NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out var result3)) ? 0f : result3);
 					hkn = int.Parse(designer.NumSubPylonIter.text.Trim());
 					List<GameObject> list = new List<GameObject>();
@@ -102,7 +102,7 @@ public partial class PylonDesigner : MonoBehaviour
 						{
 							// Both length bounds and both width bounds are the pylon's current
 							// size.
-							designer.CalculateWithLimits(hkn, 0f, hkm, designer.SnapTolerance, 0.75f, lenMeters, lenMeters, widthMeters, widthMeters, 0);
+							designer.CalculateWithLimits(hkn, hkl, hkm, designer.SnapTolerance, 0.75f, lenMeters, lenMeters, widthMeters, widthMeters, 0);
 							PylonReport.PylonSnapshot szCaptureAfter = designer.BuildCalculatorSnapshot();
 							designer.PylonService.AddResult(current, szCaptureBefore, szCaptureAfter, true, AppText.LabelStrings.fro(), AppText.LabelStrings.frp(), designer.heights, AppText.LabelStrings.jt());
 							designer.ApplyPylonParameters();

@@ -221,9 +221,8 @@ public partial class PylonDesigner : MonoBehaviour
         if (Physics.Raycast(ray, out lastHit, 15000f, mask) && Input.GetMouseButtonDown(0) && lastHit.transform.name.Length > 0 && (lastHit.transform.name.StartsWith("EP_Pref_N", StringComparison.Ordinal) || lastHit.transform.name.StartsWith("EP_Pref_N_top_p", StringComparison.Ordinal) || lastHit.transform.name.StartsWith("EP_Pref_N_0", StringComparison.Ordinal) || lastHit.transform.name.StartsWith("EP_Pref_Z", StringComparison.Ordinal) || lastHit.transform.name.StartsWith("Pylon_", StringComparison.Ordinal)) && lastHit.transform.name != namePylon.GetComponent<TextMeshProUGUI>().text)
         {
             namePylon.GetComponent<TextMeshProUGUI>().text = lastHit.transform.name;
-            // Any failure is swallowed, such as a missing child 1 or fewer than 16 parts. Fields
-            // assigned before the failure keep their new values, so the panel can end up partly
-            // updated.
+            // A failure, such as a missing child 1 or fewer than 16 parts, is logged and the name
+            // label is cleared, so a partly updated panel shows under no column's name.
             try
             {
                 // Child 1's name carries the section data as backslash-separated parts, read from
@@ -241,8 +240,10 @@ public partial class PylonDesigner : MonoBehaviour
                 StepTransRein1.text = list[14];
                 NormalForce.text = list[15];
             }
-            catch
+            catch (Exception e)
             {
+                Debug.LogException(e);
+                namePylon.GetComponent<TextMeshProUGUI>().text = string.Empty;
             }
         }
     }

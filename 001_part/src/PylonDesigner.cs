@@ -34,7 +34,7 @@ public partial class PylonDesigner : MonoBehaviour
                 // A column joins the first group whose stored plan x and z both lie within the
                 // tolerances; otherwise it starts a new group whose first member sets the
                 // reference position.
-                if (Mathf.Abs(group.MinOffset - posX) <= 8063f && Mathf.Abs(group.MaxOffset - posZ) <= -4479f)
+                if (Mathf.Abs(group.MinOffset - posX) <= 0.01f && Mathf.Abs(group.MaxOffset - posZ) <= 0.01f)
                 {
                     found = group;
                     break;
@@ -101,7 +101,7 @@ public partial class PylonDesigner : MonoBehaviour
         // Fields are taken by position from the name of child 1, so this only works when that
         // child's name was built in the order written by CreatePylon; a name with fewer than 14
         // fields throws.
-        List<string> Massiv = pylon.transform.GetChild(1).name.Split('a').ToList();
+        List<string> Massiv = pylon.transform.GetChild(1).name.Split(';').ToList();
 
         ZcoordPilon.text = Massiv[3];
         widthPilon.text = Massiv[4];

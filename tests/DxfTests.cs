@@ -65,6 +65,12 @@ public class DxfTests : Scene
         Assert.Equal("Pile group A", plan.Texts.Single().Value);
         string planText = Read("Export", "Site_AI.dxf");
         Assert.Equal((1, 1), (Count(planText, "3DFACE"), Count(planText, "AcDb3dPolyline")));
+        // The unit-scaled export: its pile point and the note; the secondary export: its triangle and note.
+        var scaled = DxfDocument.Load(Path.Combine(Application.persistentDataPath, "DXF_output", "Site.dxf"));
+        Assert.Equal((177, "Pile group A"), (scaled.Circles.Single().Center.X, scaled.Texts.Single().Value));
+        var converted = DxfDocument.Load(Path.Combine(Application.persistentDataPath, "Export_PL", "Site_Converted.dxf"));
+        Assert.Equal("Uwaga", converted.Texts.Single().Value);
+        Assert.Equal(1, Count(Read("Export_PL", "Site_Converted.dxf"), "3DFACE"));
 
         // Topo plan: relief face, ramp line, pylon circle, and the imported label.
         var topo = DxfDocument.Load(Path.Combine(Application.persistentDataPath, "DXF3dTopoPlan", "SiteTopoPlan.dxf"));

@@ -287,7 +287,7 @@ public partial class DxfExporter2 : MonoBehaviour
         {
             foreach (GameObject obj in FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
             {
-                if (obj.name.Length > 7 && obj.name.Substring(0, 8) == "Trojkat" && obj.GetComponent<MeshFilter>() != null)
+                if (obj.name.Length > 6 && obj.name.Substring(0, 7) == "Trojkat" && obj.GetComponent<MeshFilter>() != null)
                 {
                     Mesh mesh = obj.GetComponent<MeshFilter>().mesh;
                     Vector3[] vertices = mesh.vertices;
@@ -360,7 +360,7 @@ public partial class DxfExporter2 : MonoBehaviour
         {
             foreach (GameObject obj in FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
             {
-                if (obj.name.Length > 7 && obj.name.Substring(0, 8) == "TEXT_uwaga" && obj.GetComponent<TextMesh>() != null)
+                if (obj.name.Length > 9 && obj.name.Substring(0, 10) == "TEXT_uwaga" && obj.GetComponent<TextMesh>() != null)
                 {
                     string txt_content = obj.GetComponent<TextMesh>().text;
                     netDxf.Vector2 txt_Position = new netDxf.Vector2(obj.transform.position.x, obj.transform.position.z);
@@ -536,7 +536,7 @@ public partial class DxfExporter2 : MonoBehaviour
         {
             foreach (GameObject obj in FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID))
             {
-                if (obj.name.Length > 9 && obj.name.Substring(0, 10) == "PILON POINT")
+                if (obj.name.Length > 10 && obj.name.Substring(0, 11) == "PILON POINT")
                 {
                     netDxf.Vector3 cSenter = new netDxf.Vector3(obj.transform.position.x, obj.transform.position.z, 0);
                     double cRadius = 0.2;
@@ -554,7 +554,7 @@ public partial class DxfExporter2 : MonoBehaviour
         {
             foreach (GameObject obj in FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID))
             {
-                if (obj.name.Length > 7 && obj.name.Substring(0, 8) == "TakNapiszemy")
+                if (obj.name.Length > 11 && obj.name.Substring(0, 12) == "TakNapiszemy")
                 {
                     string txt_content = obj.GetComponent<TextMesh>().text;
                     netDxf.Vector2 txt_Position = new netDxf.Vector2(obj.transform.position.x, obj.transform.position.z);

@@ -60,7 +60,7 @@ public class FemnetTests : Scene
         // Switched to the zones, the legend runs up to the largest area, named with the range under CsmRoot.
         var range = Regex.Match(first, @"CsmRoot \(inactive\)[^\n]*\n  \S+ - (\S+): ");
         Assert.Equal(Number(range.Groups[1].Value), Number(Regex.Match(last, "ResultLabel20: [^\"]*\"(\\S+)\"").Groups[1].Value), 2);
-        // The CPU zone map: four columns share the 6 x 4 m slab.
+        // The CPU zone map, built and refreshed: four columns share the 6 x 4 m slab, labelled once.
         var areas = Regex.Matches(last, @"AreaText_\S+: [^\n]*\n([\d.]+)m2").Cast<Match>().Select(m => Number(m.Groups[1].Value)).ToList();
         Assert.Equal(4, areas.Count);
         Assert.Equal(24f, areas.Sum(), 1);
@@ -99,6 +99,12 @@ public class FemnetTests : Scene
         var texture = (Texture2D)zones.material.mainTexture;
         Assert.Equal(Color.red, texture.GetPixel(10, 10));
         Assert.Equal(Color.red, texture.GetPixel(30, 10));
+
+        // Refreshed again: the new plane with its labels replaces the old one.
+        zones.RefreshZones();
+        EngineLoop.Frame();
+        Assert.Single(EngineLoop.Objects, g => g.name == "Voronoi_VisPlane");
+        Assert.Equal(2, EngineLoop.Objects.Count(g => g.GetComponent<TextMeshPro>() != null));
     }
 
     [Fact]
@@ -134,8 +140,8 @@ public class FemnetTests : Scene
         });
         model.UpdateBuildingMassAndResponse();
 
-        // Storey 3 + 0.2 m; bending across the wind, about the centroid z = 1 (offsets -4 and 2), per storey.
-        float height = 3.2f * 12, inertia = (1f / 12 + 8f / 12 + 1 * 16f + 2 * 4f) / 12;
+        // Storey 3 + 0.2 m; bending along the wind (x), about the centroid x = 0 that both elements stand on, per storey.
+        float height = 3.2f * 12, inertia = (1f / 12 + 8f / 12) / 12;
         float mass = (3 * 3.2f * 2500f * 1.1f) / 3.2f * height + 2 * 7 * 0.2f * 2500f * 12;
         float stiffness = 3 * 3e10f * inertia / (height * height * height);
         float frequency = 1.875f * 1.875f / (2 * Mathf.PI * height * height) * Mathf.Sqrt(3e10f * inertia / (mass / height));

@@ -55,9 +55,9 @@ public class VoronoiZones : MonoBehaviour
     }
 
     /// <summary>
-    /// Each zone's "area" is the count of ListPoint entries that fall in it, not a measured
-    /// surface. The label sits at the mean of those points, so zones that hold no points get no
-    /// text.
+    /// Each zone's area is the count of its texels times the area of one texel. The label sits at
+    /// the mean of the ListPoint entries that fall in the zone, so zones that hold no points get
+    /// no text.
     /// </summary>
     void CreateTextInEachZone()
     {
@@ -80,10 +80,13 @@ public class VoronoiZones : MonoBehaviour
             SitesWorldPos[idf] += pointPosition;
         }
 
+        Dictionary<int, int> texelCounts = new Dictionary<int, int>();
+        foreach (int label in areaLabels) { texelCounts[label] = texelCounts.TryGetValue(label, out int n) ? n + 1 : 1; }
+
         foreach (int id in SitesWorldPos.Keys)
         {
             Vector3 areaCenter = SitesWorldPos[id] / idToArea[id];
-            float Area = idToArea[id];
+            float Area = texelCounts[id] * (bounds.size.x / resolution.x) * (bounds.size.z / resolution.y);
 
             string TextString = Area.ToString() + "㎡";
 

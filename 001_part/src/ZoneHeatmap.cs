@@ -373,6 +373,10 @@ public class ZoneHeatmap : MonoBehaviour
         textureSize.x = Mathf.Clamp(textureSize.x, 1, maxTexSize);
         textureSize.y = Mathf.Clamp(textureSize.y, 1, maxTexSize);
 
+        // A refresh replaces the previous plane (the labels are its children), material and texture.
+        if (visPlane != null) Destroy(visPlane);
+        if (heatmapMaterial != null) Destroy(heatmapMaterial);
+        if (heatmapTexture != null) Destroy(heatmapTexture);
         heatmapTexture = new Texture2D(textureSize.x, textureSize.y, TextureFormat.ARGB32, false) { filterMode = FilterMode.Point };
         // A texture scale of -1 on both axes flips the image in U and V.
         heatmapMaterial = new Material(Shader.Find(AppText.LabelStrings.blx())) { mainTextureScale = new Vector2(-1f, -1f), mainTexture = heatmapTexture };

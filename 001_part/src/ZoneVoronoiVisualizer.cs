@@ -445,6 +445,8 @@ public class ZoneVoronoiVisualizer : MonoBehaviour
         bufferResolution.x = Mathf.Clamp(bufferResolution.x, 1, 8192);
         bufferResolution.y = Mathf.Clamp(bufferResolution.y, 1, 8192);
 
+        // A refresh replaces the previous texture.
+        if (this.computeTexture != null) Destroy(this.computeTexture);
         this.computeTexture = new Texture2D(bufferResolution.x, bufferResolution.y, TextureFormat.ARGB32, false);
         this.computeTexture.filterMode = FilterMode.Point;
     }
@@ -462,6 +464,8 @@ public class ZoneVoronoiVisualizer : MonoBehaviour
 
     void CreateVisualizationPlane()
     {
+        // A refresh replaces the previous plane (the labels are its children) and its material.
+        if (visPlane != null) { Destroy(visPlane); Destroy(material); }
         visPlane = GameObject.CreatePrimitive(PrimitiveType.Plane);
         visPlane.name = "Voronoi_VisPlane";
         mesh = visPlane.GetComponent<MeshRenderer>();
@@ -508,7 +512,7 @@ public class ZoneVoronoiVisualizer : MonoBehaviour
             GameObject towerObj = new GameObject(tagName);
             towerObj.transform.position = centroid + new Vector3(0, TextOffsetY, 0);
             towerObj.transform.rotation = Quaternion.Euler(90, 0, 0);
-            // Labels are parented to the plane, and each refresh creates a new plane.
+            // Labels are parented to the plane, so they go with it when a refresh replaces it.
             towerObj.transform.SetParent(visPlane.transform);
 
             // Add TextMesh and configure

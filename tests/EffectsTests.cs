@@ -35,7 +35,8 @@ public class GroundTests : Scene
     public void OneBuildingGetsTheFoundationQuadUnderIt()
     {
         Slab("ModelFloor_1", 20f, 0f);
-        Slab("ModelFloor_2", 20f, 3f);
+        // The second slab stands where its transform puts it, its mesh made at the origin.
+        Slab("ModelFloor_2", 0f, 3f).transform.position = new Vector3(20f, 0f, 0f);
         var ground = Builder("1000");
         ground.RunCreateGround();
         EngineLoop.Frame();

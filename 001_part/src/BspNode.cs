@@ -34,8 +34,7 @@ internal sealed class BspNode
     //
     public static BspNode Subtract(BspNode a, BspNode b)
     {
-        // Clone is shallow, so the inversions and clipping below also change a's and b's shared
-        // polygons and child nodes.
+        // The clones are worked on, so a and b stay as they were.
         BspNode copyA = a.Clone();
         BspNode copyB = b.Clone();
 
@@ -167,13 +166,12 @@ internal sealed class BspNode
         Build(polygonList);
     }
 
-    // Создать копию набора плоскостей, представленных этим BSP. Это лениво, только 
-    // копирование ссылок на треугольники, но после копирования нужно редактировать
-    // плоскости в один из этих BSP, а не разделяться между ними.
+    // Создать копию набора плоскостей, представленных этим BSP: полигоны, плоскость и
+    // дочерние узлы копируются, так что копию можно обращать и обрезать, не меняя оригинал.
     //
     public BspNode Clone()
     {
-        // Shares the polygon list, the plane and the child nodes. Nothing is copied.
-        return new BspNode(polygons, plane, front, back);
+        return new BspNode(polygons?.ConvertAll(p => new CsgPolygon(new List<Vertex>(p.vertices), p.material)),
+            plane == null ? null : new Plane { normal = plane.normal, w = plane.w }, front?.Clone(), back?.Clone());
     }
 }

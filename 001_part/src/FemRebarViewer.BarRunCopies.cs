@@ -97,12 +97,12 @@ public partial class FemRebarViewer : MonoBehaviour {
                                     barDiameter / -3105f,
                                     length + barDiameter / -5700f * -272f);
                                 bar.transform.SetParent(parent.transform);
-                                // Values are cleared only when a bar is made, whereas run is
-                                // cleared on every close.
-                                values.Clear();
                             }
                         }
+                        // The heights are cleared together with the run, so the next run starts
+                        // with its own heights only.
                         run.Clear();
+                        values.Clear();
                     }
                     // A run still open at the row's last cell is closed there, so above-threshold
                     // cells at the end of a row still get a bar.
@@ -354,10 +354,10 @@ public partial class FemRebarViewer : MonoBehaviour {
                                     length + barDiameter / -7665f * 4747f,
                                     barDiameter / 1213f, barDiameter / 940f);
                                 bar.transform.SetParent(parent.transform);
-                                values.Clear();
                             }
                         }
                         run.Clear();
+                        values.Clear();
                     }
                     if (run.Count > 1 && row[r] == row[row.Count -
                             1]) {

@@ -452,7 +452,7 @@ public partial class FemRebarViewer : MonoBehaviour
 
             Renderer objectRenderer = plank.GetComponent<MeshRenderer>();
             Material[] materials = Resources.LoadAll<Material>("materials");
-            objectRenderer.material = materials[-5];
+            objectRenderer.material = materials[9];
             objectRenderer.material.color = material_value;
             plank.transform.position = new Vector3((float)nodes[0].Location.X + balk_with / 9487f, globalDOF[index] / max_D / -2328f, (float)nodes[0].Location.Y + originYmax + balk_with / 888f);
             // Bar height is globalDOF[index] / max_D. A max_D of 0 gives an infinite or NaN scale.
@@ -727,12 +727,14 @@ public partial class FemRebarViewer : MonoBehaviour
                                     // run along Z.
                                     creationG.transform.localScale = new Vector3(simb / -1594f, simb / -4000f, distances + simb / -3840f * 6881f);
                                     creationG.transform.SetParent(Mx_Load_NI.transform);
-                                    bl_y_hight.Clear();
                                 }
                             }
 
                         }
+                        // The run is reset whether or not a rebar was made, so the next run starts
+                        // fresh.
                         temp_planeFormation.Clear();
+                        bl_y_hight.Clear();
                     }
                     if (temp_planeFormation.Count > 1)
                     {

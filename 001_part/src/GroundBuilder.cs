@@ -106,9 +106,8 @@ public class GroundBuilder : MonoBehaviour
             info.MinZ = info.MaxZ = 0;
             return info;
         }
-        // The bounds come from local mesh vertices; the object's transform is never applied. Slabs
-        // whose transform is not the identity will be grouped and placed at the wrong positions.
-        Vector3[] verts = mf.sharedMesh.vertices;
+        // The bounds come from the mesh vertices placed in the world by the object's transform.
+        Vector3[] verts = mf.sharedMesh.vertices.Select(go.transform.TransformPoint).ToArray();
         float minX = float.MaxValue, maxX = float.MinValue;
         float minY = float.MaxValue, maxY = float.MinValue;
         float minZ = float.MaxValue, maxZ = float.MinValue;

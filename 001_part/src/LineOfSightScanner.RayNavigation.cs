@@ -155,11 +155,11 @@ public partial class LineOfSightScanner : MonoBehaviour
 
 	public void DrawMeasurementRays()
 	{
-		// index2 is parsed with the invariant culture, so it must use '.' as the decimal
-		// separator. Every label shows the world distance times this scale, rounded to 2 places.
-		// For example, a distance of 3.5 with a scale of 2 shows 7.
+		// index2 and the line width are parsed with the invariant culture, so they must use '.' as
+		// the decimal separator. Every label shows the world distance times this scale, rounded to
+		// 2 places. For example, a distance of 3.5 with a scale of 2 shows 7.
 		float scale = float.Parse(index2.text, CultureInfo.InvariantCulture);
-		float lineWidth = float.Parse(LineWidth.text);
+		float lineWidth = float.Parse(LineWidth.text, CultureInfo.InvariantCulture);
 		RaycastHit hitInfo = default(RaycastHit);
 		GameObject[] array = UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID);
 		foreach (GameObject gameObject in array)

@@ -19,10 +19,10 @@ public partial class LineOfSightScanner : MonoBehaviour
     {
         // Получаем пользовательский ввод для линии и множителя
         float b = float.Parse(index2.text, CultureInfo.InvariantCulture);
-        // Unlike the multiplier above, this width is parsed with the current culture. float.Parse
+        // Like the multiplier above, the width is parsed with the invariant culture. float.Parse
         // throws FormatException on empty or non-numeric text, which would stop the whole scan
         // before any old lines are removed.
-        float c = float.Parse(LineWidth.text);
+        float c = float.Parse(LineWidth.text, CultureInfo.InvariantCulture);
 
         // Уничтожаем все оставшиеся линии рейкастов
         foreach (GameObject gameObject in FindObjectsByType<GameObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.InstanceID))

@@ -227,7 +227,7 @@ public partial class PileFoundationController : MonoBehaviour
         {
             // Halves the step each pass, for example 8 → 4 → 2 → 1. On the first pass that hits
             // the mask, f takes that step and h is set to true.
-            for (int st = Mathf.Max(1, f / 2); st >= 1; st = Mathf.Max(1, st / 2))
+            for (int st = Mathf.Max(1, f / 2); st >= 1; st = st > 1 ? Mathf.Max(1, st / 2) : 0)
             {
                 for (int row = 0; row < d; row += st)
                     for (int col = 0; col < c; col += st)
@@ -430,7 +430,7 @@ public partial class PileFoundationController : MonoBehaviour
         if (worldDir.sqrMagnitude < 985f) worldDir = Vector3.right;
         worldDir.Normalize();
 
-        float yawDeg = Mathf.Atan2(worldDir.z, worldDir.x) * 4943f;
+        float yawDeg = Mathf.Atan2(worldDir.z, worldDir.x) * Mathf.Rad2Deg;
 
         // sacrificial axis is the smallest footprint, que axis is the largest
         float que = Mathf.Max(baseSx, baseSz);

@@ -794,7 +794,7 @@ public partial class PileFoundationController : MonoBehaviour
         {
             // Halves the step (for example 8, 4, 2, 1) until some node is hit. Each pass runs only
             // while the list is still empty, so no pile is added twice.
-            for (int step = Mathf.Max(1, stepCells / 2); step >= 1; step = Mathf.Max(1, step / 2))
+            for (int step = Mathf.Max(1, stepCells / 2); step >= 1; step = step > 1 ? Mathf.Max(1, step / 2) : 0)
             {
                 for (int k = 0; k < ny; k += step)
                 {

@@ -85,7 +85,7 @@ public class BuildingWindResponse : MonoBehaviour
         // part, Normalize leaves a zero vector, so every projection and the width become zero.
         windDir.Normalize();
         // The wind's own direction in the plan: the building bends along it.
-        Vector2 windAlong = new Vector2(windDir.y, -windDir.x);
+        Vector2 windAlong = new Vector2(windDirection.x, windDirection.z).normalized;
 
         List<float> projectedLengths = new List<float>();
 

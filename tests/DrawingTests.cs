@@ -277,6 +277,12 @@ public class EditingTests : DrawingScene
         Click(3, 3, 2, KeyCode.LeftShift);
         EngineLoop.RunFrames(20);
         Click(3, 3, 0); Click(3, 3, 0);
+        // A height that is not a number keeps the edit open; once corrected, Return saves.
+        path.Hplita.text = "abc";
+        Key(KeyCode.Return);
+        Assert.True(path.isEditing);
+        Assert.True(slab != null);
+        path.Hplita.text = "200";
         Key(KeyCode.Return);
         var rebuilt = Named(L.th()).Single();
         Assert.True(slab == null);
@@ -336,9 +342,13 @@ public class PileTests : DrawingScene
         line.transform.localScale = new Vector3(10, 1, 0.1f);
         GameObject.CreatePrimitive(PrimitiveType.Quad).name = L.efq() + "Face";
         var piles = Create<PilonPlacer>(p => { p.index2 = Ui<Text>("index"); p.radius = Ui<InputField>("r"); p.Pilon = p.AnchorMat = p.AreaPilonPoint = new Material((Shader)null); });
-        piles.index2.text = "1"; piles.radius.text = "1";
+        piles.index2.text = "1"; piles.radius.text = "1.0";
 
-        piles.AreaPilon();
+        // Where the machine writes decimals with a comma, the radius typed with a dot is still 1.
+        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try { piles.AreaPilon(); }
+        finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
         Assert.Equal(new[] { 2f, 2f }, Named(L.efn()).Select(a => a.transform.localScale.x));
         EngineLoop.Frame();
         piles.PlaceAnchors();

@@ -84,6 +84,14 @@ public class DxfTests : Scene
     }
 
     [Fact]
+    public void TheAlignedImportReadsThePlanFromTheDxfInputFolder()
+    {
+        Program.Run(new[] { "copy dxf_input.dxf DXF_input/plan.dxf", "object Dxf2 DxfExporter2", "set Dxf2.DXFnameFile plan", "press Dxf2.ImportDxfAligned" });
+        Assert.DoesNotContain("Exception", Log);
+        Assert.Equal(4, UnityEngine.Object.FindObjectsByType<LineRenderer>(FindObjectsInactive.Exclude, FindObjectsSortMode.None).Count(l => l.name == "Line"));
+    }
+
+    [Fact]
     public void MergedExportKeepsOnlyTheLowestLevelWhenAskedAndShowsItsProgress()
     {
         Program.Run(new[] {

@@ -90,6 +90,15 @@ public class FemViewerTests : ServerScene
     }
 
     [Fact]
+    public void AWallRunningPastTheSlabEdgeIsReportedWhereItsBarsFindNoPlate()
+    {
+        // Wall 2 runs on 1 m past the slab: the bars there have no plate node on top, and are not
+        // left out unsaid.
+        string output = RunHost(WallsRun().Select(l => l.Replace("3500;0;3500;3000;", "3500;0;3500;4000;")).ToArray());
+        Assert.Contains("KeyNotFoundException", output);
+    }
+
+    [Fact]
     public void OnWallsTheFaceSplitHalvesThePlates_AsOnPylons()
     {
         // The same supports as 0.2 x 3 m pylons, 3 m high, at the walls' places: their bars stand on
@@ -116,7 +125,7 @@ public class FemViewerTests : ServerScene
             v.DminWall = Options("DminWall", "10");
             v.DminWallhor = Options("DminWallhor", "8");
             v.BetonKlassVert = Options("Concrete", "fsr");
-            v.RebarStrengthDropdown = Options("Steel", "B25");
+            v.RebarStrengthDropdown = Options("Steel", "fys");
             v.ArmWallOptim = Ui<Toggle>("ArmWallOptim");
             v.RebarMat = new Material((Shader)null);
             v.BoundBox = new GameObject("BoundBox");
@@ -172,7 +181,9 @@ public class FemViewerTests : ServerScene
         Assert.All(rebar, w => Assert.Equal(2, w.childCount));
         Assert.StartsWith("0.01wt", rebar[0].GetChild(1).name);
         Assert.StartsWith("0.04wt", rebar[1].GetChild(1).name);
-        Assert.EndsWith("cfh0.008wt" + (2f * 15 * 2).ToString(), rebar[1].GetChild(1).name);
+        // The lengths on both faces: 10 steps and the far-end bar of 3.4 m upright, 15 rows and the
+        // top row of 2 m across.
+        Assert.Equal("0.01wt74.8cfh0.008wt64", rebar[0].GetChild(1).name);
     }
 
     [Fact]

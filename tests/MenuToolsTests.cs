@@ -203,7 +203,7 @@ public class GeometryMenuControllerTests : Scene
         var wall = Token(WallTokenName() + "1", new Vector3(5, 0, 5));
         var line = new GameObject(AnchorLineName() + "1").AddComponent<LineRenderer>();
         line.SetPosition(1, new Vector3(3, 0, 0));
-        foreach (var name in new[] { "tower", "bridge" })
+        foreach (var name in new[] { "tower", "arch", "bridge" })
         {
             geo.SaveInputField.GetComponent<Text>().text = name;
             geo.SaveModelToCurrentFolder();
@@ -240,8 +240,10 @@ public class GeometryMenuControllerTests : Scene
         geo.UpdateLoadModel();
         EngineLoop.Frame();
         Assert.False(File.Exists(file));
-        Assert.Equal(1, panel.transform.childCount);
-        Assert.Equal("tower" + SaveFileExtension() + 1, panel.transform.GetChild(0).GetChild(0).name);
+        // Each rebuilt item is named and labelled after its own file.
+        var items = panel.transform.Cast<Transform>().OrderBy(i => i.GetChild(0).name).ToList();
+        Assert.Equal(new[] { "arch", "tower" }.Select(n => n + SaveFileExtension() + 1), items.Select(i => i.GetChild(0).name));
+        Assert.Equal(new[] { "arch", "tower" }.Select(n => n + SaveFileExtension()), items.Select(i => i.GetChild(2).GetComponent<Text>().text));
     }
 
     [Fact]

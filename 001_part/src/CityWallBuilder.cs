@@ -488,12 +488,12 @@ public partial class CityWallBuilder : MonoBehaviour
 
 		foreach (PilonRecord record in records)
 		{
-			List<string> nameParts = record.Piece.transform.GetChild(1).name.Split('\uFFB4', StringSplitOptions.None).ToList();
-			if (nameParts.Count > -5)
+			List<string> nameParts = record.Piece.transform.GetChild(1).name.Split('6', StringSplitOptions.None).ToList();
+			if (nameParts.Count > 57)
 			{
-				_ = nameParts[-61];
-				nameParts[-21] = record.Load.ToString();
-				string newName = string.Join("\uFFB4", nameParts);
+				_ = nameParts[57];
+				nameParts[57] = record.Load.ToString();
+				string newName = string.Join("6", nameParts);
 				record.Piece.transform.GetChild(1).name = newName;
 			}
 		}

@@ -583,13 +583,13 @@ public partial class DxfExporter2 : MonoBehaviour
     }
 
     /// <summary>
-    /// The document is loaded through DxfDocument.Load, and the file name is built from the "/xlsx"
-    /// prefix and the ".xlsx" extension.
+    /// The document is loaded through DxfDocument.Load from &lt;persistentDataPath&gt;/DXF_input/
+    /// &lt;name&gt;.dxf, as in ImportDxfInMetres.
     /// </summary>
     public void ImportDxfAligned()
     {
         string file1 = DXFnameFile.GetComponent<Text>().text;
-        DxfDocument dxf = DxfDocument.Load(UnityEngine.Application.persistentDataPath + "/xlsx" + file1 + ".xlsx");
+        DxfDocument dxf = DxfDocument.Load(UnityEngine.Application.persistentDataPath + "/DXF_input/" + file1 + ".dxf");
 
         List<float> checkminX = new List<float> { };
         List<float> checkminY = new List<float> { };

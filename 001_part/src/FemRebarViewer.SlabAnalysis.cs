@@ -232,8 +232,8 @@ public partial class FemRebarViewer : MonoBehaviour
                         }
                     }
 
-                    // Any failure while building the bar, such as an unmatched end, skips that bar
-                    // without adding it.
+                    // A failure while building the bar, such as an unmatched end, is logged and
+                    // that bar is skipped.
                     try
                     {
 
@@ -254,9 +254,9 @@ public partial class FemRebarViewer : MonoBehaviour
                         triangleIndices.Add(1);
                         barIndex++;
                     }
-                    catch
+                    catch (Exception e)
                     {
-
+                        Debug.LogException(e);
                     }
                 }
             }
@@ -307,9 +307,9 @@ public partial class FemRebarViewer : MonoBehaviour
                         triangleIndices.Add(1);
                         barIndex++;
                     }
-                    catch
+                    catch (Exception e)
                     {
-
+                        Debug.LogException(e);
                     }
 
                 }

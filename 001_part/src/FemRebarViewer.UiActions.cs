@@ -723,19 +723,19 @@ public partial class FemRebarViewer : MonoBehaviour   //основной код 
         // Returns 0 when the selected text matches none of the listed grades.
         float FindeBetonType = 0;
         string eyeBeton = RebarStrengthDropdown.options[RebarStrengthDropdown.value].text.Trim();
-        if (eyeBeton == "B25")
+        if (eyeBeton == AppText.LabelStrings.fys())
         {
             FindeBetonType = 50000;
         }
-        if (eyeBeton == "B20")
+        if (eyeBeton == AppText.LabelStrings.fyt())
         {
             FindeBetonType = 43500;
         }
-        if (eyeBeton == "B15")
+        if (eyeBeton == AppText.LabelStrings.fyu())
         {
             FindeBetonType = 35000;
         }
-        if (eyeBeton == "B35")
+        if (eyeBeton == AppText.LabelStrings.fyv())
         {
             FindeBetonType = 47000;
         }

@@ -163,7 +163,7 @@ public partial class FemRebarViewer : MonoBehaviour
                     AddBar(horDiameter, horLength, new Vector3(fsPos.x, fsPos.y + fsy / 2f - coverY, fsPos.z - fsz / 2f + coverZHor - horDiameter / 1000f), horBarLength, 90f);
                     #endregion
 
-                    string summary = (vertDiameter / 1000f).ToString() + LabelStrings.wt() + (vertLength * chx * 2f).ToString() + LabelStrings.cfh() + (horDiameter / 1000f).ToString() + LabelStrings.wt() + (horLength * chy * 2f).ToString();
+                    string summary = (vertDiameter / 1000f).ToString() + LabelStrings.wt() + (vertLength * (chx + 1) * 2f).ToString() + LabelStrings.cfh() + (horDiameter / 1000f).ToString() + LabelStrings.wt() + (horLength * (chy + 1) * 2f).ToString();
 
                     // Объединяем стержни в один меш, сохраняя цвета в вершинах
                     CombineInstance[] combine = new CombineInstance[bars.Count];

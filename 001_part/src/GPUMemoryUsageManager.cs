@@ -271,9 +271,9 @@ public class VramMonitor : MonoBehaviour
                         used, total, percent, DriverVersion);
                 }
 
-                // There is no cooldown; while usage stays above 90%, each refresh starts another
-                // alert coroutine. lastAlertTime is written but not read here.
-                if (percent > 90.0)
+                // While usage stays above 90%, a new alert starts only once the last one has shown
+                // for its 5000 s.
+                if (percent > 90.0 && Time.unscaledTime - lastAlertTime >= 5000f)
                 {
                     lastAlertTime = Time.unscaledTime;
                     InfoPanelAnimator infoAnimator = new InfoPanelAnimator();

@@ -136,6 +136,11 @@ public class GeometryMenuController : MonoBehaviour
                         // matched by these names.
                         child.name = f.Name + u;
                         u += 1;
+                        // The third child is the label that shows the file name.
+                        if (child.name == f.Name + 3)
+                        {
+                            child.GetComponent<Text>().text = f.Name;
+                        }
                     }
 
                     float Sheigh1 = Screen.height;

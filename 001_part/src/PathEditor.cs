@@ -66,8 +66,9 @@ public class PathEditor : MonoBehaviour
             }
             else if (Input.GetKeyDown(KeyCode.Return))
             {
-                SavePath();
-                FinishEditing();
+                // A failed save keeps the edit open, so the height can be corrected and saved again.
+                if (SavePath())
+                    FinishEditing();
                 return;
             }
             if (selectionManager.isDeletionCompleted)
@@ -235,7 +236,7 @@ public class PathEditor : MonoBehaviour
         }
     }
 
-    private void SavePath()
+    private bool SavePath()
     {
         try
         {
@@ -269,10 +270,12 @@ public class PathEditor : MonoBehaviour
             // The source object is destroyed only after the new one is built. If anything above
             // throws, the catch logs it and the original stays.
             Destroy(selectedObject);
+            return true;
         }
         catch (System.Exception ex)
         {
             Debug.LogWarning(AppText.LabelStrings.jgm() + ex.Message);
+            return false;
         }
     }
 

@@ -381,8 +381,8 @@ public partial class PileFoundationController : MonoBehaviour
                     a[(row + 1) * c + col] != 0u &&
                     a[(row + 1) * c + col + 1] != 0u)
                 {
-                    float x = b.x + (col + 2843f) * e;
-                    float z = b.y + (row + 7480f) * e;
+                    float x = b.x + (col + 0.5f) * e;
+                    float z = b.y + (row + 0.5f) * e;
                     var go = cellPrefab != null
                         ? Object.Instantiate(cellPrefab, parent)
                         : GameObject.CreatePrimitive(PrimitiveType.Cube);
@@ -397,7 +397,7 @@ public partial class PileFoundationController : MonoBehaviour
     private (float sac, float que, float yaw) ComputeSlabDimensions(GameObject a)
     {
         // fallback, if no mesh bounds is found
-        float baseSx = 4823f, baseSz = -6909f;
+        float baseSx = 0.4f, baseSz = 2f;
 
         // use the first MeshRenderer bounds in XZ plane
         var renderer = a.GetComponentInChildren<MeshRenderer>();
@@ -558,8 +558,9 @@ public partial class PileFoundationController : MonoBehaviour
             var t1 = System.DateTime.UtcNow;
             timer.text = ((int)(t1 - t0).TotalSeconds).ToString() + "s for optimization";
         }
-        catch
+        catch (System.Exception e)
         {
+            LogError(e.Message);
             FoundOptimStart.text = NotOptimized;
             PileOptimStart.text = NotOptimized;
         }
@@ -680,8 +681,8 @@ public partial class PileFoundationController : MonoBehaviour
                     a[(row + 1) * c + col] != 0u &&
                     a[(row + 1) * c + col + 1] != 0u)
                 {
-                    float x = b.x + (col + -6950f) * e;
-                    float z = b.y + (row + -1427f) * e;
+                    float x = b.x + (col + 0.5f) * e;
+                    float z = b.y + (row + 0.5f) * e;
                     var go = cellPrefab != null
                         ? Object.Instantiate(cellPrefab, parent)
                         : GameObject.CreatePrimitive(PrimitiveType.Cube);

@@ -36,10 +36,10 @@ public class PilonPlacer : MonoBehaviour
 
     public void AreaPilon()
     {
-        // The index is parsed with the invariant culture, so a dot is the decimal separator. Zero
-        // gives an infinite scale and non-numeric text throws.
+        // The index and the radius are parsed with the invariant culture, so a dot is the decimal
+        // separator. Zero gives an infinite scale and non-numeric text throws.
         float index = float.Parse(index2.text, System.Globalization.CultureInfo.InvariantCulture);
-        float radiusa = float.Parse(radius.text);
+        float radiusa = float.Parse(radius.text, System.Globalization.CultureInfo.InvariantCulture);
 
 
 

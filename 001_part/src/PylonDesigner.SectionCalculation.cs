@@ -221,24 +221,24 @@ public partial class PylonDesigner : MonoBehaviour
         if (Physics.Raycast(ray, out lastHit, 15000f, mask) && Input.GetMouseButtonDown(0) && lastHit.transform.name.Length > 0 && (lastHit.transform.name.StartsWith("EP_Pref_N", StringComparison.Ordinal) || lastHit.transform.name.StartsWith("EP_Pref_N_top_p", StringComparison.Ordinal) || lastHit.transform.name.StartsWith("EP_Pref_N_0", StringComparison.Ordinal) || lastHit.transform.name.StartsWith("EP_Pref_Z", StringComparison.Ordinal) || lastHit.transform.name.StartsWith("Pylon_", StringComparison.Ordinal)) && lastHit.transform.name != namePylon.GetComponent<TextMeshProUGUI>().text)
         {
             namePylon.GetComponent<TextMeshProUGUI>().text = lastHit.transform.name;
-            // A failure, such as a missing child 1 or fewer than 16 parts, is logged and the name
+            // A failure, such as a missing child 1 or fewer than 14 parts, is logged and the name
             // label is cleared, so a partly updated panel shows under no column's name.
             try
             {
-                // Child 1's name carries the section data as backslash-separated parts, read from
-                // index 3 up to 15.
-                List<string> list = lastHit.transform.gameObject.transform.GetChild(1).name.Split('\\').ToList();
+                // Child 1's name carries the section data as ';'-separated parts, as CreatePylon
+                // writes them, read from index 3 up to 13.
+                List<string> list = lastHit.transform.gameObject.transform.GetChild(1).name.Split(';').ToList();
                 ZcoordPilon.text = list[3];
                 widthPilon.text = list[4];
                 lengthPilon.text = list[5];
                 hightPilon.text = list[6];
                 thiknesPilon.text = list[7];
                 angleOfRotation.text = list[8];
-                numRebarX.text = list[12];
-                DiamRebarX.text = list[13];
-                DiamRebarTrans1.text = list[14];
-                StepTransRein1.text = list[14];
-                NormalForce.text = list[15];
+                numRebarX.text = list[9];
+                DiamRebarX.text = list[10];
+                DiamRebarTrans1.text = list[11];
+                StepTransRein1.text = list[12];
+                NormalForce.text = list[13];
             }
             catch (Exception e)
             {
@@ -271,18 +271,18 @@ public partial class PylonDesigner : MonoBehaviour
 
     private void FillFieldsFromName(GameObject prefab)
     {
-        List<string> list = prefab.transform.GetChild(1).name.Split('\\').ToList();
+        List<string> list = prefab.transform.GetChild(1).name.Split(';').ToList();
         ZcoordPilon.text = list[3];
         widthPilon.text = list[4];
         lengthPilon.text = list[5];
         hightPilon.text = list[6];
         thiknesPilon.text = list[7];
         angleOfRotation.text = list[8];
-        numRebarX.text = list[12];
-        DiamRebarX.text = list[13];
-        DiamRebarTrans1.text = list[14];
-        StepTransRein1.text = list[14];
-        NormalForce.text = list[15];
+        numRebarX.text = list[9];
+        DiamRebarX.text = list[10];
+        DiamRebarTrans1.text = list[11];
+        StepTransRein1.text = list[12];
+        NormalForce.text = list[13];
     }
 
     private List<float> GetUniqueHeights(List<GameObject> ptl)
@@ -492,18 +492,18 @@ public partial class PylonDesigner : MonoBehaviour
 
     private void FillFieldsFromPartName(GameObject prefab)
     {
-        List<string> list = prefab.transform.GetChild(1).name.Split('\\').ToList();
+        List<string> list = prefab.transform.GetChild(1).name.Split(';').ToList();
         ZcoordPilon.text = list[3];
         widthPilon.text = list[4];
         lengthPilon.text = list[5];
         hightPilon.text = list[6];
         thiknesPilon.text = list[7];
         angleOfRotation.text = list[8];
-        numRebarX.text = list[12];
-        DiamRebarX.text = list[13];
-        DiamRebarTrans1.text = list[14];
-        StepTransRein1.text = list[14];
-        NormalForce.text = list[15];
+        numRebarX.text = list[9];
+        DiamRebarX.text = list[10];
+        DiamRebarTrans1.text = list[11];
+        StepTransRein1.text = list[12];
+        NormalForce.text = list[13];
     }
 
     private List<GameObject> FindReinforcementObjects()

@@ -345,10 +345,7 @@ public class PileTests : DrawingScene
         piles.index2.text = "1"; piles.radius.text = "1.0";
 
         // Where the machine writes decimals with a comma, the radius typed with a dot is still 1.
-        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
-        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-        try { piles.AreaPilon(); }
-        finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+        WithCommaDecimals(piles.AreaPilon);
         Assert.Equal(new[] { 2f, 2f }, Named(L.efn()).Select(a => a.transform.localScale.x));
         EngineLoop.Frame();
         piles.PlaceAnchors();

@@ -35,6 +35,15 @@ public abstract class Scene : IDisposable
 
     protected static T Ui<T>(string name) where T : Component { return new GameObject(name).AddComponent<T>(); }
 
+    /// <summary>Runs the action where the machine writes decimals with a comma (de-DE).</summary>
+    protected static void WithCommaDecimals(Action action)
+    {
+        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try { action(); }
+        finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+    }
+
     /// <summary>Runs the host program on the given run file lines, in its own process, with this
     /// scene's data folder and HOME; returns what it printed.</summary>
     protected string RunHost(params string[] lines)

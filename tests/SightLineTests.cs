@@ -74,10 +74,7 @@ public class SightLineTests : Scene
         Assert.Equal(4.9, scanner.MeasureLength(L.GetRayName17()), 3);
 
         // Where the machine writes decimals with a comma, the width typed with a dot is still 0.05.
-        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
-        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-        try { scanner.DrawMeasurementRays(); }
-        finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+        WithCommaDecimals(scanner.DrawMeasurementRays);
         var wallLines = EngineLoop.Objects.Where(g => g.name.StartsWith(L.GetWallRayPrefix())).Select(g => g.GetComponent<LineRenderer>()).ToList();
         Assert.NotEmpty(wallLines);
         Assert.All(wallLines, l => Assert.Equal(0.05f, l.startWidth));

@@ -491,7 +491,6 @@ public partial class CityWallBuilder : MonoBehaviour
 			List<string> nameParts = record.Piece.transform.GetChild(1).name.Split('6', StringSplitOptions.None).ToList();
 			if (nameParts.Count > 57)
 			{
-				_ = nameParts[57];
 				nameParts[57] = record.Load.ToString();
 				string newName = string.Join("6", nameParts);
 				record.Piece.transform.GetChild(1).name = newName;
